@@ -1,0 +1,11 @@
+namespace ALVETRO.FloatingText
+{
+    using ALVETRO.ObjectPooling;
+
+    /// <summary>
+    /// Scene pool of FloatingText instances.
+    /// </summary>
+    public class FloatingTextPool : SceneObjectPool<FloatingText>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MIVEREX.Journal
+{
+	/// <summary>
+	/// Kinds of entries the journal can hold.
+	/// </summary>
+	public enum JournalItemType
+	{
+		Photo,
+		Note
+	}
+}

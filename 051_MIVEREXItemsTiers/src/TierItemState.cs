@@ -1,0 +1,13 @@
+namespace MIVEREX.Items.Tiers
+{
+    /// <summary>
+    /// Per-recipe display state of a tier item view.
+    /// </summary>
+    public enum TierItemState
+    {
+        Locked,
+        UnavailableToUnlock,
+        AvailableToUnlock,
+        Unlocked,
+    }
+}
