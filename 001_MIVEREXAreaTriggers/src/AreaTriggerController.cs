@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.AreaTriggers
 {
+    using Debug = UnityEngine.Debug;
     public static class AreaTriggerController
     {
         public static Event<AreaTriggerID> OnAreaTriggered = new Event<AreaTriggerID>(false);

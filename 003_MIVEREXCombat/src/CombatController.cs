@@ -7,6 +7,7 @@ using Math = ALVETRO.Math;
 
 namespace MIVEREX.Combat
 {
+    using Debug = UnityEngine.Debug;
     public struct AttackCone
     {
         public Transform AttackerTransform;

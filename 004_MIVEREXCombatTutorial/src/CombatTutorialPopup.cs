@@ -2,7 +2,7 @@ using ALVETRO;
 using MIVEREX.Time;
 using UnityEngine;
 
-using static Input;
+using static MIVEREX.Input;
 using static ControlSchemeMain;
 
 namespace MIVEREX.CombatTutorial

@@ -15,6 +15,7 @@ using UnityEngine;
 
 namespace MIVEREX.Cooking
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Controls the counting down for the cooking spots, removal of the cooking spots, and handling of interactions.
     /// </summary>
@@ -107,6 +108,21 @@ namespace MIVEREX.Cooking
             // SceneObjectPool STILL has the objects if that makes sense)
             _activeCookingSpots.Clear();
 
+            // Register an interaction with the InteractionController first, as adding the scene
+            // spots below needs the handler of their type
+            var initData = new InteractionHandlerInitData()
+            {
+                interactionStartHandler   = StartInteractionWithObject,
+                interactionPerformHandler = PerformInteractionWithObject,
+                interactionEndHandler     = EndInteractionWithObject,
+                interactionDistanceHandler = GetInteractionDistance,
+                isOverTimeInteraction     = (_) => false,
+                getInteractionName        = GetInteractionName,
+                getInteractionContext     = (_) => string.Empty,
+            };
+
+            InteractablesController.RegisterInteractionHandler(INTERACTABLE_TYPE, initData);
+
             // CookingSpotViews placed in the scene are found here so that they are available for other controllers as they init.
             var cookingSpotViewsInScene = UnityEngine.Object.FindObjectsByType<CookingSpotView>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             // Scene spots start at full Durability and are marked not built, so saving ignores
@@ -129,20 +145,6 @@ namespace MIVEREX.Cooking
                     InteractablesController.AddInteractable(cookingSpotView.transform, INTERACTABLE_TYPE, InteractionType.OnInteract);
                 }
             }
-
-            // Register an interaction with the InteractionController
-            var initData = new InteractionHandlerInitData()
-            {
-                interactionStartHandler   = StartInteractionWithObject,
-                interactionPerformHandler = PerformInteractionWithObject,
-                interactionEndHandler     = EndInteractionWithObject,
-                interactionDistanceHandler = GetInteractionDistance,
-                isOverTimeInteraction     = (_) => false,
-                getInteractionName        = GetInteractionName,
-                getInteractionContext     = (_) => string.Empty,
-            };
-
-            InteractablesController.RegisterInteractionHandler(INTERACTABLE_TYPE, initData);
 
             // Pool the objects for buildable objects
             foreach (var cookingSpotData in Settings.CookingSpots)
@@ -490,8 +492,7 @@ namespace MIVEREX.Cooking
         public static string ToggleFree()
         {
             _isFree = !_isFree;
-            // The message reads "Cooking is now  free." with a double space when free is on.
-            return "Cooking is now " + (!_isFree ? "not" : "") + " free.";
+            return "Cooking is now " + (!_isFree ? "not " : "") + "free.";
         }
 
         #region Private Methods

@@ -214,7 +214,7 @@ namespace MIVEREX.Cooking
             ItemSettings fuelSettings = ItemDatabase.GetItemSettings(CookingController.Settings.FuelItemDefinition);
             int ownedCount = CookingController.GetAvailableFuelItemCount();
             fuelItemIcon.sprite = fuelSettings.Icon;
-            addFuelButtonText.SetText(string.Format("{0}/1", ownedCount));
+            addFuelButtonText.SetText(string.Format("{0}/{1}", ownedCount, CookingController.Settings.FuelItemRequiredCount));
 
             // More than eight thumbnails means more than two rows of four, the case where the grid
             // scrolls.

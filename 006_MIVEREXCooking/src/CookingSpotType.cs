@@ -67,12 +67,12 @@ namespace MIVEREX.Cooking
         }
 
         /// <summary>
-        /// Random.Range with ints excludes the maximum, so burnoutDropCountMax itself is never
-        /// rolled; negative results become 0.
+        /// Rolls from burnoutDropCountMin to burnoutDropCountMax inclusive (Random.Range with ints
+        /// excludes its maximum); negative results become 0.
         /// </summary>
         public int FindRandomDropCount()
         {
-            return Mathf.Max(Random.Range(burnoutDropCountMin, burnoutDropCountMax), 0);
+            return Mathf.Max(Random.Range(burnoutDropCountMin, burnoutDropCountMax + 1), 0);
         }
     }
 }

@@ -16,6 +16,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Crafting
 {
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Crafting panel of the equipment view. Recipe ids are indexes into the current category's
     /// recipe list, so an id only holds while the category stays the same.

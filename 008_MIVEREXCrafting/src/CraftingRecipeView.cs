@@ -110,7 +110,7 @@ namespace MIVEREX.Crafting
             itemsInInventoryAmount.text = InventoryController.GetTotalItemCount(itemDefinition).ToString();
 
             if (ItemsController.IsConsumable(itemDefinition) ||
-                itemDefinition.ItemType == ItemType.Weapon)
+                itemDefinition.ItemType == ItemType.Tool)
             {
                 itemBonusesParent.SetActive(true);
                 _itemBonuses.Clear();
@@ -138,7 +138,7 @@ namespace MIVEREX.Crafting
                 }
             }
 
-            if (itemDefinition.ItemType == ItemType.Apparel)
+            if (itemDefinition.ItemType == ItemType.Clothes)
             {
                 clothingBonusesParent.SetActive(true);
                 // This refills the same list the item bonuses used. Both blocks run only in their

@@ -18,5 +18,9 @@ namespace MIVEREX.Crafting
     {
         Inventory,
         Interactable,
+        /// <summary>
+        /// Crafting from the equipment screen, which is the menu.
+        /// </summary>
+        Equipment = Inventory,
     }
 }

@@ -9,6 +9,7 @@ using UnityEngine.Video;
 
 namespace MIVEREX.Cutscene
 {
+    using Time = UnityEngine.Time;
     public class CutsceneController : MonoSingleton<CutsceneController>
     {
         [SerializeField]

@@ -13,6 +13,7 @@ using UnityEngine;
 
 namespace MIVEREX.DeliveryPoints
 {
+    using Debug = UnityEngine.Debug;
 	public static class DeliveryPointsController
 	{
 		public static readonly Event<Transform, DeliveryPointState>

@@ -16,10 +16,10 @@ using MIVEREX.Time;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Events;
-using Debug = UnityEngine.Debug;
 
 namespace MIVEREX.DialogueSystemWrapper
 {
+    using Debug = UnityEngine.Debug;
     public static class DialogueWrapperController
     {
         public enum DialogueVariableType

@@ -14,6 +14,7 @@ using Time = UnityEngine.Time;
 
 namespace MIVEREX.DialogueSystemWrapper
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Asset holding all game-side dialogue rules: which conversation each actor or trigger plays,
     /// and what entries give, take, reveal or unlock.

@@ -11,6 +11,7 @@ using UnityEngine.Pool;
 
 namespace MIVEREX.Items
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Keeps a zone's share of spawn points filled: free points get a random respawn timer, and an
     /// item appears only once its timer has run out while the point is off-screen.

@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace MIVEREX.Items
 {
+    using Debug = UnityEngine.Debug;
     [Serializable]
     public class DroppedItem : IPoolElement
     {

@@ -16,6 +16,7 @@ using UnityEngine.AI;
 
 namespace MIVEREX.Enemies
 {
+    using Debug = UnityEngine.Debug;
     // Class is meant to manage enemy logic. Each enemy has State and View and component with its logic
     // attatched.
     //

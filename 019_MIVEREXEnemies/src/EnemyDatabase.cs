@@ -6,6 +6,7 @@ using MIVEREX.DayNightCycle;
 
 namespace MIVEREX.Enemies
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Holds all enemy settings. The static map must be built with InitializeSettingsMap before
     /// GetSettingsForEnemyID is used.

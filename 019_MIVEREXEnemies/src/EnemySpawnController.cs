@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace MIVEREX.Enemies
 {
+    using Input = UnityEngine.Input;
     /// <summary>
     /// Spawns enemies around the target while it stands inside spawn zones, and despawns enemies
     /// that have been off-screen too long.

@@ -10,6 +10,7 @@ using UnityEngine.AI;
 
 namespace MIVEREX.Enemies
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Visual side of one enemy: plays its animations, attack effects, hit shake and death fade,
     /// and keeps its nav agent usable across game pauses.

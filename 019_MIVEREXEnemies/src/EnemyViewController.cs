@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace MIVEREX.Enemies
 {
+    using Input = UnityEngine.Input;
     /// <summary>
     /// Keeps the views of live enemies keyed by their main transform and turns controller events
     /// into animation and effect calls.

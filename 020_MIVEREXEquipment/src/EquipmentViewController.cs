@@ -12,6 +12,11 @@ namespace MIVEREX.Equipment
     {
         Equipment,
         CraftingTable,
+        // Every opening other than at a crafting table is an opening from the menu.
+        Inventory = Equipment,
+        Hud = Equipment,
+        MenuButton = Equipment,
+        Keyboard = Equipment,
     }
 
     public enum EquipmentPanel
@@ -22,6 +27,9 @@ namespace MIVEREX.Equipment
         QuestBoard = 2,
         Journal = 3,
         Map = 4,
+        // Names the map and quest views use for their panels.
+        World = Map,
+        QuestBoardPanel = QuestBoard,
     }
 
     /// <summary>
@@ -44,8 +52,8 @@ namespace MIVEREX.Equipment
         private static EquipmentPanel _latestOpenedEquipmentPanel;
         private static EquipmentViewSource _source;
         /// <summary>
-        /// One slot per enum name, including None, so the slots are indexed by panel value 0 to 4
-        /// and slot 5 stays unused.
+        /// One slot per enum name, including None and the aliases, so the slots are indexed by panel
+        /// value 0 to 4 and the slots past 4 stay unused.
         /// </summary>
         private static readonly EquipmentPanelHandler[] _equipmentPanelHandlers = new EquipmentPanelHandler[Enum.GetNames(typeof(EquipmentPanel)).Length];
         /// <summary>

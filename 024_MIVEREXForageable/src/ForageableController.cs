@@ -15,6 +15,7 @@ using UnityEngine.Pool;
 
 namespace MIVEREX.Forageable
 {
+    using ALVETRO.Pooling;
     /// <summary>
     /// Pooled. Reset clears only the position and the Foraged flag; InitializeStatesFromViews
     /// overwrites every other field on reuse.

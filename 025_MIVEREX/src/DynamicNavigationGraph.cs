@@ -43,7 +43,7 @@ namespace MIVEREX {
         /// </summary>
         public NavigationGraph GenerateGraph(IReadOnlyList<RectTransform> rectTransforms, Action<int> onNodeSelected, Func<int, bool> condition = null, int defaultNodeID = 0) {
             if (rectTransforms == null || rectTransforms.Count == 0) {
-                Debug.LogError("RectTransform list is empty.");
+                UnityEngine.Debug.LogError("RectTransform list is empty.");
                 return null;
             }
 
@@ -55,21 +55,21 @@ namespace MIVEREX {
                     activeRectTransforms.Add((rect, i));
                 }
                 else {
-                    Debug.Log($"Skipped inactive RectTransform: {rect.name}");
+                    UnityEngine.Debug.Log($"Skipped inactive RectTransform: {rect.name}");
                 }
             }
 
             int nodeCount = activeRectTransforms.Count;
 
             if (nodeCount == 0) {
-                Debug.LogWarning("No active RectTransforms available to create nodes.");
+                UnityEngine.Debug.LogWarning("No active RectTransforms available to create nodes.");
                 return null;
             }
 
             // Checked before taking nodes from the pool, so indexing _nodePool below stays in
             // range.
             if (nodeCount > _nodePoolLimit) {
-                Debug.LogError("Node pool limit exceeded.");
+                UnityEngine.Debug.LogError("Node pool limit exceeded.");
                 return null;
             }
 
@@ -106,13 +106,13 @@ namespace MIVEREX {
             else {
                 // With defaultNodeID 0 and rect 0 inactive, this falls back to the first active
                 // rect.
-                Debug.LogWarning("Default node ID is not active. Selecting the first active node as default.");
+                UnityEngine.Debug.LogWarning("Default node ID is not active. Selecting the first active node as default.");
                 defaultNode = nodes[0];
                 CreateTransitions(defaultNode, nodes, transitions, condition);
             }
 
             NavigationGraph graph = new NavigationGraph(defaultNode, nodes, transitions.ToArray());
-            Debug.Log("Navigation graph generated successfully.");
+            UnityEngine.Debug.Log("Navigation graph generated successfully.");
 
             return graph;
         }
@@ -172,7 +172,7 @@ namespace MIVEREX {
                     // Stops adding for this node only. The recursion below still runs, and each
                     // later node hits the same limit, logging again.
                     if (transitions.Count >= _transitionPoolLimit) {
-                        Debug.LogError("Transition pool limit exceeded.");
+                        UnityEngine.Debug.LogError("Transition pool limit exceeded.");
                         return;
                     }
 
@@ -187,7 +187,7 @@ namespace MIVEREX {
 
                     transitions.Add(transition);
 
-                    Debug.Log($"Transition added: Node {node.id} -> Node {entry.Value.id} ({entry.Key})");
+                    UnityEngine.Debug.Log($"Transition added: Node {node.id} -> Node {entry.Value.id} ({entry.Key})");
                 }
             }
 

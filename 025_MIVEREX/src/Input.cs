@@ -70,12 +70,41 @@ namespace MIVEREX {
             CreditsPopup,
             DEBUG,
             BLOCK_INPUT,
+            // Input blocks, each its own entry on the stack, with a no-op handler like BLOCK_INPUT's.
+            CutsceneScreenBlocker,
+            Generic_Loading,
+            SLEEPING,
+            SceneSequence,
+            SequenceLock,
+            WakeUp,
+            // Other names the callers use for the regions above.
+            DynamicSystems = Main,
+            Journal = Main,
+            MainRegion = Main,
+            MainScreenHUD = Main,
+            Playing = Main,
+            World = Main,
+            CombatTutorial = CombatTutorialPopup,
+            CommandLineWindow = DEBUG,
+            CookingMenu = CookingPopup,
+            Credits = CreditsPopup,
+            Dialogue = DialogueWindow,
+            Equipment = EquipmentPopup,
+            NotePopup = NoteViewPopup,
+            PhotoPopup = PhotoViewPopup,
+            SecondaryGui = PhotoViewPopup,
+            MainGui = PhotosPopup,
+            PopupLootTree = LootContainer,
+            SettingsWindow = SettingsPopup,
+            SLEEPING_VIEW = SleepingTimeView,
         }
         
         public enum InputState {
             KeyboardMouse,
             Touch,
-            Gamepad
+            Gamepad,
+            Controller = Gamepad,
+            MouseAndKeyboard = KeyboardMouse
         }
 
         /// <summary>
@@ -110,13 +139,15 @@ namespace MIVEREX {
         }
 
         /// <summary>
-        /// BLOCK_INPUT gets a no-op handler, so pushing it swallows input meant for regions below
-        /// it. It also guarantees the map has an entry for it.
+        /// BLOCK_INPUT and the other input blocks get a no-op handler, so pushing one swallows input
+        /// meant for regions below it. It also guarantees the map has an entry for each.
         /// </summary>
         private static void EnsureBlockInputExists() {
-            RegisterRegionHandler(InputRegion.BLOCK_INPUT, new InputRegionHandler() {
-                HandleInput = _ => { }
-            });
+            foreach (InputRegion blockRegion in new[] { InputRegion.BLOCK_INPUT, InputRegion.CutsceneScreenBlocker, InputRegion.Generic_Loading, InputRegion.SLEEPING, InputRegion.SceneSequence, InputRegion.SequenceLock, InputRegion.WakeUp }) {
+                RegisterRegionHandler(blockRegion, new InputRegionHandler() {
+                    HandleInput = _ => { }
+                });
+            }
         }
                 
         public static void LateUpdate() {
@@ -159,14 +190,14 @@ namespace MIVEREX {
             _regionStack.Add(region);
 
             if (_regionStack.Count > 1) {
-                Debug.Log($"Exiting region {_regionStack[^2]}, entering {_regionStack[^1]}");
+                UnityEngine.Debug.Log($"Exiting region {_regionStack[^2]}, entering {_regionStack[^1]}");
 
                 foreach (InputRegionHandler handler in _regionHandlerMap[_regionStack[^2]]) {
                     handler.OnRegionExited?.Invoke();
                 }
             }
             else {
-                Debug.Log($"Entering region {_regionStack[^1]}");
+                UnityEngine.Debug.Log($"Entering region {_regionStack[^1]}");
             }
             
             foreach (InputRegionHandler handler in _regionHandlerMap[region]) {
@@ -193,7 +224,7 @@ namespace MIVEREX {
                 if (_regionStack.Count > 0) {
                     InputRegion enteringRegion = _regionStack[^1];
                     
-                    Debug.Log($"Exiting region {region}, entering {enteringRegion}");
+                    UnityEngine.Debug.Log($"Exiting region {region}, entering {enteringRegion}");
 
                     foreach (InputRegionHandler handler in _regionHandlerMap[enteringRegion]) {
                         handler.OnRegionEntered?.Invoke();
@@ -258,7 +289,7 @@ namespace MIVEREX {
             }
 
             if (lastInputState != _currentInputState) {
-                Debug.Log($"[INPUT] Input state changed from {lastInputState} to {_currentInputState}");
+                UnityEngine.Debug.Log($"[INPUT] Input state changed from {lastInputState} to {_currentInputState}");
 
                 switch (_currentInputState) {
                     case InputState.KeyboardMouse:
@@ -272,7 +303,7 @@ namespace MIVEREX {
                 
                 if (_currentInputState == InputState.Gamepad) {
                     _currenGamepadType = DetectCurrentGamepadType();
-                    Debug.Log($"[INPUT] Detected gamepad: {_currenGamepadType}");
+                    UnityEngine.Debug.Log($"[INPUT] Detected gamepad: {_currenGamepadType}");
                 }
 
                 OnInputStateChanged.Invoke(new InputStateChangedData() {
@@ -284,7 +315,7 @@ namespace MIVEREX {
 
             if (lastUsedGamepad != _lastUsedGamepad) {
                 _currenGamepadType = DetectCurrentGamepadType();
-                Debug.Log($"[INPUT] Detected gamepad: {_currenGamepadType}");
+                UnityEngine.Debug.Log($"[INPUT] Detected gamepad: {_currenGamepadType}");
                 
                 OnInputStateChanged.Invoke(new InputStateChangedData() {
                     CurrentInputState = _currentInputState,

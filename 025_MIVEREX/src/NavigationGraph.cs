@@ -107,7 +107,7 @@ namespace MIVEREX
             }
 
             // With the 0.2 default, a held stick moves at most about five times a second.
-            if (Time.time > _lastNavigationTime + navigationCooldown)
+            if (UnityEngine.Time.time > _lastNavigationTime + navigationCooldown)
             {
                 // Transitions are tried in array order; the first one that matches the current
                 // node and direction and lands on a usable node wins.
@@ -165,7 +165,7 @@ namespace MIVEREX
                                     currentNode = node2;
                                     SelectCurrentNode();
                                 
-                                    _lastNavigationTime = Time.time;
+                                    _lastNavigationTime = UnityEngine.Time.time;
                                     return (true, processedDirection);
                                 }
                             }
@@ -203,16 +203,16 @@ namespace MIVEREX
             SelectCurrentNode();
             // Starts the cooldown so the same input that opened the menu does not also move the
             // selection.
-            _lastNavigationTime = Time.time;
+            _lastNavigationTime = UnityEngine.Time.time;
         }
         
         /// <summary>
-        /// nodeID is an array index; it matches Node.id only when nodes are built in index order,
-        /// as the generator does.
+        /// nodeID is a Node.id, the rect's index in the list the graph was built from (a dynamic graph
+        /// leaves inactive rects out of nodes). With no such node the selection stays.
         /// </summary>
         public void ForceSelectNode(int nodeID, bool fireCallback = true)
         {
-            currentNode = nodes[nodeID];
+            currentNode = Array.Find(nodes, node => node.id == nodeID) ?? currentNode;
             if (fireCallback)
             {
                 SelectCurrentNode();

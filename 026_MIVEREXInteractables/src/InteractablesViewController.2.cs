@@ -1,7 +1,7 @@
 #region
 
 using ALVETRO;
-using Input;
+using static MIVEREX.Input;
 using UnityEngine;
 
 #endregion

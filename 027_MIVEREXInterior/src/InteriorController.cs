@@ -9,6 +9,7 @@ using MIVEREX.Sound;
 
 namespace MIVEREX.Interior
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Per-entrance data copied from an InteriorEntrance at Init, keyed by both its Id and its
     /// Transform in InteriorController.

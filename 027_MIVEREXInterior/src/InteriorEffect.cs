@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace MIVEREX.Interior
 {
+    using Debug = UnityEngine.Debug;
     public class InteriorEffect: MonoBehaviour
     {
         [SerializeField]

@@ -12,6 +12,9 @@ using UnityEngine;
 
 namespace MIVEREX.Inventory
 {
+    using Event = ALVETRO.Event;
+    using Debug = UnityEngine.Debug;
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Static owner of all inventory state; Init must run before any other member, since the slot
     /// arrays stay null until then.
@@ -292,15 +295,15 @@ namespace MIVEREX.Inventory
                             item.Durability = Mathf.Clamp(item.Durability - durabilityReductionPerSecond, 0.0f, itemSettings.MaxDurability);
                             if(item.Durability <= 0.0f)
                             {
-                                // Auto-wear writes back to the Torch slot whatever equipment slot
-                                // the item sits in.
-                                UnequipItem(ItemTargetSlot.Torch);
+                                // Auto-wear writes back to the slot the item's settings
+                                // target.
+                                UnequipItem(itemSettings.TargetEquipmentSlot);
                             }
                             else
                             {
                                 // Item is written back after the change because the loop variable
                                 // is a copy held apart from the slot.
-                                TryOverwriteItemInEquipmentSlot(item, ItemTargetSlot.Torch);
+                                TryOverwriteItemInEquipmentSlot(item, itemSettings.TargetEquipmentSlot);
                             }
                         }
                     }
@@ -374,7 +377,7 @@ namespace MIVEREX.Inventory
                 foreach (int quickAccessSlotIndex in quickAccessSlotIndices)
                 {
                     InventorySlotState slotState = _mainStorageSlotStates[quickAccessSlotIndex];
-                    if (!slotState.Item.HasValue)
+                    if (!slotState.Item.HasValue && itemCardinality > 0)
                     {
                         int fillCount = Mathf.Min(itemCardinality, itemSettings.StackSize);
                         // The slot is empty here, so its count is zero and the sum equals

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using ALVETRO;
-using MIVEREX.Input;
 using MIVEREX.Items;
 using MIVEREX.Items.Ingredients;
 using MIVEREX.Localization;
@@ -11,10 +10,13 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using Input = MIVEREX.Input.Input;
+using Input = MIVEREX.Input;
 
 namespace MIVEREX.Inventory
 {
+    using Event = ALVETRO.Event;
+    using Debug = UnityEngine.Debug;
+    using Time = UnityEngine.Time;
 	public class InventoryPopup : MonoBehaviour
 	{
 		public static readonly Event<ItemStack> OnInventoryItemSelected = new(false);
@@ -492,7 +494,7 @@ namespace MIVEREX.Inventory
 						InventoryController.TryGetEquippedItemInSlot(sourceSlotID, out Item hitItem);
 						// The equipped item goes into any free storage space; only if that
 						// succeeds is it unequipped, so a full backpack leaves it equipped.
-						bool success = InventoryController.TryAddItemsToStorage(hitItem, out int _, count: 1);
+						bool success = InventoryController.TryAddItemsToStorage(hitItem, out int _, countToAdd: 1);
 						if (success)
 						{
 							InventoryController.UnequipItem(sourceSlotID);
@@ -692,7 +694,7 @@ namespace MIVEREX.Inventory
 					StartBuildingFromSelectedSlot();
 					performedAction = true;
 				}
-				else if (itemSettings.Definition.ItemType == ItemType.Armor || itemSettings.Definition.ItemType == ItemType.Weapon)
+				else if (itemSettings.Definition.ItemType == ItemType.Clothes || itemSettings.Definition.ItemType == ItemType.Tool)
 				{
 					for (int i = 0; i < InventoryController.EquipmentSlotStates.Count; i++)
 					{

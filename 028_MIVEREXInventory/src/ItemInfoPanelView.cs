@@ -49,8 +49,8 @@ namespace MIVEREX.Inventory
 
             perkInfluenceIcon.gameObject.SetActive(false);
             brokenImage.gameObject.SetActive(false);
-            // Durability is floored first, so a tool with 0.6 left already shows as broken.
-            if (item.Definition.ItemType == ItemType.Tools && Mathf.FloorToInt(item.Durability) <= 0f)
+            // Durability is floored first, so clothing with 0.6 left already shows as broken.
+            if (item.Definition.ItemType == ItemType.Clothes && Mathf.FloorToInt(item.Durability) <= 0f)
             {
                 brokenImage.gameObject.SetActive(true);
             }
@@ -113,7 +113,7 @@ namespace MIVEREX.Inventory
         }
 
         /// <summary>
-        /// Warmth on a tool is drawn as pips instead of a bonus row, so that row is hidden.
+        /// Warmth on clothing is drawn by the warmth indicator instead of a bonus row, so that row is hidden.
         /// </summary>
         private void ShowItemStat(Item? selectedItem, int selectedIndex)
         {
@@ -126,7 +126,7 @@ namespace MIVEREX.Inventory
             CheckPerkInfluence(selectedItem.Value.Definition.ItemType, _itemBonuses[selectedIndex].bonusType);
             if (_itemBonuses[selectedIndex].bonusType == ItemBonusType.Warmth)
             {
-                if (selectedItem.Value.Definition.ItemType == ItemType.Tools)
+                if (selectedItem.Value.Definition.ItemType == ItemType.Clothes)
                 {
                     itemBonusViews[selectedIndex].SetVisible(false);
                     warmthIndicator.DisplayWarmthIndicator((int)_itemBonuses[selectedIndex].numericBonusAmount);
@@ -153,7 +153,7 @@ namespace MIVEREX.Inventory
         /// </summary>
         private void CheckPerkInfluence(ItemType itemType, ItemBonusType bonusType)
         {
-            if (PerksController.IsItemBonusImpacted(itemType, bonusType) || itemType == ItemType.Clothing && (PerksController.FindPerkBonusValue(PerkBonusType.ClothesBonusMultiplierPercentage) != 0f || PerksController.FindPerkBonusValue(PerkBonusType.ClothesWarmthMultiplierPercentage) != 0f))
+            if (PerksController.IsItemBonusImpacted(itemType, bonusType) || itemType == ItemType.Clothes && (PerksController.FindPerkBonusValue(PerkBonusType.ClothesBonusMultiplierPercentage) != 0f || PerksController.FindPerkBonusValue(PerkBonusType.ClothesWarmthMultiplierPercentage) != 0f))
             {
                 perkInfluenceIcon.gameObject.SetActive(true);
             }

@@ -53,7 +53,7 @@ namespace MIVEREX.Inventory
                 IReadOnlyItem itemSlot = mainStorage[_quickAccessSlotIndices[i]];
                 if (itemSlot.Item.HasValue)
                 {
-                    itemSlots.SetSlotItem(i, itemSlot.Item.Value, itemSlot.ContainedItemCount);
+                    itemSlots.SetSlotItem(i, itemSlot.Item.Value, itemSlot.ContainedItemCount, Perks.PerksController.HasPerkForItem(itemSlot.Item.Value.Definition));
                 }
                 else
                 {
@@ -84,7 +84,7 @@ namespace MIVEREX.Inventory
                 // Only ingredients flagged as non-food get the use sound; every other consumable
                 // gets the eat sound.
                 bool isAFood = true;
-                if (itemDefinition.ItemType == ItemType.Ingredients)
+                if (itemDefinition.ItemType == ItemType.Ingredient)
                 {
                     if (!Items.Ingredients.IngredientDatabase.GetIngredientSettings(itemDefinition).IsFood)
                     {

@@ -7,7 +7,16 @@ namespace MIVEREX.Items {
         Temperature,
         Damage,
         Hunger,
-        AttackSpeed
+        AttackSpeed,
+        // Names the cooking, clothing and info views use for the same values; the icon and name
+        // arrays are indexed by value, so these add no entries.
+        bonusHP = Health,
+        bonusMaxEnergy = Energy,
+        bonusTemperature = Temperature,
+        bonusFood = Hunger,
+        Warmth = Temperature,
+        Protection = Temperature,
+        InternalData = AttackSpeed,
     }
 
     /// <summary>

@@ -13,6 +13,13 @@ namespace MIVEREX.Items {
         Clothes,
         Meals,
         Materials,
+        // Names the crafting tabs and the cooking popup use for the same categories.
+        NotSet = None,
+        Structures = Survival,
+        Items = Tools,
+        Apparel = Clothes,
+        cooking = Meals,
+        Misc = Materials,
     }
 
     [Serializable] public enum RequiredItemsTrackingType {

@@ -36,5 +36,9 @@ namespace MIVEREX.Items {
         Ingredient,
         Meal,
         Clothes,
+        /// <summary>
+        /// Older name of Clothes, still used by the player's clothing code.
+        /// </summary>
+        Cloth = Clothes,
     }
 }

@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace MIVEREX.Items
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Items/Recipes/Database")]
     public class RecipesDatabase : ScriptableObject
     {

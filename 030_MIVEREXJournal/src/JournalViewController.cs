@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace MIVEREX.Journal
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Owns the journal's popups, the 20 precomputed day pages and which day is shown; it also
     /// pushes and removes input regions as popups open and close.

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Journal
 {
+    using Event = ALVETRO.Event;
 	public class PhotoPopupView : MonoBehaviour
 	{
 		[SerializeField] private Image photo;

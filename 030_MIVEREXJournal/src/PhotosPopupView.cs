@@ -6,6 +6,7 @@ using MIVEREX.Gui.Databases;
 
 namespace MIVEREX.Journal
 {
+    using Event = ALVETRO.Event;
 	/// <summary>
 	/// Fixed pool of thumbnail slots; photos beyond the pool size are never shown.
 	/// </summary>

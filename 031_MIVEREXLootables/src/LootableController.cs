@@ -14,6 +14,7 @@ using UnityEngine.Pool;
 
 namespace MIVEREX.Lootables
 {
+    using Debug = UnityEngine.Debug;
 	/// <summary>
 	/// Static registry of every lootable container, keyed by its transform. Handles interaction,
 	/// loot rolling, storing items back, timed refills and save data.

@@ -13,7 +13,7 @@ namespace MIVEREX.Lootables {
     using UnityEngine.InputSystem;
     using UnityEngine.UI;
     using Event = ALVETRO.Event;
-    using Input = global::Input;
+    using Input = MIVEREX.Input;
 
     public class LootablePopup : MonoBehaviour {
         public bool                      IsOpen => _isOpen;

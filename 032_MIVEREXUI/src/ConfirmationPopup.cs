@@ -6,6 +6,7 @@ using UnityEngine;
 #nullable enable
 
 namespace MIVEREX.UI {
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Context for the <see cref="ConfirmationPopup"/>.
     /// </summary>
@@ -76,9 +77,9 @@ namespace MIVEREX.UI {
 
             // The confirm button uses the same hold flag as keyboard or gamepad input, so mouse
             // and controller holds share one fill.
-            confirmButtonEvents.Init(onLongHold: () => {
+            confirmButtonEvents.Init(onPointerDownCallback: () => {
                 _isApplying = true;
-            }, onLongHoldReleased: StopApplying);
+            }, onPointerUpCallback: StopApplying);
 
             cancelButton.OnClick.AddVoidListener(() => {
                 _onCanceled?.Invoke();

@@ -12,6 +12,12 @@ namespace MIVEREX.UI {
         [SerializeField] string[]? tags;
         
         public CanvasGroup CanvasGroup => canvasGroup;
+
+        void Awake() {
+            // Without a set group, the one on this object is used, as the copy in
+            // MainSceneCanvas.2.cs (left out of the build) did.
+            if (canvasGroup == null) canvasGroup = GetComponent<CanvasGroup>();
+        }
         
         /// <summary>
         /// Matches exactly, case-sensitive; with no tags set it matches nothing.

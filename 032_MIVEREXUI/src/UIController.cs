@@ -5,6 +5,7 @@ using UnityEngine;
 #nullable enable
 
 namespace MIVEREX.UI {
+    using Time = UnityEngine.Time;
     public static class UIController {
         static MainSceneCanvas[] mainSceneCanvases;
         

@@ -11,6 +11,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Map
 {
+    using Time = UnityEngine.Time;
 	public class MapPopup : MonoBehaviour
 	{
 		[SerializeField]

@@ -10,6 +10,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Notifications
 {
+    using Time = UnityEngine.Time;
     public struct NotificationContent
     {
         public readonly Sprite Icon;

@@ -9,6 +9,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.GameSettings
 {
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Settings window driven by mouse and gamepad; only one can be open, and Show does nothing
     /// while IsOpen is true.
@@ -69,18 +70,18 @@ namespace MIVEREX.GameSettings
             });
 
             applyButtonEventsHandler.Init(
-                onPress: () =>
+                onPointerDownCallback: () =>
                 {
                     _canApply = true;
                     SetApplyHoldProgress(0);
                 },
-                onRelease: () =>
+                onPointerUpCallback: () =>
                 {
                     _canApply = true;
                     SetApplyHoldProgress(0);
                 },
-                onCancel: null,
-                onSubmit: null);
+                onPointerEnterCallback: null,
+                onPointerExitCallback: null);
         }
 
         static readonly List<FieldInfo> _optionViewFields = new List<FieldInfo>();

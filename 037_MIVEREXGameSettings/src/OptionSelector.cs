@@ -8,6 +8,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.GameSettings
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Option group that the game settings popup uses.
     /// </summary>
@@ -57,8 +58,13 @@ namespace MIVEREX.GameSettings
             prevButton.onClick.AddListener(SelectPrevious);
             nextButton.onClick.AddListener(SelectNext);
             // Re-reads the label so localized option names follow a language change while open.
-            LocalizationController.OnLanguageChanged.AddListener(_ => RefreshWidgets());
+            LocalizationController.OnLanguageChanged.AddListener(OnLanguageChanged);
         }
+
+        // The controller outlives this row's scene, so the listener goes with the row.
+        void OnDestroy() => LocalizationController.OnLanguageChanged.RemoveListener(OnLanguageChanged);
+
+        void OnLanguageChanged(string _) => RefreshWidgets();
         
         void OnEnable()
         {

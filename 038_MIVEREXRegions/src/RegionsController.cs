@@ -9,6 +9,7 @@ using UnityEngine;
 
 namespace MIVEREX.Regions
 {
+    using Debug = UnityEngine.Debug;
 	/// <summary>
 	/// Tracks which trigger polygons the player stands in each frame and keeps per-region discovery
 	/// state keyed by GUID.

@@ -4,6 +4,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace MIVEREX.Player
 {
+    using Time = UnityEngine.Time;
     public class FootprintDecalView : MonoBehaviour
     {
         [SerializeField] private DecalProjector decalProjector;

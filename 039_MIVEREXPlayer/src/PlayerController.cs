@@ -16,6 +16,8 @@ using UnityEngine;
 
 namespace MIVEREX.Player
 {
+    using Event = ALVETRO.Event;
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Static controller for the single player character. Init must run before Update, the save
     /// module's PerformSave or any member that reads _playerState, because they all dereference it.

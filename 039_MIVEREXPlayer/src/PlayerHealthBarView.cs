@@ -4,6 +4,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Player
 {
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Health bar with a critical tint, a previewed pending change, a hit blink with a trailing
     /// fallback bar, and a fall indicator that blinks faster as more needs run empty.

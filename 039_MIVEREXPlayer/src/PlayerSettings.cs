@@ -8,6 +8,7 @@ using NaughtyAttributes;
 
 namespace MIVEREX.Player
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Tuning values for the player, serialized so they can be edited in the inspector; most
     /// members only expose a field through a read-only property.

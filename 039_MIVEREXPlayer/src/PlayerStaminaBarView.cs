@@ -5,6 +5,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Player
 {
+    using Time = UnityEngine.Time;
 	/// <summary>
 	/// Stamina bar that fades in on use and fades out after a delay, plus a blink overlay.
 	/// </summary>

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.Player
 {
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Drives every player stat HUD element and the global vignette shader values from
     /// PlayerController each frame.

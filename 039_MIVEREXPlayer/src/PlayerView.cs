@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace MIVEREX.Player
 {
+    using Time = UnityEngine.Time;
     public class PlayerView : MonoBehaviour
     {
         [SerializeField] private AnimancerComponent animator;

@@ -10,6 +10,8 @@ using UnityEngine;
 
 namespace MIVEREX.Player
 {
+    using Debug = UnityEngine.Debug;
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Static controller that turns input and gameplay events into animation states, sounds and
     /// effects for the player. Init must run before any other member, since every method reads the

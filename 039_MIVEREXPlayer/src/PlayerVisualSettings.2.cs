@@ -5,6 +5,7 @@ using UnityEngine.UI;
 
 namespace MIVEREX.Player
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Serializable settings data for the player's look; it is wrapped in a settings asset by
     /// PlayerVisualBaseSettings below.

@@ -15,6 +15,7 @@ using UnityEngine;
 
 namespace MIVEREX.Quests
 {
+    using Debug = UnityEngine.Debug;
 	[System.Serializable]
 	public class QuestState
 	{

@@ -1,6 +1,6 @@
 using System.Linq;
 using MIVEREX.Equipment;
-using Input;
+using static MIVEREX.Input;
 using UnityEngine;
 
 namespace MIVEREX.Quests
@@ -29,7 +29,7 @@ namespace MIVEREX.Quests
 				CheckNotifications = QuestController.HasNewObjectives
 			});
 			
-			Input.Input.RegisterRegionHandler(InputRegion.MainRegion, new InputRegionHandler()
+			Input.RegisterRegionHandler(InputRegion.MainRegion, new InputRegionHandler()
 			{
 				HandleInput = HandleMainInput,
 			});
@@ -83,7 +83,7 @@ namespace MIVEREX.Quests
 			
 			questState.HasNewObjective = false;
 			
-			Input.Input.PushRegion(InputRegion.QuestBoardPopup);
+			Input.PushRegion(InputRegion.QuestBoardPopup);
 			_questPopupView.Open(questState);
 		}
 
@@ -95,7 +95,7 @@ namespace MIVEREX.Quests
 
 		private static void OnCloseQuest()
 		{
-			Input.Input.RemoveRegion(InputRegion.QuestBoardPopup);
+			Input.RemoveRegion(InputRegion.QuestBoardPopup);
 		}
 
 		public static void Deinit()

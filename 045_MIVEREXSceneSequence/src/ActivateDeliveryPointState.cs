@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Activate Delivery Point State", fileName = "RemoveDeliveryPointState", order = 6)]
     public class ActivateDeliveryPointState : SequenceState
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Block Player Input State", fileName = "BlockPlayerInputState", order = 10)]
     public class BlockPlayerInputState : SequenceState
     {

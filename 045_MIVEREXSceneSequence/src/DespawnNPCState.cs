@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Despawn NPC State", fileName = "DespawnNPCState", order = 7)]
     public class DespawnNpcState : SequenceState
     {

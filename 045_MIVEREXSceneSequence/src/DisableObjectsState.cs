@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Disable Objects State", fileName = "DisableObjectsState", order = 8)]
     public class DisableObjectsState : SequenceState
     {

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Lights On State", fileName = "LightsOnState", order = 2)]
     public class LightsOnState : SequenceState
     {

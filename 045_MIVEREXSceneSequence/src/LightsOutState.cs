@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Lights Out State", fileName = "LightsOutState", order = 1)]
     public class LightsOutState : SequenceState
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Log Message State", fileName = "LogMessageState", order = 0)]
     public class LogMessageState : SequenceState
     {

@@ -8,6 +8,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// A sequence asset whose states run in list order. Its Id is the key for lookup and completion
     /// tracking, and it prefixes every state Id.

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Base class for sequence steps. Execute runs the step, and IsComplete is polled every frame
     /// afterwards until it returns true.

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Show Endgame Popup State", fileName = "ShowEndgamePopupState", order = 5)]
     public class ShowEndgamePopupState : SequenceState
     {

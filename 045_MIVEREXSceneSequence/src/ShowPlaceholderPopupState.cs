@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Show Placeholder Popup State", fileName = "ShowPlaceholderPopupState", order = 6)]
     public class ShowPlaceholderPopupState : SequenceState
     {

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Spawn NPC State", fileName = "SpawnNPCState", order = 7)]
     public class SpawnNpcState : SequenceState
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Spawn Objects State", fileName = "SpawnObjectsState", order = 9)]
     public class SpawnObjectsState : SequenceState
     {

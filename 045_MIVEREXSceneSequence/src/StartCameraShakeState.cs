@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Start Camera Shake State", fileName = "StartCameraShakeState", order = 8)]
     public class StartCameraShakeState : SequenceState
     {

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Start Conversation State", fileName = "StartConversationState", order = 3)]
     public class StartConversationState : SequenceState
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Stop Camera Shake State", fileName = "StopCameraShakeState", order = 9)]
     public class StopCameraShakeState : SequenceState
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Unblock Player Input State", fileName = "UnblockPlayerInputState", order = 11)]
     public class UnblockPlayerInputState : SequenceState
     {

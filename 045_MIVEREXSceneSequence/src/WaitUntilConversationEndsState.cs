@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.SceneSequence
 {
+    using Debug = UnityEngine.Debug;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/Wait Until Conversation Ends State", fileName = "WaitUntilConversationEndsState", order = 4)]
     public class WaitUntilConversationEndsState : SequenceState
     {

@@ -15,6 +15,7 @@ using MIVEREX.VisualUtilities;
 using UnityEngine;
 
 namespace MIVEREX.DayNightCycle.SleepingSpots {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Static owner of every sleeping spot, keyed by the spot's Transform. Preinit must run before
     /// a save is taken, Init before any interaction, and Deinit clears all state and listeners.

@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace MIVEREX.StorySequences
 {
+    using Debug = UnityEngine.Debug;
     public static class StorySequenceController
     {
         private static List<string> _completedSequences = new (4);

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace MIVEREX.Items.Tiers
 {
     /// <summary>
-    /// Tooltip showing a recipe's result, ingredients, unlock cost, bonuses, and for tools warmth
+    /// Tooltip showing a recipe's result, ingredients, unlock cost, bonuses, and for clothing warmth
     /// and durability, plus the hold-to-unlock button.
     /// </summary>
     public class TierTooltipView : MonoBehaviour
@@ -101,7 +101,7 @@ namespace MIVEREX.Items.Tiers
             // Unlocked recipes show a full fill, everything else starts empty.
             holdToUnlockButton.SetProgress(ItemsController.HasUnlockedRecipe(itemRecipe) ? 1 : 0);
 
-            if (ItemsController.IsConsumable(itemRecipe.Result.Item) || result.ItemType == ItemType.Basic)
+            if (ItemsController.IsConsumable(itemRecipe.Result.Item) || result.ItemType == ItemType.Tool)
             {
                 SetItemBonuses(itemRecipe.Result.Item);
             }
@@ -110,11 +110,11 @@ namespace MIVEREX.Items.Tiers
                 ClearItemBonuses();
             }
 
-            if (result.ItemType == ItemType.Tools)
+            if (result.ItemType == ItemType.Clothes)
             {
                 warmthIndicator.gameObject.SetActive(true);
 
-                // Warmth is read from the bonus list, so a tool must have a warmth bonus or First
+                // Warmth is read from the bonus list, so clothing must have a warmth bonus or First
                 // throws.
                 _itemBonuses.Clear();
                 ItemDatabase.GetItemBonusInfoIntoList(_itemBonuses, result);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using ALVETRO;
-using MIVEREX.ControlSchemeMain;
+using static ControlSchemeMain;
 using MIVEREX.Currency;
 using MIVEREX.Sound;
 using TMPro;

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace MIVEREX.VantagePoint
 {
+    using Debug = UnityEngine.Debug;
     public class VantagePointState 
     {
         public Vector3 viewPosition;

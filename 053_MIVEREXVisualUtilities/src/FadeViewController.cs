@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using ALVETRO;
 namespace MIVEREX.VisualUtilities{
+    using Time = UnityEngine.Time;
     /// <summary>
     /// 동적인 씬 전환 연출을 위해 만들어진 FadeViewController. 현재 뷰 포트 위에 씌운 CanvasGroup의 알파 값을 조정하여 전환 효과를 만들어냅니다.
     /// </summary>

@@ -6,6 +6,7 @@ using UnityEngine.InputSystem.LowLevel;
 
 namespace MIVEREX.VirtualCursor
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Runtime controller class for the virtual cursor view component.
     /// Handles Init, itself and exposes static methods for setting cursor visibility.

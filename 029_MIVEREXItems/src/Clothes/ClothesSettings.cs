@@ -9,7 +9,7 @@ namespace MIVEREX.Items.Clothes
   [System.Serializable]
   public class ClothesSettings : ItemSettings
   {
-    [SerializeField] private ClothesTypeIndex clothesTypeIndex = null;
+    [SerializeField] private ClothesTypeIndex clothesTypeIndex;
     [NaughtyAttributes.AllowNesting, NaughtyAttributes.ReadOnly, SerializeField] private int id = 0;
     [SerializeField] private int warmthValue = 0;
     /// <summary>

@@ -10,7 +10,7 @@ namespace MIVEREX.Items.Ingredients
   [System.Serializable]
   public class IngredientSettings : ItemSettings
   {
-    [SerializeField] private IngredientTypeIndex ingredientTypeIndex = null;
+    [SerializeField] private IngredientTypeIndex ingredientTypeIndex;
     [SerializeField, ReadOnly, AllowNesting] private ItemType itemType = ItemType.Ingredient;
     [AllowNesting, ReadOnly, SerializeField] private int ingredientID = 0;
     [SerializeField] private int restoredHP = 0;

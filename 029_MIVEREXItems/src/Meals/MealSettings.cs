@@ -13,7 +13,7 @@ namespace MIVEREX.Items.Meals
     /// Read-only in the Inspector. Definition always uses Meal regardless of this field.
     /// </summary>
     [SerializeField, ReadOnly] private ItemType itemType = ItemType.Meal;
-    [SerializeField] private MealTypeIndex mealTypeIndex = null;
+    [SerializeField] private MealTypeIndex mealTypeIndex;
     [AllowNesting, ReadOnly, SerializeField] private int mealID = 0;
     [SerializeField] private int restoredHP = 0;
     [SerializeField] private int restoredEnergy = 0;

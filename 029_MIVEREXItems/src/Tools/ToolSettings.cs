@@ -18,7 +18,7 @@ namespace MIVEREX.Items.Tools
     [SerializeField, Min(.1f)] private float attackSpeedMulti = 1f;
     
     [Header("Tool data"), HorizontalLine(2f, EColor.Gray)]
-    [SerializeField] private ToolTypeIndex toolTypeIndex = null;
+    [SerializeField] private ToolTypeIndex toolTypeIndex;
     /// <summary>
     /// Shown read-only and written through EDITOR_SetID, so it is set by editor tooling rather than
     /// typed by hand.

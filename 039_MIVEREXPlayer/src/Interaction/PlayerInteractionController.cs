@@ -13,6 +13,9 @@ using static ALVETRO.CoroutineUtility;
 
 namespace MIVEREX.Player.Interaction
 {
+    using Event = ALVETRO.Event;
+    using Debug = UnityEngine.Debug;
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Runtime state for the interaction in progress. It is created fresh in Init.
     /// </summary>

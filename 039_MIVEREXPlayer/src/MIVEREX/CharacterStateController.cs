@@ -161,7 +161,7 @@ namespace MIVEREX
 
         private void SetState(CharacterState state)
         {
-            Debug.Log($"Setting player visual state {state.stateName}");
+            UnityEngine.Debug.Log($"Setting player visual state {state.stateName}");
             // All tool objects are hidden first so only the new state's objects stay active.
             foreach (var stateObject in _perStateGameObjects)
             {

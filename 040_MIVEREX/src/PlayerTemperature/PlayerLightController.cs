@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace MIVEREX.PlayerTemperature
 {
+    using Time = UnityEngine.Time;
     public class PlayerLightController : MonoBehaviour
     {
         [SerializeField] private Light characterLight;

@@ -8,10 +8,11 @@ using MIVEREX.SceneManagement;
 using MIVEREX.VisualUtilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Input = Entry.InputSystem.Input;
+using Input = MIVEREX.Input;
 
 namespace MIVEREX.SceneSequence.GameEndings
 {
+    using Time = UnityEngine.Time;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/EndGameLeaveSequenceState", fileName = "EndGameLeaveSequenceState", order = 5)]
     public class EndGameLeaveSequenceState : SequenceState
     {

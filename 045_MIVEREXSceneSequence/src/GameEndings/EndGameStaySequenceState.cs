@@ -7,11 +7,12 @@ using MIVEREX.Quests;
 using MIVEREX.SaveLoading;
 using MIVEREX.VisualUtilities;
 using UnityEngine;
-using Input = Entry.InputSystem.Input;
+using Input = MIVEREX.Input;
 using ALVETRO;
 
 namespace MIVEREX.SceneSequence.GameEndings
 {
+    using Time = UnityEngine.Time;
     [CreateAssetMenu(menuName = "Modules/Scene Sequence/States/EndGameStaySequenceState", fileName = "EndGameStaySequenceState", order = 5)]
     public class EndGameStaySequenceState : SequenceState
     {

@@ -38,6 +38,9 @@ namespace ALVETRO.GameController
         One        = 1 << 19,
         Two        = 1 << 20,
         Dpad       = 1 << 21,
+        // Names KeyboardInputProvider uses, as aliases by joystick button (0 South, 1 East, 2 West, 3 North).
+        A = South, Back = East, X = West, B = North, LeftBumper = LB, RightBumper = RB,
+        LS_Click = L3, RS_Click = R3, Select = Options, Start = Menu, LeftTrigger = LT, RightTrigger = RT,
         EVERYTHING = 0xFFFFFFFF
     }
     

@@ -349,6 +349,7 @@ namespace ALVETRO.GameController
         {
             ClearInput();
             var targetRegion = typeRegions[type];
+            UIRegion oldTop = CurrentRegion;
             if(currentRegionState.Count > 0)
             {
                 if (currentRegionState[^1].Type == targetRegion.Type)
@@ -363,7 +364,7 @@ namespace ALVETRO.GameController
             {
                 newRegion = currentRegionState[^1];
                 ResetInputs();
-                newRegion.OnEnter();
+                if (newRegion != oldTop) newRegion.OnEnter();
             }
             else
             {
