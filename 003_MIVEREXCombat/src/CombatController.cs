@@ -19,7 +19,7 @@ namespace MIVEREX.Combat
         public float ConeDepth;
     }
 
-    public enum Faction { Player = 0, Enemies = 1 }
+    public enum Faction { Player = 0, Enemy = 1, Animals = 2, Humans = 3 }
 
     public static class CombatController
     {
@@ -261,7 +261,7 @@ namespace MIVEREX.Combat
             // as in range while its centre is still farther away than range.
             if (Vector2.Distance(attackerPosition, nearestPoint) > range) return false;
 
-            if (Math.IsPointInRectangle(bottomLeft, topLeft, topRight, (segmentForwardNormalizedDirection * range * 0f) + attackerPosition)) return true;
+            if (Math.IsPointInRectangle(bottomLeft, topLeft, topRight, (segmentForwardNormalizedDirection * range) + attackerPosition)) return true;
             // A cone edge tip that lies inside the box counts as a hit even when no box corner
             // falls inside the cone.
             if (Math.IsPointInRectangle(bottomLeft, topLeft, topRight, segmentStartNormalizedDirecton + attackerPosition)) return true;

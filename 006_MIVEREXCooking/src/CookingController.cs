@@ -514,15 +514,17 @@ namespace MIVEREX.Cooking
         }
 
         /// <summary>
-        /// The event fires before the entry is removed, so listeners can still query the spot. The
-        /// view goes back to the pool whose key is the prefab of state.Type.
+        /// The event fires before the entry is removed, so listeners can still query the spot. A
+        /// built spot's view goes back to the pool whose key is the prefab of state.Type; a spot
+        /// placed in the scene never came from a pool and stays where it is.
         /// </summary>
         private static void RemoveCookingSpot(Transform transform, CookingSpotState state)
         {
             OnCookingSpotDeactivated.Invoke(transform, state);
             _activeCookingSpots.Remove(transform);
             InteractablesController.RemoveInteractable(transform);
-            ReturnCookingSpotViewToPool(state.Type, transform.GetComponent<CookingSpotView>());
+            if (state.Built)
+                ReturnCookingSpotViewToPool(state.Type, transform.GetComponent<CookingSpotView>());
         }
 
         /// <summary>

@@ -161,5 +161,18 @@ namespace MIVEREX.Currency
         {
             SetCurrencyAmount(type, _currencyAmounts[type] - amount);
         }
+
+        /// <summary>
+        /// Takes each currency's configured percentage (0 to 100), rounded down, so the player
+        /// keeps at least the rest.
+        /// </summary>
+        public static void SubtractAmountsOnDeath()
+        {
+            foreach (var type in new List<CurrencyType>(_currencyAmounts.Keys))
+            {
+                var lost = Mathf.FloorToInt(_currencyAmounts[type] * _settings.GetCurrencyPercentageRemovedOnDeath(type) / 100f);
+                SubtractCurrency(type, lost);
+            }
+        }
     }
 }

@@ -16,8 +16,9 @@ namespace MIVEREX.Currency
             _settings = CurrencyController.Settings;
             // Includes inactive views so hidden counters stay current when shown.
             var views = Object.FindObjectsByType<CurrencyStateView>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            // Appends without clearing; calling Init twice registers views twice and adds the
-            // listener twice.
+            // The views of an earlier scene are gone, and CurrencyController.Deinit dropped the
+            // listener, so each Init starts over.
+            s_currencyViews.Clear();
             s_currencyViews.AddRange(views);
 
             foreach (var view in s_currencyViews)

@@ -9,7 +9,8 @@ namespace MIVEREX.Cutscene
     public enum CutsceneType
     {
         Intro,
-        Trailer
+        Trailer,
+        WakingUp
     }
 
     [CreateAssetMenu(fileName = "CutsceneDatabase", menuName = "Modules/Cutscene/Database")]

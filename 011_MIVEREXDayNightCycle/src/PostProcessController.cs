@@ -15,12 +15,12 @@ namespace MIVEREX.DayNightCycle
     /// </summary>
     public class PostProcessController : MonoBehaviour
     {
-        [SerializeReference] private Volume dayVolume;
-        [SerializeReference] private Volume duskVolume;
-        [SerializeReference] private Volume nightVolume;
-        [SerializeReference] private Volume interiorVolume;
+        [SerializeField] private Volume dayVolume;
+        [SerializeField] private Volume duskVolume;
+        [SerializeField] private Volume nightVolume;
+        [SerializeField] private Volume interiorVolume;
 
-        [SerializeReference] private float lerpDuration = 3f;
+        [SerializeField] private float lerpDuration = 3f;
 
         private Dictionary<DayPeriod, float> weightsToChange = new();
 

@@ -1,7 +1,6 @@
 using MIVEREX.Sound;
 using MIVEREX.Time;
 using UnityEngine;
-using SaveLoading;
 using ALVETRO;
 using NaughtyAttributes;
 using MIVEREX.Items;

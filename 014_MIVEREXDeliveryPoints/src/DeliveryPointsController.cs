@@ -732,8 +732,8 @@ namespace MIVEREX.DeliveryPoints
 
 
 		/// <summary>
-		/// Clears the finished IDs along with the states. The runtime-added list and
-		/// OnDeliveryItemStackCompleted are not cleared here.
+		/// Clears the finished IDs and the runtime-added list along with the states.
+		/// OnDeliveryItemStackCompleted is not cleared here.
 		/// </summary>
 		public static void Deinit()
 		{
@@ -744,6 +744,7 @@ namespace MIVEREX.DeliveryPoints
 
 			activeDeliveryPoints.Clear();
 			_finishedDeliveryPointIds.Clear();
+			runtimeAddedDeliveryPoints.Clear();
 
 			OnDeliveryPointCompleted.Clear();
 			OnDeliveryPointInteractedWith.Clear();

@@ -2,7 +2,6 @@ using System;
 using MIVEREX.Sound;
 using MIVEREX.Time;
 using UnityEngine;
-using SaveLoading;
 using ALVETRO;
 using NaughtyAttributes;
 using MIVEREX.Items;

@@ -8,7 +8,6 @@ using MIVEREX.Inventory;
 using MIVEREX.Interactables;
 using MIVEREX.Items;
 using MIVEREX.LocalizationSystem;
-using MIVEREX.Objectives;
 using MIVEREX.Player;
 using MIVEREX.Regions;
 using MIVEREX.SaveLoading;

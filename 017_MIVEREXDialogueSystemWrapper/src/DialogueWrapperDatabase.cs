@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ALVETRO;
 using ALVETRO.Infrastructure;
-using DeliveryPoints;
 using MIVEREX.AreaTriggers;
 using PixelCrushers.DialogueSystem;
 using MIVEREX.Items;

@@ -36,6 +36,10 @@ namespace MIVEREX.Items
         None,
         Player,
         Forageable,
-        Predefined
+        Predefined,
+        EnemyLootTable,
+        // Names the callers use: items the player drops from the inventory or that do not fit in it.
+        Inventory = Player,
+        Manual = Player
     }
 }

@@ -286,7 +286,7 @@ namespace MIVEREX.Items
                         _spawnPointsToUpdate.RemoveAt(i);
                         
                         var (success, droppedItem) = DroppedItemsController.TryDropItem(spawnPoint.SpawnPointObject.transform, new Item(definition),
-                            dropVelocity: 0.1f, autoPickable: false, source: DroppedItemSource.Predefined);
+                            minDropCheckRadius: 0.1f, autoPickup: false, dropSource: DroppedItemSource.Predefined);
 
                         if (success)
                         {

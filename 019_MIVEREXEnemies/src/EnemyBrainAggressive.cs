@@ -95,7 +95,7 @@ namespace MIVEREX.Enemies
                         // A new wander point is chosen only when none is pending, so the
                         // destination is not reset every frame.
                         state.TargetPosition = EnemyController.GetRandomTargetPosition(state.SpawnPosition,
-                            settings.WanderingRangeFromInitialPosition, NavMesh.GetAreaFromName("Humanoid"));
+                            settings.WanderingRangeFromInitialPosition, 1 << NavMesh.GetAreaFromName("Humanoid"));
                         state.NavMeshAgent.SetDestination(state.TargetPosition.Value);
                     }
 

@@ -91,7 +91,7 @@ namespace MIVEREX.Enemies
                         // Wander targets are picked around the spawn point rather than the current
                         // position, so wandering never drifts further than
                         // WanderingRangeFromInitialPosition from home.
-                        state.TargetPosition = EnemyController.GetRandomTargetPosition(state.SpawnPosition, settings.WanderingRangeFromInitialPosition, NavMesh.GetAreaFromName("Humanoid"));
+                        state.TargetPosition = EnemyController.GetRandomTargetPosition(state.SpawnPosition, settings.WanderingRangeFromInitialPosition, 1 << NavMesh.GetAreaFromName("Humanoid"));
                         state.NavMeshAgent.SetDestination(state.TargetPosition.Value);
                     }
                     // remainingDistance can read zero on the frame a destination is set and before
@@ -285,7 +285,7 @@ namespace MIVEREX.Enemies
                 ForwardDirectionXZ = state.MainTransform.forward.xz(),
                 Range = settings.AttackRange
             };
-            CombatController.PerformConeAttack(Faction.Enemy, attackCone, settings.AttackDamage, out damage);
+            CombatController.PerformConeAttack(Faction.Enemy, attackCone, settings.AttackDamage, out _);
 
             EnemyController.OnEnemyStartedWindDown.Invoke(state);
 

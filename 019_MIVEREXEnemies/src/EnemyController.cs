@@ -347,9 +347,9 @@ namespace MIVEREX.Enemies
                 // Placed enemies with no save entry start at full HP at their scene position.
                 if (enemySavedState != null)
                 {
-                    // A Health of 0 comes only from the killed list in the save, so the view is
-                    // disabled and never gets a state.
-                    if (enemySavedState.Health <= 0)
+                    // A Health of 0 without IsRespawning comes only from the killed list in the
+                    // save, so the view is disabled and never gets a state.
+                    if (enemySavedState.Health <= 0 && !enemySavedState.IsRespawning)
                     {
                         enemyView.gameObject.SetActive(false);
                         _permanentlyKilledEnemies.Add(enemySavedState.ID);

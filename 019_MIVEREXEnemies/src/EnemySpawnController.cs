@@ -241,7 +241,8 @@ namespace MIVEREX.Enemies
                                 // percentage. A value of 30 passes on 30 of 100 values.
                                 if (UnityEngine.Random.Range(0, 100) < spawnSettings.SpawnChance)
                                 {
-                                    int spawnCount = UnityEngine.Random.Range(spawnSettings.MinSpawnCount, spawnSettings.MaxSpawnCount);
+                                    // Range on ints excludes its maximum, hence the + 1.
+                                    int spawnCount = UnityEngine.Random.Range(spawnSettings.MinSpawnCount, spawnSettings.MaxSpawnCount + 1);
 
                                     for (int i = 0; i < spawnCount; i++)
                                     {
@@ -270,8 +271,8 @@ namespace MIVEREX.Enemies
                                         Vector3 spawnPos = CameraController.GetOffScreenPositionInDirection(
                                             directionFromTarget, EnemyController.Target.position, distanceFromTarget);
 
-                                        EnemyController.TrySpawnEnemy(enemyID, spawnPos);
-                                        _currentSuccessfulSpawnCounters[enemyID]++;
+                                        if (EnemyController.TrySpawnEnemy(enemyID, spawnPos))
+                                            _currentSuccessfulSpawnCounters[enemyID]++;
                                     }
                                 }
 

@@ -6,7 +6,9 @@ namespace MIVEREX.Enemies
         Walk,
         Run,
         Attack,
-        Death
+        Death,
+        // Name a story sequence uses for Attack.
+        ATTACK = Attack
     }
 
     public enum EnemyBehaviourState
@@ -18,7 +20,8 @@ namespace MIVEREX.Enemies
         Attacking,
         Resetting,
         Dead,
-        AttackCooldown
+        AttackCooldown,
+        Dummy
     }
 
     /// <summary>

@@ -107,7 +107,8 @@ namespace MIVEREX.Enemies
             var view = _activeEnemyViews[transform];
             // The view is still read from the dictionary after being pooled, so removal has to
             // come last.
-            EnemyController.ReturnViewToPool(enemyID, view);
+            if (enemyID != null)
+                EnemyController.ReturnViewToPool(enemyID, view);
             _activeEnemyViews[transform].gameObject.SetActive(false);
             _activeEnemyViews.Remove(transform);
         }
@@ -142,7 +143,7 @@ namespace MIVEREX.Enemies
                 if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 500f))
                 {
                     EnemyController.TrySpawnEnemy(EnemyDatabase.AllEnemyIDs[0],
-                        hit.point, isPersistent: true);
+                        hit.point, force: true);
                 }
             }
 
@@ -153,7 +154,7 @@ namespace MIVEREX.Enemies
                 if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 500f))
                 {
                     EnemyController.TrySpawnEnemy(EnemyDatabase.AllEnemyIDs[4],
-                        hit.point, isPersistent: true);
+                        hit.point, force: true);
                 }
             }
             
@@ -164,7 +165,7 @@ namespace MIVEREX.Enemies
                 if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 500f))
                 {
                     EnemyController.TrySpawnEnemy(EnemyDatabase.AllEnemyIDs[6],
-                        hit.point, isPersistent: true);
+                        hit.point, force: true);
                 }
             }
             
@@ -268,6 +269,9 @@ namespace MIVEREX.Enemies
             }
             
             var settings = EnemyDatabase.GetSettingsForEnemyID(enemyState.EnemyID);
+            // Read now: the state goes back to its pool at death and may be reused before the
+            // despawn callbacks below run. Placed enemies' views belong to the scene, not a pool.
+            var despawnPoolID = enemyState.IsSpawned ? enemyState.EnemyID : null;
             var enemyView = _activeEnemyViews[enemyState.MainTransform];
             var animationConfig = EnemyDatabase.GetSettingsForEnemyID(enemyState.EnemyID).AnimationSettings
                 .FindConfigForState(animationState);
@@ -284,7 +288,7 @@ namespace MIVEREX.Enemies
                 enemyView.PlayDeathEffect();
                 enemyView.PlayDisappearEffect(view =>
                 {
-                    OnEnemyDespawned(enemyState.EnemyID,view.transform);
+                    OnEnemyDespawned(despawnPoolID, view.transform);
                 },  1f);
             }
             else
@@ -307,7 +311,7 @@ namespace MIVEREX.Enemies
                     enemyView.CombatCollider.enabled = false;
                     enemyView.PlayDisappearEffect(view =>
                     {
-                        OnEnemyDespawned(enemyState.EnemyID, view.transform);
+                        OnEnemyDespawned(despawnPoolID, view.transform);
                     }, animationClip.length);
                 }
             }

@@ -138,7 +138,8 @@ namespace MIVEREX.Enemies
                 // The catch fires only after the timer reaches zero and the trap is off screen for
                 // the enemy target. Until then TimeLeft keeps going negative, and it is saved that
                 // way.
-                if (state.TimeLeft <= 0f && !CameraController.IsTargetOnScreen(EnemyController.Target.position, state.MainCollider.bounds))
+                // No target (the player is dead) means no catch this frame.
+                if (state.TimeLeft <= 0f && EnemyController.Target != null && !CameraController.IsTargetOnScreen(EnemyController.Target.position, state.MainCollider.bounds))
                 {
                     state.TrapFull = true;
                     OnTrapBecameFull.Invoke(transform, state, _settings.LootTable);

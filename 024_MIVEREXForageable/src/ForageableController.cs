@@ -383,7 +383,7 @@ namespace MIVEREX.Forageable
                 for (int d = 0; d < forageableSettings.DropCount; d++)
                 {
                     // One item per loop pass, each created at the item type's maximum durability.
-                    DroppedItemsController.TryDropItem(interactionContext.target, new MIVEREX.Items.Item(itemDefinition, itemSettings.MaxDurability), 1f);
+                    DroppedItemsController.TryDropItem(interactionContext.target, new MIVEREX.Items.Item(itemDefinition, itemSettings.MaxDurability), 1f, dropSource: DroppedItemSource.Forageable);
                 }
 
                 return result;

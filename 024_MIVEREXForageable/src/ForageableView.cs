@@ -82,7 +82,8 @@ namespace MIVEREX.Forageable
 
         private void OnDestroy()
         {
-            this.DOKill();
+            foreach (GameObject gameObject in removableObjects)
+                gameObject.transform.DOKill();
         }
     }
 }

@@ -92,7 +92,7 @@ namespace MIVEREX.Interactables
         }
         
         public static void AddEntry(InputAction inputAction, bool isOverTime, string interactionName,
-                                    string interactionContext)
+                                    string interactionContext = null)
         {
             // There is no bound check, so more AddEntry calls than list items will throw out of
             // range.

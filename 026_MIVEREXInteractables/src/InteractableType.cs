@@ -29,5 +29,12 @@ namespace MIVEREX.Interactables
 		CraftingTable = 13,
 		CraftingTiersUnlock = 14,
 		JournalItem = 15,
+
+		// Names the callers use for the values above.
+		NPC = Conversation,
+		TiersUnlock = CraftingTiersUnlock,
+		CustomType4 = InteriorEntrance,
+		SLEEPING = SleepingSpot,
+		FishingSpot = Fishing,
 	}
 }

@@ -197,24 +197,24 @@ namespace MIVEREX.Interactables
 		}
 
 		/// <summary>
-		/// Samples eight compass points at the given distance. With distance zero all eight land in
-		/// the position's own cell. srcCell is not read, so the own cell is included only when a
-		/// sample falls in it; cells lying between samples are not included.
+		/// The own cell and eight points on the square around the position at the given distance:
+		/// every cell the reach overlaps, as long as it is no longer than a cell.
 		/// </summary>
 		private static void GetWorldCellsToCheckIntoList(int srcCell, Vector3 position, float distance, List<int> cells)
 		{
+			AddCell(srcCell, cells);
 			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + Vector3.forward * distance), cells);
-			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(1, 0, 1).normalized * distance), cells);
+			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(1, 0, 1) * distance), cells);
 			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + Vector3.right * distance), cells);
-			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(1, 0, -1).normalized * distance), cells);
+			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(1, 0, -1) * distance), cells);
 			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + Vector3.back * distance), cells);
-			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(-1, 0, -1).normalized * distance), cells);
+			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(-1, 0, -1) * distance), cells);
 			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + Vector3.left * distance), cells);
-			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(-1, 0, 1).normalized * distance), cells);
+			AddCell(TerrainBaseSettings.GetWorldCellForPosition(position + new Vector3(-1, 0, 1) * distance), cells);
 		}
 
 		/// <summary>
-		/// A linear Contains keeps the list free of duplicates; it holds at most eight entries.
+		/// A linear Contains keeps the list free of duplicates; it holds at most nine entries.
 		/// </summary>
 		private static void AddCell(int cell, List<int> cells)
 		{

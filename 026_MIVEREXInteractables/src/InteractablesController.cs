@@ -3,16 +3,6 @@ using UnityEngine;
 
 namespace MIVEREX.Interactables
 {
-    public enum InteractableType
-    {
-        Destroyable,
-        Pickable,
-        OverTimePickable,
-        Zolamite,
-        Grappable,
-        Restorable,
-    }
-
     /// <summary>
     /// Pooled record of an interactable's transform, type and interaction type.
     /// </summary>

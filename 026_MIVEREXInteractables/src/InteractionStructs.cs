@@ -71,5 +71,22 @@ namespace MIVEREX.Interactables
 		Immediate = 0,
 		OverTime = 1,
 		Delayed = 2,
+
+		// Names the callers use: Instant performs at once, PreInteraction repeats with the tool's
+		// wind-up, OneTimeInteraction waits interactionDuration and performs once. None is a result
+		// that starts nothing.
+		None = -1,
+		Instant = Immediate,
+		OnInteract = Immediate,
+		Take = Immediate,
+		PressButton = Immediate,
+		Interact = Immediate,
+		Regular = Immediate,
+		PreInteraction = OverTime,
+		PickupResources = OverTime,
+		OneTimeInteraction = Delayed,
+		SpecialAction = Delayed,
+		OneTime = Delayed,
+		Over = Delayed,
 	}
 }

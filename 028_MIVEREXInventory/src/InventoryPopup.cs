@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using ALVETRO;
+using MIVEREX.Equipment;
 using MIVEREX.Items;
 using MIVEREX.Items.Ingredients;
 using MIVEREX.Localization;

@@ -6,6 +6,7 @@ namespace MIVEREX.Journal
 	public enum JournalItemType
 	{
 		Photo,
-		Note
+		Note,
+		Notebook = Note
 	}
 }

@@ -4,7 +4,6 @@ using MIVEREX.DayNightCycle;
 using MIVEREX.Equipment;
 using TMPro;
 using UnityEngine;
-using MIVEREX.Modules.Journal;
 
 namespace MIVEREX.Journal
 {

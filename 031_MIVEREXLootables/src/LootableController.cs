@@ -193,9 +193,9 @@ namespace MIVEREX.Lootables
 		}
 
 		/// <summary>
-		/// The count roll uses r in [0, 99] against cumulative weight ranges, and both ends of each
-		/// range are inclusive. With weights 50 and 50, r = 50 falls in the first entry. If no
-		/// entry matches, zero items are picked.
+		/// The count roll uses r in [0, 99] against cumulative weight ranges [total, total + Weight),
+		/// so each entry wins Weight rolls out of 100. With weights 50 and 50, r = 50 falls in the
+		/// second entry. If no entry matches, zero items are picked.
 		/// </summary>
 		private static void RerollLootable(LootableState state, LootableItemsPool pool)
 		{
@@ -206,7 +206,7 @@ namespace MIVEREX.Lootables
 			for (var i = 0; i < pool.WeightedCountChances.Count; i++)
 			{
 				var current = pool.weightedCountChances[i];
-				if (r >= total && r <= total + current.Weight)
+				if (r >= total && r < total + current.Weight)
 				{
 					itemCountToPick = current.Count;
 					break;
@@ -233,7 +233,8 @@ namespace MIVEREX.Lootables
 				}
 			}
 
-			for (int i = 0; i < itemCountToPick; i++)
+			// Stops early once the pool is used up.
+			for (int i = 0; i < itemCountToPick && _randomLootBuffer.Count > 0; i++)
 			{
 				var pickedCountIndex = UnityEngine.Random.Range(0, _randomLootBuffer.Count);
 				var pickedDefinition = _randomLootBuffer[pickedCountIndex];
@@ -248,7 +249,7 @@ namespace MIVEREX.Lootables
 					var current = 0;
 					foreach (var chance in item.WeightedCountChances)
 					{
-						if (rr >= current && rr <= current + chance.Weight)
+						if (rr >= current && rr < current + chance.Weight)
 						{
 							itemCount = chance.Count;
 							break;
@@ -264,7 +265,8 @@ namespace MIVEREX.Lootables
 				}
 
 				var itemSettings = ItemDatabase.GetItemSettings(pickedDefinition);
-				var addedNew = state.TryAddItem(new ItemStateStack(new Item(pickedDefinition, itemSettings.MaxDurability), itemCount));
+				// A count of 0 adds no empty stack.
+				var addedNew = itemCount == 0 || state.TryAddItem(new ItemStateStack(new Item(pickedDefinition, itemSettings.MaxDurability), itemCount));
 				// Removes one buffer entry per unit taken, which makes that definition less likely
 				// to be picked again. An amount of 0 leaves the buffer unchanged.
 				for (var j = 0; j < itemCount; j++)
@@ -610,7 +612,7 @@ namespace MIVEREX.Lootables
 			// Searched containers and SafeStorage open at once. Anything else needs a timed search
 			// first.
 			var canLoot = state.Searched || state.Type == LootableType.SafeStorage;
-			var interactionType = canLoot ? InteractionType.Instant : InteractionType.OverTime;
+			var interactionType = canLoot ? InteractionType.Instant : InteractionType.OneTimeInteraction;
 			var interactionDuration = canLoot ? 0f : _settings.InteractionDuration;
 			return new InteractionResult
 			{

@@ -108,9 +108,8 @@ namespace MIVEREX.Lootables {
             SetInfoPanelViewsVisible(false);
             draggedItem.SetVisible(false);
             _storageNavigationGraph = storageGraphGenerator.GenerateGraph(id => OnSlotPointerDown(storageSlots, id));
-            // The container graph is built with a rail size of 2, and slot clicks and navigation
-            // share the same selection path.
-            _containerNavigationGraph = containerGraphGenerator.GenerateGraph(id => OnSlotPointerDown(containerSlots, id), railSize: 2);
+            // Slot clicks and navigation share the same selection path.
+            _containerNavigationGraph = containerGraphGenerator.GenerateGraph(id => OnSlotPointerDown(containerSlots, id));
             _currentLootable = null;
         }
 
@@ -284,7 +283,7 @@ namespace MIVEREX.Lootables {
             else if (actions.Drop.WasReleasedThisFrame()) {
                 dropGlyph.SetHoldFillAmount(0f);
                 CoroutineUtility.StopRoutine(_holdAndDropRoutine);
-                _holdAndTakeAllPhase = InputActionPhase.Waiting;
+                _holdAndDropPhase = InputActionPhase.Waiting;
             }
             // Take All Items
             else if (actions.UIActionTertiary.WasPressedThisFrame())

@@ -14,7 +14,7 @@ namespace MIVEREX.Lootables
         private int _containedItemCount;
         public int ContainedItemCount => _containedItemCount;
 
-        public ItemTargetSlot ExpectedTargetSlot => ItemTargetSlot.Unspecified;
+        public ItemTargetSlot ExpectedTargetSlot => ItemTargetSlot.None;
 
         public void Init(Item item, int count)
         {

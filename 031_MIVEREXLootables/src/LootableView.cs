@@ -33,6 +33,11 @@ namespace MIVEREX.Lootables
 		Container = 0,
 		SafeStorage = 1,
 		Temporary = 2,
+		// Rerolls its loot from the pool and refills after emptying.
+		ResettableContainer = 3,
+		// Names the callers use: a dead body and a full trap are neither saved nor titled.
+		DeadBody = Temporary,
+		Trap = Temporary,
 	}
 
 	public class LootableView : ALVETRO.Utility.GUIDComponent

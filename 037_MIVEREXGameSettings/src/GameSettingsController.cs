@@ -58,16 +58,19 @@ namespace MIVEREX.GameSettings
         {
             _applied = Load();
             Apply(_applied);
-            _popup = UnityEngine.Object.FindAnyObjectByType<GameSettingsPopup>(FindObjectsInactive.Include);
         }
 
         /// <summary>
-        /// Opens the settings window on the applied settings; onClosed runs when it closes.
+        /// Opens the settings window on the applied settings; onClosed runs when it closes. False
+        /// when there is no window to open or it is already open. The window is looked up on use,
+        /// as it comes and goes with the scenes.
         /// </summary>
-        public static void OpenSettingsWindow(Action onClosed = null)
+        public static bool OpenSettingsWindow(Action onClosed = null)
         {
+            if (_popup == null)
+                _popup = UnityEngine.Object.FindAnyObjectByType<GameSettingsPopup>(FindObjectsInactive.Include);
             if (_popup == null || _popup.IsOpen)
-                return;
+                return false;
 
             _pending = _applied.Copy();
             _popup.Show(CreateChoices(_applied), OnOptionSelected, ApplyPending, () =>
@@ -76,6 +79,7 @@ namespace MIVEREX.GameSettings
                 onClosed?.Invoke();
             });
             _popup.MarkApplyButtonDirty(false);
+            return true;
         }
 
         static void OnOptionSelected(Option option)

@@ -5,7 +5,8 @@ namespace MIVEREX.Regions
         /// <summary>
         /// Only Discovered counts as visited; Hinted reads as not visited.
         /// </summary>
-        NotDiscovered, Discovered, Hinted
+        NotDiscovered, Discovered, Hinted,
+        Visible = Discovered
     }
 
     /// <summary>
@@ -14,6 +15,9 @@ namespace MIVEREX.Regions
     /// </summary>
     public enum PointOfInterestVisibility
     {
-        NotDiscovered, Discovered, Hinted
+        NotDiscovered, Discovered, Hinted,
+        // Names the callers use: Hidden is not drawn, Unknown shows the hint marker only, Visible
+        // and Revealed the icon; the dead body is shown with its icon where it lies.
+        Hidden = NotDiscovered, Unknown = Hinted, Visible = Discovered, Revealed = Discovered, WhenExplored = Discovered
     }
 }

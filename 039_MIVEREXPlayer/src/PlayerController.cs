@@ -256,7 +256,7 @@ namespace MIVEREX.Player
                     var item = new Item(itemStack.item, settings.MaxDurability);
 
                     // Ignore count for equippable items and treat it as a single stack
-                    if (settings.TargetEquipmentSlot != ItemTargetSlot.NotEquippable)
+                    if (settings.TargetEquipmentSlot != ItemTargetSlot.None)
                         _externalFunctions.AddItemsToStorageOrDrop(item, 1);
                     else
                         _externalFunctions.AddItemsToStorageOrDrop(item, itemStack.count);
@@ -539,7 +539,7 @@ namespace MIVEREX.Player
             var staminaRegenRatePerSecond = (_playerState.IsSprinting && !_playerState.IsDashing)
                 ? _generalSettings.SprintingStaminaRegenerationRatePerSecond
                 : _generalSettings.NonSprintingStaminaRegenerationRatePerSecond;
-            staminaRegenRatePerSecond += (_playerState.IsSprinting
+            staminaRegenRatePerSecond += ((_playerState.IsSprinting && !_playerState.IsDashing)
                 ? staminaRegenRatePerSecond * (_externalFunctions.CalcSprintStaminaBurnBonus() / 100f)
                 : staminaRegenRatePerSecond * (_externalFunctions.CalcSprintStaminaRegenBonus() / 100f)
             );

@@ -57,20 +57,15 @@ namespace MIVEREX.Player
         /// </summary>
         public void DesaturateCharacter()
         {
+            // One coroutine per renderer: each one walks all of that renderer's materials.
             foreach (var playerMeshRenderer in playerMeshRenderers)
             {
-                for (int i = 0; i < playerMeshRenderer.materials.Length; i++)
-                {
-                    StartCoroutine(AnimateMaterialColors(playerMeshRenderer));
-                }
+                StartCoroutine(AnimateMaterialColors(playerMeshRenderer));
             }
 
             foreach (var playerSkinnedMeshRenderer in playerSkinnedMeshRenderers)
             {
-                for (int i = 0; i < playerSkinnedMeshRenderer.materials.Length; i++)
-                {
-                    StartCoroutine(AnimateSkinnedMaterialColors(playerSkinnedMeshRenderer));
-                }
+                StartCoroutine(AnimateSkinnedMaterialColors(playerSkinnedMeshRenderer));
             }
         }
 

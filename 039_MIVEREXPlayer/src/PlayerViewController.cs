@@ -217,7 +217,7 @@ namespace MIVEREX.Player
                 decal.transform.position = hit.point + (hit.normal * 0.01f);
                 decal.transform.rotation = Quaternion.LookRotation(-hit.normal, -_playerView.transform.forward);
                 decal.Init();
-                decal.Fade(_visualSettings.FootprintDisplayDuration, _visualSettings.FootprintDisplayDuration);
+                decal.Fade(_visualSettings.FootprintDisplayDuration, _visualSettings.FootprintFadeOutDuration);
             }
         }
 
@@ -419,7 +419,7 @@ namespace MIVEREX.Player
 
                         TransitionToState(PlayerState.Blocking);
 
-                        if(MIVEREX.Inventory.InventoryController.TryGetEquippedItemInSlot(MIVEREX.Items.ItemTargetSlot.Hand, out var item))
+                        if(MIVEREX.Inventory.InventoryController.TryGetEquippedItemInSlot(MIVEREX.Items.ItemTargetSlot.Tool, out var item))
                         {
                             MIVEREX.Sound.SoundController.PlayOneTimeSound(MIVEREX.Sound.SoundDatabase.PlayerStartBlockingSettings, PlayerController.PlayerTransform.position, 1.0f);
                         }
@@ -462,7 +462,7 @@ namespace MIVEREX.Player
                     // An empty hand uses the unarmed multiplier. A held item that is not a tool
                     // keeps 1.0. The final speed is the global attack multiplier times this value.
                     float toolAttackSpeedMultiplier = 1.0f;
-                    if (MIVEREX.Inventory.InventoryController.TryGetEquippedItemInSlot(MIVEREX.Items.ItemTargetSlot.Hand, out var item))
+                    if (MIVEREX.Inventory.InventoryController.TryGetEquippedItemInSlot(MIVEREX.Items.ItemTargetSlot.Tool, out var item))
                     {
                         if (MIVEREX.Items.Tools.ToolsDatabase.GetSettingsForItem(item.Definition) is MIVEREX.Items.Tools.ToolSettings toolSettings)
                         {
@@ -513,7 +513,7 @@ namespace MIVEREX.Player
                     }
 
                     // Play tool destroyed sound on the last use of the tool
-                    if (MIVEREX.Inventory.InventoryController.TryGetEquippedItemInSlot(MIVEREX.Items.ItemTargetSlot.Hand, out var toolItem))
+                    if (MIVEREX.Inventory.InventoryController.TryGetEquippedItemInSlot(MIVEREX.Items.ItemTargetSlot.Tool, out var toolItem))
                     {
                         if (toolItem.Durability <= 0.0f)
                         {
@@ -624,7 +624,7 @@ namespace MIVEREX.Player
             if (inputAxis.magnitude > _visualSettings.MinMovementInputMagnitude)
             {
                 // Sprint starts automatically when pressing movement buttons and the corresponding button is pressed aswell.
-                bool canSprint = !_wasSprintCancelled && actions.Run.IsPressed() && PlayerController.CurrentStamina > 0.0f && (PlayerController.NeedStates[PlayerNeed.Food].CurrentAmount > 0.0f);
+                bool canSprint = !_wasSprintCancelled && actions.Run.IsPressed() && PlayerController.CurrentStamina > 0.0f && (PlayerController.NeedStates[(int)PlayerNeed.Energy].CurrentAmount > 0.0f);
 
                 if (canSprint)
                 {

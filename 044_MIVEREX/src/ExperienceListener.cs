@@ -28,7 +28,7 @@ namespace MIVEREX
             // only reward here not read from a settings or database lookup.
             EnemyController.OnEnemyDied.AddListener((transform, _, exp, lootTable) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, exp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, exp);
 
                 // Each stack is dropped one item at a time, so a stack with count 3 makes three
                 // separate drops of one item; a count of zero or less drops nothing.
@@ -52,7 +52,7 @@ namespace MIVEREX
             // for consumables.
             ItemsController.OnItemDiscovered.AddListener((_) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, ItemsController.Settings.ConsumableEffectDiscoveryExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, ItemsController.Settings.ConsumableEffectDiscoveryExp);
             });
 
             // Reward amounts for deliveries and quests come from their databases by ID, not from
@@ -60,43 +60,43 @@ namespace MIVEREX
             DeliveryPointsController.OnDeliveryPointCompleted.AddListener((_, state) =>
             {
                 DeliveryPointDatabase.DeliveryPointData deliveryPointData = DeliveryPointDatabase.GetDeliveryPointDataById(state.DeliveryPointID);
-                CurrencyController.AddCurrency(CurrencyType.Experience, deliveryPointData.CompletedExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, deliveryPointData.CompletedExp);
             });
 
             QuestController.OnQuestCompleted.AddListener((state) =>
             {
                 QuestData questData = QuestsDatabase.GetQuestByID(state.QuestID);
-                CurrencyController.AddCurrency(CurrencyType.Experience, questData.CompletedExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, questData.CompletedExp);
             });
 
             JournalController.JournalItemAdded.AddListener((_, _) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, JournalBaseSettings.Settings.JournalItemDiscoveredExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, JournalBaseSettings.Settings.JournalItemDiscoveredExp);
             });
 
             CraftingController.OnCraftingSucceeded.AddListener((_) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, CraftingController.Settings.CraftingSucceededExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, CraftingController.Settings.CraftingSucceededExp);
             });
 
             CookingController.OnItemCooked.AddListener((_, _, _) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, CookingController.Settings.CookingSucceededExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, CookingController.Settings.CookingSucceededExp);
             });
 
             FishingController.OnItemFished.AddListener((_, _, _) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, FishingController.Settings.FishingSucceededExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, FishingController.Settings.FishingSucceededExp);
             });
 
             PlayerDependencyInjector.OnFullTrapLooted.AddListener((_, exp) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, exp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, exp);
             });
 
             PlayerDependencyInjector.OnCharacterMet.AddListener((_, _) =>
             {
-                CurrencyController.AddCurrency(CurrencyType.Experience, DialogueWrapperController.Settings.MeetingNewCharacterExp);
+                CurrencyController.AddCurrency(CurrencyType.Exp, DialogueWrapperController.Settings.MeetingNewCharacterExp);
             });
         }
     }

@@ -71,7 +71,7 @@ namespace MIVEREX
                 if (exp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", exp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", exp));
             });
 
             SurvivedStreakController.OnSurvivalStreak.AddListener((streakInfo) =>
@@ -95,9 +95,9 @@ namespace MIVEREX
                 if (!ItemsController.IsConsumable(itemDef) || ItemsController.Settings.ConsumableEffectDiscoveryExp <= 0)
                     return;
 
-                UnityEngine.Sprite currencyIcon = CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience);
+                UnityEngine.Sprite currencyIcon = CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp);
                 ItemSettings itemSettings = ItemDatabase.GetItemSettings(itemDef);
-                NotificationViewController.ShowNewNotification(currencyIcon, LocalizationController.GetLocalizedString(settings.QuestDiscoveredKey) + ' ' + itemSettings.DisplayName, string.Format("+{0}", ItemsController.Settings.ConsumableEffectDiscoveryExp));
+                NotificationViewController.ShowNewNotification(currencyIcon, LocalizationController.GetLocalizedString(settings.ItemDiscoveredKey) + ' ' + itemSettings.DisplayName, string.Format("+{0}", ItemsController.Settings.ConsumableEffectDiscoveryExp));
             });
 
             DeliveryPointsController.OnDeliveryPointCompleted.AddListener((_, state) =>
@@ -108,7 +108,7 @@ namespace MIVEREX
                 if (deliveryPointData.CompletedExp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.DeliveryPointFixedKey) + ' ' + deliveryPointData.Title, string.Format("+{0}", deliveryPointData.CompletedExp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.DeliveryPointFixedKey) + ' ' + deliveryPointData.Title, string.Format("+{0}", deliveryPointData.CompletedExp));
             });
 
             JournalController.JournalItemAdded.AddListener((type, id) =>
@@ -116,7 +116,7 @@ namespace MIVEREX
                 if (JournalBaseSettings.Settings.JournalItemDiscoveredExp <= 0)
                     return;
 
-                UnityEngine.Sprite currencyIcon = CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience);
+                UnityEngine.Sprite currencyIcon = CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp);
                 // Only photo and note entries get a notice; other journal types still grant
                 // experience but show nothing.
                 if (type == JournalItemType.Photo)
@@ -132,7 +132,7 @@ namespace MIVEREX
                 if (questData.CompletedExp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.QuestCompletedKey), string.Format("+{0}", questData.CompletedExp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.QuestCompletedKey), string.Format("+{0}", questData.CompletedExp));
             });
 
             // Crafting, cooking, fishing and trap notices share the generic experience key, so
@@ -142,7 +142,7 @@ namespace MIVEREX
                 if (CraftingController.Settings.CraftingSucceededExp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", CraftingController.Settings.CraftingSucceededExp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", CraftingController.Settings.CraftingSucceededExp));
             });
 
             CookingController.OnItemCooked.AddListener((_, _, _) =>
@@ -150,7 +150,7 @@ namespace MIVEREX
                 if (CookingController.Settings.CookingSucceededExp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", CookingController.Settings.CookingSucceededExp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", CookingController.Settings.CookingSucceededExp));
             });
 
             FishingController.OnItemFished.AddListener((_, _, _) =>
@@ -158,7 +158,7 @@ namespace MIVEREX
                 if (FishingController.Settings.FishingSucceededExp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", FishingController.Settings.FishingSucceededExp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", FishingController.Settings.FishingSucceededExp));
             });
 
             PlayerDependencyInjector.OnFullTrapLooted.AddListener((_, exp) =>
@@ -166,7 +166,7 @@ namespace MIVEREX
                 if (exp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", exp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.ExperienceCollectedKey), string.Format("+{0}", exp));
             });
 
             PlayerDependencyInjector.OnCharacterMet.AddListener((_, characterState) =>
@@ -174,7 +174,7 @@ namespace MIVEREX
                 if (DialogueWrapperController.Settings.MeetingNewCharacterExp <= 0)
                     return;
 
-                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Experience), LocalizationController.GetLocalizedString(settings.CharacterDiscoveredKey) + ' ' + characterState.ActorDisplayName, string.Format("+{0}", DialogueWrapperController.Settings.MeetingNewCharacterExp));
+                NotificationViewController.ShowNewNotification(CurrencyBaseSettings.Settings.GetCurrencyIcon(CurrencyType.Exp), LocalizationController.GetLocalizedString(settings.CharacterDiscoveredKey) + ' ' + characterState.ActorDisplayName, string.Format("+{0}", DialogueWrapperController.Settings.MeetingNewCharacterExp));
             });
 
             // The waypoint notice has no experience check and always shows when the event fires.

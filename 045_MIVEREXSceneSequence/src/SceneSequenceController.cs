@@ -2,7 +2,6 @@ using ALVETRO;
 using MIVEREX.SaveLoading;
 using System.Collections;
 using System.Collections.Generic;
-using System.Ext;
 using System.Linq;
 using UnityEngine;
 
@@ -322,6 +321,8 @@ namespace MIVEREX.SceneSequence
         /// </summary>
         static IEnumerator RunState(SequenceState state)
         {
+            // A state run before (a replayed sequence) starts again as not complete.
+            state.ResetCompletion();
             yield return state.Execute();
 
             while (!state.IsComplete())

@@ -2,7 +2,6 @@ using ALVETRO;
 using NaughtyAttributes;
 using MIVEREX.Quests;
 using System.Collections.Generic;
-using System.Ext;
 using System.Linq;
 using UnityEngine;
 

@@ -22,6 +22,8 @@ namespace MIVEREX.SceneSequence
 
         public abstract bool IsComplete();
 
+        public void ResetCompletion() => isComplete = false;
+
         public abstract IEnumerator Execute();
 
         public bool ExecuteOnLoading => executeOnLoading;

@@ -53,7 +53,7 @@ namespace MIVEREX.StorySequences
             // and anything under 0.001 becomes 0.
             await UniTask.Delay((int)(initialLightsOutDurationInSeconds * 1000));
             
-            GameObject enemy = EnemyViewController.SpawnDummyEnemy(enemyToSpawn.ID, enemySpawnPosition);
+            object enemy = EnemyViewController.SpawnDummyEnemy(enemyToSpawn.ID, enemySpawnPosition);
             // The spawned enemy needs one frame in the scene before the sound is played at its
             // position.
             await UniTask.DelayFrame(1); // We need a delay here, so the sound play on top of the dummy enemy

@@ -31,8 +31,8 @@ namespace MIVEREX.EscapeMenu
             if (!actions.Menu.WasPressedThisFrame())
                 return;
 
-            GameTimeController.PauseGame();
-            GameSettingsController.OpenSettingsWindow(GameTimeController.ResumeGame);
+            if (GameSettingsController.OpenSettingsWindow(GameTimeController.ResumeGame))
+                GameTimeController.PauseGame();
         }
     }
 }

@@ -69,6 +69,7 @@ namespace UnityEngine.AddressableAssets.StandIn
         private static readonly Dictionary<string, Object> s_Assets = new();
         private static readonly Dictionary<(Type, string), Object> s_Placeholders = new();
         private static readonly Dictionary<string, Type> s_Types = new();
+        private static Type[] s_AllTypes;
         private static JsonSerializer s_Serializer;
 
         static AssetCache() => Engine.Resetting += Clear;
@@ -97,7 +98,16 @@ namespace UnityEngine.AddressableAssets.StandIn
                 : (Object)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileName(address);
             s_Assets[address] = asset;
-            using (JsonReader reader = json.CreateReader()) Serializer.Populate(reader, Target(asset));
+            try
+            {
+                if (!(asset is GameObject))
+                    using (JsonReader reader = json.CreateReader()) Serializer.Populate(reader, asset);
+            }
+            catch
+            {
+                s_Assets.Remove(address);
+                throw;
+            }
             if (asset is ScriptableObject)
             {
                 Engine.CallMessage(asset, "Awake");
@@ -105,10 +115,6 @@ namespace UnityEngine.AddressableAssets.StandIn
             }
             return asset;
         }
-
-        private static object Target(Object asset) => asset is GameObject go
-            ? go.GetComponents<Component>().FirstOrDefault(c => !(c is Transform)) ?? (object)go
-            : asset;
 
         private static JsonSerializer Serializer => s_Serializer ??= JsonSerializer.Create(new JsonSerializerSettings
         {
@@ -122,7 +128,14 @@ namespace UnityEngine.AddressableAssets.StandIn
             if (string.IsNullOrEmpty(name)) return null;
             Object result;
             if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
                 result = Load(type, name) ?? Blank(type, name);
+                if (result != null && !type.IsInstanceOfType(result))
+                {
+                    Debug.LogError($"Asset '{name}' is a {result.GetType().Name}, not the {type.Name} a field of the asset data expects");
+                    return null;
+                }
+            }
             else if (!s_Placeholders.TryGetValue((type, name), out result) || result == null)
                 s_Placeholders[(type, name)] = result = Placeholders.Create(type, name);
             if (result != null && token is JObject values)
@@ -165,19 +178,20 @@ namespace UnityEngine.AddressableAssets.StandIn
         {
             string key = baseType.AssemblyQualifiedName + "|" + name;
             if (s_Types.TryGetValue(key, out Type found)) return found;
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = assembly.GetTypes(); }
-                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                found = types.FirstOrDefault(t => (t.FullName == name || t.Name == name) && !t.IsAbstract && !t.ContainsGenericParameters && baseType.IsAssignableFrom(t));
-                if (found != null) break;
-            }
+            var candidates = (s_AllTypes ??= AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types).ToArray())
+                .Where(t => !t.IsAbstract && !t.ContainsGenericParameters && baseType.IsAssignableFrom(t)).ToList();
+            found = candidates.FirstOrDefault(t => t.FullName == name) ?? candidates.FirstOrDefault(t => t.Name == name);
             return s_Types[key] = found;
         }
 
+        private static Type[] Types(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+        }
+
         private static bool IsOwnClass(Type t) =>
-            t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+            (t.IsClass || t.IsInterface) && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
             && !typeof(IEnumerable).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(JsonSerializer).Assembly;
 
         /// <summary>Unity's field rules; a list in the file replaces the field's list (other objects are filled in place).</summary>

@@ -279,6 +279,8 @@ namespace PixelCrushers.DialogueSystem
     {
         private static readonly Dictionary<string, UnityEngine.InputSystem.InputAction> InputActions = new();
 
+        static InputDeviceManager() => UnityEngine.StandIn.Engine.Resetting += InputActions.Clear;
+
         public static void RegisterInputAction(string name, UnityEngine.InputSystem.InputAction inputAction) => InputActions[name] = inputAction;
 
         public static void UnregisterInputAction(string name) => InputActions.Remove(name);

@@ -44,6 +44,8 @@ namespace PixelCrushers.DialogueSystem
         private static readonly Dictionary<string, object> Variables = new();
         private static readonly List<string> VariableNames = new();
 
+        static Lua() => UnityEngine.StandIn.Engine.Resetting += ClearVariables;
+
         internal static IEnumerable<string> GetVariableNames() => VariableNames.ToArray();
 
         internal static object GetVariable(string name) =>

@@ -6,6 +6,7 @@ using ALVETRO.Collections;
 using ALVETRO.DevTools.CommandLine;
 using ALVETRO.ObjectPooling;
 using ALVETRO.Pooling;
+using MIVEREX.Currency;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -212,30 +213,37 @@ namespace AlvetroTests
             Assert.Equal(new[] { 4, 3, 2 }, history.Items);
         }
 
-        [Command("h5repeat", "repeats a text")]
-        public static string Repeat(string text, int times) => string.Concat(Enumerable.Repeat(text, times));
-
         [Fact]
         public void Console_RunsATypedCommand_ListsHelp_ReportsUnknownAndWrongArguments()
         {
             CommandLineView view = new GameObject("Console").AddComponent<CommandLineView>();
             int start = CommandController.Scrollback.Count;
-
-            view.Submit("h5repeat ab 3");
-            view.Submit("help");
-            view.Submit("nosuchcommand 1");
-            view.Submit("h5repeat ab");
-            view.Submit("h5repeat ab three");
+            CurrencyController.Init(null, null);
+            try
+            {
+                view.Submit("currencyadd 0 5");
+                Assert.Equal(5, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+                view.Submit("currencylist");
+                view.Submit("help");
+                view.Submit("nosuchcommand 1");
+                view.Submit("currencyadd 0");
+                view.Submit("currencyadd exp 5");
+            }
+            finally
+            {
+                CurrencyController.Deinit();
+            }
             List<string> lines = CommandController.Scrollback.Skip(start).ToList();
 
-            Assert.Equal(new[] { "> h5repeat ab 3", "ababab", "> help" }, lines.Take(3));
-            Assert.Contains("h5repeat <text:String> <times:Int32> - repeats a text", lines[3]);
-            Assert.Contains("help - lists every command", lines[3]);
-            Assert.StartsWith("Unknown command 'nosuchcommand'", lines[5]);
-            Assert.StartsWith("'h5repeat' takes 2 argument(s)", lines[7]);
-            Assert.StartsWith("Argument 'three' is not a valid Int32", lines[9]);
-            Assert.Equal(10, lines.Count);
-            Assert.EndsWith(lines[9], view.ScrollbackText);
+            Assert.Equal(new[] { "> currencyadd 0 5", "> currencylist", "Exp -- 0\n", "> help" }, lines.Take(4));
+            Assert.Contains("\ncurrencyadd <type:Int32> <amount:Int32> - adds the provided amount", lines[4]);
+            Assert.Contains("\nhelp - lists every command", lines[4]);
+            Assert.StartsWith("Unknown command 'nosuchcommand'", lines[6]);
+            Assert.StartsWith("'currencyadd' takes 2 argument(s)", lines[8]);
+            Assert.StartsWith("Argument 'exp' is not a valid Int32 for 'type'", lines[10]);
+            Assert.Equal(11, lines.Count);
+            Assert.Equal(5, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+            Assert.EndsWith(lines[10], view.ScrollbackText);
 
             view.SetFontSettings(10f, 14f, 3f);
             view.IncreaseFontSize();

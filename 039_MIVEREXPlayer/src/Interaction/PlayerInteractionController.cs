@@ -51,6 +51,7 @@ namespace MIVEREX.Player.Interaction
         private static InteractableObject _objectCurrentlyBeingInteractedWith;
         private static float _currentInteractionDuration;
         private static float _currentInteractableRequiredDuration;
+        private static float _appliedEnergyDrain;
 
         /// <summary>
         /// Replaces any earlier state, so the cooldown and in-progress flag start over.
@@ -107,7 +108,7 @@ namespace MIVEREX.Player.Interaction
             // cooldown.
             _playerInteractionState.LatestInteractionTime = Time.time;
             
-            bool hasEquippedItem = InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Hands, out Item equippedItem);
+            bool hasEquippedItem = InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Tool, out Item equippedItem);
 
             _playerInteractionState.LatestInteractionContext = new InteractionContext
             {
@@ -168,9 +169,8 @@ namespace MIVEREX.Player.Interaction
                 switch (result.interactionType)
                 {
                     case InteractionType.PreInteraction:
-                        // The energy cost becomes a lasting drain on the change rate.
-                        // EndInteractionWithCurrentTarget adds it back, but only for
-                        // PreInteraction.
+                        // The energy cost becomes a drain on the change rate while the action
+                        // runs; EndInteractionWithCurrentTarget adds it back.
                         PlayerController.NeedStates[(int)PlayerNeed.Energy].AdditionalChangeRate -= result.energyCost;
                         Debug.Log($"[DEBUG] Removing {result.energyCost} additional energy change rate.");
                         
@@ -179,6 +179,7 @@ namespace MIVEREX.Player.Interaction
                         // next line.
                         if(_interactionOverTimeRoutine != null) EndInteractionWithCurrentTarget();
                         _playerInteractionState.LatestInteractionResult = result;
+                        _appliedEnergyDrain = result.energyCost;
                         _interactionOverTimeRoutine = StartRoutine(InteractionOverTime(obj.Transform, toolSettings.InteractionWindUpTime, toolSettings.InteractionWindDownTime));
                         progressBarValue = result.interactionProgress01;
                         break;
@@ -193,12 +194,12 @@ namespace MIVEREX.Player.Interaction
                         _playerInteractionState.LatestInteractionContext = null;
                         break;
                     case InteractionType.OneTimeInteraction:
-                        // The rate is lowered here too, but the end path only restores it for
-                        // PreInteraction.
+                        // The rate is lowered here too, until the action ends.
                         PlayerController.NeedStates[(int)PlayerNeed.Energy].AdditionalChangeRate -= result.energyCost;
 
                         if(_delayedInteractionRoutine != null) EndInteractionWithCurrentTarget();
                         _playerInteractionState.LatestInteractionResult = result;
+                        _appliedEnergyDrain = result.energyCost;
                         _delayedInteractionRoutine = StartRoutine(DelayedInteraction(obj.Transform, result.interactionDuration));
                         break;
                 }
@@ -212,11 +213,11 @@ namespace MIVEREX.Player.Interaction
 
                     if (equippedItem.Durability <= 0)
                     {
-                        InventoryController.UnequipItem(ItemTargetSlot.Hands);
+                        InventoryController.UnequipItem(ItemTargetSlot.Tool);
                     }
                     else
                     {
-                        InventoryController.TryOverwriteItemInEquipmentSlot(equippedItem, ItemTargetSlot.Hands);
+                        InventoryController.TryOverwriteItemInEquipmentSlot(equippedItem, ItemTargetSlot.Tool);
                     }
                 }
 
@@ -253,10 +254,11 @@ namespace MIVEREX.Player.Interaction
 
             if (_playerInteractionState.LatestInteractionResult != null)
             {
-                // Puts back the energy drain that was applied when the PreInteraction started.
-                if (_playerInteractionState.LatestInteractionResult.Value.interactionType == InteractionType.PreInteraction)
+                // Puts back the energy drain that was applied when the action started.
+                if (_appliedEnergyDrain != 0f)
                 {
-                    float removedAmount = _playerInteractionState.LatestInteractionResult.Value.energyCost;
+                    float removedAmount = _appliedEnergyDrain;
+                    _appliedEnergyDrain = 0f;
                     Debug.Log($"[DEBUG] Adding {removedAmount} additional energy change rate.");
                     PlayerController.NeedStates[(int)PlayerNeed.Energy].AdditionalChangeRate += removedAmount;
                 }
@@ -286,7 +288,7 @@ namespace MIVEREX.Player.Interaction
             }
 
             // Get currently equipped item
-            InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Hands, out Item equippedItem);
+            InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Tool, out Item equippedItem);
             
             // Check validity of current interaction
             var localContext = _playerInteractionState.LatestInteractionContext.Value;
@@ -309,7 +311,7 @@ namespace MIVEREX.Player.Interaction
             {
                 // Durability here is reduced through the inventory, not by editing the item
                 // directly as StartInteractionWithObject does.
-                InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Hands, result.durabilityCost);
+                InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, result.durabilityCost);
             }
 
             if (result.shouldEnd)
@@ -336,7 +338,7 @@ namespace MIVEREX.Player.Interaction
                 yield return null;
             }
 
-            InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Hands, out Item equippedItem);
+            InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Tool, out Item equippedItem);
             
             var localContext = _playerInteractionState.LatestInteractionContext.Value;
             localContext.target = target;
@@ -351,7 +353,7 @@ namespace MIVEREX.Player.Interaction
 
             if (result.durabilityCost > 0)
             {
-                InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Hands, result.durabilityCost);
+                InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, result.durabilityCost);
             }
             
             EndInteractionWithCurrentTarget();

@@ -126,7 +126,7 @@ namespace MIVEREX
             // Null when no equipment slot targets tool use.
             IReadOnlyItem equippedItem =
                 InventoryController.EquipmentSlotStates.FirstOrDefault(slotState =>
-                    slotState.ExpectedTargetSlot == ItemTargetSlot.ToolUse);
+                    slotState.ExpectedTargetSlot == ItemTargetSlot.Tool);
 
             if (!(equippedItem is null))
             {

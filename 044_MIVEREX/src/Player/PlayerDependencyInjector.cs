@@ -85,7 +85,7 @@ namespace MIVEREX.Player
 			CraftingController.SetDependencyInterface(new CraftingController.DependencyInterface
 			{
 				GetAvailableItemsCount = InventoryController.GetTotalItemCount,
-				GetAvailableEnergyAmount = () => EnergyController.CurrentEnergy,
+				GetAvailableEnergyAmount = () => PlayerController.NeedStates[(int)PlayerNeed.Energy].CurrentAmount,
 				OnItemCrafted = OnItemCrafted
 			});
 
@@ -381,8 +381,8 @@ namespace MIVEREX.Player
                     GameTimeController.DeltaTime);
         }
 
-		private static CraftingResult _latestCraftingResult = null;
-		private static ItemDefinition _cachedBuildingItem = null;
+		private static CraftingResult _latestCraftingResult;
+		private static ItemDefinition _cachedBuildingItem;
 		
         #region GameActions
 
@@ -390,7 +390,7 @@ namespace MIVEREX.Player
 		{
 			_latestCraftingResult = result;
 
-			EnergyController.DepleteEnergyPoints(result.EnergyCost);
+			PlayerController.AddNeedAmount(PlayerNeed.Energy, -result.EnergyCost);
 
 			//NOTE: remove first, after the result was created. else the total count and resulting item is wrong
 			RemoveRequiredItemsFromTheLatestCraft();
@@ -484,9 +484,9 @@ namespace MIVEREX.Player
 			for (int i = 0; i < count; i++)
 			{
 				var result = DroppedItemsController.TryDropItem(
-						transform: PlayerController.PlayerTransform,
+						source: PlayerController.PlayerTransform,
 						item: item,
-						source: DroppedItemSource.Inventory
+						dropSource: DroppedItemSource.Inventory
 					);
 
 				if (!result.Item1)
@@ -644,10 +644,10 @@ namespace MIVEREX.Player
 		{
 			AudioClipSettings clipSettings = null;
 
-			// Ground types other than Default and Wood leave the clip settings null.
+			// Ground types other than Snow and Wood leave the clip settings null.
 			switch (InteriorController.CurrentGroundType)
 			{
-				case InteriorGroundType.Default:
+				case InteriorGroundType.Snow:
 					clipSettings = SoundDatabase.FootstepsSettings[Random.Range(0, SoundDatabase.FootstepsSettings.Count)];
 					break;
 				case InteriorGroundType.Wood:
@@ -657,8 +657,8 @@ namespace MIVEREX.Player
 
 			SoundController.PlayOneTimeSound(clipSettings, PlayerController.PlayerTransform.position, Random.Range(0.9f, 1.1f));
 
-			// Footstep decals are spawned only on default ground, not on wood.
-			if (InteriorController.CurrentGroundType == InteriorGroundType.Default)
+			// Footstep decals are spawned only on snow, not on wood.
+			if (InteriorController.CurrentGroundType == InteriorGroundType.Snow)
 			{
 				PlayerViewController.SpawnFootstepDecal(footIndex);
 			}

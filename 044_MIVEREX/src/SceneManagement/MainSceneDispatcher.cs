@@ -342,6 +342,7 @@ namespace MIVEREX.SceneManagement
             EnemyViewController.Update();
             PlayerViewController.Update();
             PlayerController.Update();
+            PlayerDependencyInjector.Update();
             _regionsController.Update();
             PlayerStatsViewController.Update();
             PlayerTemperatureViewController.Update();

@@ -61,6 +61,7 @@ namespace MIVEREX.SceneSequence.GameEndings
             // Input is unlocked only after the fade-in finishes, unlike the leaving ending, which
             // unlocks before its scene load.
             Input.RemoveRegion(Input.InputRegion.SequenceLock);
+            isComplete = true;
         }
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine
     {
         LogType filterLogType { get; set; }
         bool logEnabled { get; set; }
-        bool IsLogTypeAllowed(LogType logType);
-        void Log(LogType logType, object message);
     }
 
     public class Logger : ILogger
@@ -40,7 +38,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        private static ILogger s_logger = new Logger();
+        private static Logger s_logger = new Logger();
 
         public static ILogger unityLogger => s_logger;
         public static bool isDebugBuild => false;

@@ -18,9 +18,7 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) : this(name, Type.EmptyTypes) { }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             // Every object carries a RectTransform so that UI views find one (transform as RectTransform, GetComponent<RectTransform>()).
@@ -28,7 +26,6 @@ namespace UnityEngine
             t.m_gameObject = this;
             m_components.Add(t);
             Engine.Register(this);
-            foreach (Type c in components) AddComponent(c);
         }
 
         public Transform transform => (Transform)m_components[0];

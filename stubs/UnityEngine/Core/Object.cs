@@ -40,7 +40,7 @@ namespace UnityEngine
         // Destroy / Instantiate
 
         /// <summary>Destroyed at the end of the frame (StandIn.Engine.Frame).</summary>
-        public static void Destroy(Object obj) => Engine.DestroyDeferred(obj, 0f);
+        public static void Destroy(Object obj) => Engine.DestroyDeferred(obj);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 

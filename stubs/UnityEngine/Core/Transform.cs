@@ -1,11 +1,10 @@
 // Stand-in for Unity's UnityEngine.Transform and UnityEngine.RectTransform: hierarchy and local/world placement.
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
@@ -61,7 +60,6 @@ namespace UnityEngine
         public Transform root { get { Transform t = this; while (t.m_parent is not null) t = t.m_parent; return t; } }
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
-        public IEnumerator GetEnumerator() => new List<Transform>(m_children).GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -95,22 +93,6 @@ namespace UnityEngine
             for (Transform t = this; t is not null; t = t.m_parent) if (t == parent) return true;
             return false;
         }
-
-        /// <summary>A direct child by name, or a path of names separated by '/'.</summary>
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                if (part.Length == 0) continue;
-                Transform next = null;
-                foreach (Transform c in t.m_children) if (c.gameObject.name == part) { next = c; break; }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
-        }
-
     }
 
     public sealed class RectTransform : Transform

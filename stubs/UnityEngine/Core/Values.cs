@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine value types Color, Color32, Rect, Bounds, Ray, LayerMask and AnimationCurve/Keyframe.
+// Stand-in for Unity's UnityEngine value types Color, Rect, Bounds, Ray, LayerMask and AnimationCurve/Keyframe.
 using System;
 using System.Collections.Generic;
 

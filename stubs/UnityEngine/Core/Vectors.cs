@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine vector and rotation types (Vector2, Vector3, Vector4, Vector2Int, Vector3Int, Quaternion).
+// Stand-in for Unity's UnityEngine vector and rotation types (Vector2, Vector3, Vector2Int, Quaternion).
 using System;
 
 namespace UnityEngine

@@ -10,16 +10,16 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine.StandIn
 {
     /// <summary>
-    /// Does Unity's part for the host and the tests. One <see cref="Frame"/> = time advanced, pending scene loads,
-    /// Start of new components, Update, coroutines, <see cref="Ticked"/>, LateUpdate, deferred destroys,
-    /// WaitForEndOfFrame coroutines. Messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, ...)
+    /// Does Unity's part for the host and the tests. One <see cref="Frame"/> = time advanced, Start of the components
+    /// waiting for it, pending scene loads (then Start of theirs), Update, coroutines, <see cref="Ticked"/>, LateUpdate,
+    /// deferred destroys, WaitForEndOfFrame coroutines. Messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, ...)
     /// are found by name, public or not, on the most-derived declaration.
     /// </summary>
     public static class Engine
     {
         private static readonly List<GameObject> s_objects = new List<GameObject>();
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        private static readonly List<(Object obj, float time)> s_pendingDestroy = new List<(Object, float)>();
+        private static readonly List<Object> s_pendingDestroy = new List<Object>();
         private static readonly List<(string name, LoadSceneMode mode)> s_pendingLoads = new List<(string, LoadSceneMode)>();
         private static readonly Dictionary<string, Action> s_sceneBuilders = new Dictionary<string, Action>();
         internal static readonly List<SceneData> s_scenes = new List<SceneData>();
@@ -47,7 +47,7 @@ namespace UnityEngine.StandIn
             set => s_persistentDataPath = value;
         }
 
-        /// <summary>The folder of the shipped data/ (Application.dataPath).</summary>
+        /// <summary>The folder of the shipped data/ (read by Resources and the asset loader).</summary>
         public static string DataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "data");
 
         /// <summary>Screen size reported by Screen.width/height.</summary>
@@ -56,8 +56,6 @@ namespace UnityEngine.StandIn
 
         /// <summary>Registers a scene by name: build creates its root objects (SceneManager.LoadScene runs it).</summary>
         public static void RegisterScene(string name, Action build) => s_sceneBuilders[name] = build;
-
-        internal static bool IsSceneRegistered(string name) => s_sceneBuilders.ContainsKey(name);
 
         /// <summary>Every live GameObject, in creation order.</summary>
         public static IReadOnlyList<GameObject> Objects => s_objects;
@@ -380,26 +378,28 @@ namespace UnityEngine.StandIn
 
         // ---- destroy ----
 
-        internal static void DestroyDeferred(Object obj, float t)
+        internal static void DestroyDeferred(Object obj)
         {
             if (obj is null || obj.m_destroyed) return;
-            s_pendingDestroy.Add((obj, Time.time + t));
+            s_pendingDestroy.Add(obj);
         }
 
         /// <summary>Destroyed in Awake (or before its first frame): such a component never gets Start.</summary>
         private static bool PendingDestroy(MonoBehaviour mb)
         {
-            foreach ((Object obj, float time) in s_pendingDestroy)
-                if (time <= Time.time && (obj == mb || obj is GameObject go && mb.transform.IsChildOf(go.transform))) return true;
+            foreach (Object obj in s_pendingDestroy)
+                if (obj == mb || obj is GameObject go && mb.transform.IsChildOf(go.transform)) return true;
             return false;
         }
 
         private static void ProcessDestroys()
         {
-            if (s_pendingDestroy.Count == 0) return;
-            var due = s_pendingDestroy.Where(p => p.time <= Time.time).ToList();
-            s_pendingDestroy.RemoveAll(p => p.time <= Time.time);
-            foreach ((Object obj, float _) in due) DestroyNow(obj);
+            while (s_pendingDestroy.Count > 0)
+            {
+                Object[] due = s_pendingDestroy.ToArray();
+                s_pendingDestroy.Clear();
+                foreach (Object obj in due) DestroyNow(obj);
+            }
         }
 
         internal static void DestroyNow(Object obj)
@@ -545,7 +545,7 @@ namespace UnityEngine.StandIn
             return new Scene(data);
         }
 
-        internal static void UnloadNow(SceneData data)
+        private static void UnloadNow(SceneData data)
         {
             foreach (GameObject root in RootsOf(data)) DestroyGameObject(root);
             data.isLoaded = false;

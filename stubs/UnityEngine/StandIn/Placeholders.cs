@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using UnityEngine.AddressableAssets.StandIn;
 
 namespace UnityEngine.StandIn
 {
@@ -10,7 +11,8 @@ namespace UnityEngine.StandIn
     /// Scene wiring. <see cref="Wire"/> fills each null serialized field of the components in a hierarchy the way the
     /// scene would have: a component type gets a new INACTIVE object carrying that component (a hidden view), a
     /// GameObject a new inactive object, a Transform a new active object's transform, any other engine object with a
-    /// parameterless constructor (sprites, clips, materials ...) a new instance named after the field; [Serializable]
+    /// parameterless constructor (sprites, clips, materials ...) a new instance named after the field, a ScriptableObject
+    /// the asset shipped under its type's name (data/, as ScriptableSingleton loads it) or else a blank one; [Serializable]
     /// values get an instance; arrays and lists become empty, strings "". A field named *prefab* gets an asset instead
     /// (outside the scenes: inert, active, not found by Find*, kept across loads). The fields of a placeholder are wired
     /// in turn (two levels), with its own parts as active children, so that Instantiate copies them with it.
@@ -44,6 +46,18 @@ namespace UnityEngine.StandIn
                 Component c = NewObject(name, owner).AddComponent(t);
                 if (depth <= MaxDepth) WireFields(c, depth, c.transform);
                 return c;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract)
+            {
+                // A settings asset or database: the one shipped under its type's name, as ScriptableSingleton loads it.
+                try
+                {
+                    if (AssetCache.Load(t, t.Name) is Object asset && t.IsInstanceOfType(asset)) return asset;
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(AnyInstance, null, Type.EmptyTypes, null) != null)
             {

@@ -20,6 +20,7 @@ namespace UnityEngine.StandIn
             JsonProperty p = base.CreateProperty(member, memberSerialization);
             p.Readable = true;
             p.Writable = true;
+            if (member.Name.StartsWith("<")) p.PropertyName = member.Name.Substring(1, member.Name.IndexOf('>') - 1);
             // Unity writes a null string as "" and a null array or list as [].
             Type t = p.PropertyType;
             if (t == typeof(string) || t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))

@@ -15,7 +15,7 @@ namespace UnityEngine.StandIn
     /// classes and structs, arrays and List&lt;T&gt; of these; no dictionaries, delegates or properties).
     /// Fields declared in the stand-ins themselves (value holders such as a Text's string) all count.
     /// </summary>
-    public static class UnityFields
+    internal static class UnityFields
     {
         private static readonly Assembly s_stubs = typeof(Object).Assembly;
         private static readonly Dictionary<Type, FieldInfo[]> s_cache = new Dictionary<Type, FieldInfo[]>();
@@ -23,7 +23,7 @@ namespace UnityEngine.StandIn
         internal static bool IsStandIn(Type t) => t.Assembly == s_stubs;
 
         /// <summary>The serialized instance fields of a type, base classes first, without the engine's own bookkeeping.</summary>
-        public static FieldInfo[] Of(Type type)
+        internal static FieldInfo[] Of(Type type)
         {
             if (s_cache.TryGetValue(type, out FieldInfo[] fields)) return fields;
             var chain = new List<Type>();
@@ -44,11 +44,11 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>Carries [Serializable].</summary>
-        public static bool IsMarkedSerializable(Type t) => (t.Attributes & TypeAttributes.Serializable) != 0;
+        internal static bool IsMarkedSerializable(Type t) => (t.Attributes & TypeAttributes.Serializable) != 0;
 
         private static bool IsCopyable(Type t) => !typeof(Delegate).IsAssignableFrom(t);
 
-        public static bool IsSerializable(Type t)
+        internal static bool IsSerializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (typeof(UnityEventBase).IsAssignableFrom(t)) return true;

@@ -9,8 +9,8 @@ namespace ALVETRO.Pooling
     /// </summary>
     public class ObjectPool<T> where T : class, IPoolElement
     {
-        private Stack<T> _free = new Stack<T>();
-        private readonly HashSet<T> _inUse = new HashSet<T>();
+        private readonly Stack<T> _free = new Stack<T>();
+        private readonly HashSet<T> _inUse = new HashSet<T>(ReferenceEqualityComparer.Instance);
         private Func<T> _factory;
 
         public bool Initialized { get; private set; }
@@ -23,8 +23,7 @@ namespace ALVETRO.Pooling
         public void Init(int size, Func<T> factory)
         {
             _factory = factory;
-            _free = new Stack<T>(size);
-            _inUse.Clear();
+            _free.EnsureCapacity(size);
             Initialized = true;
         }
 

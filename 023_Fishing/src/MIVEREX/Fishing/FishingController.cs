@@ -286,16 +286,15 @@ namespace MIVEREX.Fishing
                 ItemSettings itemSettings = ItemDatabase.GetItemSettings(definition);
                 Item fishItem = new Item(definition, itemSettings.MaxDurability);
 
-                // The fish is given before the spot is checked, so it is granted even when the
-                // spot turns out to be empty.
-                interactionContext.itemAdditionOrDropFunction.Invoke(fishItem, 1);
-
                 // Attempts can reach zero during the animation, for example through another catch
                 // at the same spot, so the count is checked again here.
                 if (statesByViewTransform.TryGetValue(interactionContext.target, out FishingSpotState spotState) && spotState.attemptsLeft > 0)
                 {
+                    interactionContext.itemAdditionOrDropFunction.Invoke(fishItem, 1);
                     OnItemFished.Invoke(interactionContext.target, state, definition);
                     spotState.attemptsLeft--;
+                    result.durabilityCost = Settings.ToolDurabilityCost;
+                    result.energyCost = Settings.EnergyCost;
                 }
                 else
                 {
@@ -304,11 +303,6 @@ namespace MIVEREX.Fishing
                 }
                 
                 SoundController.PlayOneTimeSound(SoundDatabase.CatchFishSettings, interactionContext.target.position);
-
-                // Costs are charged on every tool-matching perform, including the empty-spot
-                // branch.
-                result.durabilityCost = Settings.ToolDurabilityCost;
-                result.energyCost = Settings.EnergyCost;
             }
             else
             {

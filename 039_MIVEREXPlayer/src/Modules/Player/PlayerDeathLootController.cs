@@ -45,7 +45,7 @@ namespace Modules.Player
             // A body is restored only when saved data exists and still holds at least one stack.
             // An emptied body stays hidden.
             if (SaveLoadingController
-                    .TryDeserializeAndGetModuleSaveData(typeof(PlayerDeathLootController), ref _saveData)
+                    .TryDeserializeAndGetModuleSaveData(typeof(PlayerDeathLootController), out _saveData)
                 && _saveData.itemsInBody.Count > 0)
             {
                 _bodyObject.gameObject.SetActive(true);
@@ -62,7 +62,7 @@ namespace Modules.Player
                     containerSize = _saveData.itemsInBody.Count,
                     items = _saveData.itemsInBody
                 };
-                _bodyLootableState = LootableController.AddNewLootable(ref addLootableArgs);
+                _bodyLootableState = LootableController.AddNewLootable(in addLootableArgs);
 
                 _bodyLootableState.IsPlayerBody = true;
                 
@@ -159,6 +159,11 @@ namespace Modules.Player
                 {
                     itemStacksToSave.Add(singleItemsStacks[i]);
                 }
+            }
+
+            // The body is placed only when something is left after the halving.
+            if (itemStacksToSave.Count > 0)
+            {
 
                 // The body is moved before activation and before the marker update, which reads
                 // this position.
@@ -183,7 +188,7 @@ namespace Modules.Player
                     containerSize = BaseSettings<LootableBaseSettings, LootablesSettings>.Settings.DefaultContainerItemCapacity,
                     items = itemStacksToSave
                 };
-                _bodyLootableState = LootableController.AddNewLootable(ref addLootableArgs);
+                _bodyLootableState = LootableController.AddNewLootable(in addLootableArgs);
 
                 _bodyLootableState.IsPlayerBody = true;
                 _saveData.bodyPosition = _bodyObject.transform.position;

@@ -1,0 +1,564 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ALVETRO.DevTools.CommandLine;
+using MIVEREX;
+using MIVEREX.Currency;
+using MIVEREX.Equipment;
+using MIVEREX.Inventory;
+using MIVEREX.Items;
+using MIVEREX.Items.Clothes;
+using MIVEREX.Items.Tiers;
+using MIVEREX.Items.Tools;
+using MIVEREX.Localization;
+using MIVEREX.Perks;
+using MIVEREX.SaveLoading;
+using MIVEREX.Sound;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace ItemsTests
+{
+    /// <summary>
+    /// Starts the item modules the way the dispatchers do, on the shipped data/ and a fresh save
+    /// folder: GlobalDispatcher.Start (services, Preinit), MainSceneDispatcher.Awake and Start (the
+    /// Init calls), and the wiring PlayerDependencyInjector.Init gives these modules.
+    /// </summary>
+    internal static class ItemsGame
+    {
+        public const float FRAME = 1f / 60f;
+
+        public static readonly List<(Item item, int count)> Dropped = new();
+        public static readonly List<Item> Consumed = new();
+
+        public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
+
+        public static ItemDefinition Def(string name) => ItemDatabase.FindItemSettingsByName(name).Definition;
+
+        public static Item NewItem(string name)
+        {
+            ItemSettings settings = ItemDatabase.FindItemSettingsByName(name);
+            return new Item(settings.Definition, settings.MaxDurability);
+        }
+
+        public static void Boot(string saveFolder = null)
+        {
+            Engine.Reset();
+            Engine.PersistentDataPath = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.ItemsTests", Guid.NewGuid().ToString("N"));
+            Dropped.Clear();
+            Consumed.Clear();
+
+            // GlobalDispatcher.Start
+            SaveLoadingController.Init();
+            LocalizationController.Init();
+            MIVEREX.Input.Init(BaseSettingsOf<InputBaseSettings, InputSettings>());
+            SoundController.Init();
+            InventoryController.Preinit();
+            CurrencyController.Preinit();
+            ItemsController.Preinit();
+
+            // MainSceneDispatcher.Awake, with the wiring of PlayerDependencyInjector.Init
+            ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
+            {
+                FindImpactedBonusValue = PerksController.FindImpactedBonusValue,
+                GetAvailableExpAmount = () => CurrencyController.GetCurrencyAmount(CurrencyType.Exp),
+                IsBuildingItem = def => def == Def("campfire"),
+            });
+            InventoryController.SetExternalFunctions(new InventoryController.ExternalFunctions
+            {
+                ConsumeItem = Consumed.Add,
+                DropItem = (item, count) => Dropped.Add((item, count)),
+                CalcDurabilityCostBonusForItem = item => item.Definition.ItemType != ItemType.Tool ? 0f : PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityCostDecreasePercent),
+                CalcDurabilityBurnBonusForItem = item => item.Definition.ItemType != ItemType.Tool ? 0f : PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityBurnDecreasePercent),
+            });
+            ItemsController.OnRecipeUnlocked.AddListener(recipe => CurrencyController.SubtractCurrency(CurrencyType.Exp, recipe.UnlockCost));
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CurrencyController), out CurrencySaveData currencySave);
+            CurrencyController.Init(BaseSettingsOf<CurrencyBaseSettings, CurrencySettings>(), currencySave);
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(ItemsController), out ItemsSaveData itemsSave);
+            ItemsController.Init(Asset<ItemsSettings>("ItemsSettings"), itemsSave);
+            PerksController.Init(Asset<PerksDatabase>("PerksDatabase"));
+            InventoryController.OnItemEquipped.AddListener(item =>
+            {
+                if (item.Durability > 0f)
+                    PerksController.AddItemPerk(item);
+            });
+            InventoryController.OnItemUnequipped.AddListener(PerksController.RemoveItemPerk);
+            InventoryController.OnItemBroken.AddListener(PerksController.RemoveItemPerk);
+
+            // MainSceneDispatcher.Start
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
+            InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
+        }
+
+        /// <summary>
+        /// MainSceneDispatcher.Deinit for these modules.
+        /// </summary>
+        public static void Shutdown()
+        {
+            PerksController.Deinit();
+            ItemsController.Deinit();
+            CurrencyController.Deinit();
+            InventoryController.Deinit();
+        }
+
+        private static TSettings BaseSettingsOf<TAsset, TSettings>() where TAsset : ScriptableObject where TSettings : class =>
+            ALVETRO.BaseSettings<TAsset, TSettings>.Settings;
+
+        public static int SlotCount(int slot) => InventoryController.MainStorageSlotStates[slot].ContainedItemCount;
+
+        public static ItemDefinition? SlotItem(int slot) => InventoryController.MainStorageSlotStates[slot].Item?.Definition;
+
+        public static Item? EquippedIn(ItemTargetSlot slot) =>
+            InventoryController.TryGetEquippedItemInSlot(slot, out Item item) ? item : null;
+
+        /// <summary>
+        /// Loads a scene holding the objects build places; the stand-in then wires their other
+        /// serialized references as the scene would, and wakes them.
+        /// </summary>
+        public static void LoadScene(Action build)
+        {
+            Engine.RegisterScene("ItemsTestScene", build);
+            Engine.LoadNow("ItemsTestScene");
+        }
+
+        public static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        /// <summary>
+        /// An item grid with its slot views, as a view's prefab holds it.
+        /// </summary>
+        public static ItemsGridView Grid(int slots)
+        {
+            ItemsGridView grid = Add<ItemsGridView>();
+            SetField(grid, "itemStorageViews", Enumerable.Range(0, slots).Select(_ => Add<ItemStorageView>()).ToList());
+            return grid;
+        }
+
+        public static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        public static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    public class ItemsTests : IDisposable
+    {
+        public ItemsTests() => ItemsGame.Boot();
+
+        public void Dispose() => ItemsGame.Shutdown();
+
+        // Look-ups -------------------------------------------------------------------------------
+
+        [Fact]
+        public void ItemsAndRecipes_AreFoundByName_Definition_And_Instance()
+        {
+            ItemSettings axe = ItemDatabase.FindItemSettingsByName("StoneAxe");
+            Assert.IsType<ToolSettings>(axe);
+            Assert.Same(axe, ItemDatabase.GetItemSettings(new ItemDefinition(ItemType.Tool, 0, 0)));
+            Assert.Equal(ItemTargetSlot.Tool, axe.TargetEquipmentSlot);
+            Assert.Null(ItemDatabase.FindItemSettingsByName("stone axe"));
+            Assert.False(ItemDatabase.IsValidItemDefinition(new ItemDefinition(ItemType.Tool, 0, 99)));
+
+            ItemRecipe recipe = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe");
+            Assert.Equal(axe.Definition, recipe.Result.Item);
+            Assert.Contains(ItemDatabase.RecipesDatabase.GetItemRecipesByCategory(ItemRecipeCategory.cooking),
+                r => r.Result.Item == ItemsGame.Def("cookedmeat"));
+            Assert.Equal(2, ItemsController.MaxTier);
+        }
+
+        [Fact]
+        public void ItemDefinition_IsAValue_EqualOverTypeSubtypeAndId()
+        {
+            var a = new ItemDefinition(ItemType.Material, 1, 0);
+            Assert.Equal(a, ItemsGame.Def("stone"));
+            Assert.NotEqual(a, new ItemDefinition(ItemType.Material, 1, 1));
+            Assert.NotEqual(a, new ItemDefinition(ItemType.Ingredient, 1, 0));
+            Assert.Single(new HashSet<ItemDefinition> { a, ItemsGame.Def("stone") });
+            Assert.Equal(ItemType.None, default(ItemDefinition).ItemType);
+
+            Item first = new Item(a);
+            Item copy = first;
+            copy.GenerateNewUID();
+            Assert.NotEqual(first.NonPersistentUniqueID, copy.NonPersistentUniqueID);
+            Assert.Equal(ItemDatabase.GetItemSettings(a).MaxDurability, first.Durability);
+        }
+
+        // Adding, stacking, the full inventory ---------------------------------------------------
+
+        [Fact]
+        public void AddCommands_StackUpToTheStackSize_ToolsGoToTheQuickAccessBar()
+        {
+            CommandController.Execute("addmaterial stick 25");
+            CommandController.Execute("addtool stoneaxe");
+            CommandController.Execute("additem cookedmeat 2");
+
+            Assert.Equal((ItemsGame.Def("stick"), 20), (ItemsGame.SlotItem(0).Value, ItemsGame.SlotCount(0)));
+            Assert.Equal((ItemsGame.Def("stick"), 5), (ItemsGame.SlotItem(1).Value, ItemsGame.SlotCount(1)));
+            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.SlotItem(13));
+            Assert.Equal(ItemsGame.Def("cookedmeat"), ItemsGame.SlotItem(2));
+            Assert.Equal(25, InventoryController.GetItemCountInStorage(ItemsGame.Def("stick")));
+            Assert.Equal(25, InventoryController.GetNumberOfItemsCollected(ItemsGame.Def("stick")));
+
+            // More sticks fill the part stack before opening a new one.
+            CommandController.Execute("addmaterial stick 18");
+            Assert.Equal((20, 20, 3), (ItemsGame.SlotCount(0), ItemsGame.SlotCount(1), ItemsGame.SlotCount(3)));
+        }
+
+        [Fact]
+        public void BuildingItem_FittingAnExistingStack_LeavesNoEmptyStackInTheBar()
+        {
+            Item campfire = ItemsGame.NewItem("campfire");
+            InventoryController.TryAddItemsToStorage(campfire, out _, 1);
+            Assert.Equal(ItemsGame.Def("campfire"), ItemsGame.SlotItem(13));
+
+            InventoryController.TryAddItemsToStorage(campfire, out int notAdded, 1);
+
+            Assert.Equal((0, 2), (notAdded, ItemsGame.SlotCount(13)));
+            Assert.Null(ItemsGame.SlotItem(14));
+            Assert.Null(ItemsGame.SlotItem(15));
+        }
+
+        [Fact]
+        public void FullInventory_RefusesWhatDoesNotFit_AndSaysSo()
+        {
+            for (int i = 0; i < 15; i++)
+                Assert.True(InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stoneaxe"), out _));
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 18);
+            int failures = 0;
+            InventoryController.OnAnyItemFailedToBeAddedToInv.AddVoidListener(() => failures++);
+
+            bool added = InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out int notAdded, 5);
+
+            Assert.False(added);
+            Assert.Equal((3, 1), (notAdded, failures));
+            Assert.Equal(20, InventoryController.GetItemCountInStorage(ItemsGame.Def("stick")));
+            Assert.False(InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stoneaxe"), out notAdded));
+            Assert.Equal(1, notAdded);
+        }
+
+        // Moving, equipping, using, dropping -----------------------------------------------------
+
+        [Fact]
+        public void EquipAndUnequip_UseTheItemsSlot_AndApplyItsPerk()
+        {
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("leathergloves"), out _);
+            Item gloves = InventoryController.MainStorageSlotStates[0].Item.Value;
+
+            Assert.True(InventoryController.TryEquipItem(gloves));
+            InventoryController.RemoveItemFromStorageSlot(0);
+
+            Assert.Equal(gloves.Definition, ItemsGame.EquippedIn(ItemTargetSlot.Hands)?.Definition);
+            Assert.Equal(-50f, PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityCostDecreasePercent));
+            Assert.True(PerksController.HasPerkForItem(gloves.Definition));
+            Assert.False(InventoryController.TryEquipItem(ItemsGame.NewItem("stick")));
+
+            Item unequipped = InventoryController.UnequipItem(ItemTargetSlot.Hands);
+            Assert.Equal(gloves.Definition, unequipped.Definition);
+            Assert.Null(ItemsGame.EquippedIn(ItemTargetSlot.Hands));
+            Assert.Equal(0f, PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityCostDecreasePercent));
+        }
+
+        [Fact]
+        public void MoveConsumeAndDrop_ActOnTheirSlots()
+        {
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("cookedmeat"), out _, 3);
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 7);
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stoneaxe"), out _);
+
+            // Moving a stack to an empty slot, as the backpack's drag and drop does.
+            IReadOnlyItem sticks = InventoryController.MainStorageSlotStates[1];
+            InventoryController.TryPutItemIntoStorageSlot(sticks.Item.Value, sticks.ContainedItemCount, 5);
+            InventoryController.RemoveItemFromStorageSlot(1, sticks.ContainedItemCount);
+            Assert.Equal((7, (ItemDefinition?)null), (ItemsGame.SlotCount(5), ItemsGame.SlotItem(1)));
+
+            InventoryController.ConsumeItemInStorageSlot(0);
+            InventoryController.ConsumeItemInStorageSlot(13);
+            Assert.Equal(2, ItemsGame.SlotCount(0));
+            Assert.Equal(new[] { ItemsGame.Def("cookedmeat") }, ItemsGame.Consumed.Select(i => i.Definition));
+            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.SlotItem(13));
+
+            InventoryController.DropItemFromStorageSlot(5);
+            Assert.Equal((ItemsGame.Def("stick"), 7), (ItemsGame.Dropped.Single().item.Definition, ItemsGame.Dropped.Single().count));
+            Assert.Null(ItemsGame.SlotItem(5));
+        }
+
+        [Fact]
+        public void RemovingForACost_TakesFromEveryStack_AndReportsShortfall()
+        {
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 25);
+
+            Assert.True(InventoryController.TryRemoveItemFromStorage(ItemsGame.Def("stick"), 22));
+            Assert.Equal(3, InventoryController.GetTotalItemCount(ItemsGame.Def("stick")));
+            Assert.False(InventoryController.TryRemoveItemFromStorage(ItemsGame.Def("stick"), 5));
+            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("stick")));
+        }
+
+        // Durability -----------------------------------------------------------------------------
+
+        [Fact]
+        public void ToolWear_IsLessenedByAPerk_AndBreaksTheToolAtZero()
+        {
+            InventoryController.TryEquipItem(ItemsGame.NewItem("stoneaxe"));
+            var broken = new List<Item>();
+            InventoryController.OnItemBroken.AddListener(broken.Add);
+
+            InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 30f);
+            Assert.Equal(70f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+
+            InventoryController.TryEquipItem(ItemsGame.NewItem("leathergloves"));
+            InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 30f);
+            Assert.Equal(55f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+
+            InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 200f);
+            Assert.Null(ItemsGame.EquippedIn(ItemTargetSlot.Tool));
+            Assert.Equal(0f, broken.Single().Durability);
+        }
+
+        [Fact]
+        public void AutoWear_BurnsAnEquippedTorchEverySecond_UntilItIsGone()
+        {
+            InventoryController.TryEquipItem(ItemsGame.NewItem("torch"));
+
+            Engine.Run(3.5f);
+            for (int i = 0; i < 4; i++)
+            {
+                Engine.Run(1.01f);
+                InventoryController.Update();
+            }
+            Assert.Equal(56f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+
+            for (int i = 0; i < 60; i++)
+            {
+                Engine.Run(1.01f);
+                InventoryController.Update();
+            }
+            Assert.Null(ItemsGame.EquippedIn(ItemTargetSlot.Tool));
+        }
+
+        // The quick-access bar -------------------------------------------------------------------
+
+        [Fact]
+        public void QuickAccessBar_ClickEatsAMeal_AndSwapsInATool()
+        {
+            QuickAccessView bar = null;
+            ItemsGridView slots = null;
+            ItemsGame.LoadScene(() =>
+            {
+                bar = ItemsGame.Add<QuickAccessView>();
+                slots = ItemsGame.Grid(3);
+                ItemsGame.SetField(bar, "itemSlots", slots);
+            });
+            bar.Init(InventoryController.Settings.QuickAccessSlotIndices);
+            var views = ItemsGame.Field<List<ItemStorageView>>(slots, "itemStorageViews");
+
+            InventoryController.TryPutItemIntoStorageSlot(ItemsGame.NewItem("cookedmeat"), 2, 13);
+            InventoryController.TryPutItemIntoStorageSlot(ItemsGame.NewItem("torch"), 1, 14);
+            InventoryController.TryEquipItem(ItemsGame.NewItem("stoneaxe"));
+
+            views[0].OnPointerDown(new PointerEventData(null));
+            Assert.Equal(1, ItemsGame.SlotCount(13));
+            Assert.Single(ItemsGame.Consumed);
+
+            views[1].OnPointerDown(new PointerEventData(null));
+            Assert.Equal(ItemsGame.Def("torch"), ItemsGame.EquippedIn(ItemTargetSlot.Tool)?.Definition);
+            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.SlotItem(14));
+            Assert.Equal("", ItemsGame.Field<TMPro.TMP_Text>(views[0], "countText").text);
+        }
+
+        // Saving ---------------------------------------------------------------------------------
+
+        [Fact]
+        public void InventoryAndProgress_SurviveSaveAndLoad()
+        {
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 12);
+            Item axe = ItemsGame.NewItem("stoneaxe");
+            axe.Durability = 42f;
+            InventoryController.TryEquipItem(axe);
+            InventoryController.TryPutItemIntoStorageSlot(ItemsGame.NewItem("herb"), 3, 7);
+            ItemsController.UnlockRecipe(ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Torch"));
+            ItemsController.SetCurrentTier(1);
+            ItemsController.SetItemDiscovered(ItemsGame.Def("herb"), true);
+            SaveLoadingController.SaveAllModules();
+            string saveFolder = Engine.PersistentDataPath;
+            ItemsGame.Shutdown();
+
+            ItemsGame.Boot(saveFolder);
+
+            Assert.Equal((ItemsGame.Def("stick"), 12), (ItemsGame.SlotItem(0).Value, ItemsGame.SlotCount(0)));
+            Assert.Equal((ItemsGame.Def("herb"), 3), (ItemsGame.SlotItem(7).Value, ItemsGame.SlotCount(7)));
+            Assert.Equal(42f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+            Assert.Equal(12, InventoryController.GetNumberOfItemsCollected(ItemsGame.Def("stick")));
+            Assert.True(ItemsController.HasUnlockedRecipe(ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Torch")));
+            Assert.False(ItemsController.HasUnlockedRecipe(ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat")));
+            Assert.Equal(1, ItemsController.CurrentTier);
+            Assert.True(ItemsController.IsItemDiscovered(ItemsGame.Def("herb")));
+        }
+
+        // Progression and perks ------------------------------------------------------------------
+
+        [Fact]
+        public void Recipes_AreFreeUpToTheFreeTier_OthersUnlockByCommandOrTier()
+        {
+            ItemRecipe stoneAxe = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe");
+            ItemRecipe furHat = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat");
+            ItemRecipe gloves = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Leather Gloves");
+            var unlocked = new List<ItemRecipe>();
+            ItemsController.OnRecipeUnlocked.AddListener(unlocked.Add);
+
+            Assert.True(ItemsController.HasUnlockedRecipe(stoneAxe));
+            Assert.False(ItemsController.HasUnlockedRecipe(furHat));
+            Assert.False(ItemsController.HasEnoughTierToUnlock(furHat));
+
+            ItemsController.IncreaseCurrentTier();
+            Assert.True(ItemsController.HasEnoughTierToUnlock(furHat));
+            Assert.False(ItemsController.HasEnoughTierToUnlock(gloves));
+
+            CommandController.Execute("unlockrecipe furhat");
+            Assert.True(ItemsController.HasUnlockedRecipe(furHat));
+            Assert.Equal(new[] { furHat }, unlocked);
+        }
+
+        [Fact]
+        public void ConsumableRestores_AreRaisedByTheWornItemsPerk()
+        {
+            ItemDefinition meal = ItemsGame.Def("cookedmeat");
+            ItemsController.FindConsumableRestores(meal, out float health, out float energy, out _, out float hunger);
+            Assert.Equal((10f, 5f, 30f), (health, energy, hunger));
+
+            InventoryController.TryEquipItem(ItemsGame.NewItem("furhat"));
+            ItemsController.FindConsumableRestores(meal, out health, out energy, out _, out hunger);
+
+            Assert.Equal((15f, 5f, 30f), (health, energy, hunger));
+            Assert.True(PerksController.IsItemBonusImpacted(ItemType.Meal, ItemBonusType.Health));
+            Assert.False(ItemsController.FindConsumableRestores(ItemsGame.Def("stick"), out _, out _, out _, out _));
+        }
+
+        // Required items ---------------------------------------------------------------------------
+
+        [Fact]
+        public void RequiredItems_AreTrackedOnTheHud_UntilTrackingStops()
+        {
+            RequiredItemsTrackingView view = null;
+            ItemsGame.LoadScene(() =>
+            {
+                view = ItemsGame.Add<RequiredItemsTrackingView>();
+                ItemsGame.SetField(view, "itemIcons", new List<UnityEngine.UI.Image> { ItemsGame.Add<UnityEngine.UI.Image>(), ItemsGame.Add<UnityEngine.UI.Image>() });
+                ItemsGame.SetField(view, "itemCountTexts", new List<TMPro.TMP_Text> { ItemsGame.Add<TMPro.TextMeshProUGUI>(), ItemsGame.Add<TMPro.TextMeshProUGUI>() });
+            });
+            RequiredItemsTrackingController.Init();
+            var needed = new List<RequiredItemData>
+            {
+                new RequiredItemData { ItemDef = ItemsGame.Def("stick"), RequiredCount = 3, CollectedCount = 1 },
+                new RequiredItemData { ItemDef = ItemsGame.Def("stone"), RequiredCount = 2, CollectedCount = 2 },
+            };
+
+            RequiredItemsTrackingController.TrackRecipe(RequiredItemsTrackingType.DeliveryPoint, "Camp", "Camp fire", needed);
+
+            Assert.True(RequiredItemsTrackingController.IsTracking);
+            Assert.Equal("Camp", RequiredItemsTrackingController.TrackedID);
+            Assert.True(ItemsGame.Field<GameObject>(view, "mainGameObject").activeSelf);
+            var counts = ItemsGame.Field<List<TMPro.TMP_Text>>(view, "itemCountTexts");
+            Assert.Equal(new[] { "1/3", "2/2" }, counts.Select(t => t.text));
+            Assert.Equal(ItemsController.Settings.DeliveryPointTrackerFulfillmentMaterial, counts[1].fontSharedMaterial);
+            Assert.Equal(ItemsController.Settings.DeliveryPointTrackerBasicMaterial, counts[0].fontSharedMaterial);
+
+            RequiredItemsTrackingController.StopTracking();
+            Assert.False(RequiredItemsTrackingController.IsTracking);
+            Assert.False(ItemsGame.Field<GameObject>(view, "mainGameObject").activeSelf);
+        }
+
+        // Tiers ----------------------------------------------------------------------------------
+
+        [Fact]
+        public void TierPopup_HoldingAnUnlockableRecipe_UnlocksIt_AndSpendsItsExp()
+        {
+            TiersPopup popup = null;
+            ItemsGame.LoadScene(() => popup = ItemsGame.Add<TiersPopup>());
+            TiersViewController.Init();
+            CurrencyController.AddCurrency(CurrencyType.Exp, 12);
+            Engine.Frame(ItemsGame.FRAME);
+            ItemsController.IncreaseCurrentTier();
+            TiersViewController.OpenPopup();
+            var views = ItemsGame.Field<List<TierItemView>>(popup, "_allViews");
+            TierItemView View(string instance) => views.Single(v => v.Recipe.Instance == instance);
+
+            Assert.Equal(new[] { "Torch", "Fur Hat", "Herb Stew", "Leather Gloves" }, views.Select(v => v.Recipe.Instance));
+            Assert.Equal(TierItemState.AvailableToUnlock, View("Torch").State);
+            Assert.Equal(TierItemState.Locked, View("Leather Gloves").State);
+
+            View("Torch").OnPointerDown();
+            Engine.Run(ItemsController.Settings.UnlockTierItemButtonTriggerTime + ItemsController.Settings.UnlockTierItemButtonHoldTime + 0.1f);
+            View("Torch").OnPointerUp();
+
+            Assert.True(ItemsController.HasUnlockedRecipe(View("Torch").Recipe));
+            Assert.Equal(2, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+            Assert.Equal(TierItemState.Unlocked, View("Torch").State);
+            Assert.Equal(TierItemState.UnavailableToUnlock, View("Fur Hat").State);
+            Assert.True(ItemsGame.Field<TierRecipeUnlockedPopup>(popup, "recipeUnlockedPopup").IsOpen);
+
+            // Letting go before the hold is full unlocks nothing.
+            CurrencyController.AddCurrency(CurrencyType.Exp, 10);
+            View("Fur Hat").OnPointerDown();
+            Engine.Run(0.5f);
+            View("Fur Hat").OnPointerUp();
+            Engine.Run(1.5f);
+            Assert.False(ItemsController.HasUnlockedRecipe(View("Fur Hat").Recipe));
+            Assert.Equal(12, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+        }
+
+        // Equipment popup ------------------------------------------------------------------------
+
+        [Fact]
+        public void EquipmentPopup_OpensTheAskedPanel_AndShowsPanelBadges()
+        {
+            EquipmentPopup.EquipmentPanelParent[] parents = null;
+            ItemsGame.LoadScene(() =>
+            {
+                EquipmentPopup popup = ItemsGame.Add<EquipmentPopup>();
+                parents = new[] { EquipmentPanel.Inventory, EquipmentPanel.Crafting }.Select(panel => new EquipmentPopup.EquipmentPanelParent
+                {
+                    panel = panel,
+                    panelParent = new GameObject(panel.ToString()),
+                    tabButton = ItemsGame.Add<EquipmentTabButtonView>(),
+                }).ToArray();
+                ItemsGame.SetField(popup, "panelParents", parents);
+            });
+            EquipmentViewController.Init(Asset<EquipmentBaseSettings>().Settings);
+            var opened = new List<string>();
+            bool craftingHasNews = false;
+            EquipmentViewController.RegisterPanelHandler(EquipmentPanel.Inventory, new EquipmentViewController.EquipmentPanelHandler
+            {
+                OnOpen = () => opened.Add("inventory"),
+            });
+            EquipmentViewController.RegisterPanelHandler(EquipmentPanel.Crafting, new EquipmentViewController.EquipmentPanelHandler
+            {
+                OnOpen = () => opened.Add("crafting"),
+                CheckNotifications = () => craftingHasNews,
+            });
+
+            EquipmentViewController.OpenPopup(EquipmentViewSource.CraftingTable,
+                new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
+
+            Assert.Equal(new[] { "crafting" }, opened);
+            Assert.Equal(EquipmentViewSource.CraftingTable, EquipmentViewController.Source);
+            Assert.True(parents[1].panelParent.activeSelf);
+            Assert.False(parents[0].panelParent.activeSelf);
+            Assert.True(MIVEREX.Time.GameTimeController.ModuleState.GamePaused);
+            Assert.False(EquipmentViewController.HasAnyNotification());
+
+            craftingHasNews = true;
+            EquipmentViewController.RefreshView();
+            Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
+            Assert.True(ItemsGame.Field<GameObject>(parents[1].tabButton, "notificationIcon").activeSelf);
+
+            EquipmentViewController.ClosePopup();
+            Assert.False(parents[1].panelParent.activeSelf);
+        }
+
+        private static T Asset<T>() where T : ScriptableObject => ItemsGame.Asset<T>(typeof(T).Name);
+    }
+}
