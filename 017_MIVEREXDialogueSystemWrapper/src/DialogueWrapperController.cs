@@ -371,8 +371,8 @@ namespace MIVEREX.DialogueSystemWrapper
             // argument; the two are taken to be the same line when the line-end event fires.
             DialogueWrapperDatabase.GetItemsToAddOnDialogueEntry(DialogueManager.currentConversationState.subtitle.dialogueEntry, conversation, itemsToAddList);
             
-            // amountFailedToAdd is not reset between items, so a failure on one item is also
-            // dropped again for every later item in the list.
+            // amountFailedToAdd is set anew by each add, so only the current item's leftovers are
+            // dropped.
             int amountFailedToAdd = 0;
             foreach (ItemReceiveOnDialogueEntry itemToAddOnDialogueEntryData in itemsToAddList)
             {
@@ -380,7 +380,7 @@ namespace MIVEREX.DialogueSystemWrapper
                 // Reward items are always created at full durability taken from the item settings.
                 Item item = new Item(itemToAddOnDialogueEntryData.ItemDefinitionAmount.ItemDefinition, itemSettings.MaxDurability);
                 
-                InventoryController.TryAddItemsToStorage(item, ref amountFailedToAdd,
+                InventoryController.TryAddItemsToStorage(item, out amountFailedToAdd,
                     itemToAddOnDialogueEntryData.ItemDefinitionAmount.Amount);
             
                 // Each unit that did not fit is dropped separately at the player's position. For
@@ -545,6 +545,12 @@ namespace MIVEREX.DialogueSystemWrapper
             // conversant transform.
             if (data.condition.IsTrue(null) && data.AreCustomConditionsFulfilled())
             {
+                // Recorded as NPC and area starts do, so a one-time conversation is not offered again.
+                if (data.isOneTimeConversation)
+                {
+                    _finishedOneTimeDialogues.Add(data.conversationTitle);
+                }
+
                 DialogueManager.StartConversation(data.conversationTitle, null);
             }
         }

@@ -352,7 +352,7 @@ namespace MIVEREX.DialogueSystemWrapper
             // default selection.
             _buttonsGraph = _dialogueGraph.GenerateGraph(_menuPanel.ButtonRectTransformMap.Keys.ToList(),
                 HighlightSelection,
-                startIndex: 0);
+                defaultNodeID: 0);
             _buttonsGraph.SelectDefaultNode();
         }
 

@@ -373,6 +373,7 @@ namespace MIVEREX.Quests
 		protected override void OnDeinit()
 		{
 			JournalController.JournalItemAdded.RemoveListener(Execute);
+			QuestController.OnNewObjectivesCreated.RemoveVoidListener(OnNewQuestObjectivesCreated);
 			Debug.Log($"[QUESTS] The Journal Item {JournalItemID} of type {JournalItemType} was Deinitialized.");
 		}
 		

@@ -37,12 +37,14 @@ namespace MIVEREX.Temperature
         public static float SnowstormFireExtinguishingRate =>
             IsAnySnowstormActive ? Settings.GetSnowstormEventSettings(ModuleState.SnowstormLevel).FireExtinguishingRate : 0f;
 
+        /// <summary>
+        /// Game time is restored after this, so the first Update takes the temperature of the
+        /// current day and period at once.
+        /// </summary>
         public static void Init(WorldTemperatureSettings settings)
         {
             Settings = settings;
-            ModuleState.LastDay = DayNightCycleController.CurrentDay;
-            ModuleState.LastDayPeriod = DayNightCycleController.GetCurrentDayPeriod();
-            ModuleState.ScheduledTemperature = GetScheduledTemperature(ModuleState.LastDay, ModuleState.LastDayPeriod);
+            ModuleState.LastDay = -1;
             ModuleState.SnowstormLevel = 0;
             ModuleState.SnowstormSuppressed = false;
         }
@@ -51,6 +53,9 @@ namespace MIVEREX.Temperature
         {
             var day = DayNightCycleController.CurrentDay;
             var period = DayNightCycleController.GetCurrentDayPeriod();
+            if (ModuleState.LastDay < 0)
+                ModuleState.ScheduledTemperature = GetScheduledTemperature(day, period);
+
             if (day != ModuleState.LastDay || period != ModuleState.LastDayPeriod)
             {
                 ModuleState.LastDay = day;

@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.Reflection;
 using MIVEREX.CameraSystem;
+using MIVEREX.SceneManagement;
 using MIVEREX.EscapeMenu;
 using MIVEREX.GameSettings;
 using MIVEREX.Localization;
 using MIVEREX.Time;
 using MIVEREX.VisualUtilities;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -266,6 +268,46 @@ namespace MIVEREX.Tests
             Engine.Frame(FRAME);
             CameraController.Update();
             Assert.True(Vector3.Distance(cameraObject.transform.position, start) < 1e-4f);
+        }
+    
+        // ---- level flow ----
+
+        [Fact]
+        public void CurrentLevelConfigIsReadFromData()
+        {
+            LevelConfig config = LevelController.GetCurrentLevelConfig();
+
+            Assert.Equal(Game.GameMode.Normal, config.GameMode);
+            Assert.Equal(Items.ItemType.None, config.InitialTool.ItemType);
+            Assert.Equal("Main", LevelController.GetLevelDataByIndex(0).SceneName);
+        }
+
+        [Fact]
+        public void SceneLoadRequestedIsRaisedBeforeTheSceneIsReplaced()
+        {
+            GameObject sceneObject = null;
+            Engine.RegisterScene("CoreFlowTests.A", () => sceneObject = new GameObject("InSceneA"));
+            Engine.RegisterScene("CoreFlowTests.B", () => new GameObject("InSceneB"));
+            LevelController.LoadScene("CoreFlowTests.A", LoadSceneMode.Single);
+            Engine.Frame(FRAME);
+            Assert.True(sceneObject != null);
+
+            bool sceneAliveWhenRequested = false;
+            Action onRequested = () => sceneAliveWhenRequested = sceneObject != null;
+            LevelController.SceneLoadRequested.AddVoidListener(onRequested);
+            try
+            {
+                LevelController.LoadScene("CoreFlowTests.B", LoadSceneMode.Single);
+                Engine.Frame(FRAME);
+            }
+            finally
+            {
+                LevelController.SceneLoadRequested.RemoveVoidListener(onRequested);
+            }
+
+            Assert.True(sceneAliveWhenRequested);
+            Assert.True(sceneObject == null);
+            Assert.Equal("CoreFlowTests.B", SceneManager.GetActiveScene().name);
         }
     }
 }

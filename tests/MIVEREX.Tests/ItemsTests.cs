@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using ALVETRO.DevTools.CommandLine;
 using MIVEREX;
+using MIVEREX.Crafting;
 using MIVEREX.Currency;
 using MIVEREX.Equipment;
 using MIVEREX.Inventory;
@@ -35,6 +36,7 @@ namespace ItemsTests
 
         public static readonly List<(Item item, int count)> Dropped = new();
         public static readonly List<Item> Consumed = new();
+        public static float Energy;
 
         public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
 
@@ -52,6 +54,7 @@ namespace ItemsTests
             Engine.PersistentDataPath = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.ItemsTests", Guid.NewGuid().ToString("N"));
             Dropped.Clear();
             Consumed.Clear();
+            Energy = 100f;
 
             // GlobalDispatcher.Start
             SaveLoadingController.Init();
@@ -90,9 +93,30 @@ namespace ItemsTests
             InventoryController.OnItemUnequipped.AddListener(PerksController.RemoveItemPerk);
             InventoryController.OnItemBroken.AddListener(PerksController.RemoveItemPerk);
 
+            CraftingController.SetDependencyInterface(new CraftingController.DependencyInterface
+            {
+                GetAvailableItemsCount = InventoryController.GetTotalItemCount,
+                GetAvailableEnergyAmount = () => Energy,
+                OnItemCrafted = result =>
+                {
+                    Energy -= result.EnergyCost;
+                    foreach (ItemRecipeRequirement cost in result.ItemCost ?? new List<ItemRecipeRequirement>())
+                        InventoryController.TryRemoveItem(cost.Item, cost.Count);
+                    AddOrDropItems(new Item(result.Recipe.Result.Item), result.Recipe.Result.Count);
+                },
+            });
+
             // MainSceneDispatcher.Start
             SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
             InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
+        }
+
+        public static int AddOrDropItems(Item item, int count)
+        {
+            InventoryController.TryAddItemsToStorage(item, out int notAdded, count);
+            for (int i = 0; i < notAdded; i++)
+                Dropped.Add((item, 1));
+            return notAdded;
         }
 
         /// <summary>
@@ -100,6 +124,7 @@ namespace ItemsTests
         /// </summary>
         public static void Shutdown()
         {
+            CraftingController.Deinit();
             PerksController.Deinit();
             ItemsController.Deinit();
             CurrencyController.Deinit();
@@ -138,6 +163,19 @@ namespace ItemsTests
             return grid;
         }
 
+        /// <summary>
+        /// A navigation graph generator over the views laid out four to a row, as the popups'
+        /// grids are.
+        /// </summary>
+        public static NavigationGraphGenerator NavigationGrid(IReadOnlyList<Component> views)
+        {
+            NavigationGraphGenerator generator = Add<NavigationGraphGenerator>();
+            for (int i = 0; i < views.Count; i++)
+                views[i].transform.position = new Vector3(i % 4 * 100f, -(i / 4) * 100f, 0f);
+            SetField(generator, "nodeRects", views.Select(v => (RectTransform)v.transform).ToArray());
+            return generator;
+        }
+
         public static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
@@ -147,9 +185,26 @@ namespace ItemsTests
 
     public class ItemsTests : IDisposable
     {
-        public ItemsTests() => ItemsGame.Boot();
+        private readonly List<string> _errorsLogged = new();
 
-        public void Dispose() => ItemsGame.Shutdown();
+        public ItemsTests()
+        {
+            UnityEngine.Debug.Logged += OnLogged;
+            ItemsGame.Boot();
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Debug.Logged -= OnLogged;
+            ItemsGame.Shutdown();
+            Assert.Empty(_errorsLogged);
+        }
+
+        private void OnLogged(LogType type, string message)
+        {
+            if (type == LogType.Error || type == LogType.Exception)
+                _errorsLogged.Add(message);
+        }
 
         // Look-ups -------------------------------------------------------------------------------
 
@@ -469,6 +524,106 @@ namespace ItemsTests
             RequiredItemsTrackingController.StopTracking();
             Assert.False(RequiredItemsTrackingController.IsTracking);
             Assert.False(ItemsGame.Field<GameObject>(view, "mainGameObject").activeSelf);
+        }
+
+        // Crafting -------------------------------------------------------------------------------
+
+        private sealed class CraftingScene
+        {
+            public CraftingPopup Popup;
+            public CraftingTabView[] Tabs;
+            public CraftingRecipeListElement[] Recipes;
+            public CraftingRecipeView Selected;
+        }
+
+        /// <summary>
+        /// The crafting panel as the equipment popup holds it, started as MainSceneDispatcher.Start
+        /// does, and opened from the menu.
+        /// </summary>
+        private static CraftingScene OpenCrafting(EquipmentViewSource source = EquipmentViewSource.Equipment)
+        {
+            var scene = new CraftingScene();
+            ItemsGame.LoadScene(() =>
+            {
+                ItemsGame.Add<EquipmentPopup>();
+                scene.Popup = ItemsGame.Add<CraftingPopup>();
+                scene.Tabs = Enumerable.Range(0, 4).Select(_ => ItemsGame.Add<CraftingTabView>()).ToArray();
+                scene.Recipes = Enumerable.Range(0, 6).Select(_ => ItemsGame.Add<CraftingRecipeListElement>()).ToArray();
+                ItemsGame.SetField(scene.Popup, "tabs", scene.Tabs);
+                ItemsGame.SetField(scene.Popup, "craftingList", scene.Recipes);
+                ItemsGame.SetField(scene.Popup, "recipeNavigationGraphGenerator", ItemsGame.NavigationGrid(scene.Recipes));
+            });
+            scene.Selected = ItemsGame.Field<CraftingRecipeView>(scene.Popup, "selectedRecipe");
+            EquipmentViewController.Init(ItemsGame.Asset<EquipmentBaseSettings>("EquipmentBaseSettings").Settings);
+            CraftingController.Init(ALVETRO.BaseSettings<CraftingBaseSettings, CraftingSettings>.Settings);
+            // The popup closes itself a frame after its Start, before the player can open it.
+            Engine.Run(0.1f);
+            EquipmentViewController.OpenPopup(source, new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
+            return scene;
+        }
+
+        private static void Click(Component view, string buttonField) => ItemsGame.Field<UnityEngine.UI.Button>(view, buttonField).onClick.Invoke();
+
+        private static void HoldCraftButton(CraftingScene scene)
+        {
+            var craftButton = ItemsGame.Field<ALVETRO.ButtonEventsHandler>(scene.Popup, "buttonEventsEventHandler");
+            craftButton.OnPointerDown(new PointerEventData(null));
+            Engine.Run(CraftingController.Settings.CraftingButtonHoldTime + 0.1f);
+            craftButton.OnPointerUp(new PointerEventData(null));
+        }
+
+        private static int ShownRecipes(CraftingScene scene) => scene.Recipes.Count(r => r.gameObject.activeSelf);
+
+        [Fact]
+        public void Crafting_TakesTheIngredients_AndGivesTheItem_OfAnUnlockedRecipe()
+        {
+            CraftingScene scene = OpenCrafting();
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 3);
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stone"), out _, 2);
+            var crafted = new List<CraftingResult>();
+            CraftingController.OnCraftingSucceeded.AddListener(crafted.Add);
+
+            Click(scene.Tabs[3], "mainButton");
+            Assert.Equal(1, ShownRecipes(scene));
+            Click(scene.Recipes[0], "mainButton");
+            HoldCraftButton(scene);
+
+            Assert.Equal(ItemsGame.Def("stoneaxe"), crafted.Single().Recipe.Result.Item);
+            Assert.Equal(CraftingSource.Inventory, crafted.Single().Source);
+            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("stoneaxe")));
+            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("stick")));
+            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("stone")));
+            Assert.Equal(95f, ItemsGame.Energy);
+
+            // Without the ingredients the hold does not start.
+            HoldCraftButton(scene);
+            Assert.Single(crafted);
+
+            // Unlocking the tier-1 recipe lists it and marks it new.
+            ItemsController.SetCurrentTier(1);
+            CommandController.Execute("unlockrecipe torch");
+            Click(scene.Tabs[3], "mainButton");
+            Assert.Equal(2, ShownRecipes(scene));
+            Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
+        }
+
+        [Fact]
+        public void CraftFree_CraftsWithoutIngredients_AndCostsNoEnergy()
+        {
+            CraftingScene scene = OpenCrafting();
+            Click(scene.Tabs[3], "mainButton");
+            Click(scene.Recipes[0], "mainButton");
+
+            HoldCraftButton(scene);
+            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("stoneaxe")));
+
+            CommandController.Execute("craftfree");
+            HoldCraftButton(scene);
+            CommandController.Execute("craftfree");
+
+            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("stoneaxe")));
+            Assert.Equal(100f, ItemsGame.Energy);
+            Assert.Equal(new[] { "Crafting is now free.", "> craftfree", "Crafting is no longer free." }, CommandController.Scrollback.TakeLast(3));
         }
 
         // Tiers ----------------------------------------------------------------------------------

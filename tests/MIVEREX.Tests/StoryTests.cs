@@ -9,6 +9,7 @@ using MIVEREX.CombatTutorial;
 using MIVEREX.Currency;
 using MIVEREX.Cutscene;
 using MIVEREX.Hints;
+using MIVEREX.Journal;
 using MIVEREX.Localization;
 using MIVEREX.Notifications;
 using MIVEREX.SaveLoading;
@@ -68,6 +69,7 @@ namespace MIVEREX.Tests
         public static void Boot(string saveFolder = null)
         {
             Engine.Reset();
+            _deinits.Clear();
             SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.StoryTests", Guid.NewGuid().ToString("N"));
             Engine.PersistentDataPath = SaveFolder;
             Driver.OnUpdate = null;
@@ -81,6 +83,7 @@ namespace MIVEREX.Tests
             SoundController.Init();
             CurrencyController.Preinit();
             GameTimeController.Preinit();
+            JournalController.Preinit();
             new GameObject("GlobalDispatcher").AddComponent<Driver>();
             var fade = new GameObject("Fade");
             fade.AddComponent<CanvasGroup>();
@@ -114,6 +117,24 @@ namespace MIVEREX.Tests
             Placeholders.Wire(go);
             go.SetActive(active);
             return component;
+        }
+
+        /// <summary>
+        /// The save is written, the scene goes and the game starts again on that save.
+        /// </summary>
+        public static void SaveAndReload(Action start)
+        {
+            SaveLoadingController.SaveAllModules();
+            for (int i = _deinits.Count - 1; i >= 0; i--) _deinits[i]();
+            _deinits.Clear();
+            Boot(SaveFolder);
+            start();
+        }
+
+        public static void StartJournal()
+        {
+            JournalController.Init();
+            OnShutdown(JournalController.Deinit);
         }
 
         public static void Frames(int count)
@@ -385,6 +406,47 @@ namespace MIVEREX.Tests
             // One on screen and 32 waiting: the last seven were dropped.
             Assert.Equal(33, shown.Count);
             Assert.Equal("n32", shown[^1]);
+        }
+        // ---- journal ----
+
+        [Fact]
+        public void CollectedNoteAndPhotoAreKeptInPickupOrderAndSaved()
+        {
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            var added = new List<(JournalItemType, string)>();
+            JournalController.JournalItemAdded.AddListener((type, id) => added.Add((type, id)));
+
+            Assert.True(JournalController.AddJournalItem(JournalItemType.Photo, "Photo_Lighthouse"));
+            Assert.True(JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter"));
+            Assert.Equal(new[] { (JournalItemType.Photo, "Photo_Lighthouse"), (JournalItemType.Note, "Note_HermitLetter") }, added);
+            Assert.True(JournalController.IsNoteCollected("Note_HermitLetter"));
+            Assert.True(JournalController.CheckIfHasJournalItem(JournalItemType.Photo, "Photo_Lighthouse"));
+
+            StoryGame.SaveAndReload(() =>
+            {
+                StoryGame.StartCurrencyAndTime();
+                StoryGame.StartJournal();
+            });
+            Assert.Equal(new[] { "Note_HermitLetter" }, JournalController.NotesIds);
+            Assert.Equal(new[] { "Photo_Lighthouse" }, JournalController.PhotosIds);
+        }
+
+        [Fact]
+        public void AJournalItemHeldAlreadyOrUnknownIsNotAddedAgain()
+        {
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            int raised = 0;
+            JournalController.JournalItemAdded.AddListener((_, _) => raised++);
+
+            Assert.True(JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter"));
+            Assert.False(JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter"));
+            Assert.False(JournalController.AddJournalItem(JournalItemType.Note, "Note_Nowhere"));
+            // A photo id is not a note.
+            Assert.False(JournalController.AddJournalItem(JournalItemType.Note, "Photo_Lighthouse"));
+            Assert.Equal(1, raised);
+            Assert.Single(JournalController.NotesIds);
         }
     }
 }

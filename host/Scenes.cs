@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Reflection;
+using ALVETRO.DevTools;
+using ALVETRO.DevTools.CommandLine;
+using Cinemachine;
+using MIVEREX;
+using MIVEREX.CameraSystem;
+using MIVEREX.Cooking;
+using MIVEREX.Crafting;
+using MIVEREX.Cutscene;
+using MIVEREX.DayNightCycle.SleepingSpots;
+using MIVEREX.DeathScreen;
+using MIVEREX.DeliveryPoints;
+using MIVEREX.Equipment;
+using MIVEREX.Interactables;
+using MIVEREX.Inventory;
+using MIVEREX.Items;
+using MIVEREX.Items.Tiers;
+using MIVEREX.Journal;
+using MIVEREX.Lootables;
+using MIVEREX.MainMenu;
+using MIVEREX.Map;
+using MIVEREX.Notifications;
+using MIVEREX.Player;
+using MIVEREX.PlayerTemperature;
+using MIVEREX.Quests;
+using MIVEREX.SceneManagement;
+using MIVEREX.VisualUtilities;
+using Modules.Player;
+using Newtonsoft.Json.Linq;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.StandIn;
+using WalkManifold;
+
+namespace MIVEREXHost
+{
+    /// <summary>
+    /// The game's scenes as Unity would hold them: the boot object, and the scenes the code loads by
+    /// name, each with only the root objects the start path looks up and cannot run without.
+    /// </summary>
+    public static class Scenes
+    {
+        public const string Main = "Main";
+        public const string MainMenu = "MainMenu";
+
+        public static void Register()
+        {
+            Engine.RegisterScene(Main, BuildMain);
+            // Loaded by name at the end of the game; nothing in it is looked up.
+            Engine.RegisterScene(MainMenu, () => { });
+        }
+
+        /// <summary>
+        /// The first scene's object: GlobalDispatcher, kept across loads, with the screen fade the
+        /// main scene uses.
+        /// </summary>
+        public static GlobalDispatcher CreateBootObject()
+        {
+            var boot = new GameObject(nameof(GlobalDispatcher));
+            boot.AddComponent<DontDestroyOnLoad>();
+            var fade = new GameObject(nameof(FadeViewController));
+            fade.transform.SetParent(boot.transform, false);
+            fade.AddComponent<CanvasGroup>();
+            fade.AddComponent<FadeViewController>();
+            return boot.AddComponent<GlobalDispatcher>();
+        }
+
+        private static void BuildMain()
+        {
+            Add<MainSceneDispatcher>(dispatcher => SetFieldsFromData(dispatcher, nameof(MainSceneDispatcher)));
+            Add<CommandLineView>();
+            Add<StartGamePopup>(popup => popup.gameObject.SetActive(false));
+
+            Add<MainCamera>(camera =>
+            {
+                camera.gameObject.tag = "MainCamera";
+                camera.gameObject.AddComponent<Camera>();
+            });
+            Add<CinemachineVirtualCamera>();
+
+            Add<PlayerView>(player =>
+            {
+                player.gameObject.tag = "Player";
+                player.gameObject.AddComponent<ManifoldCharacterController>();
+                player.gameObject.AddComponent<CharacterStateController>();
+            });
+            Add<PlayerSpawnPoint>(spawn => Set(spawn, "<IsDefault>k__BackingField", true));
+            foreach (PlayerNeed need in Enum.GetValues(typeof(PlayerNeed)))
+                Add<PlayerNeedView>(view => Set(view, "correspondingPlayerNeed", need));
+            Add<PlayerHealthBarView>();
+            Add<PlayerStaminaBarView>();
+            Add<PlayerTemperatureStateView>();
+            Add<PlayerDeadBodyView>();
+
+            Add<RequiredItemsTrackingView>();
+            Add<InventoryPopup>();
+            Add<HUDToolView>();
+            Add<QuickAccessView>();
+            Add<EquipmentPopup>();
+            Add<CraftingPopup>();
+            Add<CookingPopup>();
+            Add<TiersPopup>();
+            Add<LootablePopup>();
+            Add<SleepingTimeView>();
+            Add<DeathScreen>();
+            Add<DeliveryPointPopup>();
+            Add<QuestBoardPopupView>();
+            Add<QuestPopupView>();
+            Add<NotePopupView>();
+            Add<PhotoPopupView>();
+            Add<NotesPopupView>();
+            Add<PhotosPopupView>();
+            Add<JournalView>();
+            Add<MapPopup>();
+            Add<MapCompassView>();
+            Add<NotificationPanel>();
+            Add<InteractableIconIndicator>();
+            Add<InteractableIndicator>();
+            Add<CutsceneController>();
+
+            Add<DialogueSystemController>();
+            Add<PixelCrushers.DialogueSystem.Wrappers.StandardDialogueUI>();
+            Add<DialogueSystemEvents>();
+        }
+
+        private static void Add<T>(Action<T> setUp = null) where T : Component
+        {
+            T component = new GameObject(typeof(T).Name).AddComponent<T>();
+            setUp?.Invoke(component);
+        }
+
+        /// <summary>
+        /// The serialized fields the scene sets on an object, from data/&lt;name&gt;.json: each
+        /// field holds the address of an asset.
+        /// </summary>
+        private static void SetFieldsFromData(Component target, string name)
+        {
+            JObject fields = JObject.Parse(File.ReadAllText(Path.Combine(Engine.DataPath, name + ".json")));
+            foreach (JProperty field in fields.Properties())
+                Set(target, field.Name, Addressables.LoadAssetAsync<ScriptableObject>((string)field.Value).WaitForCompletion());
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+}

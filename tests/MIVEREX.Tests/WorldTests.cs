@@ -1,0 +1,1232 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ALVETRO;
+using ALVETRO.Utility;
+using MIVEREX;
+using MIVEREX.AreaTriggers;
+using MIVEREX.Building;
+using MIVEREX.CameraSystem;
+using MIVEREX.CustomLighting;
+using MIVEREX.DayNightCycle;
+using MIVEREX.DayNightCycle.Events;
+using MIVEREX.DayNightCycle.SleepingSpots;
+using MIVEREX.Destroyables;
+using MIVEREX.Fishing;
+using MIVEREX.Forageable;
+using MIVEREX.Game;
+using MIVEREX.Interactables;
+using MIVEREX.Interior;
+using MIVEREX.Inventory;
+using MIVEREX.Items;
+using MIVEREX.Localization;
+using MIVEREX.Lootables;
+using MIVEREX.Map;
+using MIVEREX.Perks;
+using MIVEREX.VisualUtilities;
+using MIVEREX.Regions;
+using MIVEREX.SaveLoading;
+using MIVEREX.Sound;
+using MIVEREX.Temperature;
+using MIVEREX.Time;
+using MIVEREX.VantagePoint;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.AddressableAssets;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace WorldTests
+{
+    /// <summary>
+    /// Starts the world modules the way the dispatchers do, on the shipped data/ and a save folder:
+    /// GlobalDispatcher.Start (services, Preinit), MainSceneDispatcher.Awake and Start (the Init
+    /// calls, in their order), then frames ticked in MainSceneDispatcher.Update's order. The level's
+    /// objects are placed in the scene before the start, as the level holds them.
+    /// </summary>
+    internal static class World
+    {
+        public const float FRAME = 1f / 60f;
+
+        public static string SaveFolder;
+        public static Transform Player;
+        public static float Energy;
+        public static readonly RegionsController Regions = new RegionsController();
+        public static readonly PointOfInterestController PointsOfInterest = new PointOfInterestController();
+
+        /// <summary>
+        /// Errors and exceptions the engine logged since the start: a frame's exceptions end up here.
+        /// </summary>
+        public static readonly List<string> Errors = new List<string>();
+
+        /// <summary>
+        /// The dropped items lying in the world, as their views show them.
+        /// </summary>
+        public static readonly List<DroppedItem> Lying = new List<DroppedItem>();
+
+        private static void OnItemDropped(DroppedItemInfo info) => Lying.Add(info.itemState);
+
+        private static void OnItemPickedUp(DroppedItem item, bool autoPickedUp) => Lying.Remove(item);
+
+        public static List<DroppedItem> LyingNear(Vector3 position, float range = 15f) =>
+            Lying.Where(item => Vector3.Distance(item.WorldPosition, position) <= range).ToList();
+
+        public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
+
+        public static void Boot(Action placeLevelObjects, string saveFolder = null)
+        {
+            Engine.Reset();
+            ForgetLoadedAssets();
+            SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.WorldTests", Guid.NewGuid().ToString("N"));
+            Engine.PersistentDataPath = SaveFolder;
+            Energy = 100f;
+            Engine.RegisterScene("World", () =>
+            {
+                PlaceSceneObjects();
+                placeLevelObjects?.Invoke();
+            });
+            Engine.LoadNow("World");
+            Errors.Clear();
+            UnityEngine.Debug.Logged -= OnLogged;
+            UnityEngine.Debug.Logged += OnLogged;
+
+            // GlobalDispatcher.Start
+            GlobalSaveData.Init();
+            SaveLoadingController.Init();
+            LocalizationController.Init();
+            MIVEREX.Input.Init(InputBaseSettings.Settings);
+            SoundController.Init();
+            LootableController.Preinit();
+            GameTimeController.Preinit();
+            PointOfInterestController.Preinit();
+            RegionsController.Preinit();
+            DroppedItemSpawnController.Preinit();
+            FishingController.Preinit();
+            DestroyablesController.Preinit();
+            ForageableController.Preinit();
+            DroppedItemsController.Preinit();
+            SleepingSpotsController.Preinit();
+            InventoryController.Preinit();
+            ItemsController.Preinit();
+            FadeViewController.Init();
+
+            // MainSceneDispatcher.Awake, with the wiring PlayerDependencyInjector.Init gives these modules
+            InteriorController.SetExternalFunctions(new InteriorController.ExternalFunctions
+            {
+                TeleportTargetTo = position => Player.position = position,
+                GetTargetPosition = () => Player.position
+            });
+            SleepingSpotsController.SetExternalFunctions(new SleepingSpotsController.ExternalFunctions
+            {
+                HasEnergyBelowThreshold = threshold => Energy <= threshold * 100f,
+                RestoreEnergy = amount => Energy += amount,
+                RestoreHealth = amount => { },
+                RestoreHunger = amount => { },
+                RestoreTemperature = amount => { },
+                OnPlayerSleep = () => { },
+                ShowPotentialNeedsChanges = (energy, health, hunger, temperature) => { }
+            });
+            ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
+            {
+                FindImpactedBonusValue = PerksController.FindImpactedBonusValue,
+                GetAvailableExpAmount = () => 0,
+                IsBuildingItem = BuildingController.IsItemABuilding
+            });
+            InventoryController.SetExternalFunctions(new InventoryController.ExternalFunctions
+            {
+                ConsumeItem = item => { },
+                DropItem = (item, count) =>
+                {
+                    for (int i = 0; i < count; i++)
+                        DroppedItemsController.TryDropItem(source: Player, item: item, dropSource: DroppedItemSource.Inventory);
+                },
+                CalcDurabilityCostBonusForItem = item => 0f,
+                CalcDurabilityBurnBonusForItem = item => 0f
+            });
+            GameContext.Init(GameMode.Normal);
+            InteractablesViewController.Init(BaseSettings<InteractablesBaseSettings, InteractablesSettings>.Settings);
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(ItemsController), out ItemsSaveData itemsSave);
+            ItemsController.Init(Asset<ItemsSettings>("ItemsSettings"), itemsSave);
+            DayNightCycleController.Init(BaseSettings<DayNightCycleBaseSettings, DayNightCycleSettings>.Settings);
+            PerksController.Init(Asset<PerksDatabase>("PerksDatabase"));
+            FishingController.Init(BaseSettings<FishingBaseSettings, FishingSettings>.Settings);
+            Regions.Init(() => Player);
+            PointsOfInterest.Init();
+
+            foreach (string itemName in new[] { "Stick", "Stone", "RawMeat", "Herb" })
+            {
+                // The item's model, which a dropped item's view rests on the ground by its bounds.
+                GameObject model = ItemDatabase.GetItemSettings(Def(itemName)).ItemPrefab;
+                if (model.GetComponent<Renderer>() == null) model.AddComponent<MeshRenderer>();
+            }
+
+            // MainSceneDispatcher.Start
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
+            InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
+            BuildingController.Init(BaseSettings<BuildingBaseSettings, BuildingSettings>.Settings);
+            DestroyablesController.Init(BaseSettings<DestroyablesBaseSettings, DestroyablesSettings>.Settings);
+            DestroyablesViewController.Init();
+            CameraController.Init();
+            var sleepingSettings = BaseSettings<SleepingSpotsBaseSettings, SleepingSettings>.Settings;
+            if (sleepingSettings.SleepingSpotPrefab.GetComponentInChildren<MeshRenderer>() == null)
+            {
+                // The tent model, which the building preview measures.
+                sleepingSettings.SleepingSpotPrefab.gameObject.AddComponent<MeshRenderer>();
+            }
+            SleepingSpotsController.Init(sleepingSettings);
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(LootableController), out var lootableSaveData);
+            LootableController.Init(BaseSettings<LootableBaseSettings, LootablesSettings>.Settings, lootableSaveData as LootableSaveData);
+            InteriorController.Init(BaseSettings<InteriorsSettingsBase, InteriorSettings>.Settings);
+            WorldTemperatureController.Init(BaseSettings<WorldTemperatureBaseSettings, WorldTemperatureSettings>.Settings);
+            WorldTemperatureViewController.Init();
+            VantagePointController.Init(Asset<VantagePointSettingsBase>("VantagePointSettingsBase").Settings);
+            DroppedItemsViewController.Init();
+            Lying.Clear();
+            DroppedItemsController.onItemDropped.AddListener(OnItemDropped);
+            DroppedItemsController.onItemPickedUp.AddListener(OnItemPickedUp);
+            DroppedItemsController.Init(BaseSettings<DroppedItemsBaseSettings, DroppedItemsSettings>.Settings);
+            LootableViewController.Init();
+            SleepingSpotsViewController.Init();
+            BuildingViewController.Init();
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(GameTimeController), out var gameTimeSaveData);
+            GameTimeController.Init(gameTimeSaveData as GameTimeSaveData);
+            DayNightCycleController.Init(BaseSettings<DayNightCycleBaseSettings, DayNightCycleSettings>.Settings);
+            DayNightCycleViewController.Init();
+            DayNightCycleEventsController.Init();
+            ForageableController.Init(BaseSettings<ForageableBaseSettings, ForageablesSettings>.Settings);
+            ForageableViewController.Init();
+            CustomLightingViewController.Init();
+            MapViewController.Init(BaseSettings<MapBaseSettings, MapSettings>.Settings);
+            InteriorViewController.Init();
+            DroppedItemSpawnController.Init();
+            WorldTemperatureController.SetTargetTransform(Player);
+            MapViewController.SetTarget(Player);
+            GameTimeController.StartTimer();
+            // The first frame: the scene's views run their Start.
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Engine.Reset destroys the placeholders (prefabs, models) that the settings assets cached
+        /// by ScriptableSingleton still hold, so the assets are loaded afresh from data/.
+        /// </summary>
+        private static void ForgetLoadedAssets()
+        {
+            foreach (Type type in typeof(DestroyablesController).Assembly.GetTypes())
+            {
+                for (Type t = type.BaseType; t != null; t = t.BaseType)
+                {
+                    if (!t.IsGenericType || t.ContainsGenericParameters || t.GetGenericTypeDefinition() != typeof(ScriptableSingleton<>)) continue;
+                    t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A teardown step whose failure is recorded and does not stop the teardown.
+        /// </summary>
+        private static void Step(Action deinit)
+        {
+            try
+            {
+                deinit();
+            }
+            catch (Exception exception)
+            {
+                Errors.Add("Deinit: " + exception);
+            }
+        }
+
+        private static void OnLogged(LogType type, string message)
+        {
+            if (type == LogType.Error || type == LogType.Exception) Errors.Add(message);
+        }
+
+        /// <summary>
+        /// MainSceneDispatcher.Deinit's calls for these modules, in its order.
+        /// </summary>
+        public static void Shutdown()
+        {
+            Step(() => ItemsController.Deinit());
+            Step(() => PerksController.Deinit());
+            Step(() => DestroyablesController.Deinit());
+            Step(() => ForageableController.Deinit());
+            Step(() => ForageableViewController.Deinit());
+            Step(() => DestroyablesViewController.Deinit());
+            Step(() => InteractablesController.Deinit());
+            Step(() => MIVEREX.DeliveryPoints.DeliveryPointsController.Deinit());
+            DroppedItemsController.onItemDropped.RemoveListener(OnItemDropped);
+            Step(() => DroppedItemsController.Deinit());
+            Step(() => DroppedItemSpawnController.Deinit());
+            Step(() => DroppedItemsViewController.Deinit());
+            Step(() => DayNightCycleViewController.Deinit());
+            Step(() => InteriorController.Deinit());
+            Step(() => InventoryController.Deinit());
+            Step(() => LootableController.Deinit());
+            Step(() => SleepingSpotsController.Deinit());
+            Step(() => SleepingSpotsViewController.Deinit());
+            Step(() => FishingController.Deinit());
+            Step(() => WorldTemperatureController.Deinit());
+            Step(() => WorldTemperatureViewController.Deinit());
+            Step(() => DayNightCycleEventsController.Deinit());
+            Step(() => DayNightCycleController.Deinit());
+            Step(() => BuildingController.Deinit());
+            Step(() => BuildingViewController.Deinit());
+            Step(() => MIVEREX.Input.ClearHandlers());
+            Step(() => MIVEREX.Input.ClearRegionStack());
+            Step(() => AreaTriggerController.Deinit());
+            Step(() => GameTimeController.Deinit());
+            Step(() => ModuleState.ClearAll());
+            Step(() => MapViewController.Deinit());
+            Step(() => Regions.Deinit());
+            Step(() => PointsOfInterest.Deinit());
+            Step(() => SoundController.Deinit());
+            Step(() => MIVEREX.Input.Deinit());
+            Step(() => LocalizationController.Deinit());
+            Engine.Reset();
+        }
+
+        /// <summary>
+        /// One engine frame, then this package's modules in MainSceneDispatcher.Update's order.
+        /// </summary>
+        public static void Frames(int count, float deltaTime = FRAME)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                // GlobalDispatcher.Update: the input of this frame goes to the top region.
+                MIVEREX.Input.DispatchInputToRegions();
+                Engine.Frame(deltaTime);
+                CameraController.Update();
+                GameTimeController.UpdateGameTime();
+                WorldTemperatureController.Update();
+                WorldTemperatureViewController.Update();
+                InteriorController.Update();
+                DayNightCycleController.Update();
+                DayNightCycleViewController.Update();
+                FishingController.Update();
+                Regions.Update();
+                BuildingController.Update();
+                BuildingViewController.Update();
+                MapViewController.Update();
+                DroppedItemSpawnController.Update();
+                DestroyablesController.Update();
+                ForageableController.Update();
+                LootableController.Update();
+            }
+        }
+
+        /// <summary>
+        /// Game seconds passed in frames of one second each.
+        /// </summary>
+        public static void PassGameTime(float seconds)
+        {
+            Frames(Mathf.CeilToInt(seconds), 1f);
+        }
+
+        public static void Restart()
+        {
+            SaveLoadingController.SaveAllModules();
+            Shutdown();
+        }
+
+        public static void SetField(object target, string name, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field == null) continue;
+                field.SetValue(target, value);
+                return;
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        public static T GetField<T>(object target, string name)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null) return (T)field.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        public static T Place<T>(string name, Vector3 position) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A world object with its saved id, as the level gives it one.
+        /// </summary>
+        public static T PlaceWithId<T>(string name, Vector3 position, long id) where T : GUIDComponent
+        {
+            T component = Place<T>(name, position);
+            typeof(GUIDComponent).GetField("id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(component, new GUID(id, 7));
+            return component;
+        }
+
+        public static ItemDefinition Def(string name) => ItemDatabase.FindItemSettingsByName(name).Definition;
+
+        /// <summary>
+        /// What PlayerInteractionController builds for the player's interaction with a target.
+        /// </summary>
+        public static InteractionContext Context(Transform target, Item equipped = default)
+        {
+            return new InteractionContext
+            {
+                target = target,
+                equippedItem = equipped,
+                energyAmount = Energy,
+                itemCountCheckerFunction = InventoryController.GetItemCountInStorage,
+                itemRemovalFunction = InventoryController.TryRemoveItemFromStorage,
+                itemAdditionOrDropFunction = (item, count) =>
+                {
+                    InventoryController.TryAddItemsToStorage(item, out int leftOver, count);
+                    for (int i = 0; i < leftOver; i++)
+                    {
+                        DroppedItemsController.TryDropItem(Player, item, 1, false, DroppedItemSource.Manual);
+                    }
+                    return 0;
+                },
+                itemAdditionFunction = (item, count) =>
+                {
+                    InventoryController.TryAddItemsToStorage(item, out int leftOver, count);
+                    return leftOver;
+                },
+                storageContentsGetterFunction = () => InventoryController.MainStorageSlotStates
+            };
+        }
+
+        public static int CountInInventory(string itemName) => InventoryController.GetItemCountInStorage(Def(itemName));
+
+        /// <summary>
+        /// The nearest interactable to the player, selected, as the player's scan does each frame.
+        /// </summary>
+        public static InteractableObject SelectNearest()
+        {
+            InteractableObject nearest = InteractablesController.GetClosestInteractable(Player.position, out _);
+            InteractablesController.SelectInteractable(nearest);
+            return nearest;
+        }
+
+        /// <summary>
+        /// A press on a key the way the input system reports it: down for one frame, then up.
+        /// </summary>
+        public static void Press(UnityEngine.InputSystem.InputAction action)
+        {
+            action.StandInPress();
+            Frames(1);
+            action.StandInRelease();
+            Frames(1);
+        }
+
+        /// <summary>
+        /// The loot popup with two slot grids and their gamepad navigation, as the scene lays them out.
+        /// </summary>
+        private static void PlaceLootablePopup()
+        {
+            var popup = new GameObject("LootablePopup").AddComponent<LootablePopup>();
+            foreach (string side in new[] { "container", "storage" })
+            {
+                var grid = new GameObject(side + "Slots").AddComponent<ItemsGridView>();
+                grid.transform.SetParent(popup.transform);
+                var navigation = new GameObject(side + "Navigation").AddComponent<NavigationGraphGenerator>();
+                navigation.transform.SetParent(popup.transform);
+                var slots = new List<ItemStorageView>();
+                var rects = new RectTransform[8];
+                for (int i = 0; i < rects.Length; i++)
+                {
+                    var slot = new GameObject(side + "Slot" + i).AddComponent<ItemStorageView>();
+                    slot.transform.SetParent(grid.transform);
+                    slot.transform.localPosition = new Vector3(i % 4 * 100f, -(i / 4) * 100f, 0f);
+                    slots.Add(slot);
+                    rects[i] = (RectTransform)slot.transform;
+                }
+                SetField(grid, "itemStorageViews", slots);
+                SetField(navigation, "nodeRects", rects);
+                SetField(popup, side + "Slots", grid);
+                SetField(popup, side + "GraphGenerator", navigation);
+            }
+            var infoPanels = new List<ItemInfoPanelView>();
+            for (int i = 0; i < 2; i++)
+            {
+                var panel = new GameObject("ItemInfoPanel" + i).AddComponent<ItemInfoPanelView>();
+                panel.transform.SetParent(popup.transform);
+                infoPanels.Add(panel);
+            }
+            SetField(popup, "itemInfoPanelViews", infoPanels);
+        }
+
+        /// <summary>
+        /// The objects the main scene holds that these modules look up: ground, player, camera and
+        /// the views.
+        /// </summary>
+        private static void PlaceSceneObjects()
+        {
+            var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
+            ground.AddComponent<BoxCollider>();
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.transform.localScale = new Vector3(400f, 1f, 400f);
+
+            var player = new GameObject("Player") { tag = "Player" };
+            player.AddComponent<BoxCollider>();
+            player.transform.position = new Vector3(0f, 1f, 0f);
+            Player = player.transform;
+
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.transform.position = new Vector3(0f, 20f, -15f);
+            camera.transform.rotation = Quaternion.Euler(50f, 0f, 0f);
+
+            var map = new GameObject("MapPopup").AddComponent<MapPopup>();
+            var mapImage = new GameObject("MapVisuals").AddComponent<Image>();
+            mapImage.transform.SetParent(map.transform);
+            mapImage.sprite = new Sprite();
+            SetField(map, "mapVisualsImage", mapImage);
+            new GameObject("MapCompass").AddComponent<MapCompassView>();
+            PlaceLootablePopup();
+            new GameObject("SleepingTimeView").AddComponent<SleepingTimeView>();
+            var indicator = new GameObject("InteractableIndicator").AddComponent<InteractableIndicator>();
+            SetField(indicator, "indicatorEntries", new List<InteractableIndicatorEntry>
+            {
+                new GameObject("Entry0").AddComponent<InteractableIndicatorEntry>(),
+                new GameObject("Entry1").AddComponent<InteractableIndicatorEntry>()
+            });
+            new GameObject("InteractableIconIndicator").AddComponent<InteractableIconIndicator>();
+            for (int i = 0; i < 8; i++)
+            {
+                new GameObject("DroppedItemView" + i).AddComponent<DroppedItemView>();
+            }
+            new GameObject("Snowstorm").AddComponent<SnowstormView>();
+            new GameObject("WorldTemperature").AddComponent<WorldTemperatureStateView>();
+            new GameObject("DayNightClock").AddComponent<DayNightCycleView>();
+            new GameObject("Lighting").AddComponent<CustomLightingView>();
+            var fade = new GameObject("Fade");
+            fade.AddComponent<CanvasGroup>();
+            fade.AddComponent<FadeViewController>();
+        }
+    }
+
+    public class WorldTests : IDisposable
+    {
+        public void Dispose()
+        {
+            World.Shutdown();
+            Assert.Empty(World.Errors);
+        }
+
+        [Fact]
+        public void PlayerWalkingIntoANamedZoneRaisesItsEvent()
+        {
+            World.Boot(() =>
+            {
+                var zone = World.Place<AreaTriggerView>("LakeshoreArrival", new Vector3(10f, 1f, 0f));
+                World.SetField(zone, "ID", new AreaTriggerID("LakeshoreArrival"));
+                zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+                zone.transform.localScale = new Vector3(4f, 4f, 4f);
+                World.Place<BoxCollider>("Wolf", new Vector3(30f, 1f, 0f));
+            });
+            var entered = new List<string>();
+            AreaTriggerController.OnAreaTriggered.AddListener(id => entered.Add(id.ID));
+            World.Frames(2);
+            Assert.Empty(entered);
+
+            World.Player.position = new Vector3(10f, 1f, 0f);
+            World.Frames(2);
+
+            Assert.Equal(new[] { "LakeshoreArrival" }, entered);
+        }
+
+        [Fact]
+        public void DayNightClockMovesThroughItsPeriodsWithEventsAndTimedSounds()
+        {
+            World.Boot(null);
+            var periods = new List<DayPeriod>();
+            var days = new List<int>();
+            var sounds = new List<string>();
+            DayNightCycleController.OnDayPeriodStarted.AddListener(periods.Add);
+            DayNightCycleController.OnNewDayStarted.AddListener(days.Add);
+            DayNightCycleEventsController.OnSfxEventFired.AddListener(trigger => sounds.Add(trigger.HintText));
+
+            Assert.Equal(DayPeriod.Day, DayNightCycleController.GetCurrentDayPeriod());
+            World.PassGameTime(610f);
+            Assert.Equal(new[] { DayPeriod.Dusk }, periods);
+            Assert.Single(sounds);
+            World.PassGameTime(240f);
+            Assert.Equal(new[] { DayPeriod.Dusk, DayPeriod.Night }, periods);
+            World.PassGameTime(400f);
+
+            Assert.Equal(new[] { DayPeriod.Dusk, DayPeriod.Night, DayPeriod.Day }, periods);
+            Assert.Equal(new[] { 1 }, days);
+            Assert.Equal(1, DayNightCycleController.CurrentDay);
+            Assert.InRange(DayNightCycleController.GetTimeInCurrentDay(), 50f, 52f);
+            World.PassGameTime(600f);
+            Assert.Equal(2, sounds.Count);
+        }
+
+        [Fact]
+        public void ChoppingATreeDropsItsWoodAndTheStumpIsSavedUntilItGrowsBack()
+        {
+            World.Boot(() => World.PlaceWithId<DestroyableObjectView>("Pine", new Vector3(0f, 0f, 1.5f), 11).SetTypeForTest(DestroyableType.Tree));
+            var axe = new Item(World.Def("StoneAxe"), 100f);
+            Transform tree = World.SelectNearest().Transform;
+            var destroyed = new List<DestroyableType>();
+            DestroyablesController.OnObjectDestroyed.AddListener((t, state) => destroyed.Add(state.Type));
+
+            Assert.False(InteractablesController.StartInteractionWithObject(World.Context(tree)).succeded);
+            InteractionResult start = InteractablesController.StartInteractionWithObject(World.Context(tree, axe));
+            Assert.True(start.succeded);
+            Assert.Equal(InteractionType.PreInteraction, start.interactionType);
+            var hits = Enumerable.Range(0, 3).Select(_ => InteractablesController.PerformInteractionWithObject(World.Context(tree, axe))).ToList();
+            Assert.Equal(new[] { false, false, true }, hits.Select(hit => hit.shouldEnd));
+            World.Frames(40);
+
+            Assert.Equal(new[] { DestroyableType.Tree }, destroyed);
+            Assert.False(tree.gameObject.activeSelf);
+            Assert.Null(World.SelectNearest());
+            var sticks = new List<DroppedItem>();
+            Assert.Equal(3, DroppedItemsController.GetAllAutopickupableItems(sticks));
+            Assert.All(sticks, stick => Assert.Equal(World.Def("Stick"), stick.Item.Definition));
+
+            World.Restart();
+            World.Boot(() => World.PlaceWithId<DestroyableObjectView>("Pine", new Vector3(0f, 0f, 1.5f), 11).SetTypeForTest(DestroyableType.Tree), World.SaveFolder);
+            tree = UnityEngine.Object.FindAnyObjectByType<DestroyableObjectView>(FindObjectsInactive.Include).transform;
+            Assert.False(tree.gameObject.activeSelf);
+            Assert.Null(World.SelectNearest());
+            var respawned = 0;
+            DestroyablesController.OnObjectRespawned.AddVoidListener(() => respawned++);
+            World.PassGameTime(1805f);
+            Assert.Equal(1, respawned);
+            Assert.True(tree.gameObject.activeSelf);
+            Assert.Same(tree, World.SelectNearest().Transform);
+        }
+
+        [Fact]
+        public void ARockMarkedPermanentNeverGrowsBack()
+        {
+            World.Boot(() => World.PlaceWithId<DestroyableObjectView>("Boulder", new Vector3(0f, 0f, 1.5f), 12).SetTypeForTest(DestroyableType.Rock_Perm));
+            var pickaxe = new Item(new ItemDefinition(ItemType.Tool, 1, 0), 100f);
+            Transform rock = World.SelectNearest().Transform;
+            for (int hit = 0; hit < 4; hit++)
+            {
+                InteractablesController.PerformInteractionWithObject(World.Context(rock, pickaxe));
+            }
+            World.PassGameTime(5000f);
+            Assert.Null(World.SelectNearest());
+        }
+
+        [Fact]
+        public void ADroppedItemIsPickedUpAndUnpickedDropsAreSaved()
+        {
+            World.Boot(null);
+            var stone = new Item(World.Def("Stone"), 1f);
+            var (dropped, droppedItem) = DroppedItemsController.TryDropItem(World.Player, stone, dropSource: DroppedItemSource.Inventory);
+            Assert.True(dropped);
+            Assert.Equal(0f, droppedItem.WorldPosition.y, 3);
+            DroppedItemsController.TryDropItem(World.Player, new Item(World.Def("Stick"), 1f), 3f);
+
+            DroppedItem closest = DroppedItemsController.GetClosestPickupableItem(World.Player.position, DroppedItemsController.Settings.ItemPickupRange);
+            Assert.Same(droppedItem, closest);
+            var selected = new List<DroppedItem>();
+            DroppedItemsController.OnItemSelected.AddListener(selected.Add);
+            DroppedItemsController.SelectItem(closest);
+            Item pickedUp = DroppedItemsController.PickUpDroppedItem(closest, false);
+            Assert.Equal(World.Def("Stone"), pickedUp.Definition);
+            Assert.Single(selected);
+
+            World.Restart();
+            World.Boot(null, World.SaveFolder);
+            DroppedItem restored = DroppedItemsController.GetClosestPickupableItem(World.Player.position, 10f);
+            Assert.Equal(World.Def("Stick"), restored.Item.Definition);
+            Assert.Null(DroppedItemsController.GetClosestPickupableItem(World.Player.position, 1f));
+        }
+
+        [Fact]
+        public void APredefinedItemOnceCollectedStaysGone()
+        {
+            Action level = () =>
+            {
+                var view = World.PlaceWithId<DroppedItemPredefinedView>("Stones", new Vector3(0f, 0f, 3f), 21);
+                World.SetField(view, "predefinedItem", new Item(new ItemDefinition(ItemType.Material, 1, 0), 1f));
+            };
+            World.Boot(level);
+            DroppedItem stone = DroppedItemsController.GetClosestPickupableItem(new Vector3(0f, 0f, 3f), 1f);
+            Assert.NotNull(stone);
+            DroppedItemsController.PickUpDroppedItem(stone, false);
+
+            World.Restart();
+            World.Boot(level, World.SaveFolder);
+            Assert.Null(DroppedItemsController.GetClosestPickupableItem(new Vector3(0f, 0f, 3f), 5f));
+        }
+
+        [Fact]
+        public void ASpawnZoneRefillsAPickedUpPointOnceItIsOffScreen()
+        {
+            World.Boot(() =>
+            {
+                var zone = World.PlaceWithId<DroppedItemSpawnZone>("Sticks", new Vector3(150f, 0f, 150f), 31);
+                World.SetField(zone, "<ItemToSpawn>k__BackingField", new ItemDefinition(ItemType.Material, 0, 0));
+                for (int i = 0; i < 4; i++)
+                {
+                    var point = World.PlaceWithId<DroppedItemSpawnPoint>("Point" + i, new Vector3(150f + i * 3f, 0f, 150f), 40 + i);
+                    point.transform.SetParent(zone.transform, true);
+                }
+            });
+            World.Frames(2);
+            var lying = World.LyingNear(new Vector3(155f, 0f, 150f));
+            Assert.Equal(2, lying.Count);
+
+            DroppedItemsController.PickUpDroppedItem(lying[0], false);
+            Assert.Single(World.LyingNear(new Vector3(155f, 0f, 150f)));
+            World.PassGameTime(ItemDatabase.GetItemSettings(new ItemDefinition(ItemType.Material, 0, 0)).RespawnInterval.GetRandomValue() + 400f);
+            Assert.Equal(2, World.LyingNear(new Vector3(155f, 0f, 150f)).Count);
+        }
+
+        [Fact]
+        public void FishingAtASpotCatchesUntilItIsEmptyThenItRefills()
+        {
+            World.Boot(() => World.PlaceWithId<FishingSpotView>("Hole", new Vector3(0f, 0f, 2f), 51));
+            var spear = new Item(new ItemDefinition(ItemType.Tool, 3, 0), 50f);
+            Transform spot = World.SelectNearest().Transform;
+            var caught = new List<ItemDefinition>();
+            FishingController.OnItemFished.AddListener((t, state, def) => caught.Add(def));
+
+            Assert.Equal(LocalizationController.GetLocalizedString("HINT_NEED_SPEAR"), InteractablesController.StartInteractionWithObject(World.Context(spot, new Item(World.Def("StoneAxe"), 50f))).interactionFailureMessage);
+            for (int i = 0; i < 7; i++)
+            {
+                Assert.True(InteractablesController.StartInteractionWithObject(World.Context(spot, spear)).succeded);
+                InteractionResult catchResult = InteractablesController.PerformInteractionWithObject(World.Context(spot, spear));
+                Assert.True(catchResult.succeded);
+                Assert.Equal(2f, catchResult.durabilityCost);
+            }
+            Assert.Equal(7, World.CountInInventory("RawMeat"));
+            Assert.Equal(7, caught.Count);
+
+            InteractionResult empty = InteractablesController.StartInteractionWithObject(World.Context(spot, spear));
+            Assert.False(empty.succeded);
+            Assert.Equal(LocalizationController.GetLocalizedString("HINT_FISHING_SPOT_EMPTY"), empty.interactionFailureMessage);
+            InteractionResult late = InteractablesController.PerformInteractionWithObject(World.Context(spot, spear));
+            Assert.False(late.succeded);
+            Assert.Equal(0f, late.durabilityCost);
+            Assert.Equal(7, World.CountInInventory("RawMeat"));
+
+            World.PassGameTime(125f);
+            Assert.True(InteractablesController.StartInteractionWithObject(World.Context(spot, spear)).succeded);
+        }
+
+        private static ForageableView PlaceForageable(ForageableType type, Vector3 position, long id)
+        {
+            var view = World.PlaceWithId<ForageableView>(type.ToString() + id, position, id);
+            World.SetField(view, "type", type);
+            World.SetField(view, "overrideInteractionRange", true);
+            World.SetField(view, "customInteractionRange", 3f);
+            var berries = new GameObject("Berries");
+            berries.transform.SetParent(view.transform, false);
+            World.SetField(view, "removableObjects", new[] { berries });
+            return view;
+        }
+
+        [Fact]
+        public void GatheringAForageableDropsItsItemsAndItRegrowsOffScreenAndIsSaved()
+        {
+            Action level = () =>
+            {
+                PlaceForageable(ForageableType.Stick, new Vector3(0f, 0f, 1.5f), 61);
+                PlaceForageable(ForageableType.Stick, new Vector3(150f, 0f, 150f), 62);
+            };
+            World.Boot(level);
+            Transform near = World.SelectNearest().Transform;
+            InteractionResult start = InteractablesController.StartInteractionWithObject(World.Context(near));
+            Assert.Equal(InteractionType.OneTimeInteraction, start.interactionType);
+            Assert.True(InteractablesController.PerformInteractionWithObject(World.Context(near)).shouldEnd);
+            Assert.Equal(2, World.LyingNear(near.position).Count);
+            Assert.Null(World.SelectNearest());
+
+            World.Player.position = new Vector3(150f, 1f, 148.5f);
+            Transform far = World.SelectNearest().Transform;
+            InteractablesController.PerformInteractionWithObject(World.Context(far));
+            World.Player.position = new Vector3(0f, 1f, 0f);
+
+            World.Restart();
+            World.Boot(level, World.SaveFolder);
+            Assert.Null(World.SelectNearest());
+            World.PassGameTime(215f);
+            Assert.Null(World.SelectNearest());
+            World.Player.position = new Vector3(150f, 1f, 148.5f);
+            Assert.Equal("Stick62", World.SelectNearest().Transform.name);
+        }
+
+        [Fact]
+        public void ANightFlowerCanOnlyBePickedAtNight()
+        {
+            World.Boot(() => PlaceForageable(ForageableType.NocturnalFlower, new Vector3(0f, 0f, 1.5f), 63));
+            Assert.Null(World.SelectNearest());
+            World.PassGameTime(0.7f * 1200f + 5f);
+            Assert.NotNull(World.SelectNearest());
+        }
+
+        [Fact]
+        public void TheNearestInteractableIsSelectedNamedAndAVantagePointPressEndsTheInteraction()
+        {
+            World.Boot(() =>
+            {
+                World.Place<VantagePoint>("Lookout", new Vector3(2.5f, 0f, 0f));
+                World.Place<VantagePoint>("FarLookout", new Vector3(0f, 0f, 2.9f));
+            });
+            var selected = new List<Transform>();
+            InteractablesController.OnObjectSelected.AddListener(o => selected.Add(o.Transform));
+
+            InteractableObject nearest = World.SelectNearest();
+            Assert.Equal("Lookout", nearest.Transform.name);
+            Assert.Equal(LocalizationController.GetLocalizedString("INTERACTION_LOOK_AROUND"), InteractablesController.FindActionName(nearest));
+            Assert.Equal(new[] { nearest.Transform }, selected);
+            InteractionResult start = InteractablesController.StartInteractionWithObject(World.Context(nearest.Transform));
+            Assert.True(start.succeded);
+            Assert.Equal(InteractionType.Instant, start.interactionType);
+            Assert.True(InteractablesController.PerformInteractionWithObject(World.Context(nearest.Transform)).shouldEnd);
+
+            World.Player.position = new Vector3(50f, 1f, 50f);
+            Assert.Null(World.SelectNearest());
+        }
+
+        [Fact]
+        public void AnInteractableWithinReachInTheDiagonalCellIsFound()
+        {
+            // Cells are 20 units wide: the player stands in one cell, the lookout in the next one
+            // diagonally, within its 3 units of reach.
+            World.Boot(() => World.Place<VantagePoint>("Lookout", new Vector3(20.5f, 0f, 20.2f)));
+            World.Player.position = new Vector3(19.5f, 0f, 17.5f);
+            Assert.Equal("Lookout", World.SelectNearest().Transform.name);
+        }
+
+        private static LootableView PlaceCrate(string name, Vector3 position, long id, LootableType type = LootableType.Container, LootableItemsPool pool = null, params (string item, int count)[] loot)
+        {
+            var crate = World.PlaceWithId<LootableView>(name, position, id);
+            World.SetField(crate, "type", type);
+            World.SetField(crate, "lootPool", pool);
+            World.SetField(crate, "lootList", loot.Select(l => new ItemStateStack(new Item(World.Def(l.item), 1f), l.count)).ToList());
+            return crate;
+        }
+
+        private static void DoubleClick(LootablePopup popup, string grid, int slot)
+        {
+            var slots = World.GetField<List<ItemStorageView>>(World.GetField<ItemsGridView>(popup, grid), "itemStorageViews");
+            slots[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+            slots[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+        }
+
+        [Fact]
+        public void SearchingAContainerOpensItToTakeOneTakeAllAndDropIntoAndItIsSaved()
+        {
+            Action level = () => PlaceCrate("Crate", new Vector3(0f, 0f, 1.5f), 71, loot: new[] { ("Stick", 3), ("Stone", 2) });
+            World.Boot(level);
+            var popup = UnityEngine.Object.FindAnyObjectByType<LootablePopup>(FindObjectsInactive.Include);
+            Transform crate = World.SelectNearest().Transform;
+            Assert.Equal(LocalizationController.GetLocalizedString("INTERACTION_SEARCH"), InteractablesController.FindActionName(World.SelectNearest()));
+
+            InteractionResult search = InteractablesController.StartInteractionWithObject(World.Context(crate));
+            Assert.Equal(InteractionType.OneTimeInteraction, search.interactionType);
+            Assert.Equal(1.5f, search.interactionDuration);
+            InteractablesController.PerformInteractionWithObject(World.Context(crate));
+            Assert.True(popup.IsOpen);
+            Assert.True(GameTimeController.ModuleState.GamePaused);
+
+            DoubleClick(popup, "containerSlots", 0);
+            Assert.Equal(3, World.CountInInventory("Stick"));
+            DoubleClick(popup, "storageSlots", 0);
+            Assert.Equal(0, World.CountInInventory("Stick"));
+
+            MIVEREX.Input.ControlScheme.Default.UIActionTertiary.StandInPress();
+            World.Frames(90);
+            MIVEREX.Input.ControlScheme.Default.UIActionTertiary.StandInRelease();
+            World.Frames(2);
+            Assert.Equal(3, World.CountInInventory("Stick"));
+            Assert.Equal(2, World.CountInInventory("Stone"));
+
+            InventoryController.TryAddItemsToStorage(new Item(World.Def("Herb"), 1f), out _, 1);
+            int herbSlot = InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == World.Def("Herb"));
+            DoubleClick(popup, "storageSlots", herbSlot);
+            LootableViewController.ClosePopup();
+            Assert.False(GameTimeController.ModuleState.GamePaused);
+
+            World.Restart();
+            World.Boot(level, World.SaveFolder);
+            crate = World.SelectNearest().Transform;
+            Assert.Equal(InteractionType.Instant, InteractablesController.StartInteractionWithObject(World.Context(crate)).interactionType);
+            InteractablesController.PerformInteractionWithObject(World.Context(crate));
+            popup = UnityEngine.Object.FindAnyObjectByType<LootablePopup>(FindObjectsInactive.Include);
+            DoubleClick(popup, "containerSlots", 0);
+            Assert.Equal(1, World.CountInInventory("Herb"));
+            Assert.Equal(3, World.CountInInventory("Stick"));
+        }
+
+        private static LootableItemsPool Pool((int count, int weight)[] counts, int unitsInPool, params (int count, int weight)[] perItem)
+        {
+            var pool = ScriptableObject.CreateInstance<LootableItemsPool>();
+            pool.weightedCountChances = counts.Select(c => new WeightedChance { Count = c.count, Weight = c.weight }).ToList();
+            World.SetField(pool, "itemPool", new List<ItemPoolElement>
+            {
+                new ItemPoolElement
+                {
+                    ItemDefinition = new ItemDefinition(ItemType.Material, 0, 0),
+                    CountInPool = unitsInPool,
+                    WeightedCountChances = perItem.Select(c => new WeightedChance { Count = c.count, Weight = c.weight }).ToList()
+                }
+            });
+            return pool;
+        }
+
+        private static List<int> RolledSlots(LootableItemsPool pool, int containers)
+        {
+            World.Boot(() =>
+            {
+                for (int i = 0; i < containers; i++)
+                {
+                    PlaceCrate("Resettable" + i, new Vector3(i % 20 * 3f, 0f, i / 20 * 3f + 50f), 1000 + i, LootableType.ResettableContainer, pool);
+                }
+            });
+            var counts = new List<int>();
+            foreach (LootableView crate in UnityEngine.Object.FindObjectsByType<LootableView>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            {
+                World.Player.position = crate.transform.position + Vector3.back;
+                Transform nearest = World.SelectNearest().Transform;
+                LootableState state = null;
+                LootableController.OnInteractionPerformed.AddListener((t, s, items) => state = s);
+                InteractablesController.PerformInteractionWithObject(World.Context(nearest));
+                counts.Add(state.ContainedItemCount);
+                LootableViewController.ClosePopup();
+                LootableController.OnInteractionPerformed.Clear();
+            }
+            return counts;
+        }
+
+        [Fact]
+        public void TheLootRollGivesEachCountWeightRollsOutOf100()
+        {
+            List<int> counts = RolledSlots(Pool(new[] { (5, 0), (1, 100) }, 10, (1, 100)), 300);
+            Assert.All(counts, count => Assert.Equal(1, count));
+        }
+
+        [Fact]
+        public void TheLootRollStopsWhenThePoolRunsOutAndAddsNoEmptyStacks()
+        {
+            Assert.All(RolledSlots(Pool(new[] { (3, 100) }, 2, (1, 100)), 3), count => Assert.Equal(2, count));
+            World.Shutdown();
+            Assert.All(RolledSlots(Pool(new[] { (2, 100) }, 4, (0, 100)), 3), count => Assert.Equal(0, count));
+        }
+
+        private static InteriorEntrance PlaceDoor(string name, Vector3 position, int id, int leadsTo, bool inside, Vector3 arrival)
+        {
+            var door = World.Place<InteriorEntrance>(name, position);
+            World.SetField(door, "id", id);
+            World.SetField(door, "teleportToId", leadsTo);
+            World.SetField(door, "isInterior", inside);
+            World.SetField(door, "groundType", inside ? InteriorGroundType.Wood : InteriorGroundType.Snow);
+            World.SetField(door, "interactionNameToDisplayKey", "INTERACTION_OPEN");
+            var arrivalPoint = new GameObject(name + "Arrival");
+            arrivalPoint.transform.position = arrival;
+            World.SetField(door, "teleportTransform", arrivalPoint.transform);
+            return door;
+        }
+
+        [Fact]
+        public void GoingThroughADoorEntersTheInteriorAndTheWayBackLeavesIt()
+        {
+            World.Boot(() =>
+            {
+                PlaceDoor("CabinDoor", new Vector3(0f, 0f, 1.5f), 1, 2, false, new Vector3(0f, 1f, -1f));
+                PlaceDoor("CabinDoorInside", new Vector3(100f, 0f, 100f), 2, 1, true, new Vector3(100f, 1f, 98.5f));
+                var cabin = World.Place<InteriorEffect>("Cabin", new Vector3(100f, 0f, 100f));
+                World.SetField(cabin, "interiorID", "Cabin");
+                World.SetField(cabin, "range", 10f);
+            });
+            var changes = new List<bool>();
+            var arrived = new List<int>();
+            InteriorController.PlayerInteriorStateChanged.AddListener((inside, effect) => changes.Add(inside));
+            InteriorController.PlayerTeleportedToEntrance.AddListener(entrance => arrived.Add(entrance.ID));
+
+            Transform door = World.SelectNearest().Transform;
+            InteractionResult open = InteractablesController.StartInteractionWithObject(World.Context(door));
+            Assert.Equal(InteractionType.OneTimeInteraction, open.interactionType);
+            InteractablesController.PerformInteractionWithObject(World.Context(door));
+            World.Frames(180);
+
+            Assert.Equal(new[] { 2 }, arrived);
+            Assert.Equal(new Vector3(100f, 1f, 98.5f), World.Player.position);
+            Assert.True(InteriorController.IsInsideInterior);
+            Assert.Equal(InteriorGroundType.Wood, InteriorController.CurrentGroundType);
+            Assert.Equal(new[] { true }, changes);
+            Assert.Equal(new Vector3(40f, 0f, 25f), InteriorController.GetWorldPositionOfCurrentInterior());
+
+            Transform way = World.SelectNearest().Transform;
+            InteractablesController.PerformInteractionWithObject(World.Context(way));
+            World.Frames(180);
+            Assert.Equal(new[] { 2, 1 }, arrived);
+            Assert.False(InteriorController.IsInsideInterior);
+            Assert.Equal(new[] { true, false }, changes);
+        }
+
+        [Fact]
+        public void TheMapShowsItsMarkersAndTheCompassLeadsToAWaypointUntilItIsReached()
+        {
+            World.Boot(null);
+            var popup = UnityEngine.Object.FindAnyObjectByType<MapPopup>(FindObjectsInactive.Include);
+            var compass = UnityEngine.Object.FindAnyObjectByType<MapCompassView>(FindObjectsInactive.Include);
+            popup.Refresh();
+            var markers = World.GetField<List<PointOfInterestIndicator>>(popup, "_poiIndicators");
+            Assert.Single(markers);
+
+            PointOfInterestController.UpdatePointOfInterestState(new GUID(2001, 1), poi => poi.visibility = PointOfInterestVisibility.Revealed);
+            popup.Refresh();
+            Assert.Equal(2, World.GetField<List<PointOfInterestIndicator>>(popup, "_poiIndicators").Count);
+
+            var reached = 0;
+            MapViewController.OnWaypointReached.AddVoidListener(() => reached++);
+            // A click on the map's pixel (612, 512) of 1024: 50 units east of the map's centre.
+            MapViewController.SetWaypointFromMapCoords(new Vector3(612f, 512f, 0f));
+            World.Frames(1);
+            Assert.True(compass.gameObject.activeSelf);
+            Assert.Equal(0, reached);
+
+            World.Player.position = new Vector3(48f, 1f, 0f);
+            World.Frames(1);
+            Assert.Equal(1, reached);
+            Assert.Null(MapViewController.ActiveWaypoint);
+        }
+
+        private static void PlaceRegion(string name, long guid, float x0, float z0, float x1, float z1)
+        {
+            var region = World.Place<RegionTriggerObject>(name, Vector3.zero);
+            World.SetField(region, "regionID", new GUID(guid, 1));
+            // Corners clockwise seen from above.
+            foreach (var corner in new[] { new Vector3(x0, 0f, z0), new Vector3(x0, 0f, z1), new Vector3(x1, 0f, z1), new Vector3(x1, 0f, z0) })
+            {
+                var point = new GameObject(name + "Corner");
+                point.transform.SetParent(region.transform, false);
+                point.transform.position = corner;
+            }
+        }
+
+        [Fact]
+        public void EnteringARegionDiscoversItAndARevealedPointStaysRevealedAfterLoading()
+        {
+            Action level = () => PlaceRegion("PineForest", 1002, 20f, 20f, 60f, 60f);
+            World.Boot(level);
+            var discovered = new List<GUID>();
+            RegionsController.OnPlayerDiscoveredRegion.AddListener(region => discovered.Add(region.guid));
+            Assert.True(RegionsController.IsRegionVisited(new GUID(1001, 1)));
+            Assert.False(RegionsController.IsRegionVisited(new GUID(1002, 1)));
+
+            World.Player.position = new Vector3(40f, 1f, 40f);
+            World.Frames(2);
+            World.Player.position = new Vector3(0f, 1f, 0f);
+            World.Frames(2);
+            World.Player.position = new Vector3(40f, 1f, 40f);
+            World.Frames(2);
+            Assert.Equal(new[] { new GUID(1002, 1) }, discovered);
+            Assert.True(RegionsController.IsRegionVisited(new GUID(1002, 1)));
+            PointOfInterestController.UpdatePointOfInterestState(new GUID(2001, 1), poi => poi.visibility = PointOfInterestVisibility.Revealed);
+
+            World.Restart();
+            World.Boot(level, World.SaveFolder);
+            Assert.True(RegionsController.IsRegionVisited(new GUID(1002, 1)));
+            Assert.True(PointOfInterestController.FindPointOfInterestState(new GUID(2001, 1), out PointOfInterestState cabin));
+            Assert.Equal(PointOfInterestVisibility.Visible, cabin.visibility);
+            Assert.Equal(new Vector3(40f, 0f, 25f), cabin.worldPosition);
+        }
+
+        private static SleepingSpotView PlaceBed(string name, Vector3 position, bool repaired)
+        {
+            var bed = World.Place<SleepingSpotView>(name, position);
+            World.SetField(bed, "isInitiallyActive", repaired);
+            return bed;
+        }
+
+        [Fact]
+        public void ARepairedBedLetsATiredPlayerSleepHoursAway()
+        {
+            World.Boot(() =>
+            {
+                PlaceBed("Bed", new Vector3(0f, 0f, 1.5f), true);
+                PlaceBed("BrokenBed", new Vector3(60f, 0f, 60f), false);
+            });
+            var rested = new List<Transform>();
+            var repaired = new List<Transform>();
+            SleepingSpotsController.OnSleepingSpotInteracted.AddListener(rested.Add);
+            SleepingSpotsController.OnSleepingSpotRepaired.AddListener((spot, state) => repaired.Add(spot));
+            var view = UnityEngine.Object.FindAnyObjectByType<SleepingTimeView>(FindObjectsInactive.Include);
+            Transform bed = World.SelectNearest().Transform;
+
+            InteractionResult awake = InteractablesController.PerformInteractionWithObject(World.Context(bed));
+            Assert.False(awake.succeded);
+            Assert.Equal(LocalizationController.GetLocalizedString("HINT_NOT_TIRED"), awake.interactionFailureMessage);
+            Assert.False(view.gameObject.activeSelf);
+
+            World.Energy = 30f;
+            Assert.True(InteractablesController.StartInteractionWithObject(World.Context(bed)).succeded);
+            Assert.True(InteractablesController.PerformInteractionWithObject(World.Context(bed)).succeded);
+            Assert.Equal(new[] { bed, bed }, rested);
+            Assert.True(view.gameObject.activeSelf);
+            World.GetField<Slider>(view, "sleepTimeSlider").value = 8f;
+            float before = GameTimeController.GetGameTime();
+            World.GetField<AlvetroButton>(view, "sleepButton").OnClick.Invoke();
+            World.Frames(240);
+
+            Assert.False(view.gameObject.activeSelf);
+            Assert.InRange(GameTimeController.GetGameTime() - before, 400f, 405f);
+            Assert.Equal(110f, World.Energy, 3);
+
+            Transform brokenBed = UnityEngine.Object.FindObjectsByType<SleepingSpotView>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(spot => spot.name == "BrokenBed").transform;
+            World.Player.position = new Vector3(60f, 1f, 58.5f);
+            Assert.Null(World.SelectNearest());
+            MIVEREX.DeliveryPoints.DeliveryPointsController.OnDeliveryPointCompleted.Invoke(brokenBed, null);
+            Assert.Equal(new[] { brokenBed }, repaired);
+            Assert.Same(brokenBed, World.SelectNearest().Transform);
+        }
+
+        [Fact]
+        public void TheWorldCoolsAtNightAndASnowstormComesAndGoesWithTheSchedule()
+        {
+            World.Boot(null);
+            var snowstorms = new List<int>();
+            WorldTemperatureController.OnSnowstormActivated.AddListener(snowstorms.Add);
+            WorldTemperatureController.OnSnowstormDeactivated.AddVoidListener(() => snowstorms.Add(0));
+            var snowfall = UnityEngine.Object.FindAnyObjectByType<SnowstormView>(FindObjectsInactive.Include);
+            Assert.Equal(-5f, WorldTemperatureController.CurrentWorldTemperature);
+
+            World.PassGameTime(0.7f * 1200f + 200f);
+            Assert.InRange(WorldTemperatureController.CurrentWorldTemperature, -23f, -15f);
+            Assert.Empty(snowstorms);
+            World.PassGameTime(2 * 1200f + 100f);
+            Assert.Equal(new[] { 1 }, snowstorms);
+            Assert.True(WorldTemperatureController.IsAnySnowstormActive);
+            Assert.Equal(400f, snowfall.ParticleIntensity.emissionRate);
+            Assert.Equal(0.5f, WorldTemperatureController.SnowstormFireExtinguishingRate);
+            Assert.Equal(-27f, WorldTemperatureController.CurrentWorldTemperature, 1);
+
+            WorldTemperatureController.DeactivateSnowstorm();
+            World.PassGameTime(10f);
+            Assert.Equal(new[] { 1, 0 }, snowstorms);
+            Assert.Equal(0f, WorldTemperatureController.SnowstormFireExtinguishingRate);
+            Assert.Equal(50f, snowfall.ParticleIntensity.emissionRate);
+        }
+
+        [Fact]
+        public void AFireNearThePlayerWarmsTheWorldAroundIt()
+        {
+            World.Boot(() =>
+            {
+                var fire = World.Place<TemperatureZone>("Campfire", new Vector3(0f, 0f, 3f));
+                fire.Range = 5f;
+            });
+            Assert.Equal(10f, WorldTemperatureController.CurrentWorldTemperature);
+            World.Player.position = new Vector3(0f, 1f, 10f);
+            Assert.Equal(-5f, WorldTemperatureController.CurrentWorldTemperature);
+        }
+
+        [Fact]
+        public void ATentIsPreviewedOnTheGroundRefusedInANoBuildZoneThenPlacedOrCancelled()
+        {
+            World.Boot(() => World.Place<BuildingBlockerEffect>("Camp", new Vector3(0f, 0f, 40f)).range = 5f);
+            var tent = new ItemDefinition(ItemType.Material, 3, 1);
+            Assert.True(BuildingController.IsItemABuilding(tent));
+
+            GameObject preview = BuildingController.StartBuildingPlacement(tent, World.Player);
+            World.Frames(2);
+            Assert.Equal(new Vector3(0f, 0f, 2f), preview.transform.position);
+            World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
+            Assert.False(BuildingController.IsInPlacementMode);
+            Assert.Same(preview.transform, World.SelectNearest().Transform);
+
+            World.Player.position = new Vector3(0f, 1f, 37f);
+            GameObject blocked = BuildingController.StartBuildingPlacement(tent, World.Player);
+            World.Frames(2);
+            World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
+            Assert.True(BuildingController.IsInPlacementMode);
+            World.Press(MIVEREX.Input.ControlScheme.Default.Close);
+            Assert.False(BuildingController.IsInPlacementMode);
+            Assert.False(blocked.activeSelf);
+
+            World.Restart();
+            World.Boot(null, World.SaveFolder);
+            World.Frames(2);
+            Assert.Equal(new Vector3(0f, 0f, 2f), World.SelectNearest().Transform.position);
+        }
+
+        [Fact]
+        public void ReleasingDropDuringATakeAllHoldOnlyCancelsTheHold()
+        {
+            World.Boot(() => PlaceCrate("Crate", new Vector3(0f, 0f, 1.5f), 72, loot: new[] { ("Stick", 3) }));
+            Transform crate = World.SelectNearest().Transform;
+            InteractablesController.PerformInteractionWithObject(World.Context(crate));
+            var actions = MIVEREX.Input.ControlScheme.Default;
+
+            actions.UIActionTertiary.StandInPress();
+            World.Frames(20);
+            World.Press(actions.Drop);
+            actions.UIActionTertiary.StandInRelease();
+            World.Frames(2);
+
+            Assert.Equal(0, World.CountInInventory("Stick"));
+        }
+
+        [Fact]
+        public void TheHudClockShowsTheTimeOfDayAndTheSpanASleepWouldSkip()
+        {
+            World.Boot(null);
+            var clock = UnityEngine.Object.FindAnyObjectByType<DayNightCycleView>(FindObjectsInactive.Include);
+            var text = World.GetField<TMPro.TMP_Text>(clock, "timeText");
+            Assert.Equal("06:00", text.text);
+            World.PassGameTime(300f);
+            Assert.Equal("12:00", text.text);
+
+            var sleepSpan = World.GetField<Image>(clock, "sleepIndicator");
+            Assert.False(sleepSpan.gameObject.activeSelf);
+            DayNightCycleViewController.ShowSleepIndicator(6);
+            Assert.True(sleepSpan.gameObject.activeSelf);
+            Assert.Equal(0.25f, sleepSpan.fillAmount);
+            DayNightCycleViewController.HideSleepIndicator();
+            Assert.False(sleepSpan.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AfterDeathTheDayStartsAgainFromItsMorning()
+        {
+            World.Boot(null);
+            var periods = new List<DayPeriod>();
+            var reinitialized = 0;
+            DayNightCycleController.OnDayPeriodStarted.AddListener(periods.Add);
+            DayNightCycleController.OnReinitialize.AddVoidListener(() => reinitialized++);
+            World.PassGameTime(1200f + 900f);
+            Assert.Equal(DayPeriod.Night, DayNightCycleController.GetCurrentDayPeriod());
+
+            DayNightCycleController.Reinitialize(true);
+            Assert.Equal(1, reinitialized);
+            Assert.Equal(1, DayNightCycleController.CurrentDay);
+            Assert.Equal(0f, DayNightCycleController.GetTimeInCurrentDay(), 3);
+            World.Frames(1);
+            Assert.Equal(DayPeriod.Day, periods.Last());
+
+            DayNightCycleController.Reinitialize(false);
+            Assert.Equal(1, DayNightCycleController.CurrentDay);
+            Assert.InRange(DayNightCycleController.GetTimeInCurrentDay(), 0f, 0.1f);
+        }
+    }
+}
+
+namespace WorldTests
+{
+    internal static class LevelObjectExtensions
+    {
+        public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
+        {
+            World.SetField(view, "type", type);
+            return view;
+        }
+    }
+}
