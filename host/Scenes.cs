@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using ALVETRO;
 using ALVETRO.DevTools;
 using ALVETRO.DevTools.CommandLine;
 using Cinemachine;
@@ -46,9 +48,17 @@ namespace MIVEREXHost
         public const string Main = "Main";
         public const string MainMenu = "MainMenu";
 
-        public static void Register()
+        /// <summary>
+        /// Registers the scenes; placeInMain adds objects to the main scene as a level holds them
+        /// (the tests place the world objects they act on).
+        /// </summary>
+        public static void Register(Action placeInMain = null)
         {
-            Engine.RegisterScene(Main, BuildMain);
+            Engine.RegisterScene(Main, () =>
+            {
+                BuildMain();
+                placeInMain?.Invoke();
+            });
             // Loaded by name at the end of the game; nothing in it is looked up.
             Engine.RegisterScene(MainMenu, () => { });
         }
@@ -80,6 +90,7 @@ namespace MIVEREXHost
                 camera.gameObject.AddComponent<Camera>();
             });
             Add<CinemachineVirtualCamera>();
+            Add<UnityEngine.EventSystems.EventSystem>();
 
             Add<PlayerView>(player =>
             {
@@ -96,14 +107,25 @@ namespace MIVEREXHost
             Add<PlayerDeadBodyView>();
 
             Add<RequiredItemsTrackingView>();
-            Add<InventoryPopup>();
+            InventorySettings inventory = Addressables.LoadAssetAsync<InventoryBaseSettings>(nameof(InventoryBaseSettings)).WaitForCompletion().InventorySettings;
+            int containerCapacity = BaseSettings<LootableBaseSettings, LootablesSettings>.Settings.DefaultContainerItemCapacity;
+            Add<InventoryPopup>(popup =>
+            {
+                Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount);
+                // One slot view per equipment slot (InventoryController's six).
+                Slots(popup, "equipmentSlots", "equipmentGraphGenerator", 6);
+            });
             Add<HUDToolView>();
-            Add<QuickAccessView>();
+            Add<QuickAccessView>(view => Slots(view, "itemSlots", null, inventory.QuickAccessSlotIndices.Count));
+            Add<LootablePopup>(popup =>
+            {
+                Slots(popup, "containerSlots", "containerGraphGenerator", containerCapacity);
+                Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount);
+            });
             Add<EquipmentPopup>();
-            Add<CraftingPopup>();
+            Add<CraftingPopup>(popup => Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, (RectTransform)popup.transform)));
             Add<CookingPopup>();
             Add<TiersPopup>();
-            Add<LootablePopup>();
             Add<SleepingTimeView>();
             Add<DeathScreen>();
             Add<DeliveryPointPopup>();
@@ -130,6 +152,36 @@ namespace MIVEREXHost
         {
             T component = new GameObject(typeof(T).Name).AddComponent<T>();
             setUp?.Invoke(component);
+        }
+
+        /// <summary>
+        /// A popup's item grid with its slot views, as its prefab holds it, and the navigation graph
+        /// over them (when navigationField is given).
+        /// </summary>
+        private static void Slots(Component popup, string gridField, string navigationField, int slots)
+        {
+            var grid = new GameObject(gridField).AddComponent<ItemsGridView>();
+            grid.transform.SetParent(popup.transform, false);
+            var views = new List<ItemStorageView>();
+            for (int i = 0; i < slots; i++)
+            {
+                var view = new GameObject(nameof(ItemStorageView)).AddComponent<ItemStorageView>();
+                view.transform.SetParent(grid.transform, false);
+                views.Add(view);
+            }
+            Set(grid, "itemStorageViews", views);
+            Set(popup, gridField, grid);
+            if (navigationField != null)
+                Set(popup, navigationField, Navigation(grid.transform, views.ConvertAll(view => (RectTransform)view.transform).ToArray()));
+        }
+
+        /// <summary>A popup's navigation graph over the given nodes.</summary>
+        private static NavigationGraphGenerator Navigation(Transform parent, params RectTransform[] nodes)
+        {
+            var generator = new GameObject(nameof(NavigationGraphGenerator)).AddComponent<NavigationGraphGenerator>();
+            generator.transform.SetParent(parent, false);
+            Set(generator, "nodeRects", nodes);
+            return generator;
         }
 
         /// <summary>

@@ -420,9 +420,9 @@ namespace MIVEREX.Crafting
             }
             else
             {
-                OnRecipeSelected(itemRecipesForCategory[id]);
                 // Once a recipe has been viewed it no longer counts as new.
                 _newRecipeViewStatus[itemRecipesForCategory[id].Result.Item] = false;
+                OnRecipeSelected(itemRecipesForCategory[id]);
             }
 
             EquipmentViewController.RefreshView();

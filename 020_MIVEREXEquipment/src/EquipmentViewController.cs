@@ -177,8 +177,9 @@ namespace MIVEREX.Equipment
         private static void OnEquipmentPanelOpened(EquipmentPanel panel)
         {
             // Closes the previous panel before recording and opening the new one, so OnClose and
-            // OnOpen always run in that order.
-            _equipmentPanelHandlers[(int)_latestOpenedEquipmentPanel].OnClose?.Invoke();
+            // OnOpen always run in that order. After Deinit no panel was open (None).
+            if (_latestOpenedEquipmentPanel != EquipmentPanel.None)
+                _equipmentPanelHandlers[(int)_latestOpenedEquipmentPanel].OnClose?.Invoke();
             _latestOpenedEquipmentPanel = panel;
             _equipmentPanelHandlers[(int)_latestOpenedEquipmentPanel].OnOpen?.Invoke();
         }

@@ -764,8 +764,8 @@ namespace MIVEREX.Inventory
 			}
 			
 			DropItemFromSelectedSlot();
-			// Reselects the slot in the storage grid, whichever grid the drop came from.
-			storageSlots.SetSlotSelected(slotID, true);
+			// Reselects the slot in the grid the drop came from.
+			(_selectedEquipment ? equipmentSlots : storageSlots).SetSlotSelected(slotID, true);
 		}
 		
 		private void DropItemFromSelectedSlot()

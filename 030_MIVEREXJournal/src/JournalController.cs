@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using MIVEREX.Interactables;
 using MIVEREX.SaveLoading;
+using UnityEngine;
 
 namespace MIVEREX.Journal
 {
@@ -12,7 +14,8 @@ namespace MIVEREX.Journal
     }
 
     /// <summary>
-    /// The notes and photos the player has collected, in pickup order.
+    /// The notes and photos the player has collected, in pickup order. The ones lying in the scene
+    /// (JournalItemView) are picked up by interaction.
     /// </summary>
     public static class JournalController
     {
@@ -20,6 +23,7 @@ namespace MIVEREX.Journal
 
         private static readonly List<string> _notesIds = new List<string>();
         private static readonly List<string> _photosIds = new List<string>();
+        private static readonly Dictionary<Transform, JournalItemView> _itemViews = new Dictionary<Transform, JournalItemView>();
 
         public static List<string> NotesIds => _notesIds;
         public static List<string> PhotosIds => _photosIds;
@@ -46,6 +50,31 @@ namespace MIVEREX.Journal
                 _notesIds.AddRange(saveData.NotesIds);
                 _photosIds.AddRange(saveData.PhotosIds);
             }
+
+            _itemViews.Clear();
+            InteractablesController.RegisterInteractionHandler(InteractableType.JournalItem, new InteractionHandlerInitData
+            {
+                interactionDistanceHandler = target => _itemViews[target].InteractionDistance,
+                interactionStartHandler = StartPickUp,
+                interactionPerformHandler = PerformPickUp,
+                interactionEndHandler = _ => { },
+                isOverTimeInteraction = _ => false,
+                getInteractionName = target => _itemViews[target].InteractionName,
+                getInteractionContext = _ => string.Empty,
+            });
+
+            // Items already in the journal are gone from the world.
+            foreach (JournalItemView view in UnityEngine.Object.FindObjectsOfType<JournalItemView>())
+            {
+                if (CheckIfHasJournalItem(view.JournalItemType, view.JournalItemID))
+                {
+                    view.gameObject.SetActive(false);
+                    continue;
+                }
+
+                _itemViews[view.transform] = view;
+                InteractablesController.AddInteractable(view.transform, InteractableType.JournalItem);
+            }
         }
 
         /// <summary>
@@ -54,6 +83,7 @@ namespace MIVEREX.Journal
         public static void Deinit()
         {
             JournalItemAdded.Clear();
+            _itemViews.Clear();
         }
 
         /// <summary>
@@ -69,6 +99,29 @@ namespace MIVEREX.Journal
             ids.Add(id);
             JournalItemAdded.Invoke(type, id);
             return true;
+        }
+
+        private static InteractionResult StartPickUp(InteractionContext context) => new InteractionResult
+        {
+            succeded = true,
+            interactableType = InteractableType.JournalItem,
+            interactionRange = _itemViews[context.target].InteractionDistance,
+        };
+
+        private static InteractionResult PerformPickUp(InteractionContext context)
+        {
+            JournalItemView view = _itemViews[context.target];
+            InteractablesController.RemoveInteractable(context.target);
+            _itemViews.Remove(context.target);
+            view.gameObject.SetActive(false);
+            AddJournalItem(view.JournalItemType, view.JournalItemID);
+
+            return new InteractionResult
+            {
+                succeded = true,
+                interactableType = InteractableType.JournalItem,
+                interactionRange = view.InteractionDistance,
+            };
         }
 
         public static bool IsNoteCollected(string id) => _notesIds.Contains(id);

@@ -5,12 +5,14 @@ using System.Linq;
 using System.Reflection;
 using ALVETRO.DevTools.CommandLine;
 using MIVEREX;
+using MIVEREX.Building;
+using MIVEREX.Cooking;
 using MIVEREX.Crafting;
 using MIVEREX.Currency;
 using MIVEREX.Equipment;
+using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
-using MIVEREX.Items.Clothes;
 using MIVEREX.Items.Tiers;
 using MIVEREX.Items.Tools;
 using MIVEREX.Localization;
@@ -37,6 +39,7 @@ namespace ItemsTests
         public static readonly List<(Item item, int count)> Dropped = new();
         public static readonly List<Item> Consumed = new();
         public static float Energy;
+        private static bool _interactablesInScene;
 
         public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
 
@@ -55,6 +58,7 @@ namespace ItemsTests
             Dropped.Clear();
             Consumed.Clear();
             Energy = 100f;
+            _interactablesInScene = false;
 
             // GlobalDispatcher.Start
             SaveLoadingController.Init();
@@ -64,13 +68,16 @@ namespace ItemsTests
             InventoryController.Preinit();
             CurrencyController.Preinit();
             ItemsController.Preinit();
+            CookingController.Preinit();
 
-            // MainSceneDispatcher.Awake, with the wiring of PlayerDependencyInjector.Init
+            // MainSceneDispatcher.Awake, with the wiring of PlayerDependencyInjector.Init. Until the
+            // dispatchers and the player (039-041, 044) build, what the player does with a consumed
+            // or dropped item, and the player's energy, are recorded here instead.
             ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
             {
                 FindImpactedBonusValue = PerksController.FindImpactedBonusValue,
                 GetAvailableExpAmount = () => CurrencyController.GetCurrencyAmount(CurrencyType.Exp),
-                IsBuildingItem = def => def == Def("campfire"),
+                IsBuildingItem = BuildingController.IsItemABuilding,
             });
             InventoryController.SetExternalFunctions(new InventoryController.ExternalFunctions
             {
@@ -124,11 +131,28 @@ namespace ItemsTests
         /// </summary>
         public static void Shutdown()
         {
-            CraftingController.Deinit();
-            PerksController.Deinit();
+            if (_interactablesInScene)
+                InteractablesController.Deinit();
             ItemsController.Deinit();
-            CurrencyController.Deinit();
+            PerksController.Deinit();
+            TiersViewController.Deinit();
+            CraftingTableViewController.Deinit();
+            CraftingController.Deinit();
+            CookingController.Deinit();
             InventoryController.Deinit();
+            BuildingController.Deinit();
+            CurrencyController.Deinit();
+            MIVEREX.Time.GameTimeController.Deinit();
+        }
+
+        /// <summary>
+        /// The main scene's interactable indicator, which the interactables' Deinit clears; placed
+        /// where a test registers interactables.
+        /// </summary>
+        public static void AddInteractablesIndicator()
+        {
+            Add<InteractableIconIndicator>();
+            _interactablesInScene = true;
         }
 
         private static TSettings BaseSettingsOf<TAsset, TSettings>() where TAsset : ScriptableObject where TSettings : class =>
@@ -266,6 +290,7 @@ namespace ItemsTests
         [Fact]
         public void BuildingItem_FittingAnExistingStack_LeavesNoEmptyStackInTheBar()
         {
+            StartCooking();
             Item campfire = ItemsGame.NewItem("campfire");
             InventoryController.TryAddItemsToStorage(campfire, out _, 1);
             Assert.Equal(ItemsGame.Def("campfire"), ItemsGame.SlotItem(13));
@@ -339,6 +364,48 @@ namespace ItemsTests
             InventoryController.DropItemFromStorageSlot(5);
             Assert.Equal((ItemsGame.Def("stick"), 7), (ItemsGame.Dropped.Single().item.Definition, ItemsGame.Dropped.Single().count));
             Assert.Null(ItemsGame.SlotItem(5));
+        }
+
+        [Fact]
+        public void Backpack_DoubleClickEquipsATool_AndTheDropButtonDropsTheSelectedStack()
+        {
+            List<ItemStorageView> storage = null;
+            HUDToolView hudTool = null;
+            InventoryPopup popup = null;
+            ItemsGame.LoadScene(() =>
+            {
+                ItemsGame.Add<EquipmentPopup>();
+                popup = ItemsGame.Add<InventoryPopup>();
+                ItemsGridView storageGrid = ItemsGame.Grid(16), equipmentGrid = ItemsGame.Grid(6);
+                storage = ItemsGame.Field<List<ItemStorageView>>(storageGrid, "itemStorageViews");
+                ItemsGame.SetField(popup, "storageSlots", storageGrid);
+                ItemsGame.SetField(popup, "equipmentSlots", equipmentGrid);
+                ItemsGame.SetField(popup, "storageGraphGenerator", ItemsGame.NavigationGrid(storage));
+                ItemsGame.SetField(popup, "equipmentGraphGenerator", ItemsGame.NavigationGrid(ItemsGame.Field<List<ItemStorageView>>(equipmentGrid, "itemStorageViews")));
+                hudTool = ItemsGame.Add<HUDToolView>();
+                QuickAccessView bar = ItemsGame.Add<QuickAccessView>();
+                ItemsGame.SetField(bar, "itemSlots", ItemsGame.Grid(3));
+            });
+            InventoryViewController.Init();
+            EquipmentViewController.Init(ItemsGame.Asset<EquipmentBaseSettings>("EquipmentBaseSettings").Settings);
+            Engine.Run(0.1f);
+            CommandController.Execute("addmaterial stick 5");
+            CommandController.Execute("addtool stoneaxe");
+            EquipmentViewController.OpenPopup(EquipmentViewSource.Equipment, EquipmentViewController.EquipmentPanels, EquipmentPanel.Inventory);
+
+            storage[13].OnPointerDown(new PointerEventData(null));
+            storage[13].OnPointerDown(new PointerEventData(null));
+
+            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.EquippedIn(ItemTargetSlot.Tool)?.Definition);
+            Assert.Null(ItemsGame.SlotItem(13));
+            Assert.True(hudTool.IsVisible);
+
+            storage[0].OnPointerDown(new PointerEventData(null));
+            Engine.Run(1f);
+            ItemsGame.Field<UnityEngine.UI.Button>(popup, "dropButton").onClick.Invoke();
+
+            Assert.Equal((ItemsGame.Def("stick"), 5), (ItemsGame.Dropped.Single().item.Definition, ItemsGame.Dropped.Single().count));
+            Assert.Null(ItemsGame.SlotItem(0));
         }
 
         [Fact]
@@ -626,6 +693,196 @@ namespace ItemsTests
             Assert.Equal(new[] { "Crafting is now free.", "> craftfree", "Crafting is no longer free." }, CommandController.Scrollback.TakeLast(3));
         }
 
+        [Fact]
+        public void CraftingTable_OpensTheCraftingPanel_WhereTableRecipesCanBeCrafted()
+        {
+            CraftingTableView table = null;
+            ItemsGame.LoadScene(() =>
+            {
+                table = ItemsGame.Add<CraftingTableView>();
+                ItemsGame.AddInteractablesIndicator();
+            });
+            CraftingTableViewController.Init(ALVETRO.BaseSettings<CraftingBaseSettings, CraftingSettings>.Settings);
+            int opened = 0;
+            CraftingTableViewController.CraftingTableInteractedWith.AddVoidListener(() => opened++);
+
+            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = table.transform });
+
+            Assert.Equal(1, opened);
+        }
+
+        [Fact]
+        public void TableRecipes_CraftOnlyWhenThePanelIsOpenedAtACraftingTable()
+        {
+            ItemsController.SetCurrentTier(1);
+            CommandController.Execute("unlockrecipe furhat");
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 2);
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("rawmeat"), out _, 4);
+
+            CraftingScene scene = OpenCrafting(EquipmentViewSource.Inventory);
+            Click(scene.Tabs[2], "mainButton");
+            Click(scene.Recipes[0], "mainButton");
+            HoldCraftButton(scene);
+            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("furhat")));
+
+            EquipmentViewController.ClosePopup();
+            EquipmentViewController.OpenPopup(EquipmentViewSource.CraftingTable, new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
+            Click(scene.Tabs[2], "mainButton");
+            Click(scene.Recipes[0], "mainButton");
+            HoldCraftButton(scene);
+            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("furhat")));
+        }
+
+        // Cooking --------------------------------------------------------------------------------
+
+        private sealed class CookingScene
+        {
+            public CookingPopup Popup;
+            public CookingRecipeThumbnail[] Recipes;
+            public Transform Player;
+        }
+
+        /// <summary>
+        /// The cooking popup and VFX as the main scene holds them, cooking started as
+        /// MainSceneDispatcher.Start does, with the wiring of PlayerDependencyInjector.Init.
+        /// </summary>
+        private static CookingScene StartCooking()
+        {
+            var scene = new CookingScene();
+            ItemsGame.LoadScene(() =>
+            {
+                scene.Popup = ItemsGame.Add<CookingPopup>();
+                scene.Recipes = Enumerable.Range(0, 2).Select(_ => ItemsGame.Add<CookingRecipeThumbnail>()).ToArray();
+                ItemsGame.SetField(scene.Popup, "recipeThumbnails", scene.Recipes);
+                ItemsGame.SetField(scene.Popup, "recipeNavigationGraphGenerator", ItemsGame.NavigationGrid(scene.Recipes));
+                CookingRecipeView recipeView = ItemsGame.Add<CookingRecipeView>();
+                ItemsGame.SetField(scene.Popup, "recipeView", recipeView);
+                var cookButton = ItemsGame.Add<UnityEngine.UI.Button>();
+                cookButton.targetGraphic = ItemsGame.Add<UnityEngine.UI.Image>();
+                ItemsGame.SetField(recipeView, "craftButton", cookButton);
+                ItemsGame.Add<CookingVFXView>();
+                scene.Player = new GameObject("Player").transform;
+                ItemsGame.AddInteractablesIndicator();
+            });
+            // The campfire prefab's fire mesh, which building placement measures.
+            ItemsGame.Asset<CookingSpotType>("CampfireSpotType").Prefab.gameObject.AddComponent<MeshRenderer>();
+            CookingController.SetDependencyInterface(new CookingController.DependencyInterface
+            {
+                GetAvailableItemsCount = InventoryController.GetItemCountInStorage,
+                RemoveItems = InventoryController.TryRemoveItemFromStorage,
+                AddItems = ItemsGame.AddOrDropItems,
+            });
+            BuildingController.Init(ALVETRO.BaseSettings<BuildingBaseSettings, BuildingSettings>.Settings);
+            CookingController.Init(ALVETRO.BaseSettings<CookingBaseSettings, CookingSettings>.Settings);
+            CookingViewController.Init();
+            MIVEREX.Time.GameTimeController.Init(null);
+            MIVEREX.Time.GameTimeController.StartTimer();
+            Engine.Frame(ItemsGame.FRAME);
+            return scene;
+        }
+
+        /// <summary>
+        /// The frames as MainSceneDispatcher runs cooking.
+        /// </summary>
+        private static void RunCooking(float seconds)
+        {
+            for (float t = 0f; t < seconds; t += ItemsGame.FRAME)
+            {
+                Engine.Frame(ItemsGame.FRAME);
+                MIVEREX.Time.GameTimeController.UpdateGameTime();
+                CookingController.Update();
+                CookingViewController.Update();
+                CookingController.LateUpdate();
+            }
+        }
+
+        private static Transform PlaceCampfire(CookingScene scene)
+        {
+            GameObject campfire = BuildingController.StartBuildingPlacement(ItemsGame.Def("campfire"), scene.Player);
+            BuildingController.PlaceCurrentBuilding();
+            return campfire.transform;
+        }
+
+        private static void HoldCookButton(CookingScene scene)
+        {
+            var cookButton = ItemsGame.Field<ALVETRO.ButtonEventsHandler>(scene.Popup, "buttonEventsEventHandler");
+            cookButton.OnPointerDown(new PointerEventData(null));
+            RunCooking(CookingController.Settings.CookHoldDuration + 0.1f);
+            cookButton.OnPointerUp(new PointerEventData(null));
+        }
+
+        [Fact]
+        public void Campfire_IsPlaced_Fuelled_CooksAMeal_AndBurnsOut()
+        {
+            CookingScene scene = StartCooking();
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 2);
+            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("rawmeat"), out _, 1);
+            var burnouts = new List<CookingSpotType>();
+            CookingController.OnCookingSpotBurnout.AddListener((_, type) => burnouts.Add(type));
+
+            Transform campfire = PlaceCampfire(scene);
+            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = campfire });
+            Assert.True(scene.Popup.IsOpen);
+            Assert.Equal(120f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining);
+
+            RunCooking(40f);
+            Assert.Equal(80f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
+            ItemsGame.Field<UnityEngine.UI.Button>(scene.Popup, "addFuelButton").onClick.Invoke();
+            Assert.Equal(110f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(ItemsGame.Def("stick")));
+
+            ItemsGame.Field<UnityEngine.UI.Button>(scene.Recipes[0], "mainButton").onClick.Invoke();
+            HoldCookButton(scene);
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(ItemsGame.Def("cookedmeat")));
+            Assert.Equal(0, InventoryController.GetItemCountInStorage(ItemsGame.Def("rawmeat")));
+
+            MIVEREX.Time.GameTimeController.SetTimeScale(100f);
+            RunCooking(1.2f);
+            Assert.Equal(new[] { ItemsGame.Asset<CookingSpotType>("CampfireSpotType") }, burnouts);
+            Assert.False(scene.Popup.IsOpen);
+            Assert.False(campfire.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void CookFree_CooksWithoutIngredients()
+        {
+            CookingScene scene = StartCooking();
+            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = PlaceCampfire(scene) });
+            ItemsGame.Field<UnityEngine.UI.Button>(scene.Recipes[0], "mainButton").onClick.Invoke();
+
+            HoldCookButton(scene);
+            Assert.Equal(0, InventoryController.GetItemCountInStorage(ItemsGame.Def("cookedmeat")));
+
+            CommandController.Execute("cookfree");
+            HoldCookButton(scene);
+            CommandController.Execute("cookfree");
+
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(ItemsGame.Def("cookedmeat")));
+            Assert.Equal(new[] { "Cooking is now free.", "Cooking is now not free." }, CommandController.Scrollback.Where(l => l.StartsWith("Cooking")).TakeLast(2));
+        }
+
+        [Fact]
+        public void PlacedCampfire_SurvivesSaveAndLoad_WithItsFuel()
+        {
+            CookingScene scene = StartCooking();
+            Transform campfire = PlaceCampfire(scene);
+            campfire.position = new Vector3(4f, 0f, 2f);
+            RunCooking(20f);
+            SaveLoadingController.SaveAllModules();
+            string saveFolder = Engine.PersistentDataPath;
+            CookingController.Deinit();
+            ItemsGame.Shutdown();
+
+            ItemsGame.Boot(saveFolder);
+            scene = StartCooking();
+            RunCooking(ItemsGame.FRAME);
+
+            CookingSpotView restored = UnityEngine.Object.FindObjectsByType<CookingSpotView>(FindObjectsSortMode.None).Single();
+            Assert.Equal(new Vector3(4f, 0f, 2f), restored.transform.position);
+            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = restored.transform });
+            Assert.Equal(100f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
+        }
+
         // Tiers ----------------------------------------------------------------------------------
 
         [Fact]
@@ -663,6 +920,26 @@ namespace ItemsTests
             Engine.Run(1.5f);
             Assert.False(ItemsController.HasUnlockedRecipe(View("Fur Hat").Recipe));
             Assert.Equal(12, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+        }
+
+        [Fact]
+        public void TierTooltip_ShowsWarmthAndDurability_ForClothingOnly()
+        {
+            TiersPopup popup = null;
+            ItemsGame.LoadScene(() => popup = ItemsGame.Add<TiersPopup>());
+            TiersViewController.Init();
+            Engine.Frame(ItemsGame.FRAME);
+            var tooltip = ItemsGame.Field<TierTooltipView>(popup, "tooltipView");
+            var warmth = ItemsGame.Field<WarmthIndicator>(tooltip, "warmthIndicator");
+            TierItemView anyView = ItemsGame.Field<List<TierItemView>>(popup, "_allViews")[0];
+
+            tooltip.SetContent(anyView, ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe"));
+            Assert.False(warmth.gameObject.activeSelf);
+
+            tooltip.SetContent(anyView, ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat"));
+            Assert.True(warmth.gameObject.activeSelf);
+            Assert.Equal("+5°C", ItemsGame.Field<TMPro.TextMeshProUGUI>(warmth, "temperatureText").text);
+            Assert.True(ItemsGame.Field<DurabilityPointsView>(tooltip, "durabilityPointsView").gameObject.activeSelf);
         }
 
         // Equipment popup ------------------------------------------------------------------------

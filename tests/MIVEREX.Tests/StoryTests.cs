@@ -5,19 +5,35 @@ using System.Linq;
 using System.Reflection;
 using ALVETRO;
 using ALVETRO.DevTools.CommandLine;
+using ALVETRO.ThirdParty.Steam;
+using MIVEREX.Achievements;
 using MIVEREX.CombatTutorial;
 using MIVEREX.Currency;
 using MIVEREX.Cutscene;
+using MIVEREX.DayNightCycle;
+using MIVEREX.DeliveryPoints;
+using MIVEREX.DialogueSystemWrapper;
+using MIVEREX.Equipment;
 using MIVEREX.Hints;
+using MIVEREX.Interactables;
+using MIVEREX.Inventory;
+using MIVEREX.Items;
 using MIVEREX.Journal;
 using MIVEREX.Localization;
 using MIVEREX.Notifications;
+using MIVEREX.Quests;
 using MIVEREX.SaveLoading;
+using MIVEREX.SceneSequence;
 using MIVEREX.Sound;
+using MIVEREX.SurvivedStreak;
 using MIVEREX.Time;
 using MIVEREX.VisualUtilities;
 using TMPro;
+using PixelCrushers.DialogueSystem;
+using Wrappers = PixelCrushers.DialogueSystem.Wrappers;
+using QuestState = MIVEREX.Quests.QuestState;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -83,7 +99,11 @@ namespace MIVEREX.Tests
             SoundController.Init();
             CurrencyController.Preinit();
             GameTimeController.Preinit();
+            QuestController.Preinit();
+            SceneSequenceController.Preinit();
+            SurvivedStreakController.Preinit();
             JournalController.Preinit();
+            DeliveryPointsController.Preinit();
             new GameObject("GlobalDispatcher").AddComponent<Driver>();
             var fade = new GameObject("Fade");
             fade.AddComponent<CanvasGroup>();
@@ -134,7 +154,204 @@ namespace MIVEREX.Tests
         public static void StartJournal()
         {
             JournalController.Init();
+            OnShutdown(InteractablesController.Deinit);
             OnShutdown(JournalController.Deinit);
+        }
+
+        /// <summary>
+        /// A note or photo lying in the level.
+        /// </summary>
+        public static JournalItemView PlaceJournalItem(JournalItemType type, string id, Vector3 position)
+        {
+            var view = Place<JournalItemView>(id, false);
+            SetField(view, "journalItemType", type);
+            SetField(view, "journalItemID", id);
+            view.transform.position = position;
+            view.gameObject.SetActive(true);
+            return view;
+        }
+
+        public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
+
+        public static readonly ItemDefinition Stick = new ItemDefinition(ItemType.Material, 0, 0);
+        public static readonly ItemDefinition Charcoal = new ItemDefinition(ItemType.Material, 0, 1);
+
+        public static void GiveItems(ItemDefinition definition, int count)
+        {
+            var item = new Item(definition, ItemDatabase.GetItemSettings(definition).MaxDurability);
+            InventoryController.TryAddItemsToStorage(item, out int notAdded, count);
+            Assert.Equal(0, notAdded);
+        }
+
+        /// <summary>
+        /// MainSceneDispatcher.Awake's items start, then Start's inventory start.
+        /// </summary>
+        public static void StartItems()
+        {
+            // Registered here rather than in Boot: a save with these modules registered but not
+            // started is not a state the game reaches.
+            InventoryController.Preinit();
+            ItemsController.Preinit();
+            ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
+            {
+                FindImpactedBonusValue = (type, bonusType, baseValue) => MIVEREX.Perks.PerksController.FindImpactedBonusValue(type, bonusType, baseValue),
+                GetAvailableExpAmount = () => CurrencyController.GetCurrencyAmount(CurrencyType.Exp),
+                IsBuildingItem = def => MIVEREX.Building.BuildingController.IsItemABuilding(def)
+            });
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(ItemsController), out ItemsSaveData itemsSave);
+            ItemsController.Init(Asset<ItemsSettings>("ItemsSettings"), itemsSave);
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
+            InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
+            OnShutdown(ItemsController.Deinit);
+            OnShutdown(InventoryController.Deinit);
+        }
+
+        /// <summary>
+        /// The delivery points with their popup, as MainSceneDispatcher starts them, with the item
+        /// functions PlayerDependencyInjector hands them.
+        /// </summary>
+        public static void StartDeliveryPoints()
+        {
+            DeliveryPointsController.SetItemManagementFunctions(
+                InventoryController.GetItemCountInStorage,
+                InventoryController.TryRemoveItemFromStorage,
+                InventoryController.RemoveItemFromStorageSlot,
+                InventoryController.TryPutItemIntoStorageSlot,
+                () => InventoryController.MainStorageSlotStates);
+            DeliveryPointsController.Init(DeliveryPointsBaseSettings.Settings);
+            DeliveryPointViewController.Init();
+            OnShutdown(InteractablesController.Deinit);
+            OnShutdown(DeliveryPointsController.Deinit);
+            OnShutdown(DeliveryPointViewController.Deinit);
+        }
+
+        /// <summary>
+        /// The scene objects the delivery job acts on: the woodpile, the popup (with one required
+        /// item row) and the interactable icons.
+        /// </summary>
+        public static (DeliveryPointView view, DeliveryPointPopup popup) PlaceWoodpile()
+        {
+            Place<InteractableIconIndicator>("InteractableIconIndicator");
+            var view = Place<DeliveryPointView>("HermitWoodpile", false);
+            SetField(view, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = "HermitWoodpile" } });
+            view.transform.position = new Vector3(5f, 0f, 5f);
+            view.gameObject.SetActive(true);
+            var popup = Place<DeliveryPointPopup>("DeliveryPointPopup", false);
+            var row = new GameObject("RequiredItems");
+            var rowView = Place<DeliveryPointRequiredItemView>("RequiredItem", false);
+            rowView.transform.SetParent(row.transform);
+            SetField(popup, "requiredItemViews", new[] { rowView });
+            // The storage grid's slots, which the popup's navigation graph walks.
+            var slots = new List<ItemStorageView>();
+            for (int i = 0; i < 12; i++)
+            {
+                var slot = Place<ItemStorageView>("StorageSlot" + i, false);
+                slot.gameObject.AddComponent<RectTransform>();
+                slot.gameObject.SetActive(true);
+                slots.Add(slot);
+            }
+            SetField(Field<ItemsGridView>(popup, "storageItems"), "itemStorageViews", slots);
+            SetField(Field<NavigationGraphGenerator>(popup, "navigationGraphGenerator"), "nodeRects",
+                slots.Select(slot => slot.GetComponent<RectTransform>()).ToArray());
+            popup.gameObject.SetActive(true);
+            return (view, popup);
+        }
+
+        public static void Interact(Transform target)
+        {
+            var context = new InteractionContext { target = target };
+            InteractablesController.StartInteractionWithObject(context);
+            InteractablesController.PerformInteractionWithObject(context);
+        }
+
+        /// <summary>
+        /// Holds the popup's deliver-or-complete action past its hold time, then lets go.
+        /// </summary>
+        public static void HoldDeliver()
+        {
+            var action = Input.ControlScheme.Default.UIActionTertiary;
+            action.StandInPress();
+            Seconds(DeliveryPointsController.Settings.ButtonHoldTime + 0.1f);
+            action.StandInRelease();
+            Frames(2);
+        }
+
+        /// <summary>
+        /// The Dialogue Manager (with its DialogueSystemEvents) and the dialogue UI with a
+        /// two-button response menu and a continue button, as the main scene holds them.
+        /// </summary>
+        public static Wrappers.StandardDialogueUI PlaceDialogue()
+        {
+            var managerObject = new GameObject("Dialogue Manager");
+            managerObject.SetActive(false);
+            managerObject.AddComponent<DialogueSystemController>().initialDatabase = DialogueWrapperDatabase.DialogueDatabase;
+            managerObject.AddComponent<DialogueSystemEvents>();
+            managerObject.SetActive(true);
+
+            var ui = new GameObject("Dialogue UI").AddComponent<Wrappers.StandardDialogueUI>();
+            var panel = new GameObject("Response Menu").AddComponent<Wrappers.StandardUIMenuPanel>();
+            panel.transform.SetParent(ui.transform);
+            var buttons = new List<PixelCrushers.DialogueSystem.StandardUIResponseButton>();
+            for (int i = 0; i < 2; i++)
+            {
+                // The button wakes with its AlvetroButton (and Image) on the same object.
+                var buttonObject = new GameObject("Response" + i);
+                buttonObject.AddComponent<RectTransform>();
+                buttonObject.AddComponent<Image>();
+                buttonObject.AddComponent<AlvetroButton>();
+                buttons.Add(buttonObject.AddComponent<Wrappers.StandardUIResponseButton>());
+                Placeholders.Wire(buttonObject);
+                buttonObject.transform.SetParent(panel.transform);
+                buttonObject.GetComponent<RectTransform>().position = new Vector3(0f, -60f * i, 0f);
+            }
+            panel.buttons = buttons.ToArray();
+            panel.gameObject.SetActive(false);
+            new GameObject("Continue").AddComponent<CustomUIContinueButtonFastForward>().transform.SetParent(ui.transform);
+            return ui;
+        }
+
+        /// <summary>
+        /// Presses the dialogue's continue (the "Continue" action the continue button answers).
+        /// </summary>
+        public static void Continue()
+        {
+            Frames(1);
+            UnityEngine.Object.FindObjectOfType<CustomUIContinueButtonFastForward>().OnFastForward();
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Waits for the response menu, then picks the highlighted (first) answer or moves down to
+        /// the second, as the dialogue input does.
+        /// </summary>
+        public static void ChooseResponse(int index)
+        {
+            // The menu shows a few frames after the line; a held stick moves at most every 0.2 s.
+            Seconds(0.25f);
+            var actions = Input.ControlScheme.Default;
+            for (int i = 0; i < index; i++)
+            {
+                actions.UIMove.StandInSetValue(new Vector2(0f, -1f));
+                Frames(1);
+                actions.UIMove.StandInSetValue(Vector2.zero);
+                Frames(1);
+            }
+            actions.UIDialogueChoose.StandInPress();
+            Frames(1);
+            actions.UIDialogueChoose.StandInRelease();
+            Frames(1);
+        }
+
+        public static void StartDialogueView()
+        {
+            DialogueWrapperViewController.Init();
+            OnShutdown(DialogueWrapperViewController.Deinit);
+        }
+
+        public static void StartQuests()
+        {
+            QuestController.Init();
+            OnShutdown(QuestController.Deinit);
         }
 
         public static void Frames(int count)
@@ -410,26 +627,32 @@ namespace MIVEREX.Tests
         // ---- journal ----
 
         [Fact]
-        public void CollectedNoteAndPhotoAreKeptInPickupOrderAndSaved()
+        public void NoteAndPhotoPickedUpInTheWorldAreKeptInPickupOrderAndSaved()
         {
+            var photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(3f, 0f, 0f));
+            var note = StoryGame.PlaceJournalItem(JournalItemType.Note, "Note_HermitLetter", new Vector3(-3f, 0f, 0f));
             StoryGame.StartCurrencyAndTime();
             StoryGame.StartJournal();
             var added = new List<(JournalItemType, string)>();
             JournalController.JournalItemAdded.AddListener((type, id) => added.Add((type, id)));
 
-            Assert.True(JournalController.AddJournalItem(JournalItemType.Photo, "Photo_Lighthouse"));
-            Assert.True(JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter"));
+            StoryGame.Interact(photo.transform);
+            StoryGame.Interact(note.transform);
             Assert.Equal(new[] { (JournalItemType.Photo, "Photo_Lighthouse"), (JournalItemType.Note, "Note_HermitLetter") }, added);
+            Assert.False(photo.gameObject.activeSelf);
             Assert.True(JournalController.IsNoteCollected("Note_HermitLetter"));
             Assert.True(JournalController.CheckIfHasJournalItem(JournalItemType.Photo, "Photo_Lighthouse"));
 
             StoryGame.SaveAndReload(() =>
             {
+                photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(3f, 0f, 0f));
                 StoryGame.StartCurrencyAndTime();
                 StoryGame.StartJournal();
             });
             Assert.Equal(new[] { "Note_HermitLetter" }, JournalController.NotesIds);
             Assert.Equal(new[] { "Photo_Lighthouse" }, JournalController.PhotosIds);
+            // What is in the journal no longer lies in the world.
+            Assert.False(photo.gameObject.activeSelf);
         }
 
         [Fact]
@@ -447,6 +670,472 @@ namespace MIVEREX.Tests
             Assert.False(JournalController.AddJournalItem(JournalItemType.Note, "Photo_Lighthouse"));
             Assert.Equal(1, raised);
             Assert.Single(JournalController.NotesIds);
+        }
+        // ---- delivery points ----
+
+        [Fact]
+        public void ItemsHandedInAtTheWoodpileCompleteItAndTheCompletionIsSaved()
+        {
+            var (view, popup) = StoryGame.PlaceWoodpile();
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            StoryGame.StartDeliveryPoints();
+            StoryGame.Frames(1);
+            var changed = new List<int>();
+            var completed = new List<string>();
+            DeliveryPointsController.OnDeliveryPointStateChanged.AddListener(state => changed.Add(state.DeliveredItemCounts[0]));
+            DeliveryPointsController.OnDeliveryPointCompleted.AddListener((_, state) => completed.Add(state.DeliveryPointID));
+            // The hermit's quest opens the woodpile.
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            StoryGame.GiveItems(StoryGame.Stick, 2);
+
+            StoryGame.Interact(view.transform);
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.DeliveryPointPopup));
+            Assert.True(GameTimeController.ModuleState.GamePaused);
+            StoryGame.HoldDeliver();
+            Assert.Equal(new[] { 2 }, changed);
+            Assert.Equal(0, InventoryController.GetTotalItemCount(StoryGame.Stick));
+            Assert.False(DeliveryPointsController.FindLatestDeliveryPointState().IsCompleted);
+
+            StoryGame.GiveItems(StoryGame.Stick, 2);
+            StoryGame.HoldDeliver();
+            Assert.Equal(new[] { 2, 3 }, changed);
+            Assert.Equal(1, InventoryController.GetTotalItemCount(StoryGame.Stick));
+            Assert.True(DeliveryPointsController.FindLatestDeliveryPointState().IsCompleted);
+
+            StoryGame.HoldDeliver();
+            StoryGame.Frames(2);
+            Assert.Equal(new[] { "HermitWoodpile" }, completed);
+            Assert.True(DeliveryPointsController.IsCompleted("HermitWoodpile"));
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.DeliveryPointPopup));
+            Assert.False(GameTimeController.ModuleState.GamePaused);
+
+            StoryGame.SaveAndReload(() =>
+            {
+                StoryGame.PlaceWoodpile();
+                StoryGame.StartCurrencyAndTime();
+                StoryGame.StartItems();
+                StoryGame.StartDeliveryPoints();
+            });
+            Assert.True(DeliveryPointsController.IsDeliveryPointCompleted("HermitWoodpile"));
+            Assert.Equal(1, InventoryController.GetTotalItemCount(StoryGame.Stick));
+        }
+
+        [Fact]
+        public void ItemsDeliveredToAnUnfinishedPointAreSaved()
+        {
+            var (view, _) = StoryGame.PlaceWoodpile();
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            StoryGame.StartDeliveryPoints();
+            StoryGame.Frames(1);
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            StoryGame.GiveItems(StoryGame.Stick, 2);
+            StoryGame.Interact(view.transform);
+            StoryGame.HoldDeliver();
+
+            StoryGame.SaveAndReload(() =>
+            {
+                view = StoryGame.PlaceWoodpile().view;
+                StoryGame.StartCurrencyAndTime();
+                StoryGame.StartItems();
+                StoryGame.StartDeliveryPoints();
+            });
+            StoryGame.Frames(1);
+            StoryGame.Interact(view.transform);
+            var state = DeliveryPointsController.FindLatestDeliveryPointState();
+            Assert.Equal(2, state.DeliveredItemCounts[0]);
+            Assert.False(DeliveryPointsController.IsCompleted("HermitWoodpile"));
+        }
+
+        [Fact]
+        public void AnInactivePointTakesNoItems()
+        {
+            var (view, _) = StoryGame.PlaceWoodpile();
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            StoryGame.StartDeliveryPoints();
+            StoryGame.Frames(1);
+            StoryGame.GiveItems(StoryGame.Stick, 3);
+
+            StoryGame.Interact(view.transform);
+            StoryGame.HoldDeliver();
+            Assert.Equal(3, InventoryController.GetTotalItemCount(StoryGame.Stick));
+            Assert.Equal(0, DeliveryPointsController.FindLatestDeliveryPointState().DeliveredItemCounts[0]);
+        }
+
+        // ---- survival streak ----
+
+        private static void StartDays()
+        {
+            StoryGame.StartCurrencyAndTime();
+            DayNightCycleController.Init(DayNightCycleBaseSettings.Settings);
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(SurvivedStreakController), out SurvivedStreakSaveData _);
+            SurvivedStreakController.Init(SurvivedStreakBaseSettings.Settings);
+            SurvivedStreakViewController.Init();
+            StoryGame.OnShutdown(DayNightCycleController.Deinit);
+            StoryGame.OnShutdown(SurvivedStreakController.Deinit);
+            StoryGame.Driver.OnUpdate += DayNightCycleController.Update;
+        }
+
+        private static void LiveThroughADay()
+        {
+            GameTimeController.SkipGameTime(DayNightCycleBaseSettings.Settings.FullDayDurationInSeconds);
+            StoryGame.Frames(1);
+        }
+
+        [Fact]
+        public void EachNewDayLivedThroughCountsTowardsTheStreakAndPaysItsReward()
+        {
+            var counter = StoryGame.Place<SurvivedStreakView>("StreakCounter");
+            StartDays();
+            var streaks = new List<SurvivedStreakController.SurvivalStreakInfo>();
+            SurvivedStreakController.OnSurvivalStreak.AddListener(streaks.Add);
+
+            LiveThroughADay();
+            LiveThroughADay();
+            Assert.Equal(2, SurvivedStreakController.DaysSurvivedInARow);
+            Assert.Equal(2, SurvivedStreakController.LastDayRecord);
+            Assert.Equal("2", StoryGame.Field<TMP_Text>(counter, "daysText").text);
+            Assert.All(streaks, s => Assert.Equal((CurrencyType.Exp, 15, true), (s.RewardCurrencyType, s.RewardCurrencyAmount, s.IsRecord)));
+
+            StoryGame.SaveAndReload(StartDays);
+            Assert.Equal(2, SurvivedStreakController.DaysSurvivedInARow);
+            LiveThroughADay();
+            Assert.Equal(3, SurvivedStreakController.LastDayRecord);
+        }
+
+        [Fact]
+        public void DeathStartsTheStreakOverAndKeepsTheRecord()
+        {
+            StartDays();
+            LiveThroughADay();
+            LiveThroughADay();
+
+            // The death screen hides: the run starts over.
+            SurvivedStreakViewController.Reinitialize();
+            Assert.Equal(0, SurvivedStreakController.DaysSurvivedInARow);
+            var streaks = new List<SurvivedStreakController.SurvivalStreakInfo>();
+            SurvivedStreakController.OnSurvivalStreak.AddListener(streaks.Add);
+
+            LiveThroughADay();
+            Assert.Equal(1, SurvivedStreakController.DaysSurvivedInARow);
+            Assert.Equal(2, SurvivedStreakController.LastDayRecord);
+            Assert.False(streaks.Single().IsRecord);
+        }
+
+        [Fact]
+        public void ADayReachedAgainAfterTimeWentBackIsNotCountedTwice()
+        {
+            StartDays();
+            LiveThroughADay();
+            // Death with time reset to the start of the day, then back over the same day line.
+            GameTimeController.SkipGameTime(-DayNightCycleBaseSettings.Settings.FullDayDurationInSeconds);
+            StoryGame.Frames(1);
+            LiveThroughADay();
+            Assert.Equal(1, SurvivedStreakController.DaysSurvivedInARow);
+        }
+
+        // ---- scene sequences ----
+
+        private static Transform StartSequences(out SequenceAreaTriggerView trigger)
+        {
+            trigger = StoryGame.Place<SequenceAreaTriggerView>("HermitCampTrigger", false);
+            StoryGame.SetField(trigger, "triggerID", "Trigger_HermitCamp");
+            trigger.transform.position = new Vector3(20f, 0f, 0f);
+            trigger.gameObject.SetActive(true);
+            var player = new GameObject("Player").transform;
+            StoryGame.StartCurrencyAndTime();
+            SceneSequenceController.Init();
+            SceneSequenceController.SetPlayerTransform(player);
+            StoryGame.OnShutdown(SceneSequenceController.Deinit);
+            StoryGame.Driver.OnUpdate += SceneSequenceController.Update;
+            return player;
+        }
+
+        [Fact]
+        public void EnteringTheAreaTriggerRunsTheSequenceStepsToTheEndOnce()
+        {
+            var player = StartSequences(out _);
+            StoryGame.Frames(2);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+
+            player.position = new Vector3(18f, 0f, 0f);
+            StoryGame.Frames(2);
+            // Input is blocked for the sequence's one-second wait.
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+            StoryGame.Seconds(1.1f);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+
+            // The trigger is single-use: leaving and entering again does nothing.
+            player.position = Vector3.zero;
+            StoryGame.Frames(2);
+            player.position = new Vector3(18f, 0f, 0f);
+            StoryGame.Frames(2);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+
+            StoryGame.SaveAndReload(() => player = StartSequences(out _));
+            player.position = new Vector3(18f, 0f, 0f);
+            StoryGame.Frames(2);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+        }
+
+        [Fact]
+        public void ACompletedSequenceStartedAgainWithoutForceIsSkipped()
+        {
+            StartSequences(out _);
+            SceneSequenceController.StartSequence("Seq_HermitCamp");
+            StoryGame.Seconds(1.2f);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+
+            SceneSequenceController.StartSequence("Seq_HermitCamp");
+            StoryGame.Frames(1);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+            SceneSequenceController.StartSequence("Seq_HermitCamp", true);
+            StoryGame.Frames(1);
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+            StoryGame.Seconds(1.2f);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
+        }
+        // ---- quests ----
+
+        private static void StartQuestGame(out DeliveryPointView woodpile)
+        {
+            woodpile = StoryGame.PlaceWoodpile().view;
+            StoryGame.PlaceDialogue();
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            StoryGame.StartJournal();
+            StoryGame.StartDialogueView();
+            StoryGame.StartDeliveryPoints();
+            StoryGame.StartQuests();
+            StoryGame.Frames(1);
+        }
+
+        private static QuestState Quest(string id) => QuestController.CurrentQuests.FirstOrDefault(q => q.QuestID == id);
+
+        private static void FillWoodpile(DeliveryPointView woodpile)
+        {
+            StoryGame.GiveItems(StoryGame.Stick, 3);
+            StoryGame.Interact(woodpile.transform);
+            StoryGame.HoldDeliver();
+            StoryGame.HoldDeliver();
+            StoryGame.Frames(2);
+        }
+
+        [Fact]
+        public void QuestAcceptedInConversationProgressesThroughItsObjectivesToCompletionAndIsSaved()
+        {
+            StartQuestGame(out var woodpile);
+            var started = new List<string>();
+            var newObjectives = new List<string>();
+            var completed = new List<string>();
+            QuestController.OnQuestStarted.AddListener(q => started.Add(q.QuestID));
+            QuestController.OnNewObjectivesCreated.AddListener(q => newObjectives.Add(q.QuestID + ":" + q.VisibleObjectiveSetIndex));
+            QuestController.OnQuestCompleted.AddListener(q => completed.Add(q.QuestID));
+            Assert.Null(Quest("Q_HermitWood"));
+
+            // The hermit asks for wood; the player says "I will."
+            DialogueManager.StartConversation("Hermit_Greeting", null);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(0);
+            Assert.Equal(new[] { "Q_HermitWood" }, started);
+            Assert.Equal(new[] { "Q_HermitWood:0" }, newObjectives);
+            Assert.True(Quest("Q_HermitWood").HasNewObjective);
+            // Its first objective opened the woodpile.
+            StoryGame.Interact(woodpile.transform);
+            Assert.True(DeliveryPointsController.FindLatestDeliveryPointState().IsActive);
+            UnityEngine.Object.FindObjectOfType<DeliveryPointPopup>(true).Close();
+            StoryGame.Continue();
+            Assert.False(DialogueManager.isConversationActive);
+
+            FillWoodpile(woodpile);
+            Assert.Equal(new[] { "Q_HermitWood:0", "Q_HermitWood:1" }, newObjectives);
+            Assert.Empty(completed);
+
+            DialogueManager.StartConversation("Hermit_Thanks", null);
+            StoryGame.Frames(2);
+            Assert.Equal(new[] { "Q_HermitWood" }, completed);
+            Assert.True(QuestController.IsQuestCompleted("Q_HermitWood"));
+            Assert.Equal(PixelCrushers.DialogueSystem.QuestState.Success, Quest("Q_HermitWood").State);
+            StoryGame.Continue();
+
+            StoryGame.SaveAndReload(() => StartQuestGame(out woodpile));
+            Assert.True(QuestController.IsQuestCompleted("Q_HermitWood"));
+            Assert.Equal(PixelCrushers.DialogueSystem.QuestState.Active, Quest("Q_Memories").State);
+        }
+
+        [Fact]
+        public void QuestProgressMidwayIsSavedAndItsObjectiveTriggersArmedAgain()
+        {
+            StartQuestGame(out var woodpile);
+            DialogueManager.StartConversation("Hermit_Greeting", null);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(0);
+            StoryGame.Continue();
+            FillWoodpile(woodpile);
+            Assert.Equal(1, Quest("Q_HermitWood").VisibleObjectiveSetIndex);
+
+            StoryGame.SaveAndReload(() => StartQuestGame(out woodpile));
+            var quest = Quest("Q_HermitWood");
+            Assert.Equal(1, quest.VisibleObjectiveSetIndex);
+            Assert.Equal(new[] { 0 }, quest.CurrentObjectivesProgress);
+            DialogueManager.StartConversation("Hermit_Thanks", null);
+            StoryGame.Frames(2);
+            Assert.True(QuestController.IsQuestCompleted("Q_HermitWood"));
+        }
+
+        [Fact]
+        public void DecliningTheHermitLeavesTheQuestUnstarted()
+        {
+            StartQuestGame(out _);
+            DialogueManager.StartConversation("Hermit_Greeting", null);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(1);
+            Assert.False(DialogueManager.isConversationActive);
+            Assert.Null(Quest("Q_HermitWood"));
+            Assert.Equal("false", DialogueLua.GetVariable("HermitHelped").asString);
+        }
+
+        [Fact]
+        public void JournalItemsFoundBeforeAQuestStartsCountWhenItsObjectivesArrive()
+        {
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter");
+            JournalController.AddJournalItem(JournalItemType.Photo, "Photo_Lighthouse");
+            var completed = new List<string>();
+            QuestController.OnQuestCompleted.AddListener(q => completed.Add(q.QuestID));
+
+            // "Memories" starts with the game and wants two keepsakes.
+            StoryGame.StartQuests();
+            Assert.Equal(new[] { "Q_Memories" }, completed);
+        }
+
+        [Fact]
+        public void ProgressQuestCountsOnlyForAStartedQuestsVisibleObjectives()
+        {
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            StoryGame.StartQuests();
+            Assert.True(QuestController.HasNewObjectives());
+
+            QuestController.ProgressQuest("Q_HermitWood", 0, 1);
+            Assert.Null(Quest("Q_HermitWood"));
+            QuestController.ProgressQuest("Q_Memories", 3, 1);
+            Assert.False(QuestController.IsQuestCompleted("Q_Memories"));
+            QuestController.ProgressQuest("Q_Memories", 0, 1);
+            Assert.True(QuestController.IsQuestCompleted("Q_Memories"));
+            Assert.False(QuestController.HasNewObjectives());
+        }
+        // ---- quest board ----
+
+        [Fact]
+        public void QuestBoardShowsTheStartedQuestsAndTheChosenQuestsObjectives()
+        {
+            var board = StoryGame.Place<QuestBoardPopupView>("QuestBoard", false);
+            var buttons = new List<QuestBoardButton>();
+            for (int i = 0; i < 12; i++)
+            {
+                var buttonObject = new GameObject("QuestButton" + i);
+                buttonObject.SetActive(false);
+                buttonObject.AddComponent<RectTransform>();
+                buttonObject.AddComponent<Image>();
+                buttons.Add(buttonObject.AddComponent<QuestBoardButton>());
+                Placeholders.Wire(buttonObject);
+                buttonObject.SetActive(true);
+            }
+            StoryGame.SetField(board, "questBoardButtons", buttons);
+            var questPopup = StoryGame.Place<QuestPopupView>("QuestPopup");
+            // The equipment popup holds the board as its quest panel.
+            var equipment = StoryGame.Place<EquipmentPopup>("EquipmentPopup", false);
+            StoryGame.SetField(equipment, "panelParents", new[]
+            {
+                new EquipmentPopup.EquipmentPanelParent
+                {
+                    panel = EquipmentPanel.QuestBoard,
+                    panelParent = board.gameObject,
+                    tabButton = StoryGame.Place<EquipmentTabButtonView>("QuestBoardTab")
+                }
+            });
+            equipment.gameObject.SetActive(true);
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            QuestViewController.Init(QuestsBaseSettings.Settings);
+            StoryGame.OnShutdown(QuestViewController.Deinit);
+            EquipmentViewController.Init(StoryGame.Asset<EquipmentBaseSettings>("EquipmentBaseSettings").Settings);
+            StoryGame.OnShutdown(EquipmentViewController.Deinit);
+            StoryGame.StartQuests();
+            Input.PushRegion(Input.InputRegion.Main);
+            Assert.False(questPopup.gameObject.activeSelf);
+            Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.QuestBoard));
+
+            // The quest board key opens the equipment popup on the board.
+            Input.ControlScheme.Default.QuestBoard.StandInPress();
+            StoryGame.Frames(1);
+            Input.ControlScheme.Default.QuestBoard.StandInRelease();
+            Assert.True(board.gameObject.activeSelf);
+            // "Memories" sits at row 0, column 1 of the 4-wide board.
+            Assert.Equal(new[] { 1 }, Enumerable.Range(0, 12).Where(i => buttons[i].gameObject.activeSelf));
+            Assert.Equal("Memories", StoryGame.Field<TMP_Text>(buttons[1], "titleText").text);
+            Assert.Equal(QuestsBaseSettings.Settings.QuestColorSettings.SideQuestColor, StoryGame.Field<Image>(buttons[1], "background").color);
+            Assert.True(StoryGame.Field<GameObject>(buttons[1], "newObjectiveIndicator").activeSelf);
+
+            buttons[1].GetComponent<AlvetroButton>().OnClick.Invoke();
+            Assert.True(questPopup.gameObject.activeSelf);
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.QuestBoardPopup));
+            Assert.Equal("Collect notes or photos 0/1\n", StoryGame.Field<TMP_Text>(questPopup, "objectivesText").text);
+            Assert.False(QuestController.HasNewObjectives());
+
+            Input.ControlScheme.Default.Close.StandInPress();
+            StoryGame.Frames(1);
+            Input.ControlScheme.Default.Close.StandInRelease();
+            Assert.False(questPopup.gameObject.activeSelf);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.QuestBoardPopup));
+        }
+
+        // ---- hints ----
+
+        private static HintView StartHints()
+        {
+            var view = StoryGame.Place<HintView>("HintView");
+            StoryGame.StartCurrencyAndTime();
+            HintsViewController.Init(HintsBaseSettings.Settings);
+            StoryGame.OnShutdown(HintsViewController.Deinit);
+            return view;
+        }
+
+        private static string ShownHint(HintView view) =>
+            StoryGame.Field<GameObject>(view, "mainGameObject").activeSelf ? StoryGame.Field<TMP_Text>(view, "hintText").text : null;
+
+        [Fact]
+        public void HintsShowOneAtATimeEachForItsTime()
+        {
+            var view = StartHints();
+            HintsViewController.ShowHint("first");
+            HintsViewController.ShowHint("second", HintSource.System);
+            Assert.Equal("first", ShownHint(view));
+            StoryGame.Seconds(4.1f);
+            Assert.Equal("second", ShownHint(view));
+            StoryGame.Seconds(4.1f);
+            Assert.Null(ShownHint(view));
+        }
+
+        [Fact]
+        public void ADelayedHintWaitsAndAReplacingHintDropsTheOthers()
+        {
+            var view = StartHints();
+            HintsViewController.ShowHint(hintText: "later", delay: 2f);
+            StoryGame.Seconds(1.9f);
+            Assert.Null(ShownHint(view));
+            StoryGame.Seconds(0.2f);
+            Assert.Equal("later", ShownHint(view));
+
+            HintsViewController.ShowHint("queued");
+            HintsViewController.ShowHint("urgent", HintSource.GameEvent, true, 0f);
+            Assert.Equal("urgent", ShownHint(view));
+            StoryGame.Seconds(4.1f);
+            Assert.Null(ShownHint(view));
         }
     }
 }

@@ -81,18 +81,18 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>
-        /// For tests: destroys every object at once (OnDisable/OnDestroy), drops coroutines, pending loads and
+        /// For tests: destroys every scene object at once (OnDisable/OnDestroy; assets stay), drops coroutines, pending loads and
         /// destroys, resets Time and the log filter, starts a fresh empty active scene, then raises
         /// <see cref="Resetting"/>. Registered scenes, the paths and the screen size are kept.
         /// </summary>
         public static void Reset()
         {
-            DestroyAll();
+            DestroyAll(keepAssets: true); // assets (prefabs, art) live outside the scenes and stay, as the game's caches hold them
             s_coroutines.Clear();
             s_pendingLoads.Clear();
             s_pendingDestroy.Clear();
             s_suspend = 0;
-            s_buildingScene = s_forcedScene = s_assetScene = null;
+            s_buildingScene = s_forcedScene = null;
             Time.Reset();
             Debug.ResetLogger();
             CreateDefaultScene();
@@ -466,14 +466,17 @@ namespace UnityEngine.StandIn
             root.transform.m_parent = null;
         }
 
-        private static void DestroyAll()
+        private static void DestroyAll(bool keepAssets = false)
         {
+            List<GameObject> assets = keepAssets ? s_objects.Where(g => g.m_scene == s_assetScene && s_assetScene != null).ToList() : new List<GameObject>();
+            s_objects.RemoveAll(assets.Contains);
             while (s_objects.Count > 0)
             {
                 GameObject root = s_objects.FirstOrDefault(g => g.transform.m_parent is null) ?? s_objects[0];
                 if (root.m_dying) { s_objects.Remove(root); continue; }
                 DestroyGameObject(root);
             }
+            s_objects.AddRange(assets);
         }
 
         // ---- DontDestroyOnLoad and scenes ----

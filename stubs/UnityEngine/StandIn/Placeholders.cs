@@ -23,7 +23,15 @@ namespace UnityEngine.StandIn
         private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         /// <summary>A placeholder kept as an asset (a prefab or an art asset).</summary>
-        public static Object Create(Type t, string name) => Engine.AsAsset(() => Create(t, name, 1, null));
+        public static Object Create(Type t, string name) => Engine.AsAsset(() => t == typeof(GameObject) ? BlankModel(name) : Create(t, name, 1, null));
+
+        /// <summary>A prefab placeholder: a blank model, an object with an empty renderer (zero bounds).</summary>
+        private static GameObject BlankModel(string name)
+        {
+            GameObject go = NewObject(name, null);
+            go.AddComponent<MeshRenderer>();
+            return go;
+        }
 
         public static void Wire(GameObject root)
         {
@@ -98,7 +106,7 @@ namespace UnityEngine.StandIn
                 {
                     string name = f.Name.TrimStart('_');
                     f.SetValue(target, name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0
-                        ? Engine.AsAsset(() => Create(t, name, depth + 1, null))
+                        ? (t == typeof(GameObject) ? Create(t, name) : Engine.AsAsset(() => Create(t, name, depth + 1, null)))
                         : Create(t, name, depth + 1, owner));
                 }
                 else if (plainClass && depth < MaxDepth && t.GetConstructor(AnyInstance, null, Type.EmptyTypes, null) != null)
