@@ -77,6 +77,20 @@ namespace MIVEREX.Tests
         /// </summary>
         private static readonly List<Action> _deinits = new List<Action>();
 
+        private static void RunDeinits()
+        {
+            var deinits = _deinits.ToArray();
+            _deinits.Clear();
+            // Every module is torn down even when one throws, so the next test starts clean.
+            Exception first = null;
+            for (int i = deinits.Length - 1; i >= 0; i--)
+            {
+                try { deinits[i](); }
+                catch (Exception e) { first ??= e; }
+            }
+            if (first != null) throw first;
+        }
+
         public static void OnShutdown(Action deinit)
         {
             if (!_deinits.Contains(deinit)) _deinits.Add(deinit);
@@ -145,17 +159,26 @@ namespace MIVEREX.Tests
         public static void SaveAndReload(Action start)
         {
             SaveLoadingController.SaveAllModules();
-            for (int i = _deinits.Count - 1; i >= 0; i--) _deinits[i]();
-            _deinits.Clear();
+            RunDeinits();
             Boot(SaveFolder);
             start();
         }
 
         public static void StartJournal()
         {
+            StartInteractables();
             JournalController.Init();
-            OnShutdown(InteractablesController.Deinit);
             OnShutdown(JournalController.Deinit);
+        }
+
+        /// <summary>
+        /// The main scene's interactable icons, which the interactables' teardown expects.
+        /// </summary>
+        public static void StartInteractables()
+        {
+            if (UnityEngine.Object.FindObjectOfType<InteractableIconIndicator>(true) == null)
+                Place<InteractableIconIndicator>("InteractableIconIndicator");
+            OnShutdown(InteractablesController.Deinit);
         }
 
         /// <summary>
@@ -218,9 +241,9 @@ namespace MIVEREX.Tests
                 InventoryController.RemoveItemFromStorageSlot,
                 InventoryController.TryPutItemIntoStorageSlot,
                 () => InventoryController.MainStorageSlotStates);
+            StartInteractables();
             DeliveryPointsController.Init(DeliveryPointsBaseSettings.Settings);
             DeliveryPointViewController.Init();
-            OnShutdown(InteractablesController.Deinit);
             OnShutdown(DeliveryPointsController.Deinit);
             OnShutdown(DeliveryPointViewController.Deinit);
         }
@@ -231,7 +254,6 @@ namespace MIVEREX.Tests
         /// </summary>
         public static (DeliveryPointView view, DeliveryPointPopup popup) PlaceWoodpile()
         {
-            Place<InteractableIconIndicator>("InteractableIconIndicator");
             var view = Place<DeliveryPointView>("HermitWoodpile", false);
             SetField(view, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = "HermitWoodpile" } });
             view.transform.position = new Vector3(5f, 0f, 5f);
@@ -387,8 +409,7 @@ namespace MIVEREX.Tests
 
         public static void Shutdown()
         {
-            for (int i = _deinits.Count - 1; i >= 0; i--) _deinits[i]();
-            _deinits.Clear();
+            RunDeinits();
             Driver.OnUpdate = null;
             Driver.OnLateUpdate = null;
             Engine.Reset();
