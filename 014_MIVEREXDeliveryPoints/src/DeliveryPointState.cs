@@ -138,14 +138,23 @@ namespace MIVEREX.DeliveryPoints
 
 		public void DeliverItem(ItemDefinition itemDef, int count)
 		{
-			// Only the first matching requirement receives items, and the count is not capped.
-			for (int i = 0; i < requiredItems.Count; i++)
+			// Matching requirements are filled in order, each up to its count; anything left over
+			// goes to the last matching one.
+			int last = -1;
+			for (int i = 0; i < requiredItems.Count && count > 0; i++)
 			{
 				if (requiredItems[i].item == itemDef)
 				{
-					deliveredItemCounts[i] += count;
-					return;
+					int added = Mathf.Min(count, Mathf.Max(requiredItems[i].count - deliveredItemCounts[i], 0));
+					deliveredItemCounts[i] += added;
+					count -= added;
+					last = i;
 				}
+			}
+
+			if (last >= 0)
+			{
+				deliveredItemCounts[last] += count;
 			}
 		}
 	}

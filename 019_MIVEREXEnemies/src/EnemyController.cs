@@ -560,12 +560,12 @@ namespace MIVEREX.Enemies
 
         #region Private methods
         /// <summary>
-        /// Only the fields listed here are written. Any other field on a recycled state keeps what
-        /// it held from its previous use.
+        /// A recycled state is reset first (an enemy despawned mid-attack returns its state still
+        /// attacking), then the fields listed here are written.
         /// </summary>
         private static EnemyState CreateStateFromView(EnemyView view, EnemySettings settings, bool spawned)
         {
-            EnemyState state = _statePool.GetObject();
+            EnemyState state = _statePool.GetObject(true);
             state.SpawnPosition = view.transform.position;
             state.EnemyID = view.EnemyID.ID;
             state.CurrentHP = settings.DefaultMaxHP;

@@ -45,6 +45,8 @@ namespace MIVEREX.Enemies
             AttackCooldownRamaining = 0f;
             
             BehaviourState = EnemyBehaviourState.IdleStanding;
+            IsAttacking = false;
+            IsHidden = false;
             CurrentHP = 0;
             SpawnPosition = Vector3.zero;
             MainTransform = null;

@@ -191,6 +191,8 @@ namespace MIVEREX.Quests
             }
 
             state.State = DialogueQuestState.Success;
+            // A finished quest has no objective left to point out on the board.
+            state.HasNewObjective = false;
             OnQuestCompleted.Invoke(state);
         }
 

@@ -21,7 +21,6 @@ namespace MIVEREX.SurvivedStreak
     {
         public struct SurvivalStreakInfo
         {
-            public int DaysSurvived;
             public CurrencyType RewardCurrencyType;
             public int RewardCurrencyAmount;
             public bool IsRecord;
@@ -87,7 +86,6 @@ namespace MIVEREX.SurvivedStreak
 
             OnSurvivalStreak.Invoke(new SurvivalStreakInfo
             {
-                DaysSurvived = _state.DaysSurvivedInARow,
                 RewardCurrencyType = _settings.RewardCurrencyType,
                 RewardCurrencyAmount = _settings.RewardCurrencyAmount,
                 IsRecord = isRecord

@@ -54,7 +54,8 @@ namespace UnityEngine.AddressableAssets
 namespace UnityEngine.AddressableAssets.StandIn
 {
     /// <summary>
-    /// Stand-in-only asset loader behind Addressables (cleared by Engine.Reset, or by <see cref="Clear"/>).
+    /// Stand-in-only asset loader behind Addressables (cleared by <see cref="Clear"/>; assets outlive Engine.Reset, as
+    /// the game's own caches of them do).
     /// A file holds the asset's serialized fields by their names (Unity's field rules); the asset's type is the one
     /// asked for, or the type named like the address that derives from it (BaseSettings&lt;X, Y&gt; at "X" loads an X),
     /// or the type named in "$type". Inside it: a field typed as a ScriptableObject holds the address of another
@@ -71,8 +72,6 @@ namespace UnityEngine.AddressableAssets.StandIn
         private static readonly Dictionary<string, Type> s_Types = new();
         private static Type[] s_AllTypes;
         private static JsonSerializer s_Serializer;
-
-        static AssetCache() => Engine.Resetting += Clear;
 
         public static void Clear()
         {

@@ -10,6 +10,7 @@ using MIVEREX.Achievements;
 using MIVEREX.CombatTutorial;
 using MIVEREX.Currency;
 using MIVEREX.Cutscene;
+using MIVEREX.ConditionedHintsWrapper;
 using MIVEREX.DayNightCycle;
 using MIVEREX.DeliveryPoints;
 using MIVEREX.DialogueSystemWrapper;
@@ -21,6 +22,7 @@ using MIVEREX.Items;
 using MIVEREX.Journal;
 using MIVEREX.Localization;
 using MIVEREX.Notifications;
+using MIVEREX.Player;
 using MIVEREX.Quests;
 using MIVEREX.SaveLoading;
 using MIVEREX.SceneSequence;
@@ -115,9 +117,12 @@ namespace MIVEREX.Tests
             GameTimeController.Preinit();
             QuestController.Preinit();
             SceneSequenceController.Preinit();
+            DialogueWrapperController.Preinit();
             SurvivedStreakController.Preinit();
             JournalController.Preinit();
             DeliveryPointsController.Preinit();
+            StorySequences.StorySequenceController.Preinit();
+            ConditionedHitsController.Preinit();
             new GameObject("GlobalDispatcher").AddComponent<Driver>();
             var fade = new GameObject("Fade");
             fade.AddComponent<CanvasGroup>();
@@ -254,15 +259,16 @@ namespace MIVEREX.Tests
         /// </summary>
         public static (DeliveryPointView view, DeliveryPointPopup popup) PlaceWoodpile()
         {
-            var view = Place<DeliveryPointView>("HermitWoodpile", false);
-            SetField(view, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = "HermitWoodpile" } });
-            view.transform.position = new Vector3(5f, 0f, 5f);
-            view.gameObject.SetActive(true);
+            var view = PlaceDeliveryPoint("HermitWoodpile", new Vector3(5f, 0f, 5f));
             var popup = Place<DeliveryPointPopup>("DeliveryPointPopup", false);
             var row = new GameObject("RequiredItems");
-            var rowView = Place<DeliveryPointRequiredItemView>("RequiredItem", false);
-            rowView.transform.SetParent(row.transform);
-            SetField(popup, "requiredItemViews", new[] { rowView });
+            var rowViews = new DeliveryPointRequiredItemView[2];
+            for (int i = 0; i < rowViews.Length; i++)
+            {
+                rowViews[i] = Place<DeliveryPointRequiredItemView>("RequiredItem" + i, false);
+                rowViews[i].transform.SetParent(row.transform);
+            }
+            SetField(popup, "requiredItemViews", rowViews);
             // The storage grid's slots, which the popup's navigation graph walks.
             var slots = new List<ItemStorageView>();
             for (int i = 0; i < 12; i++)
@@ -277,6 +283,15 @@ namespace MIVEREX.Tests
                 slots.Select(slot => slot.GetComponent<RectTransform>()).ToArray());
             popup.gameObject.SetActive(true);
             return (view, popup);
+        }
+
+        public static DeliveryPointView PlaceDeliveryPoint(string id, Vector3 position)
+        {
+            var view = Place<DeliveryPointView>(id, false);
+            SetField(view, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = id } });
+            view.transform.position = position;
+            view.gameObject.SetActive(true);
+            return view;
         }
 
         public static void Interact(Transform target)
@@ -785,6 +800,26 @@ namespace MIVEREX.Tests
             Assert.Equal(0, DeliveryPointsController.FindLatestDeliveryPointState().DeliveredItemCounts[0]);
         }
 
+        [Fact]
+        public void ItemsHandedInFillEveryRequirementForTheSameItemInTurn()
+        {
+            StoryGame.PlaceWoodpile();
+            var woodshed = StoryGame.PlaceDeliveryPoint("CabinWoodshed", new Vector3(-8f, 0f, 5f));
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            StoryGame.StartDeliveryPoints();
+            StoryGame.Frames(1);
+            // The woodshed wants sticks twice: two, then one more.
+            StoryGame.GiveItems(StoryGame.Stick, 5);
+
+            StoryGame.Interact(woodshed.transform);
+            StoryGame.HoldDeliver();
+            var state = DeliveryPointsController.FindLatestDeliveryPointState();
+            Assert.Equal(new[] { 2, 1 }, state.DeliveredItemCounts);
+            Assert.True(state.IsCompleted);
+            Assert.Equal(2, InventoryController.GetTotalItemCount(StoryGame.Stick));
+        }
+
         // ---- survival streak ----
 
         private static void StartDays()
@@ -1115,6 +1150,54 @@ namespace MIVEREX.Tests
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.QuestBoardPopup));
         }
 
+        // ---- achievements ----
+
+        private static void StartAchievements()
+        {
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            StoryGame.StartQuests();
+            GameplayAchievementsController.Init();
+            StoryGame.OnShutdown(GameplayAchievementsController.Deinit);
+            StoryGame.Driver.OnLateUpdate += GameplayAchievementsController.LateUpdate;
+        }
+
+        [Fact]
+        public void AnAchievementUnlocksOnSteamOnceItsConditionHolds()
+        {
+            StartAchievements();
+            StoryGame.Frames(10);
+            Assert.Empty(SteamManager.UnlockedAchievements);
+
+            JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter");
+            StoryGame.Frames(10);
+            Assert.Equal(new[] { "ACH_ALL_NOTES" }, SteamManager.UnlockedAchievements);
+        }
+
+        [Fact]
+        public void AnAchievementMetWhileSteamIsDownUnlocksOnceSteamIsBack()
+        {
+            StartAchievements();
+            SteamManager.Initialized = false;
+            JournalController.AddJournalItem(JournalItemType.Photo, "Photo_Lighthouse");
+            StoryGame.Frames(10);
+            Assert.Empty(SteamManager.UnlockedAchievements);
+
+            SteamManager.Initialized = true;
+            StoryGame.Frames(10);
+            Assert.Equal(new[] { "ACH_ALL_PHOTOS" }, SteamManager.UnlockedAchievements);
+        }
+
+        [Fact]
+        public void AchievementsAlreadyEarnedInTheSaveUnlockAtStart()
+        {
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartJournal();
+            JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter");
+            StoryGame.SaveAndReload(StartAchievements);
+            Assert.Equal(new[] { "ACH_ALL_NOTES" }, SteamManager.UnlockedAchievements);
+        }
+
         // ---- hints ----
 
         private static HintView StartHints()
@@ -1158,5 +1241,368 @@ namespace MIVEREX.Tests
             StoryGame.Seconds(4.1f);
             Assert.Null(ShownHint(view));
         }
+
+        // ---- dialogue ----
+
+        private static Transform StartDialogueGame(out DeliveryPointView woodpile)
+        {
+            woodpile = StoryGame.PlaceWoodpile().view;
+            StoryGame.PlaceDialogue();
+            var hermit = StoryGame.Place<DialogueCharacterView>("Hermit", false);
+            StoryGame.SetField(hermit, "actor", "Hermit");
+            hermit.transform.position = new Vector3(-5f, 0f, 2f);
+            hermit.gameObject.SetActive(true);
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            StoryGame.StartDialogueView();
+            var settings = StoryGame.Asset<DialogueSystemWrapperSettingsBase>("DialogueSystemWrapperSettingsBase").Settings;
+            DialogueWrapperController.Init(settings);
+            DialogueSoundController.Init();
+            StoryGame.OnShutdown(DialogueWrapperController.Deinit);
+            StoryGame.OnShutdown(DialogueSoundController.Deinit);
+            StoryGame.StartDeliveryPoints();
+            StoryGame.Frames(1);
+            return hermit.transform;
+        }
+
+        [Fact]
+        public void TalkingToTheHermitAndAcceptingSetsTheVariableAndEndsTheConversation()
+        {
+            var hermit = StartDialogueGame(out _);
+            var ended = new List<string>();
+            DialogueWrapperController.OnConversationEnded.AddListener(ended.Add);
+            Assert.Equal("false", DialogueLua.GetVariable("HermitHelped").asString);
+
+            StoryGame.Interact(hermit);
+            Assert.True(DialogueManager.isConversationActive);
+            Assert.True(GameTimeController.ModuleState.GamePaused);
+            Assert.False(PlayerController.CanTakeDamage);
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.DialogueWindow));
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(0);
+            Assert.Equal("true", DialogueLua.GetVariable("HermitHelped").asString);
+            StoryGame.Continue();
+
+            Assert.False(DialogueManager.isConversationActive);
+            Assert.Equal(new[] { "Hermit_Greeting" }, ended);
+            Assert.False(GameTimeController.ModuleState.GamePaused);
+            Assert.True(PlayerController.CanTakeDamage);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.DialogueWindow));
+        }
+
+        [Fact]
+        public void TheThanksIsOfferedOnceTheWoodpileIsFinishedGivesItsRewardAndIsSaved()
+        {
+            var hermit = StartDialogueGame(out var woodpile);
+            StoryGame.Interact(hermit);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(0);
+            StoryGame.Continue();
+
+            // The woodpile is not finished: the greeting again.
+            var started = new List<string>();
+            DialogueWrapperController.OnConversationEnded.AddListener(started.Add);
+            StoryGame.Interact(hermit);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(1);
+            Assert.Equal(new[] { "Hermit_Greeting" }, started);
+
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            StoryGame.GiveItems(StoryGame.Stick, 3);
+            StoryGame.Interact(woodpile.transform);
+            StoryGame.HoldDeliver();
+            StoryGame.HoldDeliver();
+            StoryGame.Frames(2);
+            Assert.True(DeliveryPointsController.IsCompleted("HermitWoodpile"));
+
+            StoryGame.Interact(hermit);
+            StoryGame.Continue();
+            Assert.Equal(new[] { "Hermit_Greeting", "Hermit_Thanks" }, started);
+            Assert.Equal(2, MIVEREX.Inventory.InventoryController.GetTotalItemCount(StoryGame.Charcoal));
+            Assert.Equal(1, DialogueWrapperController.FinishedDialoguesCount);
+
+            StoryGame.SaveAndReload(() =>
+            {
+                hermit = StartDialogueGame(out _);
+                DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            });
+            Assert.Equal("true", DialogueLua.GetVariable("HermitHelped").asString);
+            Assert.True(DeliveryPointsController.IsCompleted("HermitWoodpile"));
+            // The thanks was a one-time conversation.
+            started.Clear();
+            StoryGame.Interact(hermit);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(1);
+            Assert.Equal(new[] { "Hermit_Greeting" }, started);
+        }
+
+        // ---- conditioned hints ----
+
+        private static HintView StartConditionedHints()
+        {
+            var view = StoryGame.Place<HintView>("HintView");
+            StoryGame.StartCurrencyAndTime();
+            StoryGame.StartItems();
+            HintsViewController.Init(HintsBaseSettings.Settings);
+            StoryGame.OnShutdown(HintsViewController.Deinit);
+            ConditionedHitsController.Init();
+            StoryGame.OnShutdown(ConditionedHitsController.Deinit);
+            return view;
+        }
+
+        private static List<string> RecordHints()
+        {
+            var shown = new List<string>();
+            StoryGame.Driver.OnUpdate += () =>
+            {
+                var hint = HintsViewController.CurrentHint;
+                if (hint != null && (shown.Count == 0 || shown[^1] != hint)) shown.Add(hint);
+            };
+            return shown;
+        }
+
+        private static void BringOnTheNight()
+        {
+            while (DayNightCycleController.GetCurrentDayPeriod() != DayPeriod.Night)
+            {
+                GameTimeController.SkipGameTime(10f);
+                StoryGame.Frames(1);
+            }
+        }
+
+        private static void StartHintGame(out DeliveryPointView woodpile)
+        {
+            woodpile = StoryGame.PlaceWoodpile().view;
+            // The cabin's door: entrance 0 leads out, entrance 1 in.
+            for (int id = 0; id < 2; id++)
+            {
+                var entrance = StoryGame.Place<Interior.InteriorEntrance>("CabinDoor" + id, false);
+                StoryGame.SetField(entrance, "id", id);
+                StoryGame.SetField(entrance, "isInterior", id == 1);
+                StoryGame.SetField(entrance, "teleportToId", 1 - id);
+                entrance.transform.position = new Vector3(30f + id, 0f, 30f);
+                entrance.gameObject.SetActive(true);
+            }
+            var player = new GameObject("Player").transform;
+            Interior.InteriorController.SetExternalFunctions(new Interior.InteriorController.ExternalFunctions
+            {
+                TeleportTargetTo = position => player.position = position,
+                GetTargetPosition = () => player.position
+            });
+            StartConditionedHints();
+            Interior.InteriorController.Init(BaseSettings<Interior.InteriorsSettingsBase, Interior.InteriorSettings>.Settings);
+            StoryGame.OnShutdown(Interior.InteriorController.Deinit);
+            DayNightCycleController.Init(DayNightCycleBaseSettings.Settings);
+            StoryGame.OnShutdown(DayNightCycleController.Deinit);
+            StoryGame.Driver.OnUpdate += DayNightCycleController.Update;
+            StoryGame.StartDeliveryPoints();
+            StoryGame.Frames(1);
+        }
+
+        [Fact]
+        public void EachKindOfConditionedHintShowsOnceWhenItsConditionHoldsAndStaysShownInTheSave()
+        {
+            StartHintGame(out _);
+            var shown = RecordHints();
+
+            // The first wake-up of a new game, after its delay.
+            PlayerController.OnPlayerWakeUp.Invoke();
+            StoryGame.Seconds(2.1f);
+            // Holding every ingredient of the stone axe.
+            StoryGame.GiveItems(new MIVEREX.Items.ItemDefinition(MIVEREX.Items.ItemType.Material, 1, 0), 2);
+            StoryGame.GiveItems(StoryGame.Stick, 2);
+            // Holding what the opened woodpile still needs.
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            StoryGame.GiveItems(StoryGame.Stick, 1);
+            // Out of the cabin through its door, then night falls.
+            Interior.InteriorController.TeleportPlayerTo(0);
+            StoryGame.Seconds(2.6f);
+            Assert.False(Interior.InteriorController.IsInsideInterior);
+            BringOnTheNight();
+            // Energy runs low.
+            PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.1f);
+            // The player respawns and wakes up.
+            PlayerController.OnReinitialized.Invoke();
+            PlayerController.OnPlayerWakeUp.Invoke();
+            StoryGame.Seconds(40f);
+
+            Assert.Equal(new[] { "HINT_GAME_STARTED", "HINT_CRAFT_AXE", "HINT_WOODPILE_READY", "HINT_CABIN_ENTRANCE",
+                "HINT_NIGHT_OUTSIDE", "HINT_LOW_ENERGY", "HINT_PLAYER_RESPAWN" }.Select(Localization.LocalizationController.GetLocalizedString), shown);
+
+            // None of them shows a second time.
+            PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.5f);
+            PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.1f);
+            Interior.InteriorController.TeleportPlayerTo(1);
+            StoryGame.Seconds(2.6f);
+            Interior.InteriorController.TeleportPlayerTo(0);
+            StoryGame.Seconds(2.6f);
+            PlayerController.OnReinitialized.Invoke();
+            PlayerController.OnPlayerWakeUp.Invoke();
+            StoryGame.Seconds(5f);
+            Assert.Equal(7, shown.Count);
+
+            StoryGame.SaveAndReload(() => StartHintGame(out _));
+            shown = RecordHints();
+            PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.1f);
+            Interior.InteriorController.TeleportPlayerTo(0);
+            StoryGame.Seconds(5f);
+            Assert.Equal(new string[0], shown);
+        }
+
+        [Fact]
+        public void AConditionThatDoesNotHoldShowsNoHint()
+        {
+            StartHintGame(out _);
+            var shown = RecordHints();
+            // Another entrance, energy above the level or another need low, fewer sticks than the
+            // woodpile needs, night inside the cabin.
+            Interior.InteriorController.TeleportPlayerTo(1);
+            BringOnTheNight();
+            PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.5f);
+            PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Hunger, 0.1f);
+            StoryGame.GiveItems(StoryGame.Stick, 2);
+            StoryGame.Seconds(5f);
+            Assert.Equal(new string[0], shown);
+        }
+
+        // ---- journal views ----
+
+        private static T PlaceButton<T>(string name) where T : Component
+        {
+            var buttonObject = new GameObject(name);
+            buttonObject.SetActive(false);
+            buttonObject.AddComponent<RectTransform>();
+            buttonObject.AddComponent<UnityEngine.UI.Image>();
+            var button = buttonObject.AddComponent<T>();
+            Placeholders.Wire(buttonObject);
+            buttonObject.SetActive(true);
+            return button;
+        }
+
+        private static void StartJournalGame()
+        {
+            StoryGame.Place<NotePopupView>("NotePopup");
+            StoryGame.Place<PhotoPopupView>("PhotoPopup");
+            var notes = StoryGame.Place<NotesPopupView>("NotesPopup", false);
+            StoryGame.SetField(notes, "noteButtons", new List<NoteButton> { PlaceButton<NoteButton>("Note0"), PlaceButton<NoteButton>("Note1") });
+            notes.gameObject.SetActive(true);
+            var photos = StoryGame.Place<PhotosPopupView>("PhotosPopup", false);
+            StoryGame.SetField(photos, "photoButtons", new List<PhotoButton> { PlaceButton<PhotoButton>("Photo0"), PlaceButton<PhotoButton>("Photo1") });
+            photos.gameObject.SetActive(true);
+            StoryGame.Place<JournalView>("JournalView");
+            Enemies.EnemyDatabase.InitializeSettingsMap();
+            StoryGame.StartCurrencyAndTime();
+            DayNightCycleController.Init(DayNightCycleBaseSettings.Settings);
+            StoryGame.OnShutdown(DayNightCycleController.Deinit);
+            StoryGame.StartJournal();
+            JournalViewController.Init();
+            StoryGame.OnShutdown(JournalViewController.Deinit);
+        }
+
+        private static void PressClose()
+        {
+            Input.ControlScheme.Default.Close.StandInPress();
+            StoryGame.Frames(1);
+            Input.ControlScheme.Default.Close.StandInRelease();
+            StoryGame.Frames(1);
+        }
+
+        [Fact]
+        public void APickedUpNoteAndPhotoOpenInTheJournalAndAreListedThereAfterLoading()
+        {
+            var note = StoryGame.PlaceJournalItem(JournalItemType.Note, "Note_HermitLetter", new Vector3(2f, 0f, 0f));
+            var photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(-2f, 0f, 0f));
+            StartJournalGame();
+            var noteData = JournalDatabase.GetNote("Note_HermitLetter");
+
+            StoryGame.Interact(note.transform);
+            var notePopup = UnityEngine.Object.FindObjectOfType<NotePopupView>(true);
+            Assert.True(notePopup.gameObject.activeSelf);
+            Assert.Equal(noteData.NoteTitle, StoryGame.Field<TextMeshProUGUI>(notePopup, "noteTitleDisplyed").text);
+            Assert.Equal(noteData.NoteContent, StoryGame.Field<TextMeshProUGUI>(notePopup, "noteContentDisplyed").text);
+            var notesList = UnityEngine.Object.FindObjectOfType<NotesPopupView>(true);
+            Assert.True(notesList.gameObject.activeSelf);
+            // The note popup closes first, then the list.
+            PressClose();
+            Assert.False(notePopup.gameObject.activeSelf);
+            Assert.True(notesList.gameObject.activeSelf);
+            PressClose();
+            Assert.False(notesList.gameObject.activeSelf);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.NotesPopup));
+
+            StoryGame.Interact(photo.transform);
+            var photoPopup = UnityEngine.Object.FindObjectOfType<PhotoPopupView>(true);
+            Assert.True(photoPopup.gameObject.activeSelf);
+            Assert.Equal("Photo_Lighthouse", StoryGame.Field<UnityEngine.UI.Image>(photoPopup, "photo").sprite.name);
+            Assert.Equal(JournalDatabase.GetPhoto("Photo_Lighthouse").PhotoDescription, StoryGame.Field<TextMeshProUGUI>(photoPopup, "photoDescription").text);
+            PressClose();
+            PressClose();
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.PhotosPopup));
+
+            StoryGame.SaveAndReload(StartJournalGame);
+            JournalViewController.OpenNotesPanel();
+            var buttons = StoryGame.Field<List<NoteButton>>(UnityEngine.Object.FindObjectOfType<NotesPopupView>(true), "noteButtons");
+            Assert.True(buttons[0].gameObject.activeSelf);
+            Assert.Equal(noteData.NoteTitle, StoryGame.Field<TextMeshProUGUI>(buttons[0], "noteTitleDisplayed").text);
+            Assert.False(buttons[1].gameObject.activeSelf);
+        }
+
+        // ---- story sequences ----
+
+        private static List<Light> StartStoryGame(out Collider player)
+        {
+            var cabin = StoryGame.Place<Interior.InteriorEffect>("CabinEffect", false);
+            StoryGame.SetField(cabin, "interiorID", "Cabin");
+            var lights = new List<Light> { new GameObject("CabinLight").AddComponent<Light>() };
+            StoryGame.SetField(cabin, "interiorLights", lights);
+            cabin.gameObject.SetActive(true);
+            player = new GameObject("Player").AddComponent<BoxCollider>();
+            player.gameObject.tag = "Player";
+            Enemies.EnemyDatabase.InitializeSettingsMap();
+            StoryGame.StartCurrencyAndTime();
+            Enemies.EnemyController.Init(BaseSettings<Enemies.EnemyBaseSettings, Enemies.EnemiesSettings>.Settings);
+            StoryGame.OnShutdown(Enemies.EnemyController.Deinit);
+            // A scene before this one may have left its interiors registered (WorldTests does not
+            // deinit InteriorViewController).
+            Interior.InteriorViewController.Deinit();
+            Interior.InteriorViewController.Init();
+            StoryGame.OnShutdown(Interior.InteriorViewController.Deinit);
+            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(StorySequences.StorySequenceController), out var saveData);
+            StorySequences.StorySequenceController.Init(saveData);
+            StoryGame.OnShutdown(AreaTriggers.AreaTriggerController.Deinit);
+            StoryGame.OnShutdown(StorySequences.StorySequenceController.Deinit);
+            return lights;
+        }
+
+        private static void EnterClearing(Collider player) =>
+            AreaTriggers.AreaTriggerController.OnTriggerEntered(new AreaTriggers.AreaTriggerID("ParanormalClearing"), player);
+
+        [Fact]
+        public void TheParanormalEncounterPlaysOnceWhenTheClearingIsEntered()
+        {
+            var lights = StartStoryGame(out var player);
+            Enemies.EnemyView Shade() => UnityEngine.Object.FindObjectsByType<Enemies.EnemyView>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                .FirstOrDefault(v => v.transform.position.z == 4f || v.transform.position == new Vector3(10f, 0f, 4f));
+
+            EnterClearing(player);
+            Assert.False(lights[0].enabled);
+            StoryGame.Seconds(1.1f);
+            // The shade walks in while the lights flicker on.
+            Assert.True(lights[0].enabled);
+            Assert.NotNull(Shade());
+            StoryGame.Seconds(2.0f);
+            Assert.False(lights[0].enabled);
+            Assert.Null(Shade());
+            StoryGame.Seconds(1.1f);
+            Assert.True(lights[0].enabled);
+
+            // Played once: entering again does nothing, in this run and after loading.
+            EnterClearing(player);
+            Assert.True(lights[0].enabled);
+            StoryGame.SaveAndReload(() => lights = StartStoryGame(out player));
+            EnterClearing(player);
+            Assert.True(lights[0].enabled);
+        }
+
     }
 }

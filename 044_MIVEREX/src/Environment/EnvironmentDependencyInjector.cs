@@ -175,7 +175,7 @@ namespace MIVEREX.Environment
         /// </summary>
         public static void Update()
         {
-            CookingController.SubtractFromRemainingCookingSpotsTime(WorldTemperatureController.SnowstormFireExtinguishingRate * GameTimeController.DeltaTime);
+            CookingController.SubtractFromRemainingCookingSpotsTime(WorldTemperatureController.SnowstormFireExtinguishingRate);
         }
 
         /// <summary>

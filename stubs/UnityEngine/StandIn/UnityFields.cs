@@ -35,7 +35,7 @@ namespace UnityEngine.StandIn
             foreach (Type t in chain)
                 foreach (FieldInfo f in t.GetFields(flags))
                 {
-                    if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsDefined(typeof(CompilerGeneratedAttribute)) && !IsStandIn(t)) continue;
+                    if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsDefined(typeof(CompilerGeneratedAttribute)) && !IsStandIn(t) && !f.IsDefined(typeof(SerializeField))) continue;
                     bool marked = f.IsPublic || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference));
                     if (IsStandIn(t) ? !IsCopyable(f.FieldType) : !marked || !IsSerializable(f.FieldType) && !f.IsDefined(typeof(SerializeReference))) continue;
                     list.Add(f);
