@@ -50,14 +50,16 @@ namespace MIVEREXHost
                 console.Submit(line);
 
             Engine.Run(RUN_OUT_SECONDS, FRAME);
-            // The scene ends as on a scene change: its modules are torn down, then every object is destroyed.
-            LevelController.SceneLoadRequested.Invoke();
+            EndScene();
             Engine.UnloadAll();
             return 0;
         }
 
+        /// <summary>The main scene ends as on a scene change: its modules are torn down before its objects go.</summary>
+        public static void EndScene() => LevelController.SceneLoadRequested.Invoke();
+
         /// <summary>The player's first click: the start popup's play button, once the popup shows.</summary>
-        private static bool ClickPlayWhenShown()
+        public static bool ClickPlayWhenShown()
         {
             var popup = UnityEngine.Object.FindAnyObjectByType<StartGamePopup>();
             if (popup == null)

@@ -35,6 +35,7 @@ using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using WalkManifold;
 
 namespace MIVEREXHost
@@ -123,7 +124,13 @@ namespace MIVEREXHost
                 Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount);
             });
             Add<EquipmentPopup>();
-            Add<CraftingPopup>(popup => Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, (RectTransform)popup.transform)));
+            Add<CraftingPopup>(popup =>
+            {
+                // Three rows of recipe views, with the navigation graph over them.
+                CraftingRecipeListElement[] recipeViews = Children<CraftingRecipeListElement>(popup, 12);
+                Set(popup, "craftingList", recipeViews);
+                Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, Array.ConvertAll(recipeViews, view => (RectTransform)view.transform)));
+            });
             Add<CookingPopup>();
             Add<TiersPopup>();
             Add<SleepingTimeView>();
@@ -136,7 +143,12 @@ namespace MIVEREXHost
             Add<NotesPopupView>();
             Add<PhotosPopupView>();
             Add<JournalView>();
-            Add<MapPopup>();
+            Add<MapPopup>(popup =>
+            {
+                Image map = Children<Image>(popup, 1)[0];
+                map.sprite = new Sprite { name = "Map" };
+                Set(popup, "mapVisualsImage", map);
+            });
             Add<MapCompassView>();
             Add<NotificationPanel>();
             Add<InteractableIconIndicator>();
@@ -162,17 +174,23 @@ namespace MIVEREXHost
         {
             var grid = new GameObject(gridField).AddComponent<ItemsGridView>();
             grid.transform.SetParent(popup.transform, false);
-            var views = new List<ItemStorageView>();
-            for (int i = 0; i < slots; i++)
-            {
-                var view = new GameObject(nameof(ItemStorageView)).AddComponent<ItemStorageView>();
-                view.transform.SetParent(grid.transform, false);
-                views.Add(view);
-            }
-            Set(grid, "itemStorageViews", views);
+            ItemStorageView[] views = Children<ItemStorageView>(grid, slots);
+            Set(grid, "itemStorageViews", new List<ItemStorageView>(views));
             Set(popup, gridField, grid);
             if (navigationField != null)
-                Set(popup, navigationField, Navigation(grid.transform, views.ConvertAll(view => (RectTransform)view.transform).ToArray()));
+                Set(popup, navigationField, Navigation(grid.transform, Array.ConvertAll(views, view => (RectTransform)view.transform)));
+        }
+
+        /// <summary>The views a prefab holds under a parent.</summary>
+        private static T[] Children<T>(Component parent, int count) where T : Component
+        {
+            var children = new T[count];
+            for (int i = 0; i < count; i++)
+            {
+                children[i] = new GameObject(typeof(T).Name).AddComponent<T>();
+                children[i].transform.SetParent(parent.transform, false);
+            }
+            return children;
         }
 
         /// <summary>A popup's navigation graph over the given nodes.</summary>

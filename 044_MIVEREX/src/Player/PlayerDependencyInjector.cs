@@ -107,14 +107,6 @@ namespace MIVEREX.Player
 					DroppedItemsController.TryDropItem(transform, new Item(ingredientDef, settings.MaxDurability));
 			});
 
-			// The level's starting tool is equipped at full durability unless the config sets no
-			// item type.
-			var levelConfig = LevelController.GetCurrentLevelConfig();
-			if (levelConfig.InitialTool.ItemType != ItemType.None)
-			{
-				InventoryController.TryEquipItem(new Item(levelConfig.InitialTool, ItemDatabase.GetItemSettings(levelConfig.InitialTool).MaxDurability));
-			}
-
 			// Perks come only from equipped items that still have durability; unequipping or
 			// breaking removes them again.
 			InventoryController.OnItemEquipped.AddListener((item) =>

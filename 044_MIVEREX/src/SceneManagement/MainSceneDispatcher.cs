@@ -141,6 +141,11 @@ namespace MIVEREX.SceneManagement
             SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out var inventorySaveData);
             InventoryController.Init(inventorySettings.InventorySettings,
                 inventorySaveData as InventorySaveData);
+            // The level's starting tool is equipped at full durability in a new game, once the inventory
+            // exists, unless the config sets no item type.
+            var levelConfig = LevelController.GetCurrentLevelConfig();
+            if (SaveLoadingController.StartingNewSave && levelConfig.InitialTool.ItemType != ItemType.None)
+                InventoryController.TryEquipItem(new Item(levelConfig.InitialTool, ItemDatabase.GetItemSettings(levelConfig.InitialTool).MaxDurability));
             RequiredItemsTrackingController.Init();
             InventoryViewController.Init();
             BuildingController.Init(BaseSettings<BuildingBaseSettings, BuildingSettings>.Settings);
