@@ -155,9 +155,14 @@ namespace MIVEREXHost
             Add<InteractableIndicator>();
             Add<CutsceneController>();
 
-            Add<DialogueSystemController>();
+            // The Dialogue Manager: its database from data/, and the events on the same object, as the
+            // conversation events reach only the manager's own object (or a participant's).
+            Add<DialogueSystemController>(manager =>
+            {
+                manager.initialDatabase = Addressables.LoadAssetAsync<DialogueDatabase>("DialogueDatabase").WaitForCompletion();
+                manager.gameObject.AddComponent<DialogueSystemEvents>();
+            });
             Add<PixelCrushers.DialogueSystem.Wrappers.StandardDialogueUI>();
-            Add<DialogueSystemEvents>();
         }
 
         private static void Add<T>(Action<T> setUp = null) where T : Component

@@ -7,17 +7,26 @@ using ALVETRO.DevTools.CommandLine;
 using ALVETRO.ObjectPooling;
 using ALVETRO.Pooling;
 using MIVEREX.Currency;
+using MIVEREX.Tests;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
 namespace AlvetroTests
 {
-    public class AlvetroTests
+    public class AlvetroTests : IDisposable
     {
         private const float FRAME = 1f / 60f;
+        private readonly string _saveFolder = GameFixture.NewSaveFolder();
 
         public AlvetroTests() => Engine.Reset();
+
+        public void Dispose()
+        {
+            GameFixture.Stop();
+            if (System.IO.Directory.Exists(_saveFolder))
+                System.IO.Directory.Delete(_saveFolder, true);
+        }
 
         [Fact]
         public void Event_RunsEveryListenerKind_OneTimeListenersOnce_OnASnapshot()
@@ -216,41 +225,31 @@ namespace AlvetroTests
         [Fact]
         public void Console_RunsATypedCommand_ListsHelp_ReportsUnknownAndWrongArguments()
         {
-            CommandLineView view = new GameObject("Console").AddComponent<CommandLineView>();
+            GameFixture.Start(_saveFolder);
             int start = CommandController.Scrollback.Count;
-            CurrencyController.Init(null, null);
-            try
-            {
-                view.Submit("currencyadd 0 5");
-                Assert.Equal(5, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
-                view.Submit("currencylist");
-                view.Submit("help");
-                view.Submit("nosuchcommand 1");
-                view.Submit("currencyadd 0");
-                view.Submit("currencyadd exp 5");
-            }
-            finally
-            {
-                CurrencyController.Deinit();
-            }
-            List<string> lines = CommandController.Scrollback.Skip(start).ToList();
 
-            Assert.Equal(new[] { "> currencyadd 0 5", "> currencylist", "Exp -- 0\n", "> help" }, lines.Take(4));
-            Assert.Contains("\ncurrencyadd <type:Int32> <amount:Int32> - adds the provided amount", lines[4]);
-            Assert.Contains("\nhelp - lists every command", lines[4]);
-            Assert.StartsWith("Unknown command 'nosuchcommand'", lines[6]);
-            Assert.StartsWith("'currencyadd' takes 2 argument(s)", lines[8]);
-            Assert.StartsWith("Argument 'exp' is not a valid Int32 for 'type'", lines[10]);
-            Assert.Equal(11, lines.Count);
+            Assert.Equal("", GameFixture.Type("currencyadd 0 5"));
             Assert.Equal(5, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
-            Assert.EndsWith(lines[10], view.ScrollbackText);
+            Assert.Equal("Exp -- 0\n", GameFixture.Type("currencylist"));
+            string help = GameFixture.Type("help");
+            Assert.Contains("\ncurrencyadd <type:Int32> <amount:Int32> - adds the provided amount", help);
+            Assert.Contains("\nhelp - lists every command", help);
+            Assert.StartsWith("Unknown command 'nosuchcommand'", GameFixture.Type("nosuchcommand 1"));
+            Assert.StartsWith("'currencyadd' takes 2 argument(s)", GameFixture.Type("currencyadd 0"));
+            string wrongArgument = GameFixture.Type("currencyadd exp 5");
+            Assert.StartsWith("Argument 'exp' is not a valid Int32 for 'type'", wrongArgument);
+            // Each line typed and each answer is one line of the scrollback.
+            Assert.Equal(11, CommandController.Scrollback.Count - start);
+            Assert.Equal(5, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
 
+            CommandLineView view = UnityEngine.Object.FindAnyObjectByType<CommandLineView>();
+            Assert.EndsWith(wrongArgument, view.ScrollbackText);
+            // The start sized the text from the shipped settings (12).
             view.SetFontSettings(10f, 14f, 3f);
-            view.IncreaseFontSize();
-            Assert.Equal(13f, view.FontSize);
             view.IncreaseFontSize();
             Assert.Equal(14f, view.FontSize);
             view.DecreaseFontSize();
+            Assert.Equal(11f, view.FontSize);
             view.DecreaseFontSize();
             Assert.Equal(10f, view.FontSize);
             Assert.False(view.IsVisible);

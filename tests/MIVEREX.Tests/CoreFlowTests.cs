@@ -3,9 +3,7 @@ using System.IO;
 using System.Reflection;
 using MIVEREX.CameraSystem;
 using MIVEREX.SceneManagement;
-using MIVEREX.EscapeMenu;
 using MIVEREX.GameSettings;
-using MIVEREX.Localization;
 using MIVEREX.Time;
 using MIVEREX.VisualUtilities;
 using UnityEngine;
@@ -19,41 +17,35 @@ namespace MIVEREX.Tests
     using Time = UnityEngine.Time;
 
     /// <summary>
-    /// The settings window, the escape menu, the camera, the screen fade and the level flow, each on
-    /// the shipped data/ and a fresh save folder; the start makes the Init calls GlobalDispatcher
-    /// makes, in its order.
+    /// The settings window, the escape menu, the camera, the screen fade and the level flow, each in
+    /// the game started as the host starts it, on the shipped data/ and a fresh save folder.
     /// </summary>
     public class CoreFlowTests : IDisposable
     {
-        const float FRAME = 1f / 60f;
+        const float FRAME = GameFixture.FRAME;
 
-        readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "MIVEREX.Tests", Guid.NewGuid().ToString("N"));
-
-        public CoreFlowTests()
-        {
-            Engine.Reset();
-            Directory.CreateDirectory(_saveFolder);
-            Engine.PersistentDataPath = _saveFolder;
-        }
+        readonly string _saveFolder = GameFixture.NewSaveFolder();
 
         public void Dispose()
         {
-            Engine.Reset();
+            GameFixture.Stop();
             Directory.Delete(_saveFolder, true);
+        }
+
+        /// <summary>The game started and past the wake-up cutscene: in play.</summary>
+        void StartPlaying(Action placeInScene = null)
+        {
+            GameFixture.Start(_saveFolder, placeInScene);
+            Engine.Run(10f);
         }
 
         // ---- settings window ----
 
-        static GameSettingsPopup StartSettings()
-        {
-            Application.targetFrameRate = -1;
-            LocalizationController.Init();
-            var popup = new GameObject("GameSettingsPopup").AddComponent<GameSettingsPopup>();
-            Placeholders.Wire(popup.gameObject);
-            Engine.Frame(FRAME);
-            GameSettingsController.Init();
-            return popup;
-        }
+        /// <summary>The settings window, which the host's scene does not hold, placed in the level.</summary>
+        static void PlaceSettingsWindow() =>
+            Placeholders.Wire(new GameObject("GameSettingsPopup").AddComponent<GameSettingsPopup>().gameObject);
+
+        static GameSettingsPopup SettingsWindow() => UnityEngine.Object.FindAnyObjectByType<GameSettingsPopup>();
 
         static T Field<T>(object target, string name)
         {
@@ -67,10 +59,14 @@ namespace MIVEREX.Tests
         }
 
         [Fact]
-        public void FrameLimitChosenInTheSettingsWindowIsAppliedAndKept()
+        public void SettingsChosenInTheSettingsWindowAreAppliedAndKept()
         {
-            var popup = StartSettings();
-            GameSettingsController.OpenSettingsWindow();
+            GameFixture.Start(_saveFolder, PlaceSettingsWindow);
+            var popup = SettingsWindow();
+            var mixer = ALVETRO.BaseSettings<GameSettingsBaseSettings, GameSettingsSettings>.Settings.AudioMixer;
+            Assert.True(mixer.GetFloat("MusicVolume", out float music));
+            Assert.Equal(0f, music, 3);
+            Assert.True(GameSettingsController.OpenSettingsWindow());
             Assert.True(popup.IsOpen);
 
             // The default is no limit, the last choice; one step back is 144.
@@ -78,20 +74,42 @@ namespace MIVEREX.Tests
             Assert.Equal(-1, Application.targetFrameRate);
             Assert.True(Field<GameObject>(popup, "applyDirtyMarker").activeSelf);
 
+            // Shown rows report their slider changes; a step is 0.1.
+            var musicVolumeView = Field<SliderOptionView>(popup, "musicVolumeView");
+            var sfxVolumeView = Field<SliderOptionView>(popup, "sfxVolumeView");
+            musicVolumeView.gameObject.SetActive(true);
+            sfxVolumeView.gameObject.SetActive(true);
+            for (int i = 0; i < 5; i++)
+                musicVolumeView.SelectPrevious();
+            for (int i = 0; i < 10; i++)
+                sfxVolumeView.SelectPrevious();
+
             Field<Button>(popup, "applyButton").onClick.Invoke();
             Assert.Equal(144, Application.targetFrameRate);
             Assert.False(Field<GameObject>(popup, "applyDirtyMarker").activeSelf);
+            // Volumes go to their mixer groups in decibels.
+            Assert.True(mixer.GetFloat("MusicVolume", out music));
+            Assert.Equal(-6.02f, music, 2);
+            Assert.True(mixer.GetFloat("SFXVolume", out float sfx));
+            Assert.Equal(-80f, sfx, 3);
+            Assert.True(mixer.GetFloat("MasterVolume", out float master));
+            Assert.Equal(0f, master, 3);
 
             popup.Hide();
+            GameFixture.Stop();
             Application.targetFrameRate = -1;
-            GameSettingsController.Init();
+            mixer.SetFloat("MusicVolume", 0f);
+            GameFixture.Start(_saveFolder, PlaceSettingsWindow);
             Assert.Equal(144, Application.targetFrameRate);
+            Assert.True(mixer.GetFloat("MusicVolume", out music));
+            Assert.Equal(-6.02f, music, 2);
         }
 
         [Fact]
         public void SettingsWindowClosedWithoutApplyingKeepsTheAppliedSettings()
         {
-            var popup = StartSettings();
+            GameFixture.Start(_saveFolder, PlaceSettingsWindow);
+            var popup = SettingsWindow();
             GameSettingsController.OpenSettingsWindow();
             var frameLimiterView = Field<DiscreteOptionView>(popup, "frameLimiterView");
             frameLimiterView.SelectPrevious();
@@ -109,38 +127,6 @@ namespace MIVEREX.Tests
             frameLimiterView.SelectPrevious();
             Field<Button>(popup, "applyButton").onClick.Invoke();
             Assert.Equal(144, Application.targetFrameRate);
-
-            Application.targetFrameRate = -1;
-            GameSettingsController.Init();
-            Assert.Equal(144, Application.targetFrameRate);
-        }
-
-        [Fact]
-        public void VolumesAreAppliedToTheirMixerGroupsInDecibels()
-        {
-            var popup = StartSettings();
-            var mixer = ALVETRO.BaseSettings<GameSettingsBaseSettings, GameSettingsSettings>.Settings.AudioMixer;
-            Assert.True(mixer.GetFloat("MusicVolume", out float music));
-            Assert.Equal(0f, music, 3);
-
-            GameSettingsController.OpenSettingsWindow();
-            // Shown rows report their slider changes; a step is 0.1.
-            var musicVolumeView = Field<SliderOptionView>(popup, "musicVolumeView");
-            var sfxVolumeView = Field<SliderOptionView>(popup, "sfxVolumeView");
-            musicVolumeView.gameObject.SetActive(true);
-            sfxVolumeView.gameObject.SetActive(true);
-            for (int i = 0; i < 5; i++)
-                musicVolumeView.SelectPrevious();
-            for (int i = 0; i < 10; i++)
-                sfxVolumeView.SelectPrevious();
-            Field<Button>(popup, "applyButton").onClick.Invoke();
-
-            Assert.True(mixer.GetFloat("MusicVolume", out music));
-            Assert.Equal(-6.02f, music, 2);
-            Assert.True(mixer.GetFloat("SFXVolume", out float sfx));
-            Assert.Equal(-80f, sfx, 3);
-            Assert.True(mixer.GetFloat("MasterVolume", out float master));
-            Assert.Equal(0f, master, 3);
         }
 
         // ---- escape menu ----
@@ -148,35 +134,18 @@ namespace MIVEREX.Tests
         [Fact]
         public void MenuKeyDuringPlayPausesTheGameInTheSettingsWindowUntilItCloses()
         {
-            var popup = StartSettings();
+            StartPlaying(PlaceSettingsWindow);
+            var popup = SettingsWindow();
             var menu = MIVEREX.Input.ControlScheme.Default.Menu;
-            EscapeMenuController.Init();
-            MIVEREX.Input.PushRegion(MIVEREX.Input.InputRegion.DynamicSystems);
-            try
-            {
-                menu.StandInPress();
-                MIVEREX.Input.DispatchInputToRegions();
-                Assert.True(popup.IsOpen);
-                Assert.True(GameTimeController.ModuleState.GamePaused);
 
-                Field<Button>(popup, "backButton").onClick.Invoke();
-                Assert.False(GameTimeController.ModuleState.GamePaused);
+            menu.StandInPress();
+            Engine.Frame(FRAME);
+            menu.StandInRelease();
+            Assert.True(popup.IsOpen);
+            Assert.True(GameTimeController.ModuleState.GamePaused);
 
-                // After Deinit the key does nothing.
-                EscapeMenuController.Deinit();
-                menu.StandInRelease();
-                Engine.Frame(FRAME);
-                menu.StandInPress();
-                MIVEREX.Input.DispatchInputToRegions();
-                Assert.False(popup.IsOpen);
-            }
-            finally
-            {
-                menu.StandInRelease();
-                EscapeMenuController.Deinit();
-                MIVEREX.Input.ClearHandlers();
-                MIVEREX.Input.ClearRegionStack();
-            }
+            Field<Button>(popup, "backButton").onClick.Invoke();
+            Assert.False(GameTimeController.ModuleState.GamePaused);
         }
 
         // ---- screen fade ----
@@ -184,10 +153,9 @@ namespace MIVEREX.Tests
         [Fact]
         public void ScreenFadesOutThenInOverScaledTime()
         {
-            var fadeObject = new GameObject("Fade");
-            var canvasGroup = fadeObject.AddComponent<CanvasGroup>();
-            var fade = fadeObject.AddComponent<FadeViewController>();
-            FadeViewController.Init();
+            StartPlaying();
+            var fade = UnityEngine.Object.FindAnyObjectByType<FadeViewController>();
+            var canvasGroup = fade.GetComponent<CanvasGroup>();
             FadeViewController.SetFade(0f);
 
             bool fadedOut = false;
@@ -214,15 +182,20 @@ namespace MIVEREX.Tests
 
         // ---- camera ----
 
+        /// <summary>The scene's main camera, put where the level's camera rig holds it.</summary>
+        static Transform PlaceCamera(Vector3 position, Quaternion rotation)
+        {
+            Transform camera = UnityEngine.Object.FindAnyObjectByType<MainCamera>().transform;
+            camera.position = position;
+            camera.rotation = rotation;
+            return camera;
+        }
+
         [Fact]
         public void OffScreenPositionsLieJustOutsideTheViewAroundTheTarget()
         {
-            var cameraObject = new GameObject("Camera");
-            cameraObject.AddComponent<Camera>();
-            cameraObject.AddComponent<MainCamera>();
-            cameraObject.transform.position = new Vector3(0f, 20f, -10f);
-            cameraObject.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
-            CameraController.Init();
+            StartPlaying();
+            PlaceCamera(new Vector3(0f, 20f, -10f), Quaternion.Euler(60f, 0f, 0f));
 
             // The view is asked about with the camera centred on the target, wherever it now is.
             var target = new Vector3(100f, 0f, 50f);
@@ -247,34 +220,30 @@ namespace MIVEREX.Tests
         [Fact]
         public void CameraShakeMovesTheCameraAndStopsWhereItBegan()
         {
-            var cameraObject = new GameObject("Camera");
-            cameraObject.AddComponent<Camera>();
-            cameraObject.AddComponent<MainCamera>();
+            StartPlaying();
             var start = new Vector3(0f, 20f, -10f);
-            cameraObject.transform.position = start;
-            CameraController.Init();
+            Transform camera = PlaceCamera(start, Quaternion.identity);
 
             CameraController.StartCameraShake(0.5f, 4f);
             float largest = 0f;
             for (int i = 0; i < 30; i++)
             {
                 Engine.Frame(FRAME);
-                CameraController.Update();
-                largest = Mathf.Max(largest, Vector3.Distance(cameraObject.transform.position, start));
+                largest = Mathf.Max(largest, Vector3.Distance(camera.position, start));
             }
             Assert.InRange(largest, 0.05f, 0.5f * 1.5f);
 
             CameraController.StopCameraShake();
             Engine.Frame(FRAME);
-            CameraController.Update();
-            Assert.True(Vector3.Distance(cameraObject.transform.position, start) < 1e-4f);
+            Assert.True(Vector3.Distance(camera.position, start) < 1e-4f);
         }
-    
+
         // ---- level flow ----
 
         [Fact]
         public void CurrentLevelConfigIsReadFromData()
         {
+            GameFixture.Start(_saveFolder);
             LevelConfig config = LevelController.GetCurrentLevelConfig();
 
             Assert.Equal(Game.GameMode.Normal, config.GameMode);
@@ -285,19 +254,15 @@ namespace MIVEREX.Tests
         [Fact]
         public void SceneLoadRequestedIsRaisedBeforeTheSceneIsReplaced()
         {
-            GameObject sceneObject = null;
-            Engine.RegisterScene("CoreFlowTests.A", () => sceneObject = new GameObject("InSceneA"));
-            Engine.RegisterScene("CoreFlowTests.B", () => new GameObject("InSceneB"));
-            LevelController.LoadScene("CoreFlowTests.A", LoadSceneMode.Single);
-            Engine.Frame(FRAME);
-            Assert.True(sceneObject != null);
+            GameFixture.Start(_saveFolder);
+            GameObject sceneObject = UnityEngine.Object.FindAnyObjectByType<MainSceneDispatcher>().gameObject;
 
             bool sceneAliveWhenRequested = false;
             Action onRequested = () => sceneAliveWhenRequested = sceneObject != null;
             LevelController.SceneLoadRequested.AddVoidListener(onRequested);
             try
             {
-                LevelController.LoadScene("CoreFlowTests.B", LoadSceneMode.Single);
+                LevelController.LoadScene("MainMenu", LoadSceneMode.Single);
                 Engine.Frame(FRAME);
             }
             finally
@@ -307,7 +272,7 @@ namespace MIVEREX.Tests
 
             Assert.True(sceneAliveWhenRequested);
             Assert.True(sceneObject == null);
-            Assert.Equal("CoreFlowTests.B", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -6,16 +6,19 @@ using ALVETRO;
 using MIVEREX;
 using MIVEREX.Localization;
 using MIVEREX.SaveLoading;
+using MIVEREX.SceneManagement;
 using MIVEREX.Sound;
+using MIVEREX.Tests;
 using MIVEREX.Time;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 using InputRegion = MIVEREX.Input.InputRegion;
 
 /// <summary>
-/// Saving, game time, localization, sound and input, started with GlobalDispatcher.Start's calls for
-/// them, in its order, on the shipped data/ and a fresh save folder.
+/// Saving, game time, localization, sound and input, in the game started as the host starts it,
+/// on the shipped data/ and a fresh save folder.
 /// </summary>
 public class CoreServicesTests : IDisposable
 {
@@ -26,52 +29,31 @@ public class CoreServicesTests : IDisposable
         public Vector3 position;
     }
 
-    private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "miverex-core-" + Guid.NewGuid().ToString("N"));
-
-    public CoreServicesTests()
-    {
-        Engine.Reset();
-        Engine.PersistentDataPath = _saveFolder;
-        StartServices();
-    }
+    private readonly string _saveFolder = GameFixture.NewSaveFolder();
 
     public void Dispose()
     {
-        StopServices();
-        Engine.Reset();
+        GameFixture.Stop();
         if (Directory.Exists(_saveFolder))
         {
             Directory.Delete(_saveFolder, true);
         }
     }
 
-    private static void StartServices()
-    {
-        GlobalSaveData.Init();
-        SaveLoadingController.Init();
-        LocalizationController.Init();
-        MIVEREX.Input.Init(InputBaseSettings.Settings);
-        SoundController.Init();
-        GameTimeController.Preinit();
-    }
-
-    private static void StopServices()
-    {
-        GameTimeController.Deinit();
-        SoundController.Deinit();
-        MIVEREX.Input.Deinit();
-        LocalizationController.Deinit();
-    }
-
     /// <summary>
-    /// One engine frame, then the game clock's tick as MainSceneDispatcher.Update does it.
+    /// The game started and past the wake-up cutscene: the game clock runs and the gameplay region is on top.
     /// </summary>
+    private void StartPlaying()
+    {
+        GameFixture.Start(_saveFolder);
+        Engine.Run(10f);
+    }
+
     private static void Frames(int count, float deltaTime)
     {
         for (int i = 0; i < count; i++)
         {
             Engine.Frame(deltaTime);
-            GameTimeController.UpdateGameTime();
         }
     }
 
@@ -84,66 +66,47 @@ public class CoreServicesTests : IDisposable
         });
     }
 
+    /// <summary>The scene change that ends the main scene (MainSceneDispatcher.Deinit), done.</summary>
+    private static void LeaveTheMainScene()
+    {
+        LevelController.LoadScene("MainMenu", LoadSceneMode.Single);
+        Engine.Frame(GameFixture.FRAME);
+    }
+
     #region Saving
 
     [Fact]
     public void SavedModulesAreReadBackInANewStart()
     {
+        GameFixture.Start(_saveFolder, clickPlay: false);
         Assert.True(SaveLoadingController.StartingNewSave);
         Assert.False(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(GameTimeController), out ISaveData nothing));
         Assert.Null(nothing);
 
-        GameTimeController.Init(null);
-        GameTimeController.StartTimer();
-        Frames(4, 0.25f);
+        // Written by the game's first save; a later save where the module returns nothing keeps it.
         RegisterProbe(() => new ProbeSaveData { names = { "axe", "rope" }, position = new Vector3(1f, 2f, 3f) });
+        Assert.True(GameFixture.ClickPlay());
+        Engine.Run(10f);
+        RegisterProbe(() => null);
         SaveLoadingController.SaveAllModules();
+        float gameTime = GameTimeController.GetGameTime();
+        Assert.True(gameTime > 0f);
         Assert.True(SaveLoadingController.StartingNewSave);
+        GameFixture.Stop();
 
-        StopServices();
-        StartServices();
-        RegisterProbe(() => null);
-
+        GameFixture.Start(_saveFolder);
         Assert.False(SaveLoadingController.StartingNewSave);
-        Assert.True(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(GameTimeController), out var gameTimeSaveData));
-        GameTimeController.Init(gameTimeSaveData as GameTimeSaveData);
-        Assert.Equal(1f, GameTimeController.GetGameTime(), 3);
-
-        Assert.True(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CoreServicesTests), out ProbeSaveData probe));
-        Assert.Equal(new[] { "axe", "rope" }, probe.names);
-        Assert.Equal(new Vector3(1f, 2f, 3f), probe.position);
-    }
-
-    [Fact]
-    public void AModuleThatReturnsNothingKeepsItsStoredData()
-    {
-        RegisterProbe(() => new ProbeSaveData { names = { "first" } });
-        SaveLoadingController.SaveAllModules();
-        RegisterProbe(() => null);
-        SaveLoadingController.SaveAllModules();
-
-        StopServices();
-        StartServices();
-        RegisterProbe(() => null);
-
-        Assert.True(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CoreServicesTests), out ProbeSaveData probe));
-        Assert.Equal(new[] { "first" }, probe.names);
-    }
-
-    [Fact]
-    public void AnUnregisteredModuleOrAnotherTypeReadsNothing()
-    {
-        RegisterProbe(() => new ProbeSaveData());
-        SaveLoadingController.SaveAllModules();
-        StopServices();
-        StartServices();
+        // The loaded game's clock goes on from the saved time through the frames of the start.
+        Assert.InRange(GameTimeController.GetGameTime(), gameTime, gameTime + 3 * GameFixture.FRAME);
 
         Assert.False(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CoreServicesTests), out ISaveData unregistered));
         Assert.Null(unregistered);
-
         RegisterProbe(() => null);
         Assert.False(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CoreServicesTests), out GameTimeSaveData wrongType));
         Assert.Null(wrongType);
+        Assert.True(SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CoreServicesTests), out ProbeSaveData probe));
+        Assert.Equal(new[] { "axe", "rope" }, probe.names);
+        Assert.Equal(new Vector3(1f, 2f, 3f), probe.position);
     }
 
     #endregion
@@ -153,17 +116,20 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void GameTimeAdvancesOnlyOnceStartedAndStandsStillWhilePaused()
     {
+        GameFixture.Start(_saveFolder);
         int paused = 0, resumed = 0;
         GameTimeController.OnGamePaused.AddVoidListener(() => paused++);
         GameTimeController.OnGameResumed.AddVoidListener(() => resumed++);
-        GameTimeController.Init(null);
 
+        // The clock starts at the end of the wake-up cutscene.
         Frames(3, 0.5f);
         Assert.Equal(0f, GameTimeController.GetGameTime());
 
-        GameTimeController.StartTimer();
+        Engine.Run(10f);
+        float started = GameTimeController.GetGameTime();
+        Assert.True(started > 0f);
         Frames(2, 0.5f);
-        Assert.Equal(1f, GameTimeController.GetGameTime(), 3);
+        Assert.Equal(started + 1f, GameTimeController.GetGameTime(), 3);
         Assert.Equal(0.5f, GameTimeController.DeltaTime, 3);
 
         GameTimeController.PauseGame();
@@ -171,47 +137,46 @@ public class CoreServicesTests : IDisposable
         Frames(2, 0.5f);
         Assert.True(GameTimeController.ModuleState.GamePaused);
         Assert.Equal(0f, GameTimeController.DeltaTime);
-        Assert.Equal(1f, GameTimeController.GetGameTime(), 3);
+        Assert.Equal(started + 1f, GameTimeController.GetGameTime(), 3);
 
         GameTimeController.ResumeGame();
         GameTimeController.ResumeGame();
         Frames(1, 0.5f);
-        Assert.Equal(1.5f, GameTimeController.GetGameTime(), 3);
+        Assert.Equal(started + 1.5f, GameTimeController.GetGameTime(), 3);
         Assert.Equal((1, 1), (paused, resumed));
     }
 
     [Fact]
     public void TimeScaleAndSkipMoveOnlyGameTime()
     {
-        GameTimeController.Init(new GameTimeSaveData { gameTime = 100f });
-        GameTimeController.StartTimer();
+        StartPlaying();
+        float started = GameTimeController.GetGameTime();
 
         GameTimeController.SetTimeScale(0f);
         Frames(2, 0.5f);
-        Assert.Equal(100f, GameTimeController.GetGameTime(), 3);
+        Assert.Equal(started, GameTimeController.GetGameTime(), 3);
         Assert.Equal(1f, UnityEngine.Time.timeScale);
 
         GameTimeController.SetTimeScale(2f);
         Frames(1, 0.5f);
         GameTimeController.SkipGameTime(60f);
-        Assert.Equal(161f, GameTimeController.GetGameTime(), 3);
+        Assert.Equal(started + 61f, GameTimeController.GetGameTime(), 3);
     }
 
     [Fact]
-    public void DeinitLiftsThePauseAndDropsTheListeners()
+    public void LeavingTheSceneLiftsThePauseAndDropsTheListeners()
     {
+        GameFixture.Start(_saveFolder);
         int paused = 0;
         GameTimeController.OnGamePaused.AddVoidListener(() => paused++);
-        GameTimeController.Init(null);
         GameTimeController.PauseGame();
 
-        GameTimeController.Deinit();
+        LeaveTheMainScene();
+        Assert.False(GameTimeController.ModuleState.GamePaused);
         GameTimeController.PauseGame();
 
         Assert.True(GameTimeController.ModuleState.GamePaused);
         Assert.Equal(1, paused);
-        GameTimeController.Deinit();
-        Assert.False(GameTimeController.ModuleState.GamePaused);
     }
 
     #endregion
@@ -221,29 +186,7 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void KeysGiveTheirEnglishTextAndALanguageChangeIsAnnounced()
     {
-        Assert.Equal("Backpack is full", LocalizationController.GetLocalizedString("HUD_NOTIFICATION_BACKPACK_FULL"));
-
-        var announced = new List<string>();
-        LocalizationController.OnLanguageChanged.AddListener(announced.Add);
-        LocalizationController.SetLanguage("English");
-        LocalizationController.SetLanguage("Deutsch");
-
-        Assert.Equal(new[] { "Deutsch" }, announced);
-        Assert.Equal("Deutsch", LocalizationController.CurrentLanguage);
-        Assert.Equal("Backpack is full", LocalizationController.GetLocalizedString("HUD_NOTIFICATION_BACKPACK_FULL"));
-    }
-
-    [Fact]
-    public void EmptyAndUnknownKeys()
-    {
-        Assert.Equal("", LocalizationController.GetLocalizedString(""));
-        Assert.Equal("", LocalizationController.GetLocalizedString(null));
-        Assert.Equal("NO_SUCH_KEY", LocalizationController.GetLocalizedString("NO_SUCH_KEY"));
-    }
-
-    [Fact]
-    public void EveryKeyTheCodeNamesHasAText()
-    {
+        GameFixture.Start(_saveFolder);
         string[] keys =
         {
             "EQ_BACKPACK_RIGHT_BUTTON_CONSUME", "EQ_BACKPACK_RIGHT_BUTTON_USE",
@@ -255,8 +198,21 @@ public class CoreServicesTests : IDisposable
             "HUD_NOTIFICATION_PHOTO_DISCOVERED", "HUD_NOTIFICATION_EXP_COLLECTED", "HUD_NOTIFICATION_CHARACTER_DISCOVERED",
             "HUD_NOTIFICATION_WAYPOINT_REACHED",
         };
+        // Every key the code names has a text; an empty key gives nothing, an unknown one itself.
+        Assert.DoesNotContain(keys, key => LocalizationController.GetLocalizedString(key) == key);
+        Assert.Equal("Backpack is full", LocalizationController.GetLocalizedString("HUD_NOTIFICATION_BACKPACK_FULL"));
+        Assert.Equal("", LocalizationController.GetLocalizedString(""));
+        Assert.Equal("", LocalizationController.GetLocalizedString(null));
+        Assert.Equal("NO_SUCH_KEY", LocalizationController.GetLocalizedString("NO_SUCH_KEY"));
 
-        Assert.Empty(keys.Where(key => LocalizationController.GetLocalizedString(key) == key));
+        var announced = new List<string>();
+        LocalizationController.OnLanguageChanged.AddListener(announced.Add);
+        LocalizationController.SetLanguage("English");
+        LocalizationController.SetLanguage("Deutsch");
+
+        Assert.Equal(new[] { "Deutsch" }, announced);
+        Assert.Equal("Deutsch", LocalizationController.CurrentLanguage);
+        Assert.Equal("Backpack is full", LocalizationController.GetLocalizedString("HUD_NOTIFICATION_BACKPACK_FULL"));
     }
 
     #endregion
@@ -273,6 +229,7 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void AManagedOneShotFinishesAtTheEndOfItsClip()
     {
+        GameFixture.Start(_saveFolder);
         SoundController.PlayOneTimeSound2DManaged(SoundDatabase.ButtonClickSettings);
         SoundController.PlayingSoundState state = SoundController.PlayOneTimeSound2DManaged(SoundDatabase.LowStaminaSettings);
 
@@ -287,6 +244,7 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void MissingSettingsPlayNothing()
     {
+        GameFixture.Start(_saveFolder);
         SoundController.PlayOneTimeSound(null, Vector3.zero, 1.1f);
         SoundController.PlayOneTimeSound2D(null);
         SoundController.PlaySoundInLoop(null);
@@ -297,8 +255,9 @@ public class CoreServicesTests : IDisposable
     }
 
     [Fact]
-    public void ALoopFadesInPausesResumesAndStopsWithItsFadeOut()
+    public void TheLevelMusicLoopsPausesResumesAndStopsWithItsFadeOut()
     {
+        GameFixture.Start(_saveFolder);
         var music = SoundDatabase.MusicSettings;
         SoundController.PlaySoundInLoop(music);
         SoundController.PlaySoundInLoop(music);
@@ -329,6 +288,7 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void StoppingASoundThatIsNotPlayingCallsBackAtOnce()
     {
+        GameFixture.Start(_saveFolder);
         bool stopped = false;
         CoroutineUtility.StartRoutine(SoundController.StopSound(SoundDatabase.CreditsMusic, true, () => stopped = true));
 
@@ -338,6 +298,7 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void MuteSilencesOnlyWhatRunsNow()
     {
+        GameFixture.Start(_saveFolder);
         SoundController.PlaySoundInLoop(SoundDatabase.MusicSettings);
         SoundController.MuteAllRunningSounds();
         SoundController.PlaySoundInLoop(SoundDatabase.CreditsMusic);
@@ -372,51 +333,52 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void OnlyTheTopRegionGetsInputAndPoppingItReturnsToTheOneBelow()
     {
+        StartPlaying();
         var main = new RegionProbe();
         var popup = new RegionProbe();
         MIVEREX.Input.RegisterRegionHandler(InputRegion.Main, main.Handler());
-        MIVEREX.Input.RegisterRegionHandler(InputRegion.CookingMenu, popup.Handler());
+        // A popup region the game itself leaves alone (the cooking popup's own handler needs the open popup).
+        MIVEREX.Input.RegisterRegionHandler(InputRegion.EscapeMenu, popup.Handler());
 
-        MIVEREX.Input.PushRegion(InputRegion.DynamicSystems);
         MIVEREX.Input.ControlScheme.Default.Interaction.StandInPress();
-        MIVEREX.Input.DispatchInputToRegions();
-        Assert.Equal((1, 0, 1, true), (main.Entered, main.Exited, main.Inputs, main.SawInteraction));
+        Engine.Frame(GameFixture.FRAME);
+        MIVEREX.Input.ControlScheme.Default.Interaction.StandInRelease();
+        Assert.Equal((0, 0, 1, true), (main.Entered, main.Exited, main.Inputs, main.SawInteraction));
 
-        MIVEREX.Input.PushRegion(InputRegion.CookingPopup);
-        MIVEREX.Input.DispatchInputToRegions();
-        Assert.Equal((1, 1, 1), (main.Entered, main.Exited, main.Inputs));
+        MIVEREX.Input.PushRegion(InputRegion.EscapeMenu);
+        Engine.Frame(GameFixture.FRAME);
+        Assert.Equal((0, 1, 1), (main.Entered, main.Exited, main.Inputs));
         Assert.Equal((1, 1), (popup.Entered, popup.Inputs));
 
-        MIVEREX.Input.RemoveRegion(InputRegion.CookingMenu);
-        MIVEREX.Input.DispatchInputToRegions();
-        Assert.Equal((2, 2), (main.Entered, main.Inputs));
+        MIVEREX.Input.RemoveRegion(InputRegion.EscapeMenu);
+        Engine.Frame(GameFixture.FRAME);
+        Assert.Equal((1, 2), (main.Entered, main.Inputs));
         Assert.Equal(1, popup.Exited);
     }
 
     [Fact]
     public void EachInputBlockSwallowsInputUntilItIsRemoved()
     {
+        StartPlaying();
         var main = new RegionProbe();
         MIVEREX.Input.RegisterRegionHandler(InputRegion.Main, main.Handler());
-        MIVEREX.Input.PushRegion(InputRegion.Main);
 
         MIVEREX.Input.PushRegion(InputRegion.SequenceLock);
         MIVEREX.Input.PushRegion(InputRegion.WakeUp);
         MIVEREX.Input.RemoveRegion(InputRegion.SequenceLock);
-        MIVEREX.Input.DispatchInputToRegions();
+        Engine.Frame(GameFixture.FRAME);
         Assert.Equal(0, main.Inputs);
 
         MIVEREX.Input.RemoveRegion(InputRegion.WakeUp);
-        MIVEREX.Input.DispatchInputToRegions();
+        Engine.Frame(GameFixture.FRAME);
         Assert.Equal(1, main.Inputs);
     }
 
     [Fact]
-    public void ClearingHandlersKeepsTheBlocksAndARegionWithoutHandlersThrows()
+    public void LeavingTheSceneKeepsTheBlocksAndARegionWithoutHandlersThrows()
     {
-        MIVEREX.Input.RegisterRegionHandler(InputRegion.Main, new RegionProbe().Handler());
-        MIVEREX.Input.ClearHandlers();
-        MIVEREX.Input.ClearRegionStack();
+        StartPlaying();
+        LeaveTheMainScene();
 
         MIVEREX.Input.PushRegion(InputRegion.SLEEPING);
         Assert.Throws<KeyNotFoundException>(() => MIVEREX.Input.PushRegion(InputRegion.Main));
@@ -425,6 +387,7 @@ public class CoreServicesTests : IDisposable
     [Fact]
     public void EveryActionHasAKeyboardAndAGamepadBindingWithAGlyph()
     {
+        GameFixture.Start(_saveFolder);
         foreach (UnityEngine.InputSystem.InputAction action in MIVEREX.Input.ControlScheme.asset)
         {
             foreach (var state in new[] { MIVEREX.Input.InputState.KeyboardMouse, MIVEREX.Input.InputState.Gamepad })

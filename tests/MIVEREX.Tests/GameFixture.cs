@@ -27,6 +27,9 @@ namespace MIVEREX.Tests
         /// </summary>
         public static void Start(string saveFolder, Action placeInScene = null, bool clickPlay = true)
         {
+            // The game's async void methods (fades, notices) run over the frames and stop at the reset:
+            // under the test method's context the runner would wait for them after the test.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Engine.Reset();
             Engine.PersistentDataPath = saveFolder;
             Directory.CreateDirectory(saveFolder);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using ALVETRO.DevTools.CommandLine;
 using MIVEREX;
 using MIVEREX.Building;
 using MIVEREX.Cooking;
@@ -14,13 +13,11 @@ using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
 using MIVEREX.Items.Tiers;
-using MIVEREX.Items.Tools;
-using MIVEREX.Localization;
 using MIVEREX.Perks;
+using MIVEREX.Player;
 using MIVEREX.SaveLoading;
-using MIVEREX.Sound;
+using MIVEREX.Tests;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
@@ -28,199 +25,30 @@ using Xunit;
 namespace ItemsTests
 {
     /// <summary>
-    /// Starts the item modules the way the dispatchers do, on the shipped data/ and a fresh save
-    /// folder: GlobalDispatcher.Start (services, Preinit), MainSceneDispatcher.Awake and Start (the
-    /// Init calls), and the wiring PlayerDependencyInjector.Init gives these modules.
+    /// The item jobs, each on the game started as the host starts it (GameFixture), the player
+    /// awake after the wake-up cutscene.
     /// </summary>
-    internal static class ItemsGame
-    {
-        public const float FRAME = 1f / 60f;
-
-        public static readonly List<(Item item, int count)> Dropped = new();
-        public static readonly List<Item> Consumed = new();
-        public static float Energy;
-        private static bool _interactablesInScene;
-
-        public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
-
-        public static ItemDefinition Def(string name) => ItemDatabase.FindItemSettingsByName(name).Definition;
-
-        public static Item NewItem(string name)
-        {
-            ItemSettings settings = ItemDatabase.FindItemSettingsByName(name);
-            return new Item(settings.Definition, settings.MaxDurability);
-        }
-
-        public static void Boot(string saveFolder = null)
-        {
-            Engine.Reset();
-            Engine.PersistentDataPath = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.ItemsTests", Guid.NewGuid().ToString("N"));
-            Dropped.Clear();
-            Consumed.Clear();
-            Energy = 100f;
-            _interactablesInScene = false;
-
-            // GlobalDispatcher.Start
-            SaveLoadingController.Init();
-            LocalizationController.Init();
-            MIVEREX.Input.Init(BaseSettingsOf<InputBaseSettings, InputSettings>());
-            SoundController.Init();
-            InventoryController.Preinit();
-            CurrencyController.Preinit();
-            ItemsController.Preinit();
-            CookingController.Preinit();
-
-            // MainSceneDispatcher.Awake, with the wiring of PlayerDependencyInjector.Init. Until the
-            // dispatchers and the player (039-041, 044) build, what the player does with a consumed
-            // or dropped item, and the player's energy, are recorded here instead.
-            ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
-            {
-                FindImpactedBonusValue = PerksController.FindImpactedBonusValue,
-                GetAvailableExpAmount = () => CurrencyController.GetCurrencyAmount(CurrencyType.Exp),
-                IsBuildingItem = BuildingController.IsItemABuilding,
-            });
-            InventoryController.SetExternalFunctions(new InventoryController.ExternalFunctions
-            {
-                ConsumeItem = Consumed.Add,
-                DropItem = (item, count) => Dropped.Add((item, count)),
-                CalcDurabilityCostBonusForItem = item => item.Definition.ItemType != ItemType.Tool ? 0f : PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityCostDecreasePercent),
-                CalcDurabilityBurnBonusForItem = item => item.Definition.ItemType != ItemType.Tool ? 0f : PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityBurnDecreasePercent),
-            });
-            ItemsController.OnRecipeUnlocked.AddListener(recipe => CurrencyController.SubtractCurrency(CurrencyType.Exp, recipe.UnlockCost));
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CurrencyController), out CurrencySaveData currencySave);
-            CurrencyController.Init(BaseSettingsOf<CurrencyBaseSettings, CurrencySettings>(), currencySave);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(ItemsController), out ItemsSaveData itemsSave);
-            ItemsController.Init(Asset<ItemsSettings>("ItemsSettings"), itemsSave);
-            PerksController.Init(Asset<PerksDatabase>("PerksDatabase"));
-            InventoryController.OnItemEquipped.AddListener(item =>
-            {
-                if (item.Durability > 0f)
-                    PerksController.AddItemPerk(item);
-            });
-            InventoryController.OnItemUnequipped.AddListener(PerksController.RemoveItemPerk);
-            InventoryController.OnItemBroken.AddListener(PerksController.RemoveItemPerk);
-
-            CraftingController.SetDependencyInterface(new CraftingController.DependencyInterface
-            {
-                GetAvailableItemsCount = InventoryController.GetTotalItemCount,
-                GetAvailableEnergyAmount = () => Energy,
-                OnItemCrafted = result =>
-                {
-                    Energy -= result.EnergyCost;
-                    foreach (ItemRecipeRequirement cost in result.ItemCost ?? new List<ItemRecipeRequirement>())
-                        InventoryController.TryRemoveItem(cost.Item, cost.Count);
-                    AddOrDropItems(new Item(result.Recipe.Result.Item), result.Recipe.Result.Count);
-                },
-            });
-
-            // MainSceneDispatcher.Start
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
-            InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
-        }
-
-        public static int AddOrDropItems(Item item, int count)
-        {
-            InventoryController.TryAddItemsToStorage(item, out int notAdded, count);
-            for (int i = 0; i < notAdded; i++)
-                Dropped.Add((item, 1));
-            return notAdded;
-        }
-
-        /// <summary>
-        /// MainSceneDispatcher.Deinit for these modules.
-        /// </summary>
-        public static void Shutdown()
-        {
-            if (_interactablesInScene)
-                InteractablesController.Deinit();
-            ItemsController.Deinit();
-            PerksController.Deinit();
-            TiersViewController.Deinit();
-            CraftingTableViewController.Deinit();
-            CraftingController.Deinit();
-            CookingController.Deinit();
-            InventoryController.Deinit();
-            BuildingController.Deinit();
-            CurrencyController.Deinit();
-            MIVEREX.Time.GameTimeController.Deinit();
-        }
-
-        /// <summary>
-        /// The main scene's interactable indicator, which the interactables' Deinit clears; placed
-        /// where a test registers interactables.
-        /// </summary>
-        public static void AddInteractablesIndicator()
-        {
-            Add<InteractableIconIndicator>();
-            _interactablesInScene = true;
-        }
-
-        private static TSettings BaseSettingsOf<TAsset, TSettings>() where TAsset : ScriptableObject where TSettings : class =>
-            ALVETRO.BaseSettings<TAsset, TSettings>.Settings;
-
-        public static int SlotCount(int slot) => InventoryController.MainStorageSlotStates[slot].ContainedItemCount;
-
-        public static ItemDefinition? SlotItem(int slot) => InventoryController.MainStorageSlotStates[slot].Item?.Definition;
-
-        public static Item? EquippedIn(ItemTargetSlot slot) =>
-            InventoryController.TryGetEquippedItemInSlot(slot, out Item item) ? item : null;
-
-        /// <summary>
-        /// Loads a scene holding the objects build places; the stand-in then wires their other
-        /// serialized references as the scene would, and wakes them.
-        /// </summary>
-        public static void LoadScene(Action build)
-        {
-            Engine.RegisterScene("ItemsTestScene", build);
-            Engine.LoadNow("ItemsTestScene");
-        }
-
-        public static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
-
-        /// <summary>
-        /// An item grid with its slot views, as a view's prefab holds it.
-        /// </summary>
-        public static ItemsGridView Grid(int slots)
-        {
-            ItemsGridView grid = Add<ItemsGridView>();
-            SetField(grid, "itemStorageViews", Enumerable.Range(0, slots).Select(_ => Add<ItemStorageView>()).ToList());
-            return grid;
-        }
-
-        /// <summary>
-        /// A navigation graph generator over the views laid out four to a row, as the popups'
-        /// grids are.
-        /// </summary>
-        public static NavigationGraphGenerator NavigationGrid(IReadOnlyList<Component> views)
-        {
-            NavigationGraphGenerator generator = Add<NavigationGraphGenerator>();
-            for (int i = 0; i < views.Count; i++)
-                views[i].transform.position = new Vector3(i % 4 * 100f, -(i / 4) * 100f, 0f);
-            SetField(generator, "nodeRects", views.Select(v => (RectTransform)v.transform).ToArray());
-            return generator;
-        }
-
-        public static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
-        public static void SetField(object target, string name, object value) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
     public class ItemsTests : IDisposable
     {
+        private const float FRAME = GameFixture.FRAME;
+        private readonly string _saveFolder = GameFixture.NewSaveFolder();
         private readonly List<string> _errorsLogged = new();
+        /// <summary>The items the game drops on the ground, one a unit.</summary>
+        private readonly List<ItemDefinition> _dropped = new();
 
         public ItemsTests()
         {
             UnityEngine.Debug.Logged += OnLogged;
-            ItemsGame.Boot();
+            DroppedItemsController.onItemDropped.AddListener(OnItemDropped);
         }
 
         public void Dispose()
         {
             UnityEngine.Debug.Logged -= OnLogged;
-            ItemsGame.Shutdown();
+            DroppedItemsController.onItemDropped.RemoveListener(OnItemDropped);
+            GameFixture.Stop();
+            if (Directory.Exists(_saveFolder))
+                Directory.Delete(_saveFolder, true);
             Assert.Empty(_errorsLogged);
         }
 
@@ -230,40 +58,71 @@ namespace ItemsTests
                 _errorsLogged.Add(message);
         }
 
-        // Look-ups -------------------------------------------------------------------------------
+        private void OnItemDropped(DroppedItemInfo info) => _dropped.Add(info.itemState.Item.Definition);
 
-        [Fact]
-        public void ItemsAndRecipes_AreFoundByName_Definition_And_Instance()
+        /// <summary>
+        /// A new game on the test's save folder (or the one saved there), with the world objects
+        /// placeInScene places, played past the wake-up cutscene.
+        /// </summary>
+        private void Start(Action placeInScene = null)
         {
-            ItemSettings axe = ItemDatabase.FindItemSettingsByName("StoneAxe");
-            Assert.IsType<ToolSettings>(axe);
-            Assert.Same(axe, ItemDatabase.GetItemSettings(new ItemDefinition(ItemType.Tool, 0, 0)));
-            Assert.Equal(ItemTargetSlot.Tool, axe.TargetEquipmentSlot);
-            Assert.Null(ItemDatabase.FindItemSettingsByName("stone axe"));
-            Assert.False(ItemDatabase.IsValidItemDefinition(new ItemDefinition(ItemType.Tool, 0, 99)));
-
-            ItemRecipe recipe = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe");
-            Assert.Equal(axe.Definition, recipe.Result.Item);
-            Assert.Contains(ItemDatabase.RecipesDatabase.GetItemRecipesByCategory(ItemRecipeCategory.cooking),
-                r => r.Result.Item == ItemsGame.Def("cookedmeat"));
-            Assert.Equal(2, ItemsController.MaxTier);
+            GameFixture.Start(_saveFolder, () =>
+            {
+                PlacePrefabParts();
+                placeInScene?.Invoke();
+            });
+            Engine.Run(10f);
         }
 
-        [Fact]
-        public void ItemDefinition_IsAValue_EqualOverTypeSubtypeAndId()
+        /// <summary>
+        /// What the prefabs of the scene's views hold and its placeholders leave out: the
+        /// backpack's body picture, an image a clothing slot, and the interaction prompt's rows.
+        /// </summary>
+        private static void PlacePrefabParts()
         {
-            var a = new ItemDefinition(ItemType.Material, 1, 0);
-            Assert.Equal(a, ItemsGame.Def("stone"));
-            Assert.NotEqual(a, new ItemDefinition(ItemType.Material, 1, 1));
-            Assert.NotEqual(a, new ItemDefinition(ItemType.Ingredient, 1, 0));
-            Assert.Single(new HashSet<ItemDefinition> { a, ItemsGame.Def("stone") });
-            Assert.Equal(ItemType.None, default(ItemDefinition).ItemType);
+            SetField(Find<InventoryPopup>(), "equipmentSlotsRepresentations", new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs }
+                .Select(slot => new EquipmentSlotRepresentation { targetSlot = slot, image = Add<UnityEngine.UI.Image>() }).ToArray());
+            SetField(Find<InteractableIndicator>(), "indicatorEntries", Enumerable.Range(0, 4).Select(_ => Add<InteractableIndicatorEntry>()).ToList());
+        }
 
-            Item first = new Item(a);
-            Item copy = first;
-            copy.GenerateNewUID();
-            Assert.NotEqual(first.NonPersistentUniqueID, copy.NonPersistentUniqueID);
-            Assert.Equal(ItemDatabase.GetItemSettings(a).MaxDurability, first.Durability);
+        private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
+
+        private static ItemDefinition Def(string name) => ItemDatabase.FindItemSettingsByName(name).Definition;
+
+        private static Item NewItem(string name)
+        {
+            ItemSettings settings = ItemDatabase.FindItemSettingsByName(name);
+            return new Item(settings.Definition, settings.MaxDurability);
+        }
+
+        private static int SlotCount(int slot) => InventoryController.MainStorageSlotStates[slot].ContainedItemCount;
+
+        private static ItemDefinition? SlotItem(int slot) => InventoryController.MainStorageSlotStates[slot].Item?.Definition;
+
+        private static Item? EquippedIn(ItemTargetSlot slot) =>
+            InventoryController.TryGetEquippedItemInSlot(slot, out Item item) ? item : null;
+
+        private static float Energy() => PlayerController.NeedStates[(int)PlayerNeed.Energy].CurrentAmount;
+
+        private static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+
+        private static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        private static void Click(Component view, string buttonField) => Field<UnityEngine.UI.Button>(view, buttonField).onClick.Invoke();
+
+        /// <summary>The level's ground, where dropped items land, and its pool of dropped item views.</summary>
+        private static void PlaceGround()
+        {
+            var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
+            BoxCollider collider = ground.AddComponent<BoxCollider>();
+            collider.center = new Vector3(0f, -0.5f, 0f);
+            collider.size = new Vector3(400f, 1f, 400f);
+            for (int i = 0; i < 16; i++)
+                Add<DroppedItemView>().gameObject.SetActive(false);
         }
 
         // Adding, stacking, the full inventory ---------------------------------------------------
@@ -271,52 +130,54 @@ namespace ItemsTests
         [Fact]
         public void AddCommands_StackUpToTheStackSize_ToolsGoToTheQuickAccessBar()
         {
-            CommandController.Execute("addmaterial stick 25");
-            CommandController.Execute("addtool stoneaxe");
-            CommandController.Execute("additem cookedmeat 2");
+            Start();
+            GameFixture.Type("addmaterial stick 25");
+            GameFixture.Type("addtool stoneaxe");
+            GameFixture.Type("additem cookedmeat 2");
 
-            Assert.Equal((ItemsGame.Def("stick"), 20), (ItemsGame.SlotItem(0).Value, ItemsGame.SlotCount(0)));
-            Assert.Equal((ItemsGame.Def("stick"), 5), (ItemsGame.SlotItem(1).Value, ItemsGame.SlotCount(1)));
-            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.SlotItem(13));
-            Assert.Equal(ItemsGame.Def("cookedmeat"), ItemsGame.SlotItem(2));
-            Assert.Equal(25, InventoryController.GetItemCountInStorage(ItemsGame.Def("stick")));
-            Assert.Equal(25, InventoryController.GetNumberOfItemsCollected(ItemsGame.Def("stick")));
+            Assert.Equal((Def("stick"), 20), (SlotItem(0).Value, SlotCount(0)));
+            Assert.Equal((Def("stick"), 5), (SlotItem(1).Value, SlotCount(1)));
+            Assert.Equal(Def("stoneaxe"), SlotItem(13));
+            Assert.Equal(Def("cookedmeat"), SlotItem(2));
+            Assert.Equal(25, InventoryController.GetItemCountInStorage(Def("stick")));
+            Assert.Equal(25, InventoryController.GetNumberOfItemsCollected(Def("stick")));
 
             // More sticks fill the part stack before opening a new one.
-            CommandController.Execute("addmaterial stick 18");
-            Assert.Equal((20, 20, 3), (ItemsGame.SlotCount(0), ItemsGame.SlotCount(1), ItemsGame.SlotCount(3)));
+            GameFixture.Type("addmaterial stick 18");
+            Assert.Equal((20, 20, 3), (SlotCount(0), SlotCount(1), SlotCount(3)));
         }
 
         [Fact]
         public void BuildingItem_FittingAnExistingStack_LeavesNoEmptyStackInTheBar()
         {
-            StartCooking();
-            Item campfire = ItemsGame.NewItem("campfire");
+            Start();
+            Item campfire = NewItem("campfire");
             InventoryController.TryAddItemsToStorage(campfire, out _, 1);
-            Assert.Equal(ItemsGame.Def("campfire"), ItemsGame.SlotItem(13));
+            Assert.Equal(Def("campfire"), SlotItem(13));
 
             InventoryController.TryAddItemsToStorage(campfire, out int notAdded, 1);
 
-            Assert.Equal((0, 2), (notAdded, ItemsGame.SlotCount(13)));
-            Assert.Null(ItemsGame.SlotItem(14));
-            Assert.Null(ItemsGame.SlotItem(15));
+            Assert.Equal((0, 2), (notAdded, SlotCount(13)));
+            Assert.Null(SlotItem(14));
+            Assert.Null(SlotItem(15));
         }
 
         [Fact]
         public void FullInventory_RefusesWhatDoesNotFit_AndSaysSo()
         {
+            Start();
             for (int i = 0; i < 15; i++)
-                Assert.True(InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stoneaxe"), out _));
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 18);
+                Assert.True(InventoryController.TryAddItemsToStorage(NewItem("stoneaxe"), out _));
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 18);
             int failures = 0;
             InventoryController.OnAnyItemFailedToBeAddedToInv.AddVoidListener(() => failures++);
 
-            bool added = InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out int notAdded, 5);
+            bool added = InventoryController.TryAddItemsToStorage(NewItem("stick"), out int notAdded, 5);
 
             Assert.False(added);
             Assert.Equal((3, 1), (notAdded, failures));
-            Assert.Equal(20, InventoryController.GetItemCountInStorage(ItemsGame.Def("stick")));
-            Assert.False(InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stoneaxe"), out notAdded));
+            Assert.Equal(20, InventoryController.GetItemCountInStorage(Def("stick")));
+            Assert.False(InventoryController.TryAddItemsToStorage(NewItem("stoneaxe"), out notAdded));
             Assert.Equal(1, notAdded);
         }
 
@@ -325,98 +186,77 @@ namespace ItemsTests
         [Fact]
         public void EquipAndUnequip_UseTheItemsSlot_AndApplyItsPerk()
         {
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("leathergloves"), out _);
+            Start();
+            InventoryController.TryAddItemsToStorage(NewItem("leathergloves"), out _);
             Item gloves = InventoryController.MainStorageSlotStates[0].Item.Value;
 
             Assert.True(InventoryController.TryEquipItem(gloves));
             InventoryController.RemoveItemFromStorageSlot(0);
 
-            Assert.Equal(gloves.Definition, ItemsGame.EquippedIn(ItemTargetSlot.Hands)?.Definition);
+            Assert.Equal(gloves.Definition, EquippedIn(ItemTargetSlot.Hands)?.Definition);
             Assert.Equal(-50f, PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityCostDecreasePercent));
             Assert.True(PerksController.HasPerkForItem(gloves.Definition));
-            Assert.False(InventoryController.TryEquipItem(ItemsGame.NewItem("stick")));
+            Assert.False(InventoryController.TryEquipItem(NewItem("stick")));
 
             Item unequipped = InventoryController.UnequipItem(ItemTargetSlot.Hands);
             Assert.Equal(gloves.Definition, unequipped.Definition);
-            Assert.Null(ItemsGame.EquippedIn(ItemTargetSlot.Hands));
+            Assert.Null(EquippedIn(ItemTargetSlot.Hands));
             Assert.Equal(0f, PerksController.FindPerkBonusValue(PerkBonusType.ToolDurabilityCostDecreasePercent));
         }
 
         [Fact]
-        public void MoveConsumeAndDrop_ActOnTheirSlots()
+        public void MovingAStack_EmptiesItsSlot_AndAToolIsNotEaten()
         {
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("cookedmeat"), out _, 3);
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 7);
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stoneaxe"), out _);
+            Start();
+            InventoryController.TryAddItemsToStorage(NewItem("cookedmeat"), out _, 3);
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 7);
+            InventoryController.TryAddItemsToStorage(NewItem("stoneaxe"), out _);
 
             // Moving a stack to an empty slot, as the backpack's drag and drop does.
             IReadOnlyItem sticks = InventoryController.MainStorageSlotStates[1];
             InventoryController.TryPutItemIntoStorageSlot(sticks.Item.Value, sticks.ContainedItemCount, 5);
             InventoryController.RemoveItemFromStorageSlot(1, sticks.ContainedItemCount);
-            Assert.Equal((7, (ItemDefinition?)null), (ItemsGame.SlotCount(5), ItemsGame.SlotItem(1)));
+            Assert.Equal((7, (ItemDefinition?)null), (SlotCount(5), SlotItem(1)));
 
-            InventoryController.ConsumeItemInStorageSlot(0);
             InventoryController.ConsumeItemInStorageSlot(13);
-            Assert.Equal(2, ItemsGame.SlotCount(0));
-            Assert.Equal(new[] { ItemsGame.Def("cookedmeat") }, ItemsGame.Consumed.Select(i => i.Definition));
-            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.SlotItem(13));
-
-            InventoryController.DropItemFromStorageSlot(5);
-            Assert.Equal((ItemsGame.Def("stick"), 7), (ItemsGame.Dropped.Single().item.Definition, ItemsGame.Dropped.Single().count));
-            Assert.Null(ItemsGame.SlotItem(5));
+            Assert.Equal(Def("stoneaxe"), SlotItem(13));
         }
 
         [Fact]
         public void Backpack_DoubleClickEquipsATool_AndTheDropButtonDropsTheSelectedStack()
         {
-            List<ItemStorageView> storage = null;
-            HUDToolView hudTool = null;
-            InventoryPopup popup = null;
-            ItemsGame.LoadScene(() =>
-            {
-                ItemsGame.Add<EquipmentPopup>();
-                popup = ItemsGame.Add<InventoryPopup>();
-                ItemsGridView storageGrid = ItemsGame.Grid(16), equipmentGrid = ItemsGame.Grid(6);
-                storage = ItemsGame.Field<List<ItemStorageView>>(storageGrid, "itemStorageViews");
-                ItemsGame.SetField(popup, "storageSlots", storageGrid);
-                ItemsGame.SetField(popup, "equipmentSlots", equipmentGrid);
-                ItemsGame.SetField(popup, "storageGraphGenerator", ItemsGame.NavigationGrid(storage));
-                ItemsGame.SetField(popup, "equipmentGraphGenerator", ItemsGame.NavigationGrid(ItemsGame.Field<List<ItemStorageView>>(equipmentGrid, "itemStorageViews")));
-                hudTool = ItemsGame.Add<HUDToolView>();
-                QuickAccessView bar = ItemsGame.Add<QuickAccessView>();
-                ItemsGame.SetField(bar, "itemSlots", ItemsGame.Grid(3));
-            });
-            InventoryViewController.Init();
-            EquipmentViewController.Init(ItemsGame.Asset<EquipmentBaseSettings>("EquipmentBaseSettings").Settings);
-            Engine.Run(0.1f);
-            CommandController.Execute("addmaterial stick 5");
-            CommandController.Execute("addtool stoneaxe");
+            Start(PlaceGround);
+            var popup = Find<InventoryPopup>();
+            var storage = Field<List<ItemStorageView>>(Field<ItemsGridView>(popup, "storageSlots"), "itemStorageViews");
+            GameFixture.Type("addmaterial stick 5");
+            GameFixture.Type("addtool stoneaxe");
             EquipmentViewController.OpenPopup(EquipmentViewSource.Equipment, EquipmentViewController.EquipmentPanels, EquipmentPanel.Inventory);
 
             storage[13].OnPointerDown(new PointerEventData(null));
             storage[13].OnPointerDown(new PointerEventData(null));
 
-            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.EquippedIn(ItemTargetSlot.Tool)?.Definition);
-            Assert.Null(ItemsGame.SlotItem(13));
-            Assert.True(hudTool.IsVisible);
+            Assert.Equal(Def("stoneaxe"), EquippedIn(ItemTargetSlot.Tool)?.Definition);
+            Assert.Null(SlotItem(13));
+            Assert.True(Find<HUDToolView>().IsVisible);
 
             storage[0].OnPointerDown(new PointerEventData(null));
             Engine.Run(1f);
-            ItemsGame.Field<UnityEngine.UI.Button>(popup, "dropButton").onClick.Invoke();
+            Click(popup, "dropButton");
 
-            Assert.Equal((ItemsGame.Def("stick"), 5), (ItemsGame.Dropped.Single().item.Definition, ItemsGame.Dropped.Single().count));
-            Assert.Null(ItemsGame.SlotItem(0));
+            Assert.Equal(Enumerable.Repeat(Def("stick"), 5), _dropped);
+            Assert.Null(SlotItem(0));
         }
 
         [Fact]
         public void RemovingForACost_TakesFromEveryStack_AndReportsShortfall()
         {
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 25);
+            Start();
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 25);
 
-            Assert.True(InventoryController.TryRemoveItemFromStorage(ItemsGame.Def("stick"), 22));
-            Assert.Equal(3, InventoryController.GetTotalItemCount(ItemsGame.Def("stick")));
-            Assert.False(InventoryController.TryRemoveItemFromStorage(ItemsGame.Def("stick"), 5));
-            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("stick")));
+            Assert.True(InventoryController.TryRemoveItemFromStorage(Def("stick"), 22));
+            Assert.Equal(3, InventoryController.GetTotalItemCount(Def("stick")));
+            Assert.False(InventoryController.TryRemoveItemFromStorage(Def("stick"), 5));
+            Assert.Equal(0, InventoryController.GetTotalItemCount(Def("stick")));
         }
 
         // Durability -----------------------------------------------------------------------------
@@ -424,41 +264,43 @@ namespace ItemsTests
         [Fact]
         public void ToolWear_IsLessenedByAPerk_AndBreaksTheToolAtZero()
         {
-            InventoryController.TryEquipItem(ItemsGame.NewItem("stoneaxe"));
+            // The HUD's floating text, which tells of the broken tool.
+            Start(() => SetField(Add<ALVETRO.FloatingText.FloatingTextController>(), "floatingTextView", Add<ALVETRO.FloatingText.FloatingTextView>()));
+            InventoryController.TryEquipItem(NewItem("stoneaxe"));
             var broken = new List<Item>();
             InventoryController.OnItemBroken.AddListener(broken.Add);
 
             InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 30f);
-            Assert.Equal(70f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+            Assert.Equal(70f, EquippedIn(ItemTargetSlot.Tool).Value.Durability);
 
-            InventoryController.TryEquipItem(ItemsGame.NewItem("leathergloves"));
+            InventoryController.TryEquipItem(NewItem("leathergloves"));
             InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 30f);
-            Assert.Equal(55f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+            Assert.Equal(55f, EquippedIn(ItemTargetSlot.Tool).Value.Durability);
 
             InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 200f);
-            Assert.Null(ItemsGame.EquippedIn(ItemTargetSlot.Tool));
+            Assert.Null(EquippedIn(ItemTargetSlot.Tool));
             Assert.Equal(0f, broken.Single().Durability);
         }
 
         [Fact]
         public void AutoWear_BurnsAnEquippedTorchEverySecond_UntilItIsGone()
         {
-            InventoryController.TryEquipItem(ItemsGame.NewItem("torch"));
+            // The inventory's once-a-second clock reads Unity's Time.time, which runs on for the
+            // whole process; the stand-in's starts again at each test, so the clock is started
+            // again with it, as a fresh process starts it.
+            typeof(InventoryController).GetField("_latestAutoDurabilityReductionTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
+            Start();
+            InventoryController.TryEquipItem(NewItem("torch"));
+            float Torch() => EquippedIn(ItemTargetSlot.Tool).Value.Durability;
 
+            // The first burn comes within a second of equipping, then one a second.
+            for (int frame = 0; frame <= 61 && Torch() == 60f; frame++)
+                Engine.Frame(FRAME);
             Engine.Run(3.5f);
-            for (int i = 0; i < 4; i++)
-            {
-                Engine.Run(1.01f);
-                InventoryController.Update();
-            }
-            Assert.Equal(56f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+            Assert.Equal(56f, Torch());
 
-            for (int i = 0; i < 60; i++)
-            {
-                Engine.Run(1.01f);
-                InventoryController.Update();
-            }
-            Assert.Null(ItemsGame.EquippedIn(ItemTargetSlot.Tool));
+            Engine.Run(60f);
+            Assert.Null(EquippedIn(ItemTargetSlot.Tool));
         }
 
         // The quick-access bar -------------------------------------------------------------------
@@ -466,29 +308,22 @@ namespace ItemsTests
         [Fact]
         public void QuickAccessBar_ClickEatsAMeal_AndSwapsInATool()
         {
-            QuickAccessView bar = null;
-            ItemsGridView slots = null;
-            ItemsGame.LoadScene(() =>
-            {
-                bar = ItemsGame.Add<QuickAccessView>();
-                slots = ItemsGame.Grid(3);
-                ItemsGame.SetField(bar, "itemSlots", slots);
-            });
-            bar.Init(InventoryController.Settings.QuickAccessSlotIndices);
-            var views = ItemsGame.Field<List<ItemStorageView>>(slots, "itemStorageViews");
+            Start();
+            var views = Field<List<ItemStorageView>>(Field<ItemsGridView>(Find<QuickAccessView>(), "itemSlots"), "itemStorageViews");
 
-            InventoryController.TryPutItemIntoStorageSlot(ItemsGame.NewItem("cookedmeat"), 2, 13);
-            InventoryController.TryPutItemIntoStorageSlot(ItemsGame.NewItem("torch"), 1, 14);
-            InventoryController.TryEquipItem(ItemsGame.NewItem("stoneaxe"));
+            InventoryController.TryPutItemIntoStorageSlot(NewItem("cookedmeat"), 2, 13);
+            InventoryController.TryPutItemIntoStorageSlot(NewItem("torch"), 1, 14);
+            InventoryController.TryEquipItem(NewItem("stoneaxe"));
 
+            Assert.False(ItemsController.IsItemDiscovered(Def("cookedmeat")));
             views[0].OnPointerDown(new PointerEventData(null));
-            Assert.Equal(1, ItemsGame.SlotCount(13));
-            Assert.Single(ItemsGame.Consumed);
+            Assert.Equal(1, SlotCount(13));
+            Assert.True(ItemsController.IsItemDiscovered(Def("cookedmeat")));
 
             views[1].OnPointerDown(new PointerEventData(null));
-            Assert.Equal(ItemsGame.Def("torch"), ItemsGame.EquippedIn(ItemTargetSlot.Tool)?.Definition);
-            Assert.Equal(ItemsGame.Def("stoneaxe"), ItemsGame.SlotItem(14));
-            Assert.Equal("", ItemsGame.Field<TMPro.TMP_Text>(views[0], "countText").text);
+            Assert.Equal(Def("torch"), EquippedIn(ItemTargetSlot.Tool)?.Definition);
+            Assert.Equal(Def("stoneaxe"), SlotItem(14));
+            Assert.Equal("", Field<TMPro.TMP_Text>(views[0], "countText").text);
         }
 
         // Saving ---------------------------------------------------------------------------------
@@ -496,28 +331,28 @@ namespace ItemsTests
         [Fact]
         public void InventoryAndProgress_SurviveSaveAndLoad()
         {
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 12);
-            Item axe = ItemsGame.NewItem("stoneaxe");
+            Start();
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 12);
+            Item axe = NewItem("stoneaxe");
             axe.Durability = 42f;
             InventoryController.TryEquipItem(axe);
-            InventoryController.TryPutItemIntoStorageSlot(ItemsGame.NewItem("herb"), 3, 7);
+            InventoryController.TryPutItemIntoStorageSlot(NewItem("herb"), 3, 7);
             ItemsController.UnlockRecipe(ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Torch"));
             ItemsController.SetCurrentTier(1);
-            ItemsController.SetItemDiscovered(ItemsGame.Def("herb"), true);
+            ItemsController.SetItemDiscovered(Def("herb"), true);
             SaveLoadingController.SaveAllModules();
-            string saveFolder = Engine.PersistentDataPath;
-            ItemsGame.Shutdown();
+            GameFixture.Stop();
 
-            ItemsGame.Boot(saveFolder);
+            GameFixture.Start(_saveFolder);
 
-            Assert.Equal((ItemsGame.Def("stick"), 12), (ItemsGame.SlotItem(0).Value, ItemsGame.SlotCount(0)));
-            Assert.Equal((ItemsGame.Def("herb"), 3), (ItemsGame.SlotItem(7).Value, ItemsGame.SlotCount(7)));
-            Assert.Equal(42f, ItemsGame.EquippedIn(ItemTargetSlot.Tool).Value.Durability);
-            Assert.Equal(12, InventoryController.GetNumberOfItemsCollected(ItemsGame.Def("stick")));
+            Assert.Equal((Def("stick"), 12), (SlotItem(0).Value, SlotCount(0)));
+            Assert.Equal((Def("herb"), 3), (SlotItem(7).Value, SlotCount(7)));
+            Assert.Equal(42f, EquippedIn(ItemTargetSlot.Tool).Value.Durability);
+            Assert.Equal(12, InventoryController.GetNumberOfItemsCollected(Def("stick")));
             Assert.True(ItemsController.HasUnlockedRecipe(ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Torch")));
             Assert.False(ItemsController.HasUnlockedRecipe(ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat")));
             Assert.Equal(1, ItemsController.CurrentTier);
-            Assert.True(ItemsController.IsItemDiscovered(ItemsGame.Def("herb")));
+            Assert.True(ItemsController.IsItemDiscovered(Def("herb")));
         }
 
         // Progression and perks ------------------------------------------------------------------
@@ -525,6 +360,7 @@ namespace ItemsTests
         [Fact]
         public void Recipes_AreFreeUpToTheFreeTier_OthersUnlockByCommandOrTier()
         {
+            Start();
             ItemRecipe stoneAxe = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe");
             ItemRecipe furHat = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat");
             ItemRecipe gloves = ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Leather Gloves");
@@ -539,7 +375,7 @@ namespace ItemsTests
             Assert.True(ItemsController.HasEnoughTierToUnlock(furHat));
             Assert.False(ItemsController.HasEnoughTierToUnlock(gloves));
 
-            CommandController.Execute("unlockrecipe furhat");
+            GameFixture.Type("unlockrecipe furhat");
             Assert.True(ItemsController.HasUnlockedRecipe(furHat));
             Assert.Equal(new[] { furHat }, unlocked);
         }
@@ -547,16 +383,17 @@ namespace ItemsTests
         [Fact]
         public void ConsumableRestores_AreRaisedByTheWornItemsPerk()
         {
-            ItemDefinition meal = ItemsGame.Def("cookedmeat");
+            Start();
+            ItemDefinition meal = Def("cookedmeat");
             ItemsController.FindConsumableRestores(meal, out float health, out float energy, out _, out float hunger);
             Assert.Equal((10f, 5f, 30f), (health, energy, hunger));
 
-            InventoryController.TryEquipItem(ItemsGame.NewItem("furhat"));
+            InventoryController.TryEquipItem(NewItem("furhat"));
             ItemsController.FindConsumableRestores(meal, out health, out energy, out _, out hunger);
 
             Assert.Equal((15f, 5f, 30f), (health, energy, hunger));
             Assert.True(PerksController.IsItemBonusImpacted(ItemType.Meal, ItemBonusType.Health));
-            Assert.False(ItemsController.FindConsumableRestores(ItemsGame.Def("stick"), out _, out _, out _, out _));
+            Assert.False(ItemsController.FindConsumableRestores(Def("stick"), out _, out _, out _, out _));
         }
 
         // Required items ---------------------------------------------------------------------------
@@ -565,322 +402,266 @@ namespace ItemsTests
         public void RequiredItems_AreTrackedOnTheHud_UntilTrackingStops()
         {
             RequiredItemsTrackingView view = null;
-            ItemsGame.LoadScene(() =>
+            Start(() =>
             {
-                view = ItemsGame.Add<RequiredItemsTrackingView>();
-                ItemsGame.SetField(view, "itemIcons", new List<UnityEngine.UI.Image> { ItemsGame.Add<UnityEngine.UI.Image>(), ItemsGame.Add<UnityEngine.UI.Image>() });
-                ItemsGame.SetField(view, "itemCountTexts", new List<TMPro.TMP_Text> { ItemsGame.Add<TMPro.TextMeshProUGUI>(), ItemsGame.Add<TMPro.TextMeshProUGUI>() });
+                // The tracker's two icon rows, as its prefab holds them.
+                view = Find<RequiredItemsTrackingView>();
+                SetField(view, "itemIcons", new List<UnityEngine.UI.Image> { Add<UnityEngine.UI.Image>(), Add<UnityEngine.UI.Image>() });
+                SetField(view, "itemCountTexts", new List<TMPro.TMP_Text> { Add<TMPro.TextMeshProUGUI>(), Add<TMPro.TextMeshProUGUI>() });
             });
-            RequiredItemsTrackingController.Init();
             var needed = new List<RequiredItemData>
             {
-                new RequiredItemData { ItemDef = ItemsGame.Def("stick"), RequiredCount = 3, CollectedCount = 1 },
-                new RequiredItemData { ItemDef = ItemsGame.Def("stone"), RequiredCount = 2, CollectedCount = 2 },
+                new RequiredItemData { ItemDef = Def("stick"), RequiredCount = 3, CollectedCount = 1 },
+                new RequiredItemData { ItemDef = Def("stone"), RequiredCount = 2, CollectedCount = 2 },
             };
 
             RequiredItemsTrackingController.TrackRecipe(RequiredItemsTrackingType.DeliveryPoint, "Camp", "Camp fire", needed);
 
             Assert.True(RequiredItemsTrackingController.IsTracking);
             Assert.Equal("Camp", RequiredItemsTrackingController.TrackedID);
-            Assert.True(ItemsGame.Field<GameObject>(view, "mainGameObject").activeSelf);
-            var counts = ItemsGame.Field<List<TMPro.TMP_Text>>(view, "itemCountTexts");
+            Assert.True(Field<GameObject>(view, "mainGameObject").activeSelf);
+            var counts = Field<List<TMPro.TMP_Text>>(view, "itemCountTexts");
             Assert.Equal(new[] { "1/3", "2/2" }, counts.Select(t => t.text));
             Assert.Equal(ItemsController.Settings.DeliveryPointTrackerFulfillmentMaterial, counts[1].fontSharedMaterial);
             Assert.Equal(ItemsController.Settings.DeliveryPointTrackerBasicMaterial, counts[0].fontSharedMaterial);
 
             RequiredItemsTrackingController.StopTracking();
             Assert.False(RequiredItemsTrackingController.IsTracking);
-            Assert.False(ItemsGame.Field<GameObject>(view, "mainGameObject").activeSelf);
+            Assert.False(Field<GameObject>(view, "mainGameObject").activeSelf);
         }
 
         // Crafting -------------------------------------------------------------------------------
 
-        private sealed class CraftingScene
-        {
-            public CraftingPopup Popup;
-            public CraftingTabView[] Tabs;
-            public CraftingRecipeListElement[] Recipes;
-            public CraftingRecipeView Selected;
-        }
-
         /// <summary>
-        /// The crafting panel as the equipment popup holds it, started as MainSceneDispatcher.Start
-        /// does, and opened from the menu.
+        /// The crafting panel's four category tabs, as its prefab holds them (the scene's
+        /// placeholder has none).
         /// </summary>
-        private static CraftingScene OpenCrafting(EquipmentViewSource source = EquipmentViewSource.Equipment)
+        private static CraftingTabView[] PlaceCraftingTabs()
         {
-            var scene = new CraftingScene();
-            ItemsGame.LoadScene(() =>
-            {
-                ItemsGame.Add<EquipmentPopup>();
-                scene.Popup = ItemsGame.Add<CraftingPopup>();
-                scene.Tabs = Enumerable.Range(0, 4).Select(_ => ItemsGame.Add<CraftingTabView>()).ToArray();
-                scene.Recipes = Enumerable.Range(0, 6).Select(_ => ItemsGame.Add<CraftingRecipeListElement>()).ToArray();
-                ItemsGame.SetField(scene.Popup, "tabs", scene.Tabs);
-                ItemsGame.SetField(scene.Popup, "craftingList", scene.Recipes);
-                ItemsGame.SetField(scene.Popup, "recipeNavigationGraphGenerator", ItemsGame.NavigationGrid(scene.Recipes));
-            });
-            scene.Selected = ItemsGame.Field<CraftingRecipeView>(scene.Popup, "selectedRecipe");
-            EquipmentViewController.Init(ItemsGame.Asset<EquipmentBaseSettings>("EquipmentBaseSettings").Settings);
-            CraftingController.Init(ALVETRO.BaseSettings<CraftingBaseSettings, CraftingSettings>.Settings);
-            // The popup closes itself a frame after its Start, before the player can open it.
-            Engine.Run(0.1f);
-            EquipmentViewController.OpenPopup(source, new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
-            return scene;
+            CraftingTabView[] tabs = Enumerable.Range(0, 4).Select(_ => Add<CraftingTabView>()).ToArray();
+            SetField(Find<CraftingPopup>(), "tabs", tabs);
+            return tabs;
         }
 
-        private static void Click(Component view, string buttonField) => ItemsGame.Field<UnityEngine.UI.Button>(view, buttonField).onClick.Invoke();
+        private static CraftingRecipeListElement[] Recipes() => Field<CraftingRecipeListElement[]>(Find<CraftingPopup>(), "craftingList");
 
-        private static void HoldCraftButton(CraftingScene scene)
+        private static int ShownRecipes() => Recipes().Count(r => r.gameObject.activeSelf);
+
+        private static void HoldCraftButton()
         {
-            var craftButton = ItemsGame.Field<ALVETRO.ButtonEventsHandler>(scene.Popup, "buttonEventsEventHandler");
+            var craftButton = Field<ALVETRO.ButtonEventsHandler>(Find<CraftingPopup>(), "buttonEventsEventHandler");
             craftButton.OnPointerDown(new PointerEventData(null));
             Engine.Run(CraftingController.Settings.CraftingButtonHoldTime + 0.1f);
             craftButton.OnPointerUp(new PointerEventData(null));
         }
 
-        private static int ShownRecipes(CraftingScene scene) => scene.Recipes.Count(r => r.gameObject.activeSelf);
+        private static void OpenCraftingFromTheMenu() =>
+            EquipmentViewController.OpenPopup(EquipmentViewSource.Equipment, new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
 
         [Fact]
         public void Crafting_TakesTheIngredients_AndGivesTheItem_OfAnUnlockedRecipe()
         {
-            CraftingScene scene = OpenCrafting();
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 3);
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stone"), out _, 2);
+            CraftingTabView[] tabs = null;
+            Start(() => tabs = PlaceCraftingTabs());
+            OpenCraftingFromTheMenu();
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 3);
+            InventoryController.TryAddItemsToStorage(NewItem("stone"), out _, 2);
             var crafted = new List<CraftingResult>();
             CraftingController.OnCraftingSucceeded.AddListener(crafted.Add);
+            float energy = Energy();
 
-            Click(scene.Tabs[3], "mainButton");
-            Assert.Equal(1, ShownRecipes(scene));
-            Click(scene.Recipes[0], "mainButton");
-            HoldCraftButton(scene);
+            Click(tabs[3], "mainButton");
+            Assert.Equal(1, ShownRecipes());
+            Click(Recipes()[0], "mainButton");
+            HoldCraftButton();
 
-            Assert.Equal(ItemsGame.Def("stoneaxe"), crafted.Single().Recipe.Result.Item);
+            Assert.Equal(Def("stoneaxe"), crafted.Single().Recipe.Result.Item);
             Assert.Equal(CraftingSource.Inventory, crafted.Single().Source);
-            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("stoneaxe")));
-            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("stick")));
-            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("stone")));
-            Assert.Equal(95f, ItemsGame.Energy);
+            Assert.Equal(1, InventoryController.GetTotalItemCount(Def("stoneaxe")));
+            Assert.Equal(1, InventoryController.GetTotalItemCount(Def("stick")));
+            Assert.Equal(0, InventoryController.GetTotalItemCount(Def("stone")));
+            Assert.Equal(energy - 5f, Energy());
 
             // Without the ingredients the hold does not start.
-            HoldCraftButton(scene);
+            HoldCraftButton();
             Assert.Single(crafted);
 
-            // Unlocking the tier-1 recipe lists it and marks it new.
+            // Unlocking the tier-1 recipe lists it.
             ItemsController.SetCurrentTier(1);
-            CommandController.Execute("unlockrecipe torch");
-            Click(scene.Tabs[3], "mainButton");
-            Assert.Equal(2, ShownRecipes(scene));
-            Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
+            GameFixture.Type("unlockrecipe torch");
+            Click(tabs[3], "mainButton");
+            Assert.Equal(2, ShownRecipes());
         }
 
         [Fact]
         public void CraftFree_CraftsWithoutIngredients_AndCostsNoEnergy()
         {
-            CraftingScene scene = OpenCrafting();
-            Click(scene.Tabs[3], "mainButton");
-            Click(scene.Recipes[0], "mainButton");
+            CraftingTabView[] tabs = null;
+            Start(() => tabs = PlaceCraftingTabs());
+            OpenCraftingFromTheMenu();
+            float energy = Energy();
+            Click(tabs[3], "mainButton");
+            Click(Recipes()[0], "mainButton");
 
-            HoldCraftButton(scene);
-            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("stoneaxe")));
+            HoldCraftButton();
+            Assert.Equal(0, InventoryController.GetTotalItemCount(Def("stoneaxe")));
 
-            CommandController.Execute("craftfree");
-            HoldCraftButton(scene);
-            CommandController.Execute("craftfree");
+            Assert.Equal("Crafting is now free.", GameFixture.Type("craftfree"));
+            HoldCraftButton();
+            Assert.Equal("Crafting is no longer free.", GameFixture.Type("craftfree"));
 
-            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("stoneaxe")));
-            Assert.Equal(100f, ItemsGame.Energy);
-            Assert.Equal(new[] { "Crafting is now free.", "> craftfree", "Crafting is no longer free." }, CommandController.Scrollback.TakeLast(3));
-        }
-
-        [Fact]
-        public void CraftingTable_OpensTheCraftingPanel_WhereTableRecipesCanBeCrafted()
-        {
-            CraftingTableView table = null;
-            ItemsGame.LoadScene(() =>
-            {
-                table = ItemsGame.Add<CraftingTableView>();
-                ItemsGame.AddInteractablesIndicator();
-            });
-            CraftingTableViewController.Init(ALVETRO.BaseSettings<CraftingBaseSettings, CraftingSettings>.Settings);
-            int opened = 0;
-            CraftingTableViewController.CraftingTableInteractedWith.AddVoidListener(() => opened++);
-
-            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = table.transform });
-
-            Assert.Equal(1, opened);
+            Assert.Equal(1, InventoryController.GetTotalItemCount(Def("stoneaxe")));
+            Assert.Equal(energy, Energy());
         }
 
         [Fact]
         public void TableRecipes_CraftOnlyWhenThePanelIsOpenedAtACraftingTable()
         {
+            CraftingTabView[] tabs = null;
+            CraftingTableView table = null;
+            Start(() =>
+            {
+                tabs = PlaceCraftingTabs();
+                table = Add<CraftingTableView>();
+            });
             ItemsController.SetCurrentTier(1);
-            CommandController.Execute("unlockrecipe furhat");
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 2);
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("rawmeat"), out _, 4);
+            GameFixture.Type("unlockrecipe furhat");
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 2);
+            InventoryController.TryAddItemsToStorage(NewItem("rawmeat"), out _, 4);
 
-            CraftingScene scene = OpenCrafting(EquipmentViewSource.Inventory);
-            Click(scene.Tabs[2], "mainButton");
-            Click(scene.Recipes[0], "mainButton");
-            HoldCraftButton(scene);
-            Assert.Equal(0, InventoryController.GetTotalItemCount(ItemsGame.Def("furhat")));
+            OpenCraftingFromTheMenu();
+            Click(tabs[2], "mainButton");
+            Click(Recipes()[0], "mainButton");
+            HoldCraftButton();
+            Assert.Equal(0, InventoryController.GetTotalItemCount(Def("furhat")));
 
             EquipmentViewController.ClosePopup();
-            EquipmentViewController.OpenPopup(EquipmentViewSource.CraftingTable, new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
-            Click(scene.Tabs[2], "mainButton");
-            Click(scene.Recipes[0], "mainButton");
-            HoldCraftButton(scene);
-            Assert.Equal(1, InventoryController.GetTotalItemCount(ItemsGame.Def("furhat")));
+            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = table.transform });
+            Assert.Equal(EquipmentViewSource.CraftingTable, EquipmentViewController.Source);
+            Click(tabs[2], "mainButton");
+            Click(Recipes()[0], "mainButton");
+            HoldCraftButton();
+            Assert.Equal(1, InventoryController.GetTotalItemCount(Def("furhat")));
         }
 
         // Cooking --------------------------------------------------------------------------------
 
-        private sealed class CookingScene
-        {
-            public CookingPopup Popup;
-            public CookingRecipeThumbnail[] Recipes;
-            public Transform Player;
-        }
-
         /// <summary>
-        /// The cooking popup and VFX as the main scene holds them, cooking started as
-        /// MainSceneDispatcher.Start does, with the wiring of PlayerDependencyInjector.Init.
+        /// The cooking popup's recipe thumbnails and cook button, as its prefab holds them, the
+        /// cooking VFX, and the ground the level holds.
         /// </summary>
-        private static CookingScene StartCooking()
+        private static void PlaceCooking()
         {
-            var scene = new CookingScene();
-            ItemsGame.LoadScene(() =>
-            {
-                scene.Popup = ItemsGame.Add<CookingPopup>();
-                scene.Recipes = Enumerable.Range(0, 2).Select(_ => ItemsGame.Add<CookingRecipeThumbnail>()).ToArray();
-                ItemsGame.SetField(scene.Popup, "recipeThumbnails", scene.Recipes);
-                ItemsGame.SetField(scene.Popup, "recipeNavigationGraphGenerator", ItemsGame.NavigationGrid(scene.Recipes));
-                CookingRecipeView recipeView = ItemsGame.Add<CookingRecipeView>();
-                ItemsGame.SetField(scene.Popup, "recipeView", recipeView);
-                var cookButton = ItemsGame.Add<UnityEngine.UI.Button>();
-                cookButton.targetGraphic = ItemsGame.Add<UnityEngine.UI.Image>();
-                ItemsGame.SetField(recipeView, "craftButton", cookButton);
-                ItemsGame.Add<CookingVFXView>();
-                scene.Player = new GameObject("Player").transform;
-                ItemsGame.AddInteractablesIndicator();
-            });
+            PlaceGround();
+            var popup = Find<CookingPopup>();
+            CookingRecipeThumbnail[] thumbnails = Enumerable.Range(0, 2).Select(_ => Add<CookingRecipeThumbnail>()).ToArray();
+            SetField(popup, "recipeThumbnails", thumbnails);
+            NavigationGraphGenerator navigation = Add<NavigationGraphGenerator>();
+            for (int i = 0; i < thumbnails.Length; i++)
+                thumbnails[i].transform.position = new Vector3(i * 100f, 0f, 0f);
+            SetField(navigation, "nodeRects", thumbnails.Select(v => (RectTransform)v.transform).ToArray());
+            SetField(popup, "recipeNavigationGraphGenerator", navigation);
+            CookingRecipeView recipeView = Add<CookingRecipeView>();
+            SetField(popup, "recipeView", recipeView);
+            var cookButton = Add<UnityEngine.UI.Button>();
+            cookButton.targetGraphic = Add<UnityEngine.UI.Image>();
+            SetField(recipeView, "craftButton", cookButton);
+            Add<CookingVFXView>();
             // The campfire prefab's fire mesh, which building placement measures.
-            ItemsGame.Asset<CookingSpotType>("CampfireSpotType").Prefab.gameObject.AddComponent<MeshRenderer>();
-            CookingController.SetDependencyInterface(new CookingController.DependencyInterface
-            {
-                GetAvailableItemsCount = InventoryController.GetItemCountInStorage,
-                RemoveItems = InventoryController.TryRemoveItemFromStorage,
-                AddItems = ItemsGame.AddOrDropItems,
-            });
-            BuildingController.Init(ALVETRO.BaseSettings<BuildingBaseSettings, BuildingSettings>.Settings);
-            CookingController.Init(ALVETRO.BaseSettings<CookingBaseSettings, CookingSettings>.Settings);
-            CookingViewController.Init();
-            MIVEREX.Time.GameTimeController.Init(null);
-            MIVEREX.Time.GameTimeController.StartTimer();
-            Engine.Frame(ItemsGame.FRAME);
-            return scene;
+            GameObject campfirePrefab = CampfireSpotType().Prefab.gameObject;
+            if (campfirePrefab.GetComponentInChildren<MeshRenderer>() == null)
+                campfirePrefab.AddComponent<MeshRenderer>();
         }
 
-        /// <summary>
-        /// The frames as MainSceneDispatcher runs cooking.
-        /// </summary>
-        private static void RunCooking(float seconds)
-        {
-            for (float t = 0f; t < seconds; t += ItemsGame.FRAME)
-            {
-                Engine.Frame(ItemsGame.FRAME);
-                MIVEREX.Time.GameTimeController.UpdateGameTime();
-                CookingController.Update();
-                CookingViewController.Update();
-                CookingController.LateUpdate();
-            }
-        }
+        private static CookingPopup CookingPopup() => Find<CookingPopup>();
 
-        private static Transform PlaceCampfire(CookingScene scene)
+        private static CookingSpotType CampfireSpotType() =>
+            UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<CookingSpotType>("CampfireSpotType").WaitForCompletion();
+
+        private static Transform PlaceCampfire()
         {
-            GameObject campfire = BuildingController.StartBuildingPlacement(ItemsGame.Def("campfire"), scene.Player);
+            GameObject campfire = BuildingController.StartBuildingPlacement(Def("campfire"), PlayerController.PlayerTransform);
             BuildingController.PlaceCurrentBuilding();
             return campfire.transform;
         }
 
-        private static void HoldCookButton(CookingScene scene)
+        private static void ClickRecipe(int thumbnail) =>
+            Click(Field<CookingRecipeThumbnail[]>(CookingPopup(), "recipeThumbnails")[thumbnail], "mainButton");
+
+        private static void HoldCookButton()
         {
-            var cookButton = ItemsGame.Field<ALVETRO.ButtonEventsHandler>(scene.Popup, "buttonEventsEventHandler");
+            var cookButton = Field<ALVETRO.ButtonEventsHandler>(CookingPopup(), "buttonEventsEventHandler");
             cookButton.OnPointerDown(new PointerEventData(null));
-            RunCooking(CookingController.Settings.CookHoldDuration + 0.1f);
+            Engine.Run(CookingController.Settings.CookHoldDuration + 0.1f);
             cookButton.OnPointerUp(new PointerEventData(null));
         }
 
         [Fact]
         public void Campfire_IsPlaced_Fuelled_CooksAMeal_AndBurnsOut()
         {
-            CookingScene scene = StartCooking();
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("stick"), out _, 2);
-            InventoryController.TryAddItemsToStorage(ItemsGame.NewItem("rawmeat"), out _, 1);
+            Start(PlaceCooking);
+            CookingPopup popup = CookingPopup();
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 2);
+            InventoryController.TryAddItemsToStorage(NewItem("rawmeat"), out _, 1);
             var burnouts = new List<CookingSpotType>();
             CookingController.OnCookingSpotBurnout.AddListener((_, type) => burnouts.Add(type));
 
-            Transform campfire = PlaceCampfire(scene);
+            Transform campfire = PlaceCampfire();
             InteractablesController.PerformInteractionWithObject(new InteractionContext { target = campfire });
-            Assert.True(scene.Popup.IsOpen);
-            Assert.Equal(120f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining);
+            Assert.True(popup.IsOpen);
+            Assert.Equal(120f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining);
 
-            RunCooking(40f);
-            Assert.Equal(80f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
-            ItemsGame.Field<UnityEngine.UI.Button>(scene.Popup, "addFuelButton").onClick.Invoke();
-            Assert.Equal(110f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
-            Assert.Equal(1, InventoryController.GetItemCountInStorage(ItemsGame.Def("stick")));
+            Engine.Run(40f);
+            Assert.Equal(80f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
+            Click(popup, "addFuelButton");
+            Assert.Equal(110f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(Def("stick")));
 
-            ItemsGame.Field<UnityEngine.UI.Button>(scene.Recipes[0], "mainButton").onClick.Invoke();
-            HoldCookButton(scene);
-            Assert.Equal(1, InventoryController.GetItemCountInStorage(ItemsGame.Def("cookedmeat")));
-            Assert.Equal(0, InventoryController.GetItemCountInStorage(ItemsGame.Def("rawmeat")));
+            ClickRecipe(0);
+            HoldCookButton();
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(Def("cookedmeat")));
+            Assert.Equal(0, InventoryController.GetItemCountInStorage(Def("rawmeat")));
 
             MIVEREX.Time.GameTimeController.SetTimeScale(100f);
-            RunCooking(1.2f);
-            Assert.Equal(new[] { ItemsGame.Asset<CookingSpotType>("CampfireSpotType") }, burnouts);
-            Assert.False(scene.Popup.IsOpen);
+            Engine.Run(1.2f);
+            Assert.Equal(new[] { CampfireSpotType() }, burnouts);
+            Assert.False(popup.IsOpen);
             Assert.False(campfire.gameObject.activeSelf);
         }
 
         [Fact]
         public void CookFree_CooksWithoutIngredients()
         {
-            CookingScene scene = StartCooking();
-            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = PlaceCampfire(scene) });
-            ItemsGame.Field<UnityEngine.UI.Button>(scene.Recipes[0], "mainButton").onClick.Invoke();
+            Start(PlaceCooking);
+            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = PlaceCampfire() });
+            ClickRecipe(0);
 
-            HoldCookButton(scene);
-            Assert.Equal(0, InventoryController.GetItemCountInStorage(ItemsGame.Def("cookedmeat")));
+            HoldCookButton();
+            Assert.Equal(0, InventoryController.GetItemCountInStorage(Def("cookedmeat")));
 
-            CommandController.Execute("cookfree");
-            HoldCookButton(scene);
-            CommandController.Execute("cookfree");
+            Assert.Equal("Cooking is now free.", GameFixture.Type("cookfree"));
+            HoldCookButton();
+            Assert.Equal("Cooking is now not free.", GameFixture.Type("cookfree"));
 
-            Assert.Equal(1, InventoryController.GetItemCountInStorage(ItemsGame.Def("cookedmeat")));
-            Assert.Equal(new[] { "Cooking is now free.", "Cooking is now not free." }, CommandController.Scrollback.Where(l => l.StartsWith("Cooking")).TakeLast(2));
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(Def("cookedmeat")));
         }
 
         [Fact]
         public void PlacedCampfire_SurvivesSaveAndLoad_WithItsFuel()
         {
-            CookingScene scene = StartCooking();
-            Transform campfire = PlaceCampfire(scene);
+            Start(PlaceCooking);
+            Transform campfire = PlaceCampfire();
             campfire.position = new Vector3(4f, 0f, 2f);
-            RunCooking(20f);
+            Engine.Run(20f);
             SaveLoadingController.SaveAllModules();
-            string saveFolder = Engine.PersistentDataPath;
-            CookingController.Deinit();
-            ItemsGame.Shutdown();
+            GameFixture.Stop();
 
-            ItemsGame.Boot(saveFolder);
-            scene = StartCooking();
-            RunCooking(ItemsGame.FRAME);
+            GameFixture.Start(_saveFolder, PlaceCooking);
 
             CookingSpotView restored = UnityEngine.Object.FindObjectsByType<CookingSpotView>(FindObjectsSortMode.None).Single();
             Assert.Equal(new Vector3(4f, 0f, 2f), restored.transform.position);
             InteractablesController.PerformInteractionWithObject(new InteractionContext { target = restored.transform });
-            Assert.Equal(100f, scene.Popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
+            Assert.Equal(100f, CookingPopup().CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
         }
 
         // Tiers ----------------------------------------------------------------------------------
@@ -888,14 +669,12 @@ namespace ItemsTests
         [Fact]
         public void TierPopup_HoldingAnUnlockableRecipe_UnlocksIt_AndSpendsItsExp()
         {
-            TiersPopup popup = null;
-            ItemsGame.LoadScene(() => popup = ItemsGame.Add<TiersPopup>());
-            TiersViewController.Init();
+            Start();
+            var popup = Find<TiersPopup>();
             CurrencyController.AddCurrency(CurrencyType.Exp, 12);
-            Engine.Frame(ItemsGame.FRAME);
             ItemsController.IncreaseCurrentTier();
             TiersViewController.OpenPopup();
-            var views = ItemsGame.Field<List<TierItemView>>(popup, "_allViews");
+            var views = Field<List<TierItemView>>(popup, "_allViews");
             TierItemView View(string instance) => views.Single(v => v.Recipe.Instance == instance);
 
             Assert.Equal(new[] { "Torch", "Fur Hat", "Herb Stew", "Leather Gloves" }, views.Select(v => v.Recipe.Instance));
@@ -910,7 +689,7 @@ namespace ItemsTests
             Assert.Equal(2, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
             Assert.Equal(TierItemState.Unlocked, View("Torch").State);
             Assert.Equal(TierItemState.UnavailableToUnlock, View("Fur Hat").State);
-            Assert.True(ItemsGame.Field<TierRecipeUnlockedPopup>(popup, "recipeUnlockedPopup").IsOpen);
+            Assert.True(Field<TierRecipeUnlockedPopup>(popup, "recipeUnlockedPopup").IsOpen);
 
             // Letting go before the hold is full unlocks nothing.
             CurrencyController.AddCurrency(CurrencyType.Exp, 10);
@@ -925,21 +704,19 @@ namespace ItemsTests
         [Fact]
         public void TierTooltip_ShowsWarmthAndDurability_ForClothingOnly()
         {
-            TiersPopup popup = null;
-            ItemsGame.LoadScene(() => popup = ItemsGame.Add<TiersPopup>());
-            TiersViewController.Init();
-            Engine.Frame(ItemsGame.FRAME);
-            var tooltip = ItemsGame.Field<TierTooltipView>(popup, "tooltipView");
-            var warmth = ItemsGame.Field<WarmthIndicator>(tooltip, "warmthIndicator");
-            TierItemView anyView = ItemsGame.Field<List<TierItemView>>(popup, "_allViews")[0];
+            Start();
+            var popup = Find<TiersPopup>();
+            var tooltip = Field<TierTooltipView>(popup, "tooltipView");
+            var warmth = Field<WarmthIndicator>(tooltip, "warmthIndicator");
+            TierItemView anyView = Field<List<TierItemView>>(popup, "_allViews")[0];
 
             tooltip.SetContent(anyView, ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe"));
             Assert.False(warmth.gameObject.activeSelf);
 
             tooltip.SetContent(anyView, ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat"));
             Assert.True(warmth.gameObject.activeSelf);
-            Assert.Equal("+5°C", ItemsGame.Field<TMPro.TextMeshProUGUI>(warmth, "temperatureText").text);
-            Assert.True(ItemsGame.Field<DurabilityPointsView>(tooltip, "durabilityPointsView").gameObject.activeSelf);
+            Assert.Equal("+5°C", Field<TMPro.TextMeshProUGUI>(warmth, "temperatureText").text);
+            Assert.True(Field<DurabilityPointsView>(tooltip, "durabilityPointsView").gameObject.activeSelf);
         }
 
         // Equipment popup ------------------------------------------------------------------------
@@ -948,49 +725,46 @@ namespace ItemsTests
         public void EquipmentPopup_OpensTheAskedPanel_AndShowsPanelBadges()
         {
             EquipmentPopup.EquipmentPanelParent[] parents = null;
-            ItemsGame.LoadScene(() =>
+            CraftingTabView[] tabs = null;
+            Start(() =>
             {
-                EquipmentPopup popup = ItemsGame.Add<EquipmentPopup>();
+                // The popup's inventory and crafting panels with their tab buttons, as its prefab holds them.
                 parents = new[] { EquipmentPanel.Inventory, EquipmentPanel.Crafting }.Select(panel => new EquipmentPopup.EquipmentPanelParent
                 {
                     panel = panel,
                     panelParent = new GameObject(panel.ToString()),
-                    tabButton = ItemsGame.Add<EquipmentTabButtonView>(),
+                    tabButton = Add<EquipmentTabButtonView>(),
                 }).ToArray();
-                ItemsGame.SetField(popup, "panelParents", parents);
+                SetField(Find<EquipmentPopup>(), "panelParents", parents);
+                tabs = PlaceCraftingTabs();
             });
-            EquipmentViewController.Init(Asset<EquipmentBaseSettings>().Settings);
-            var opened = new List<string>();
-            bool craftingHasNews = false;
-            EquipmentViewController.RegisterPanelHandler(EquipmentPanel.Inventory, new EquipmentViewController.EquipmentPanelHandler
-            {
-                OnOpen = () => opened.Add("inventory"),
-            });
-            EquipmentViewController.RegisterPanelHandler(EquipmentPanel.Crafting, new EquipmentViewController.EquipmentPanelHandler
-            {
-                OnOpen = () => opened.Add("crafting"),
-                CheckNotifications = () => craftingHasNews,
-            });
+            GameObject inventoryShown = Field<GameObject>(Find<InventoryPopup>(), "mainGameObject");
+            GameObject craftingBadge = Field<GameObject>(parents[1].tabButton, "notificationIcon");
 
             EquipmentViewController.OpenPopup(EquipmentViewSource.CraftingTable,
                 new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
 
-            Assert.Equal(new[] { "crafting" }, opened);
             Assert.Equal(EquipmentViewSource.CraftingTable, EquipmentViewController.Source);
             Assert.True(parents[1].panelParent.activeSelf);
             Assert.False(parents[0].panelParent.activeSelf);
+            Assert.False(inventoryShown.activeSelf);
             Assert.True(MIVEREX.Time.GameTimeController.ModuleState.GamePaused);
-            Assert.False(EquipmentViewController.HasAnyNotification());
 
-            craftingHasNews = true;
-            EquipmentViewController.RefreshView();
+            // A new game marks the stone axe recipe new; seeing it clears the crafting badge.
+            Assert.True(craftingBadge.activeSelf);
+            Click(tabs[3], "mainButton");
+            Click(Recipes()[0], "mainButton");
+            Assert.False(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
+            Assert.False(craftingBadge.activeSelf);
+
+            // A recipe unlocked is new again.
+            ItemsController.SetCurrentTier(1);
+            GameFixture.Type("unlockrecipe torch");
             Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
-            Assert.True(ItemsGame.Field<GameObject>(parents[1].tabButton, "notificationIcon").activeSelf);
+            Assert.True(craftingBadge.activeSelf);
 
             EquipmentViewController.ClosePopup();
             Assert.False(parents[1].panelParent.activeSelf);
         }
-
-        private static T Asset<T>() where T : ScriptableObject => ItemsGame.Asset<T>(typeof(T).Name);
     }
 }

@@ -4,13 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ALVETRO;
-using ALVETRO.DevTools.CommandLine;
 using ALVETRO.ThirdParty.Steam;
-using MIVEREX.Achievements;
 using MIVEREX.CombatTutorial;
 using MIVEREX.Currency;
 using MIVEREX.Cutscene;
-using MIVEREX.ConditionedHintsWrapper;
 using MIVEREX.DayNightCycle;
 using MIVEREX.DeliveryPoints;
 using MIVEREX.DialogueSystemWrapper;
@@ -20,22 +17,18 @@ using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
 using MIVEREX.Journal;
-using MIVEREX.Localization;
 using MIVEREX.Notifications;
 using MIVEREX.Player;
 using MIVEREX.Quests;
 using MIVEREX.SaveLoading;
 using MIVEREX.SceneSequence;
-using MIVEREX.Sound;
 using MIVEREX.SurvivedStreak;
 using MIVEREX.Time;
-using MIVEREX.VisualUtilities;
 using TMPro;
 using PixelCrushers.DialogueSystem;
 using Wrappers = PixelCrushers.DialogueSystem.Wrappers;
 using QuestState = MIVEREX.Quests.QuestState;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -45,161 +38,69 @@ namespace MIVEREX.Tests
     using Input = MIVEREX.Input;
 
     /// <summary>
-    /// Starts the story modules as GlobalDispatcher.Start and MainSceneDispatcher do, in their order,
-    /// on the shipped data/ and a fresh save folder; the scene objects a job acts on are placed as
-    /// the level would hold them.
+    /// The game started through GameFixture on a fresh save folder, and the calls the story jobs'
+    /// views make; the scene objects a job acts on are placed as the level would hold them.
     /// </summary>
     internal static class StoryGame
     {
-        public const float FRAME = 1f / 60f;
+        public const float FRAME = GameFixture.FRAME;
+
+        public static string SaveFolder { get; set; }
+
+        private static readonly List<Action> _frameHooks = new List<Action>();
 
         /// <summary>
-        /// Does the dispatchers' per-frame work in Update: GlobalDispatcher's input dispatch, then
-        /// MainSceneDispatcher's ticks.
+        /// A new game started as the host does, run past the wake-up cutscene, the wake-up and the
+        /// first hint: gameplay with its clock running.
         /// </summary>
-        public class Driver : MonoBehaviour
+        public static void Start(Action placeInScene = null)
         {
-            public static Action OnUpdate;
-            public static Action OnLateUpdate;
-
-            private void Update()
-            {
-                Input.DispatchInputToRegions();
-                GameTimeController.UpdateGameTime();
-                OnUpdate?.Invoke();
-            }
-
-            private void LateUpdate() => OnLateUpdate?.Invoke();
-        }
-
-        public static string SaveFolder { get; private set; }
-
-        /// <summary>
-        /// The Deinit calls MainSceneDispatcher makes when the scene goes, for what a test started.
-        /// </summary>
-        private static readonly List<Action> _deinits = new List<Action>();
-
-        private static void RunDeinits()
-        {
-            var deinits = _deinits.ToArray();
-            _deinits.Clear();
-            // Every module is torn down even when one throws, so the next test starts clean.
-            Exception first = null;
-            for (int i = deinits.Length - 1; i >= 0; i--)
-            {
-                try { deinits[i](); }
-                catch (Exception e) { first ??= e; }
-            }
-            if (first != null) throw first;
-        }
-
-        public static void OnShutdown(Action deinit)
-        {
-            if (!_deinits.Contains(deinit)) _deinits.Add(deinit);
-        }
-
-        public static void Boot(string saveFolder = null)
-        {
-            Engine.Reset();
-            _deinits.Clear();
-            SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.StoryTests", Guid.NewGuid().ToString("N"));
-            Engine.PersistentDataPath = SaveFolder;
-            Driver.OnUpdate = null;
-            Driver.OnLateUpdate = null;
-
-            // GlobalDispatcher.Start
-            GlobalSaveData.Init();
-            SaveLoadingController.Init();
-            LocalizationController.Init();
-            Input.Init(InputBaseSettings.Settings);
-            SoundController.Init();
-            CurrencyController.Preinit();
-            GameTimeController.Preinit();
-            QuestController.Preinit();
-            SceneSequenceController.Preinit();
-            DialogueWrapperController.Preinit();
-            SurvivedStreakController.Preinit();
-            JournalController.Preinit();
-            DeliveryPointsController.Preinit();
-            StorySequences.StorySequenceController.Preinit();
-            ConditionedHitsController.Preinit();
-            new GameObject("GlobalDispatcher").AddComponent<Driver>();
-            var fade = new GameObject("Fade");
-            fade.AddComponent<CanvasGroup>();
-            fade.AddComponent<FadeViewController>();
-            FadeViewController.Init();
-        }
-
-        /// <summary>
-        /// MainSceneDispatcher.Awake's currency start, then the game clock (MSD.Start).
-        /// </summary>
-        public static void StartCurrencyAndTime()
-        {
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(CurrencyController), out CurrencySaveData currencySave);
-            CurrencyController.Init(BaseSettings<CurrencyBaseSettings, CurrencySettings>.Settings, currencySave);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(GameTimeController), out GameTimeSaveData timeSave);
-            GameTimeController.Init(timeSave);
-            GameTimeController.StartTimer();
-            OnShutdown(CurrencyController.Deinit);
-            OnShutdown(GameTimeController.Deinit);
-        }
-
-        /// <summary>
-        /// A scene object as the level holds it: inactive while its components are added and their
-        /// serialized references filled, then active (Awake runs).
-        /// </summary>
-        public static T Place<T>(string name = null, bool active = true) where T : Component
-        {
-            var go = new GameObject(name ?? typeof(T).Name);
-            go.SetActive(false);
-            var component = go.AddComponent<T>();
-            Placeholders.Wire(go);
-            go.SetActive(active);
-            return component;
+            GameFixture.Start(SaveFolder, placeInScene);
+            Seconds(15f);
         }
 
         /// <summary>
         /// The save is written, the scene goes and the game starts again on that save.
         /// </summary>
-        public static void SaveAndReload(Action start)
+        public static void SaveAndReload(Action placeInScene = null)
         {
             SaveLoadingController.SaveAllModules();
-            RunDeinits();
-            Boot(SaveFolder);
-            start();
+            GameFixture.Stop();
+            GameFixture.Start(SaveFolder, placeInScene);
         }
 
-        public static void StartJournal()
+        /// <summary>Runs after each frame's Update, until the test ends.</summary>
+        public static void EveryFrame(Action hook)
         {
-            StartInteractables();
-            JournalController.Init();
-            OnShutdown(JournalController.Deinit);
+            _frameHooks.Add(hook);
+            Engine.Ticked += hook;
         }
 
-        /// <summary>
-        /// The main scene's interactable icons, which the interactables' teardown expects.
-        /// </summary>
-        public static void StartInteractables()
+        public static void Shutdown()
         {
-            if (UnityEngine.Object.FindObjectOfType<InteractableIconIndicator>(true) == null)
-                Place<InteractableIconIndicator>("InteractableIconIndicator");
-            OnShutdown(InteractablesController.Deinit);
+            foreach (Action hook in _frameHooks) Engine.Ticked -= hook;
+            _frameHooks.Clear();
+            GameFixture.Stop();
+            if (SaveFolder != null && Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
         }
+
+        /// <summary>A scene object as the level holds it (the scene load fills its serialized references).</summary>
+        public static T Place<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+
+        /// <summary>An object the host's main scene holds.</summary>
+        public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>(FindObjectsInactive.Include);
 
         /// <summary>
         /// A note or photo lying in the level.
         /// </summary>
         public static JournalItemView PlaceJournalItem(JournalItemType type, string id, Vector3 position)
         {
-            var view = Place<JournalItemView>(id, false);
+            var view = Place<JournalItemView>(id);
             SetField(view, "journalItemType", type);
             SetField(view, "journalItemID", id);
             view.transform.position = position;
-            view.gameObject.SetActive(true);
             return view;
         }
-
-        public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
 
         public static readonly ItemDefinition Stick = new ItemDefinition(ItemType.Material, 0, 0);
         public static readonly ItemDefinition Charcoal = new ItemDefinition(ItemType.Material, 0, 1);
@@ -212,85 +113,41 @@ namespace MIVEREX.Tests
         }
 
         /// <summary>
-        /// MainSceneDispatcher.Awake's items start, then Start's inventory start.
-        /// </summary>
-        public static void StartItems()
-        {
-            // Registered here rather than in Boot: a save with these modules registered but not
-            // started is not a state the game reaches.
-            InventoryController.Preinit();
-            ItemsController.Preinit();
-            ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
-            {
-                FindImpactedBonusValue = (type, bonusType, baseValue) => MIVEREX.Perks.PerksController.FindImpactedBonusValue(type, bonusType, baseValue),
-                GetAvailableExpAmount = () => CurrencyController.GetCurrencyAmount(CurrencyType.Exp),
-                IsBuildingItem = def => MIVEREX.Building.BuildingController.IsItemABuilding(def)
-            });
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(ItemsController), out ItemsSaveData itemsSave);
-            ItemsController.Init(Asset<ItemsSettings>("ItemsSettings"), itemsSave);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
-            InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
-            OnShutdown(ItemsController.Deinit);
-            OnShutdown(InventoryController.Deinit);
-        }
-
-        /// <summary>
-        /// The delivery points with their popup, as MainSceneDispatcher starts them, with the item
-        /// functions PlayerDependencyInjector hands them.
-        /// </summary>
-        public static void StartDeliveryPoints()
-        {
-            DeliveryPointsController.SetItemManagementFunctions(
-                InventoryController.GetItemCountInStorage,
-                InventoryController.TryRemoveItemFromStorage,
-                InventoryController.RemoveItemFromStorageSlot,
-                InventoryController.TryPutItemIntoStorageSlot,
-                () => InventoryController.MainStorageSlotStates);
-            StartInteractables();
-            DeliveryPointsController.Init(DeliveryPointsBaseSettings.Settings);
-            DeliveryPointViewController.Init();
-            OnShutdown(DeliveryPointsController.Deinit);
-            OnShutdown(DeliveryPointViewController.Deinit);
-        }
-
-        /// <summary>
-        /// The scene objects the delivery job acts on: the woodpile, the popup (with one required
-        /// item row) and the interactable icons.
+        /// The woodpile the delivery job acts on, and the scene's delivery popup as its prefab holds
+        /// it: one required item row and the storage grid's slots, which its navigation graph walks.
         /// </summary>
         public static (DeliveryPointView view, DeliveryPointPopup popup) PlaceWoodpile()
         {
             var view = PlaceDeliveryPoint("HermitWoodpile", new Vector3(5f, 0f, 5f));
-            var popup = Place<DeliveryPointPopup>("DeliveryPointPopup", false);
+            var popup = Find<DeliveryPointPopup>();
+            Placeholders.Wire(popup.gameObject);
             var row = new GameObject("RequiredItems");
             var rowViews = new DeliveryPointRequiredItemView[2];
             for (int i = 0; i < rowViews.Length; i++)
             {
-                rowViews[i] = Place<DeliveryPointRequiredItemView>("RequiredItem" + i, false);
+                rowViews[i] = Place<DeliveryPointRequiredItemView>("RequiredItem" + i);
+                rowViews[i].gameObject.SetActive(false);
                 rowViews[i].transform.SetParent(row.transform);
             }
             SetField(popup, "requiredItemViews", rowViews);
-            // The storage grid's slots, which the popup's navigation graph walks.
             var slots = new List<ItemStorageView>();
             for (int i = 0; i < 12; i++)
             {
-                var slot = Place<ItemStorageView>("StorageSlot" + i, false);
+                var slot = Place<ItemStorageView>("StorageSlot" + i);
                 slot.gameObject.AddComponent<RectTransform>();
-                slot.gameObject.SetActive(true);
                 slots.Add(slot);
             }
             SetField(Field<ItemsGridView>(popup, "storageItems"), "itemStorageViews", slots);
             SetField(Field<NavigationGraphGenerator>(popup, "navigationGraphGenerator"), "nodeRects",
                 slots.Select(slot => slot.GetComponent<RectTransform>()).ToArray());
-            popup.gameObject.SetActive(true);
             return (view, popup);
         }
 
         public static DeliveryPointView PlaceDeliveryPoint(string id, Vector3 position)
         {
-            var view = Place<DeliveryPointView>(id, false);
+            var view = Place<DeliveryPointView>(id);
             SetField(view, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = id } });
             view.transform.position = position;
-            view.gameObject.SetActive(true);
             return view;
         }
 
@@ -314,37 +171,38 @@ namespace MIVEREX.Tests
         }
 
         /// <summary>
-        /// The Dialogue Manager (with its DialogueSystemEvents) and the dialogue UI with a
-        /// two-button response menu and a continue button, as the main scene holds them.
+        /// The scene's Dialogue Manager with its database, and its dialogue UI with a two-button
+        /// response menu and a continue button, as their prefabs hold them.
         /// </summary>
-        public static Wrappers.StandardDialogueUI PlaceDialogue()
+        public static void PlaceDialogue()
         {
-            var managerObject = new GameObject("Dialogue Manager");
-            managerObject.SetActive(false);
-            managerObject.AddComponent<DialogueSystemController>().initialDatabase = DialogueWrapperDatabase.DialogueDatabase;
-            managerObject.AddComponent<DialogueSystemEvents>();
-            managerObject.SetActive(true);
-
-            var ui = new GameObject("Dialogue UI").AddComponent<Wrappers.StandardDialogueUI>();
+            var manager = Find<DialogueSystemController>();
+            manager.initialDatabase = DialogueWrapperDatabase.DialogueDatabase;
+            // The conversation events reach the DialogueSystemEvents on the Dialogue Manager.
+            if (manager.GetComponent<DialogueSystemEvents>() == null)
+            {
+                UnityEngine.Object.DestroyImmediate(Find<DialogueSystemEvents>());
+                manager.gameObject.AddComponent<DialogueSystemEvents>();
+            }
+            var ui = Find<Wrappers.StandardDialogueUI>();
             var panel = new GameObject("Response Menu").AddComponent<Wrappers.StandardUIMenuPanel>();
             panel.transform.SetParent(ui.transform);
             var buttons = new List<PixelCrushers.DialogueSystem.StandardUIResponseButton>();
             for (int i = 0; i < 2; i++)
             {
-                // The button wakes with its AlvetroButton (and Image) on the same object.
+                // The button clicks its AlvetroButton (with its Image) on the same object.
                 var buttonObject = new GameObject("Response" + i);
                 buttonObject.AddComponent<RectTransform>();
                 buttonObject.AddComponent<Image>();
-                buttonObject.AddComponent<AlvetroButton>();
-                buttons.Add(buttonObject.AddComponent<Wrappers.StandardUIResponseButton>());
-                Placeholders.Wire(buttonObject);
+                var responseButton = buttonObject.AddComponent<Wrappers.StandardUIResponseButton>();
+                SetField(responseButton, "alvetroButton", buttonObject.AddComponent<AlvetroButton>());
+                buttons.Add(responseButton);
                 buttonObject.transform.SetParent(panel.transform);
                 buttonObject.GetComponent<RectTransform>().position = new Vector3(0f, -60f * i, 0f);
             }
             panel.buttons = buttons.ToArray();
             panel.gameObject.SetActive(false);
             new GameObject("Continue").AddComponent<CustomUIContinueButtonFastForward>().transform.SetParent(ui.transform);
-            return ui;
         }
 
         /// <summary>
@@ -379,18 +237,6 @@ namespace MIVEREX.Tests
             Frames(1);
         }
 
-        public static void StartDialogueView()
-        {
-            DialogueWrapperViewController.Init();
-            OnShutdown(DialogueWrapperViewController.Deinit);
-        }
-
-        public static void StartQuests()
-        {
-            QuestController.Init();
-            OnShutdown(QuestController.Deinit);
-        }
-
         public static void Frames(int count)
         {
             for (int i = 0; i < count; i++) Engine.Frame(FRAME);
@@ -421,20 +267,11 @@ namespace MIVEREX.Tests
             }
             throw new MissingFieldException(target.GetType().Name, name);
         }
-
-        public static void Shutdown()
-        {
-            RunDeinits();
-            Driver.OnUpdate = null;
-            Driver.OnLateUpdate = null;
-            Engine.Reset();
-            if (SaveFolder != null && Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
-        }
     }
 
     public class StoryTests : IDisposable
     {
-        public StoryTests() => StoryGame.Boot();
+        public StoryTests() => StoryGame.SaveFolder = GameFixture.NewSaveFolder();
 
         public void Dispose() => StoryGame.Shutdown();
 
@@ -443,9 +280,9 @@ namespace MIVEREX.Tests
         [Fact]
         public void ExperienceIsEarnedSpentShownOnTheHudAndSaved()
         {
-            var counter = StoryGame.Place<CurrencyStateView>("ExpCounter");
-            StoryGame.StartCurrencyAndTime();
-            CurrencyViewController.Init();
+            CurrencyStateView counter = null;
+            void PlaceCounter() => counter = StoryGame.Place<CurrencyStateView>("ExpCounter");
+            StoryGame.Start(PlaceCounter);
             var amountText = StoryGame.Field<TMP_Text>(counter, "amountText");
             Assert.Equal("0", amountText.text);
             Assert.Equal("Icon_Exp", StoryGame.Field<Image>(counter, "currencyIcon").sprite.name);
@@ -456,30 +293,28 @@ namespace MIVEREX.Tests
             Assert.Equal(25, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
             Assert.Equal("25", amountText.text);
 
-            SaveLoadingController.SaveAllModules();
-            CurrencyController.Deinit();
-            SaveLoadingController.Init();
-            CurrencyController.Preinit();
-            StoryGame.StartCurrencyAndTime();
+            // The main scene is loaded again: its counter is a new object, which keeps updating.
+            StoryGame.SaveAndReload(PlaceCounter);
             Assert.Equal(25, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+            CurrencyController.AddCurrency(CurrencyType.Exp, 7);
+            Assert.Equal("32", StoryGame.Field<TMP_Text>(counter, "amountText").text);
         }
 
         [Fact]
         public void CurrencyCommandsListTheCurrenciesAndAddToOne()
         {
-            StoryGame.StartCurrencyAndTime();
+            StoryGame.Start();
 
-            CommandController.Execute("currencylist");
-            Assert.Equal("Exp -- 0\n", CommandController.Scrollback.Last());
+            Assert.Equal("Exp -- 0\n", GameFixture.Type("currencylist"));
 
-            CommandController.Execute("currencyadd 0 5");
+            GameFixture.Type("currencyadd 0 5");
             Assert.Equal(5, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
         }
 
         [Fact]
         public void CurrencyNeverGoesBelowZeroAndDeathTakesItsShare()
         {
-            StoryGame.StartCurrencyAndTime();
+            StoryGame.Start();
             CurrencyController.AddCurrency(CurrencyType.Exp, 10);
             CurrencyController.SubtractCurrency(CurrencyType.Exp, 25);
             Assert.Equal(0, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
@@ -490,38 +325,12 @@ namespace MIVEREX.Tests
             Assert.Equal(80, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
         }
 
-        [Fact]
-        public void HudCountersOfAReloadedSceneKeepUpdating()
-        {
-            var first = StoryGame.Place<CurrencyStateView>("ExpCounter");
-            StoryGame.StartCurrencyAndTime();
-            CurrencyViewController.Init();
-
-            // The main scene is left and loaded again: its counters are new objects.
-            CurrencyController.Deinit();
-            UnityEngine.Object.DestroyImmediate(first.gameObject);
-            var second = StoryGame.Place<CurrencyStateView>("ExpCounter");
-            StoryGame.StartCurrencyAndTime();
-            CurrencyViewController.Init();
-
-            CurrencyController.AddCurrency(CurrencyType.Exp, 7);
-            Assert.Equal("7", StoryGame.Field<TMP_Text>(second, "amountText").text);
-        }
-
         // ---- cutscene ----
-
-        private static CutsceneController StartCutscenes()
-        {
-            var controller = StoryGame.Place<CutsceneController>("Cutscene");
-            StoryGame.StartCurrencyAndTime();
-            CutsceneController.Init();
-            return controller;
-        }
 
         [Fact]
         public void CutscenePlaysToItsEndThenHandsBackInput()
         {
-            StartCutscenes();
+            StoryGame.Start();
             bool ended = false;
             CutsceneController.Play(CutsceneType.WakingUp, () => ended = true);
             Assert.True(CutsceneController.IsPlaying);
@@ -541,7 +350,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void HoldingSkipForASecondSkipsTheCutsceneAndALetGoDrainsTheMeter()
         {
-            StartCutscenes();
+            StoryGame.Start();
             bool ended = false;
             CutsceneController.Play(CutsceneType.WakingUp, () => ended = true);
             var skip = Input.ControlScheme.Default.Skip;
@@ -562,11 +371,17 @@ namespace MIVEREX.Tests
 
         // ---- combat tutorial ----
 
+        private static CombatTutorialPopup StartCombatTutorial()
+        {
+            CombatTutorialPopup popup = null;
+            StoryGame.Start(() => popup = StoryGame.Place<CombatTutorialPopup>("CombatTutorialPopup"));
+            return popup;
+        }
+
         [Fact]
         public void CombatTutorialPausesGameTimeUntilItsContinueButton()
         {
-            StoryGame.StartCurrencyAndTime();
-            var popup = StoryGame.Place<CombatTutorialPopup>("CombatTutorialPopup");
+            var popup = StartCombatTutorial();
             popup.Open();
             Assert.True(GameTimeController.ModuleState.GamePaused);
             Assert.True(Input.IsRegionOnStack(Input.InputRegion.CombatTutorialPopup));
@@ -584,8 +399,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void CombatTutorialClosesOnReleaseOfThePrimaryAction()
         {
-            StoryGame.StartCurrencyAndTime();
-            var popup = StoryGame.Place<CombatTutorialPopup>("CombatTutorialPopup");
+            var popup = StartCombatTutorial();
             popup.Open();
             var primary = Input.ControlScheme.Default.UIActionPrimary;
             primary.StandInPress();
@@ -599,24 +413,23 @@ namespace MIVEREX.Tests
 
         // ---- notifications ----
 
+        /// <summary>The scene's notification panel with its slots and views, as its prefab holds them.</summary>
         private static List<NotificationView> StartNotifications(int slots)
         {
-            var panel = StoryGame.Place<NotificationPanel>("NotificationPanel");
-            var slotTransforms = new RectTransform[slots];
             var views = new List<NotificationView>();
-            for (int i = 0; i < slots; i++)
+            StoryGame.Start(() =>
             {
-                slotTransforms[i] = new GameObject("Slot" + i).AddComponent<RectTransform>();
-                slotTransforms[i].position = new Vector3(0f, 100f * i, 0f);
-                views.Add(StoryGame.Place<NotificationView>("NotificationView" + i));
-            }
-            StoryGame.SetField(panel, "notificationSlots", slotTransforms);
-            StoryGame.StartCurrencyAndTime();
-            NotificationViewController.Init(BaseSettings<NotificationBaseSettings, NotificationSettings>.Settings);
-            StoryGame.Driver.OnUpdate += NotificationViewController.Update;
+                var slotTransforms = new RectTransform[slots];
+                for (int i = 0; i < slots; i++)
+                {
+                    slotTransforms[i] = new GameObject("Slot" + i).AddComponent<RectTransform>();
+                    slotTransforms[i].position = new Vector3(0f, 100f * i, 0f);
+                    views.Add(StoryGame.Place<NotificationView>("NotificationView" + i));
+                }
+                StoryGame.SetField(StoryGame.Find<NotificationPanel>(), "notificationSlots", slotTransforms);
+            });
             return views;
         }
-
         private static string ShownText(NotificationView view) => StoryGame.Field<TMP_Text>(view, "notificationText").text;
 
         [Fact]
@@ -663,39 +476,9 @@ namespace MIVEREX.Tests
         // ---- journal ----
 
         [Fact]
-        public void NoteAndPhotoPickedUpInTheWorldAreKeptInPickupOrderAndSaved()
-        {
-            var photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(3f, 0f, 0f));
-            var note = StoryGame.PlaceJournalItem(JournalItemType.Note, "Note_HermitLetter", new Vector3(-3f, 0f, 0f));
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
-            var added = new List<(JournalItemType, string)>();
-            JournalController.JournalItemAdded.AddListener((type, id) => added.Add((type, id)));
-
-            StoryGame.Interact(photo.transform);
-            StoryGame.Interact(note.transform);
-            Assert.Equal(new[] { (JournalItemType.Photo, "Photo_Lighthouse"), (JournalItemType.Note, "Note_HermitLetter") }, added);
-            Assert.False(photo.gameObject.activeSelf);
-            Assert.True(JournalController.IsNoteCollected("Note_HermitLetter"));
-            Assert.True(JournalController.CheckIfHasJournalItem(JournalItemType.Photo, "Photo_Lighthouse"));
-
-            StoryGame.SaveAndReload(() =>
-            {
-                photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(3f, 0f, 0f));
-                StoryGame.StartCurrencyAndTime();
-                StoryGame.StartJournal();
-            });
-            Assert.Equal(new[] { "Note_HermitLetter" }, JournalController.NotesIds);
-            Assert.Equal(new[] { "Photo_Lighthouse" }, JournalController.PhotosIds);
-            // What is in the journal no longer lies in the world.
-            Assert.False(photo.gameObject.activeSelf);
-        }
-
-        [Fact]
         public void AJournalItemHeldAlreadyOrUnknownIsNotAddedAgain()
         {
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
+            StoryGame.Start();
             int raised = 0;
             JournalController.JournalItemAdded.AddListener((_, _) => raised++);
 
@@ -709,18 +492,25 @@ namespace MIVEREX.Tests
         }
         // ---- delivery points ----
 
-        [Fact]
-        public void ItemsHandedInAtTheWoodpileCompleteItAndTheCompletionIsSaved()
+        private static DeliveryPointView StartDeliveryGame()
         {
-            var (view, popup) = StoryGame.PlaceWoodpile();
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            StoryGame.StartDeliveryPoints();
-            StoryGame.Frames(1);
+            DeliveryPointView view = null;
+            StoryGame.Start(() => view = StoryGame.PlaceWoodpile().view);
+            return view;
+        }
+
+        [Fact]
+        public void ItemsHandedInAtTheWoodpileCompleteItAndWhatItHoldsIsSaved()
+        {
+            var view = StartDeliveryGame();
             var changed = new List<int>();
             var completed = new List<string>();
-            DeliveryPointsController.OnDeliveryPointStateChanged.AddListener(state => changed.Add(state.DeliveredItemCounts[0]));
-            DeliveryPointsController.OnDeliveryPointCompleted.AddListener((_, state) => completed.Add(state.DeliveryPointID));
+            void Listen()
+            {
+                DeliveryPointsController.OnDeliveryPointStateChanged.AddListener(state => changed.Add(state.DeliveredItemCounts[0]));
+                DeliveryPointsController.OnDeliveryPointCompleted.AddListener((_, state) => completed.Add(state.DeliveryPointID));
+            }
+            Listen();
             // The hermit's quest opens the woodpile.
             DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
             StoryGame.GiveItems(StoryGame.Stick, 2);
@@ -732,6 +522,16 @@ namespace MIVEREX.Tests
             Assert.Equal(new[] { 2 }, changed);
             Assert.Equal(0, InventoryController.GetTotalItemCount(StoryGame.Stick));
             Assert.False(DeliveryPointsController.FindLatestDeliveryPointState().IsCompleted);
+
+            // What the unfinished point holds is saved.
+            StoryGame.SaveAndReload(() => view = StoryGame.PlaceWoodpile().view);
+            Listen();
+            // The hermit's quest opens the woodpile again.
+            StoryGame.Frames(1);
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            StoryGame.Interact(view.transform);
+            Assert.Equal(2, DeliveryPointsController.FindLatestDeliveryPointState().DeliveredItemCounts[0]);
+            Assert.False(DeliveryPointsController.IsCompleted("HermitWoodpile"));
 
             StoryGame.GiveItems(StoryGame.Stick, 2);
             StoryGame.HoldDeliver();
@@ -746,52 +546,15 @@ namespace MIVEREX.Tests
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.DeliveryPointPopup));
             Assert.False(GameTimeController.ModuleState.GamePaused);
 
-            StoryGame.SaveAndReload(() =>
-            {
-                StoryGame.PlaceWoodpile();
-                StoryGame.StartCurrencyAndTime();
-                StoryGame.StartItems();
-                StoryGame.StartDeliveryPoints();
-            });
+            StoryGame.SaveAndReload(() => StoryGame.PlaceWoodpile());
             Assert.True(DeliveryPointsController.IsDeliveryPointCompleted("HermitWoodpile"));
             Assert.Equal(1, InventoryController.GetTotalItemCount(StoryGame.Stick));
         }
 
         [Fact]
-        public void ItemsDeliveredToAnUnfinishedPointAreSaved()
-        {
-            var (view, _) = StoryGame.PlaceWoodpile();
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            StoryGame.StartDeliveryPoints();
-            StoryGame.Frames(1);
-            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
-            StoryGame.GiveItems(StoryGame.Stick, 2);
-            StoryGame.Interact(view.transform);
-            StoryGame.HoldDeliver();
-
-            StoryGame.SaveAndReload(() =>
-            {
-                view = StoryGame.PlaceWoodpile().view;
-                StoryGame.StartCurrencyAndTime();
-                StoryGame.StartItems();
-                StoryGame.StartDeliveryPoints();
-            });
-            StoryGame.Frames(1);
-            StoryGame.Interact(view.transform);
-            var state = DeliveryPointsController.FindLatestDeliveryPointState();
-            Assert.Equal(2, state.DeliveredItemCounts[0]);
-            Assert.False(DeliveryPointsController.IsCompleted("HermitWoodpile"));
-        }
-
-        [Fact]
         public void AnInactivePointTakesNoItems()
         {
-            var (view, _) = StoryGame.PlaceWoodpile();
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            StoryGame.StartDeliveryPoints();
-            StoryGame.Frames(1);
+            var view = StartDeliveryGame();
             StoryGame.GiveItems(StoryGame.Stick, 3);
 
             StoryGame.Interact(view.transform);
@@ -803,12 +566,12 @@ namespace MIVEREX.Tests
         [Fact]
         public void ItemsHandedInFillEveryRequirementForTheSameItemInTurn()
         {
-            StoryGame.PlaceWoodpile();
-            var woodshed = StoryGame.PlaceDeliveryPoint("CabinWoodshed", new Vector3(-8f, 0f, 5f));
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            StoryGame.StartDeliveryPoints();
-            StoryGame.Frames(1);
+            DeliveryPointView woodshed = null;
+            StoryGame.Start(() =>
+            {
+                StoryGame.PlaceWoodpile();
+                woodshed = StoryGame.PlaceDeliveryPoint("CabinWoodshed", new Vector3(-8f, 0f, 5f));
+            });
             // The woodshed wants sticks twice: two, then one more.
             StoryGame.GiveItems(StoryGame.Stick, 5);
 
@@ -822,18 +585,6 @@ namespace MIVEREX.Tests
 
         // ---- survival streak ----
 
-        private static void StartDays()
-        {
-            StoryGame.StartCurrencyAndTime();
-            DayNightCycleController.Init(DayNightCycleBaseSettings.Settings);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(SurvivedStreakController), out SurvivedStreakSaveData _);
-            SurvivedStreakController.Init(SurvivedStreakBaseSettings.Settings);
-            SurvivedStreakViewController.Init();
-            StoryGame.OnShutdown(DayNightCycleController.Deinit);
-            StoryGame.OnShutdown(SurvivedStreakController.Deinit);
-            StoryGame.Driver.OnUpdate += DayNightCycleController.Update;
-        }
-
         private static void LiveThroughADay()
         {
             GameTimeController.SkipGameTime(DayNightCycleBaseSettings.Settings.FullDayDurationInSeconds);
@@ -843,8 +594,8 @@ namespace MIVEREX.Tests
         [Fact]
         public void EachNewDayLivedThroughCountsTowardsTheStreakAndPaysItsReward()
         {
-            var counter = StoryGame.Place<SurvivedStreakView>("StreakCounter");
-            StartDays();
+            SurvivedStreakView counter = null;
+            StoryGame.Start(() => counter = StoryGame.Place<SurvivedStreakView>("StreakCounter"));
             var streaks = new List<SurvivedStreakController.SurvivalStreakInfo>();
             SurvivedStreakController.OnSurvivalStreak.AddListener(streaks.Add);
 
@@ -855,7 +606,7 @@ namespace MIVEREX.Tests
             Assert.Equal("2", StoryGame.Field<TMP_Text>(counter, "daysText").text);
             Assert.All(streaks, s => Assert.Equal((CurrencyType.Exp, 15, true), (s.RewardCurrencyType, s.RewardCurrencyAmount, s.IsRecord)));
 
-            StoryGame.SaveAndReload(StartDays);
+            StoryGame.SaveAndReload();
             Assert.Equal(2, SurvivedStreakController.DaysSurvivedInARow);
             LiveThroughADay();
             Assert.Equal(3, SurvivedStreakController.LastDayRecord);
@@ -864,7 +615,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void DeathStartsTheStreakOverAndKeepsTheRecord()
         {
-            StartDays();
+            StoryGame.Start();
             LiveThroughADay();
             LiveThroughADay();
 
@@ -883,7 +634,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void ADayReachedAgainAfterTimeWentBackIsNotCountedTwice()
         {
-            StartDays();
+            StoryGame.Start();
             LiveThroughADay();
             // Death with time reset to the start of the day, then back over the same day line.
             GameTimeController.SkipGameTime(-DayNightCycleBaseSettings.Settings.FullDayDurationInSeconds);
@@ -894,25 +645,23 @@ namespace MIVEREX.Tests
 
         // ---- scene sequences ----
 
-        private static Transform StartSequences(out SequenceAreaTriggerView trigger)
+        private static void PlaceHermitCampTrigger()
         {
-            trigger = StoryGame.Place<SequenceAreaTriggerView>("HermitCampTrigger", false);
+            var trigger = StoryGame.Place<SequenceAreaTriggerView>("HermitCampTrigger");
             StoryGame.SetField(trigger, "triggerID", "Trigger_HermitCamp");
             trigger.transform.position = new Vector3(20f, 0f, 0f);
-            trigger.gameObject.SetActive(true);
-            var player = new GameObject("Player").transform;
-            StoryGame.StartCurrencyAndTime();
-            SceneSequenceController.Init();
-            SceneSequenceController.SetPlayerTransform(player);
-            StoryGame.OnShutdown(SceneSequenceController.Deinit);
-            StoryGame.Driver.OnUpdate += SceneSequenceController.Update;
-            return player;
+        }
+
+        private static Transform StartSequences()
+        {
+            StoryGame.Start(PlaceHermitCampTrigger);
+            return PlayerController.PlayerTransform;
         }
 
         [Fact]
         public void EnteringTheAreaTriggerRunsTheSequenceStepsToTheEndOnce()
         {
-            var player = StartSequences(out _);
+            var player = StartSequences();
             StoryGame.Frames(2);
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
 
@@ -930,7 +679,8 @@ namespace MIVEREX.Tests
             StoryGame.Frames(2);
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
 
-            StoryGame.SaveAndReload(() => player = StartSequences(out _));
+            StoryGame.SaveAndReload(PlaceHermitCampTrigger);
+            player = PlayerController.PlayerTransform;
             player.position = new Vector3(18f, 0f, 0f);
             StoryGame.Frames(2);
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
@@ -939,7 +689,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void ACompletedSequenceStartedAgainWithoutForceIsSkipped()
         {
-            StartSequences(out _);
+            StartSequences();
             SceneSequenceController.StartSequence("Seq_HermitCamp");
             StoryGame.Seconds(1.2f);
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.SceneSequence));
@@ -955,17 +705,26 @@ namespace MIVEREX.Tests
         }
         // ---- quests ----
 
-        private static void StartQuestGame(out DeliveryPointView woodpile)
+        /// <summary>
+        /// The woodpile, the scene's dialogue UI and the hermit, as the level holds them; a new game,
+        /// or the game loaded again on its save.
+        /// </summary>
+        private static Transform StartHermitGame(out DeliveryPointView woodpile, bool reload = false)
         {
-            woodpile = StoryGame.PlaceWoodpile().view;
-            StoryGame.PlaceDialogue();
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            StoryGame.StartJournal();
-            StoryGame.StartDialogueView();
-            StoryGame.StartDeliveryPoints();
-            StoryGame.StartQuests();
-            StoryGame.Frames(1);
+            DeliveryPointView placed = null;
+            DialogueCharacterView hermit = null;
+            void Place()
+            {
+                placed = StoryGame.PlaceWoodpile().view;
+                StoryGame.PlaceDialogue();
+                hermit = StoryGame.Place<DialogueCharacterView>("Hermit");
+                StoryGame.SetField(hermit, "actor", "Hermit");
+                hermit.transform.position = new Vector3(-5f, 0f, 2f);
+            }
+            if (reload) StoryGame.SaveAndReload(Place);
+            else StoryGame.Start(Place);
+            woodpile = placed;
+            return hermit.transform;
         }
 
         private static QuestState Quest(string id) => QuestController.CurrentQuests.FirstOrDefault(q => q.QuestID == id);
@@ -982,13 +741,17 @@ namespace MIVEREX.Tests
         [Fact]
         public void QuestAcceptedInConversationProgressesThroughItsObjectivesToCompletionAndIsSaved()
         {
-            StartQuestGame(out var woodpile);
+            StartHermitGame(out var woodpile);
             var started = new List<string>();
             var newObjectives = new List<string>();
             var completed = new List<string>();
-            QuestController.OnQuestStarted.AddListener(q => started.Add(q.QuestID));
-            QuestController.OnNewObjectivesCreated.AddListener(q => newObjectives.Add(q.QuestID + ":" + q.VisibleObjectiveSetIndex));
-            QuestController.OnQuestCompleted.AddListener(q => completed.Add(q.QuestID));
+            void Listen()
+            {
+                QuestController.OnQuestStarted.AddListener(q => started.Add(q.QuestID));
+                QuestController.OnNewObjectivesCreated.AddListener(q => newObjectives.Add(q.QuestID + ":" + q.VisibleObjectiveSetIndex));
+                QuestController.OnQuestCompleted.AddListener(q => completed.Add(q.QuestID));
+            }
+            Listen();
             Assert.Null(Quest("Q_HermitWood"));
 
             // The hermit asks for wood; the player says "I will."
@@ -1009,6 +772,13 @@ namespace MIVEREX.Tests
             Assert.Equal(new[] { "Q_HermitWood:0", "Q_HermitWood:1" }, newObjectives);
             Assert.Empty(completed);
 
+            // The progress midway is saved and its objective's trigger armed again.
+            StartHermitGame(out woodpile, reload: true);
+            Listen();
+            var quest = Quest("Q_HermitWood");
+            Assert.Equal(1, quest.VisibleObjectiveSetIndex);
+            Assert.Equal(new[] { 0 }, quest.CurrentObjectivesProgress);
+
             DialogueManager.StartConversation("Hermit_Thanks", null);
             StoryGame.Frames(2);
             Assert.Equal(new[] { "Q_HermitWood" }, completed);
@@ -1016,35 +786,15 @@ namespace MIVEREX.Tests
             Assert.Equal(PixelCrushers.DialogueSystem.QuestState.Success, Quest("Q_HermitWood").State);
             StoryGame.Continue();
 
-            StoryGame.SaveAndReload(() => StartQuestGame(out woodpile));
+            StartHermitGame(out woodpile, reload: true);
             Assert.True(QuestController.IsQuestCompleted("Q_HermitWood"));
             Assert.Equal(PixelCrushers.DialogueSystem.QuestState.Active, Quest("Q_Memories").State);
         }
 
         [Fact]
-        public void QuestProgressMidwayIsSavedAndItsObjectiveTriggersArmedAgain()
-        {
-            StartQuestGame(out var woodpile);
-            DialogueManager.StartConversation("Hermit_Greeting", null);
-            StoryGame.Continue();
-            StoryGame.ChooseResponse(0);
-            StoryGame.Continue();
-            FillWoodpile(woodpile);
-            Assert.Equal(1, Quest("Q_HermitWood").VisibleObjectiveSetIndex);
-
-            StoryGame.SaveAndReload(() => StartQuestGame(out woodpile));
-            var quest = Quest("Q_HermitWood");
-            Assert.Equal(1, quest.VisibleObjectiveSetIndex);
-            Assert.Equal(new[] { 0 }, quest.CurrentObjectivesProgress);
-            DialogueManager.StartConversation("Hermit_Thanks", null);
-            StoryGame.Frames(2);
-            Assert.True(QuestController.IsQuestCompleted("Q_HermitWood"));
-        }
-
-        [Fact]
         public void DecliningTheHermitLeavesTheQuestUnstarted()
         {
-            StartQuestGame(out _);
+            StartHermitGame(out _);
             DialogueManager.StartConversation("Hermit_Greeting", null);
             StoryGame.Continue();
             StoryGame.ChooseResponse(1);
@@ -1056,24 +806,25 @@ namespace MIVEREX.Tests
         [Fact]
         public void JournalItemsFoundBeforeAQuestStartsCountWhenItsObjectivesArrive()
         {
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
+            // In the shipped data no quest starts after the journal can hold anything ("Memories"
+            // starts with the game), so the quests start again here on a journal that holds two
+            // keepsakes, before the play button writes a save.
+            GameFixture.Start(StoryGame.SaveFolder, clickPlay: false);
+            QuestController.Deinit();
             JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter");
             JournalController.AddJournalItem(JournalItemType.Photo, "Photo_Lighthouse");
             var completed = new List<string>();
             QuestController.OnQuestCompleted.AddListener(q => completed.Add(q.QuestID));
 
             // "Memories" starts with the game and wants two keepsakes.
-            StoryGame.StartQuests();
+            QuestController.Init();
             Assert.Equal(new[] { "Q_Memories" }, completed);
         }
 
         [Fact]
         public void ProgressQuestCountsOnlyForAStartedQuestsVisibleObjectives()
         {
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
-            StoryGame.StartQuests();
+            StoryGame.Start();
             Assert.True(QuestController.HasNewObjectives());
 
             QuestController.ProgressQuest("Q_HermitWood", 0, 1);
@@ -1089,40 +840,32 @@ namespace MIVEREX.Tests
         [Fact]
         public void QuestBoardShowsTheStartedQuestsAndTheChosenQuestsObjectives()
         {
-            var board = StoryGame.Place<QuestBoardPopupView>("QuestBoard", false);
+            QuestBoardPopupView board = null;
             var buttons = new List<QuestBoardButton>();
-            for (int i = 0; i < 12; i++)
+            // The scene's quest board with its buttons, held by the equipment popup as its quest
+            // panel, as their prefabs hold them.
+            StoryGame.Start(() =>
             {
-                var buttonObject = new GameObject("QuestButton" + i);
-                buttonObject.SetActive(false);
-                buttonObject.AddComponent<RectTransform>();
-                buttonObject.AddComponent<Image>();
-                buttons.Add(buttonObject.AddComponent<QuestBoardButton>());
-                Placeholders.Wire(buttonObject);
-                buttonObject.SetActive(true);
-            }
-            StoryGame.SetField(board, "questBoardButtons", buttons);
-            var questPopup = StoryGame.Place<QuestPopupView>("QuestPopup");
-            // The equipment popup holds the board as its quest panel.
-            var equipment = StoryGame.Place<EquipmentPopup>("EquipmentPopup", false);
-            StoryGame.SetField(equipment, "panelParents", new[]
-            {
-                new EquipmentPopup.EquipmentPanelParent
+                board = StoryGame.Find<QuestBoardPopupView>();
+                for (int i = 0; i < 12; i++)
                 {
-                    panel = EquipmentPanel.QuestBoard,
-                    panelParent = board.gameObject,
-                    tabButton = StoryGame.Place<EquipmentTabButtonView>("QuestBoardTab")
+                    var buttonObject = new GameObject("QuestButton" + i);
+                    buttonObject.AddComponent<RectTransform>();
+                    buttonObject.AddComponent<Image>();
+                    buttons.Add(buttonObject.AddComponent<QuestBoardButton>());
                 }
+                StoryGame.SetField(board, "questBoardButtons", buttons);
+                StoryGame.SetField(StoryGame.Find<EquipmentPopup>(), "panelParents", new[]
+                {
+                    new EquipmentPopup.EquipmentPanelParent
+                    {
+                        panel = EquipmentPanel.QuestBoard,
+                        panelParent = board.gameObject,
+                        tabButton = StoryGame.Place<EquipmentTabButtonView>("QuestBoardTab")
+                    }
+                });
             });
-            equipment.gameObject.SetActive(true);
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
-            QuestViewController.Init(QuestsBaseSettings.Settings);
-            StoryGame.OnShutdown(QuestViewController.Deinit);
-            EquipmentViewController.Init(StoryGame.Asset<EquipmentBaseSettings>("EquipmentBaseSettings").Settings);
-            StoryGame.OnShutdown(EquipmentViewController.Deinit);
-            StoryGame.StartQuests();
-            Input.PushRegion(Input.InputRegion.Main);
+            var questPopup = StoryGame.Find<QuestPopupView>();
             Assert.False(questPopup.gameObject.activeSelf);
             Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.QuestBoard));
 
@@ -1152,20 +895,10 @@ namespace MIVEREX.Tests
 
         // ---- achievements ----
 
-        private static void StartAchievements()
-        {
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
-            StoryGame.StartQuests();
-            GameplayAchievementsController.Init();
-            StoryGame.OnShutdown(GameplayAchievementsController.Deinit);
-            StoryGame.Driver.OnLateUpdate += GameplayAchievementsController.LateUpdate;
-        }
-
         [Fact]
         public void AnAchievementUnlocksOnSteamOnceItsConditionHolds()
         {
-            StartAchievements();
+            StoryGame.Start();
             StoryGame.Frames(10);
             Assert.Empty(SteamManager.UnlockedAchievements);
 
@@ -1177,7 +910,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void AnAchievementMetWhileSteamIsDownUnlocksOnceSteamIsBack()
         {
-            StartAchievements();
+            StoryGame.Start();
             SteamManager.Initialized = false;
             JournalController.AddJournalItem(JournalItemType.Photo, "Photo_Lighthouse");
             StoryGame.Frames(10);
@@ -1191,10 +924,10 @@ namespace MIVEREX.Tests
         [Fact]
         public void AchievementsAlreadyEarnedInTheSaveUnlockAtStart()
         {
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartJournal();
+            StoryGame.Start();
             JournalController.AddJournalItem(JournalItemType.Note, "Note_HermitLetter");
-            StoryGame.SaveAndReload(StartAchievements);
+            // Saved before a frame passes on to Steam.
+            StoryGame.SaveAndReload();
             Assert.Equal(new[] { "ACH_ALL_NOTES" }, SteamManager.UnlockedAchievements);
         }
 
@@ -1202,13 +935,10 @@ namespace MIVEREX.Tests
 
         private static HintView StartHints()
         {
-            var view = StoryGame.Place<HintView>("HintView");
-            StoryGame.StartCurrencyAndTime();
-            HintsViewController.Init(HintsBaseSettings.Settings);
-            StoryGame.OnShutdown(HintsViewController.Deinit);
+            HintView view = null;
+            StoryGame.Start(() => view = StoryGame.Place<HintView>("HintView"));
             return view;
         }
-
         private static string ShownHint(HintView view) =>
             StoryGame.Field<GameObject>(view, "mainGameObject").activeSelf ? StoryGame.Field<TMP_Text>(view, "hintText").text : null;
 
@@ -1244,31 +974,10 @@ namespace MIVEREX.Tests
 
         // ---- dialogue ----
 
-        private static Transform StartDialogueGame(out DeliveryPointView woodpile)
-        {
-            woodpile = StoryGame.PlaceWoodpile().view;
-            StoryGame.PlaceDialogue();
-            var hermit = StoryGame.Place<DialogueCharacterView>("Hermit", false);
-            StoryGame.SetField(hermit, "actor", "Hermit");
-            hermit.transform.position = new Vector3(-5f, 0f, 2f);
-            hermit.gameObject.SetActive(true);
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            StoryGame.StartDialogueView();
-            var settings = StoryGame.Asset<DialogueSystemWrapperSettingsBase>("DialogueSystemWrapperSettingsBase").Settings;
-            DialogueWrapperController.Init(settings);
-            DialogueSoundController.Init();
-            StoryGame.OnShutdown(DialogueWrapperController.Deinit);
-            StoryGame.OnShutdown(DialogueSoundController.Deinit);
-            StoryGame.StartDeliveryPoints();
-            StoryGame.Frames(1);
-            return hermit.transform;
-        }
-
         [Fact]
         public void TalkingToTheHermitAndAcceptingSetsTheVariableAndEndsTheConversation()
         {
-            var hermit = StartDialogueGame(out _);
+            var hermit = StartHermitGame(out _);
             var ended = new List<string>();
             DialogueWrapperController.OnConversationEnded.AddListener(ended.Add);
             Assert.Equal("false", DialogueLua.GetVariable("HermitHelped").asString);
@@ -1293,7 +1002,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void TheThanksIsOfferedOnceTheWoodpileIsFinishedGivesItsRewardAndIsSaved()
         {
-            var hermit = StartDialogueGame(out var woodpile);
+            var hermit = StartHermitGame(out var woodpile);
             StoryGame.Interact(hermit);
             StoryGame.Continue();
             StoryGame.ChooseResponse(0);
@@ -1321,11 +1030,8 @@ namespace MIVEREX.Tests
             Assert.Equal(2, MIVEREX.Inventory.InventoryController.GetTotalItemCount(StoryGame.Charcoal));
             Assert.Equal(1, DialogueWrapperController.FinishedDialoguesCount);
 
-            StoryGame.SaveAndReload(() =>
-            {
-                hermit = StartDialogueGame(out _);
-                DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
-            });
+            hermit = StartHermitGame(out _, reload: true);
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
             Assert.Equal("true", DialogueLua.GetVariable("HermitHelped").asString);
             Assert.True(DeliveryPointsController.IsCompleted("HermitWoodpile"));
             // The thanks was a one-time conversation.
@@ -1338,26 +1044,14 @@ namespace MIVEREX.Tests
 
         // ---- conditioned hints ----
 
-        private static HintView StartConditionedHints()
-        {
-            var view = StoryGame.Place<HintView>("HintView");
-            StoryGame.StartCurrencyAndTime();
-            StoryGame.StartItems();
-            HintsViewController.Init(HintsBaseSettings.Settings);
-            StoryGame.OnShutdown(HintsViewController.Deinit);
-            ConditionedHitsController.Init();
-            StoryGame.OnShutdown(ConditionedHitsController.Deinit);
-            return view;
-        }
-
         private static List<string> RecordHints()
         {
             var shown = new List<string>();
-            StoryGame.Driver.OnUpdate += () =>
+            StoryGame.EveryFrame(() =>
             {
                 var hint = HintsViewController.CurrentHint;
                 if (hint != null && (shown.Count == 0 || shown[^1] != hint)) shown.Add(hint);
-            };
+            });
             return shown;
         }
 
@@ -1370,44 +1064,28 @@ namespace MIVEREX.Tests
             }
         }
 
-        private static void StartHintGame(out DeliveryPointView woodpile)
+        /// <summary>The woodpile and the cabin's door: entrance 0 leads out, entrance 1 in.</summary>
+        private static void PlaceWoodpileAndCabinDoor()
         {
-            woodpile = StoryGame.PlaceWoodpile().view;
-            // The cabin's door: entrance 0 leads out, entrance 1 in.
+            StoryGame.PlaceWoodpile();
             for (int id = 0; id < 2; id++)
             {
-                var entrance = StoryGame.Place<Interior.InteriorEntrance>("CabinDoor" + id, false);
+                var entrance = StoryGame.Place<Interior.InteriorEntrance>("CabinDoor" + id);
                 StoryGame.SetField(entrance, "id", id);
                 StoryGame.SetField(entrance, "isInterior", id == 1);
                 StoryGame.SetField(entrance, "teleportToId", 1 - id);
                 entrance.transform.position = new Vector3(30f + id, 0f, 30f);
-                entrance.gameObject.SetActive(true);
             }
-            var player = new GameObject("Player").transform;
-            Interior.InteriorController.SetExternalFunctions(new Interior.InteriorController.ExternalFunctions
-            {
-                TeleportTargetTo = position => player.position = position,
-                GetTargetPosition = () => player.position
-            });
-            StartConditionedHints();
-            Interior.InteriorController.Init(BaseSettings<Interior.InteriorsSettingsBase, Interior.InteriorSettings>.Settings);
-            StoryGame.OnShutdown(Interior.InteriorController.Deinit);
-            DayNightCycleController.Init(DayNightCycleBaseSettings.Settings);
-            StoryGame.OnShutdown(DayNightCycleController.Deinit);
-            StoryGame.Driver.OnUpdate += DayNightCycleController.Update;
-            StoryGame.StartDeliveryPoints();
-            StoryGame.Frames(1);
         }
 
         [Fact]
         public void EachKindOfConditionedHintShowsOnceWhenItsConditionHoldsAndStaysShownInTheSave()
         {
-            StartHintGame(out _);
+            GameFixture.Start(StoryGame.SaveFolder, PlaceWoodpileAndCabinDoor);
             var shown = RecordHints();
 
             // The first wake-up of a new game, after its delay.
-            PlayerController.OnPlayerWakeUp.Invoke();
-            StoryGame.Seconds(2.1f);
+            StoryGame.Seconds(10f);
             // Holding every ingredient of the stone axe.
             StoryGame.GiveItems(new MIVEREX.Items.ItemDefinition(MIVEREX.Items.ItemType.Material, 1, 0), 2);
             StoryGame.GiveItems(StoryGame.Stick, 2);
@@ -1426,8 +1104,9 @@ namespace MIVEREX.Tests
             PlayerController.OnPlayerWakeUp.Invoke();
             StoryGame.Seconds(40f);
 
+            // The radio's evening message, a day-night event, shows among them.
             Assert.Equal(new[] { "HINT_GAME_STARTED", "HINT_CRAFT_AXE", "HINT_WOODPILE_READY", "HINT_CABIN_ENTRANCE",
-                "HINT_NIGHT_OUTSIDE", "HINT_LOW_ENERGY", "HINT_PLAYER_RESPAWN" }.Select(Localization.LocalizationController.GetLocalizedString), shown);
+                "HINT_NIGHT_OUTSIDE", "HINT_LOW_ENERGY", "HINT_RADIO_DAY_1", "HINT_PLAYER_RESPAWN" }.Select(Localization.LocalizationController.GetLocalizedString), shown);
 
             // None of them shows a second time.
             PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.5f);
@@ -1439,9 +1118,9 @@ namespace MIVEREX.Tests
             PlayerController.OnReinitialized.Invoke();
             PlayerController.OnPlayerWakeUp.Invoke();
             StoryGame.Seconds(5f);
-            Assert.Equal(7, shown.Count);
+            Assert.Equal(8, shown.Count);
 
-            StoryGame.SaveAndReload(() => StartHintGame(out _));
+            StoryGame.SaveAndReload(PlaceWoodpileAndCabinDoor);
             shown = RecordHints();
             PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Energy, 0.1f);
             Interior.InteriorController.TeleportPlayerTo(0);
@@ -1452,7 +1131,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void AConditionThatDoesNotHoldShowsNoHint()
         {
-            StartHintGame(out _);
+            StoryGame.Start(PlaceWoodpileAndCabinDoor);
             var shown = RecordHints();
             // Another entrance, energy above the level or another need low, fewer sticks than the
             // woodpile needs, night inside the cabin.
@@ -1462,41 +1141,25 @@ namespace MIVEREX.Tests
             PlayerController.PlayerNeedStateChanged.Invoke(PlayerNeed.Hunger, 0.1f);
             StoryGame.GiveItems(StoryGame.Stick, 2);
             StoryGame.Seconds(5f);
-            Assert.Equal(new string[0], shown);
+            // Only the radio's evening message, a day-night event, shows.
+            Assert.Equal(new[] { Localization.LocalizationController.GetLocalizedString("HINT_RADIO_DAY_1") }, shown);
         }
 
-        // ---- journal views ----
+        // ---- journal pick-up and views ----
+
+        /// <summary>The scene's note and photo lists with their buttons, as their prefabs hold them.</summary>
+        private static void FitJournalPopups()
+        {
+            StoryGame.SetField(StoryGame.Find<NotesPopupView>(), "noteButtons", new List<NoteButton> { PlaceButton<NoteButton>("Note0"), PlaceButton<NoteButton>("Note1") });
+            StoryGame.SetField(StoryGame.Find<PhotosPopupView>(), "photoButtons", new List<PhotoButton> { PlaceButton<PhotoButton>("Photo0"), PlaceButton<PhotoButton>("Photo1") });
+        }
 
         private static T PlaceButton<T>(string name) where T : Component
         {
             var buttonObject = new GameObject(name);
-            buttonObject.SetActive(false);
             buttonObject.AddComponent<RectTransform>();
             buttonObject.AddComponent<UnityEngine.UI.Image>();
-            var button = buttonObject.AddComponent<T>();
-            Placeholders.Wire(buttonObject);
-            buttonObject.SetActive(true);
-            return button;
-        }
-
-        private static void StartJournalGame()
-        {
-            StoryGame.Place<NotePopupView>("NotePopup");
-            StoryGame.Place<PhotoPopupView>("PhotoPopup");
-            var notes = StoryGame.Place<NotesPopupView>("NotesPopup", false);
-            StoryGame.SetField(notes, "noteButtons", new List<NoteButton> { PlaceButton<NoteButton>("Note0"), PlaceButton<NoteButton>("Note1") });
-            notes.gameObject.SetActive(true);
-            var photos = StoryGame.Place<PhotosPopupView>("PhotosPopup", false);
-            StoryGame.SetField(photos, "photoButtons", new List<PhotoButton> { PlaceButton<PhotoButton>("Photo0"), PlaceButton<PhotoButton>("Photo1") });
-            photos.gameObject.SetActive(true);
-            StoryGame.Place<JournalView>("JournalView");
-            Enemies.EnemyDatabase.InitializeSettingsMap();
-            StoryGame.StartCurrencyAndTime();
-            DayNightCycleController.Init(DayNightCycleBaseSettings.Settings);
-            StoryGame.OnShutdown(DayNightCycleController.Deinit);
-            StoryGame.StartJournal();
-            JournalViewController.Init();
-            StoryGame.OnShutdown(JournalViewController.Deinit);
+            return buttonObject.AddComponent<T>();
         }
 
         private static void PressClose()
@@ -1508,12 +1171,19 @@ namespace MIVEREX.Tests
         }
 
         [Fact]
-        public void APickedUpNoteAndPhotoOpenInTheJournalAndAreListedThereAfterLoading()
+        public void APickedUpNoteAndPhotoOpenInTheJournalAreKeptInPickupOrderAndListedThereAfterLoading()
         {
-            var note = StoryGame.PlaceJournalItem(JournalItemType.Note, "Note_HermitLetter", new Vector3(2f, 0f, 0f));
-            var photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(-2f, 0f, 0f));
-            StartJournalGame();
+            JournalItemView note = null, photo = null;
+            void Place()
+            {
+                note = StoryGame.PlaceJournalItem(JournalItemType.Note, "Note_HermitLetter", new Vector3(2f, 0f, 0f));
+                photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(-2f, 0f, 0f));
+                FitJournalPopups();
+            }
+            StoryGame.Start(Place);
             var noteData = JournalDatabase.GetNote("Note_HermitLetter");
+            var added = new List<(JournalItemType, string)>();
+            JournalController.JournalItemAdded.AddListener((type, id) => added.Add((type, id)));
 
             StoryGame.Interact(note.transform);
             var notePopup = UnityEngine.Object.FindObjectOfType<NotePopupView>(true);
@@ -1538,8 +1208,16 @@ namespace MIVEREX.Tests
             PressClose();
             PressClose();
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.PhotosPopup));
+            Assert.Equal(new[] { (JournalItemType.Note, "Note_HermitLetter"), (JournalItemType.Photo, "Photo_Lighthouse") }, added);
+            Assert.False(photo.gameObject.activeSelf);
+            Assert.True(JournalController.IsNoteCollected("Note_HermitLetter"));
+            Assert.True(JournalController.CheckIfHasJournalItem(JournalItemType.Photo, "Photo_Lighthouse"));
 
-            StoryGame.SaveAndReload(StartJournalGame);
+            StoryGame.SaveAndReload(Place);
+            Assert.Equal(new[] { "Note_HermitLetter" }, JournalController.NotesIds);
+            Assert.Equal(new[] { "Photo_Lighthouse" }, JournalController.PhotosIds);
+            // What is in the journal no longer lies in the world.
+            Assert.False(photo.gameObject.activeSelf);
             JournalViewController.OpenNotesPanel();
             var buttons = StoryGame.Field<List<NoteButton>>(UnityEngine.Object.FindObjectOfType<NotesPopupView>(true), "noteButtons");
             Assert.True(buttons[0].gameObject.activeSelf);
@@ -1549,42 +1227,29 @@ namespace MIVEREX.Tests
 
         // ---- story sequences ----
 
-        private static List<Light> StartStoryGame(out Collider player)
+        /// <summary>The cabin's interior effect with its light, and the player's collider, as the level and the player's prefab hold them.</summary>
+        private static List<Light> PlaceCabinEffect()
         {
-            var cabin = StoryGame.Place<Interior.InteriorEffect>("CabinEffect", false);
+            var cabin = StoryGame.Place<Interior.InteriorEffect>("CabinEffect");
             StoryGame.SetField(cabin, "interiorID", "Cabin");
             var lights = new List<Light> { new GameObject("CabinLight").AddComponent<Light>() };
             StoryGame.SetField(cabin, "interiorLights", lights);
-            cabin.gameObject.SetActive(true);
-            player = new GameObject("Player").AddComponent<BoxCollider>();
-            player.gameObject.tag = "Player";
-            Enemies.EnemyDatabase.InitializeSettingsMap();
-            StoryGame.StartCurrencyAndTime();
-            Enemies.EnemyController.Init(BaseSettings<Enemies.EnemyBaseSettings, Enemies.EnemiesSettings>.Settings);
-            StoryGame.OnShutdown(Enemies.EnemyController.Deinit);
-            // A scene before this one may have left its interiors registered (WorldTests does not
-            // deinit InteriorViewController).
-            Interior.InteriorViewController.Deinit();
-            Interior.InteriorViewController.Init();
-            StoryGame.OnShutdown(Interior.InteriorViewController.Deinit);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(StorySequences.StorySequenceController), out var saveData);
-            StorySequences.StorySequenceController.Init(saveData);
-            StoryGame.OnShutdown(AreaTriggers.AreaTriggerController.Deinit);
-            StoryGame.OnShutdown(StorySequences.StorySequenceController.Deinit);
+            StoryGame.Find<PlayerView>().gameObject.AddComponent<BoxCollider>();
             return lights;
         }
 
-        private static void EnterClearing(Collider player) =>
-            AreaTriggers.AreaTriggerController.OnTriggerEntered(new AreaTriggers.AreaTriggerID("ParanormalClearing"), player);
+        private static void EnterClearing() =>
+            AreaTriggers.AreaTriggerController.OnTriggerEntered(new AreaTriggers.AreaTriggerID("ParanormalClearing"), PlayerController.PlayerTransform.GetComponent<Collider>());
 
         [Fact]
         public void TheParanormalEncounterPlaysOnceWhenTheClearingIsEntered()
         {
-            var lights = StartStoryGame(out var player);
+            List<Light> lights = null;
+            StoryGame.Start(() => lights = PlaceCabinEffect());
             Enemies.EnemyView Shade() => UnityEngine.Object.FindObjectsByType<Enemies.EnemyView>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .FirstOrDefault(v => v.transform.position.z == 4f || v.transform.position == new Vector3(10f, 0f, 4f));
 
-            EnterClearing(player);
+            EnterClearing();
             Assert.False(lights[0].enabled);
             StoryGame.Seconds(1.1f);
             // The shade walks in while the lights flicker on.
@@ -1597,12 +1262,11 @@ namespace MIVEREX.Tests
             Assert.True(lights[0].enabled);
 
             // Played once: entering again does nothing, in this run and after loading.
-            EnterClearing(player);
+            EnterClearing();
             Assert.True(lights[0].enabled);
-            StoryGame.SaveAndReload(() => lights = StartStoryGame(out player));
-            EnterClearing(player);
+            StoryGame.SaveAndReload(() => lights = PlaceCabinEffect());
+            EnterClearing();
             Assert.True(lights[0].enabled);
         }
-
     }
 }

@@ -8,15 +8,13 @@ using ALVETRO.Utility;
 using MIVEREX;
 using MIVEREX.AreaTriggers;
 using MIVEREX.Building;
-using MIVEREX.CameraSystem;
-using MIVEREX.CustomLighting;
 using MIVEREX.DayNightCycle;
 using MIVEREX.DayNightCycle.Events;
 using MIVEREX.DayNightCycle.SleepingSpots;
+using MIVEREX.DeliveryPoints;
 using MIVEREX.Destroyables;
 using MIVEREX.Fishing;
 using MIVEREX.Forageable;
-using MIVEREX.Game;
 using MIVEREX.Interactables;
 using MIVEREX.Interior;
 using MIVEREX.Inventory;
@@ -24,37 +22,37 @@ using MIVEREX.Items;
 using MIVEREX.Localization;
 using MIVEREX.Lootables;
 using MIVEREX.Map;
-using MIVEREX.Perks;
-using MIVEREX.VisualUtilities;
+using MIVEREX.Player;
 using MIVEREX.Regions;
 using MIVEREX.SaveLoading;
-using MIVEREX.Sound;
 using MIVEREX.Temperature;
+using MIVEREX.Tests;
 using MIVEREX.Time;
+using MIVEREX.VisualUtilities;
 using MIVEREX.VantagePoint;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.AddressableAssets;
 using UnityEngine.StandIn;
 using Xunit;
 
 namespace WorldTests
 {
     /// <summary>
-    /// Starts the world modules the way the dispatchers do, on the shipped data/ and a save folder:
-    /// GlobalDispatcher.Start (services, Preinit), MainSceneDispatcher.Awake and Start (the Init
-    /// calls, in their order), then frames ticked in MainSceneDispatcher.Update's order. The level's
-    /// objects are placed in the scene before the start, as the level holds them.
+    /// The game started by GameFixture with the level's objects placed in its main scene, and the
+    /// calls the player's views make on the world modules.
     /// </summary>
     internal static class World
     {
-        public const float FRAME = 1f / 60f;
+        public const float FRAME = GameFixture.FRAME;
 
         public static string SaveFolder;
-        public static Transform Player;
-        public static float Energy;
-        public static readonly RegionsController Regions = new RegionsController();
-        public static readonly PointOfInterestController PointsOfInterest = new PointOfInterestController();
+        public static Transform Player => PlayerController.PlayerTransform;
+
+        public static float Energy
+        {
+            get => PlayerController.NeedStates[(int)PlayerNeed.Energy].CurrentAmount;
+            set => PlayerController.NeedStates[(int)PlayerNeed.Energy].CurrentAmount = value;
+        }
 
         /// <summary>
         /// Errors and exceptions the engine logged since the start: a frame's exceptions end up here.
@@ -73,248 +71,66 @@ namespace WorldTests
         public static List<DroppedItem> LyingNear(Vector3 position, float range = 15f) =>
             Lying.Where(item => Vector3.Distance(item.WorldPosition, position) <= range).ToList();
 
-        public static T Asset<T>(string address) => Addressables.LoadAssetAsync<T>(address).WaitForCompletion();
-
-        public static void Boot(Action placeLevelObjects, string saveFolder = null)
-        {
-            Engine.Reset();
-            ForgetLoadedAssets();
-            SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "MIVEREX.WorldTests", Guid.NewGuid().ToString("N"));
-            Engine.PersistentDataPath = SaveFolder;
-            Energy = 100f;
-            Engine.RegisterScene("World", () =>
-            {
-                PlaceSceneObjects();
-                placeLevelObjects?.Invoke();
-            });
-            Engine.LoadNow("World");
-            Errors.Clear();
-            UnityEngine.Debug.Logged -= OnLogged;
-            UnityEngine.Debug.Logged += OnLogged;
-
-            // GlobalDispatcher.Start
-            GlobalSaveData.Init();
-            SaveLoadingController.Init();
-            LocalizationController.Init();
-            MIVEREX.Input.Init(InputBaseSettings.Settings);
-            SoundController.Init();
-            LootableController.Preinit();
-            GameTimeController.Preinit();
-            PointOfInterestController.Preinit();
-            RegionsController.Preinit();
-            DroppedItemSpawnController.Preinit();
-            FishingController.Preinit();
-            DestroyablesController.Preinit();
-            ForageableController.Preinit();
-            DroppedItemsController.Preinit();
-            SleepingSpotsController.Preinit();
-            InventoryController.Preinit();
-            ItemsController.Preinit();
-            FadeViewController.Init();
-
-            // MainSceneDispatcher.Awake, with the wiring PlayerDependencyInjector.Init gives these modules
-            InteriorController.SetExternalFunctions(new InteriorController.ExternalFunctions
-            {
-                TeleportTargetTo = position => Player.position = position,
-                GetTargetPosition = () => Player.position
-            });
-            SleepingSpotsController.SetExternalFunctions(new SleepingSpotsController.ExternalFunctions
-            {
-                HasEnergyBelowThreshold = threshold => Energy <= threshold * 100f,
-                RestoreEnergy = amount => Energy += amount,
-                RestoreHealth = amount => { },
-                RestoreHunger = amount => { },
-                RestoreTemperature = amount => { },
-                OnPlayerSleep = () => { },
-                ShowPotentialNeedsChanges = (energy, health, hunger, temperature) => { }
-            });
-            ItemsController.SetDependencyInterface(new ItemsController.DependencyInterface
-            {
-                FindImpactedBonusValue = PerksController.FindImpactedBonusValue,
-                GetAvailableExpAmount = () => 0,
-                IsBuildingItem = BuildingController.IsItemABuilding
-            });
-            InventoryController.SetExternalFunctions(new InventoryController.ExternalFunctions
-            {
-                ConsumeItem = item => { },
-                DropItem = (item, count) =>
-                {
-                    for (int i = 0; i < count; i++)
-                        DroppedItemsController.TryDropItem(source: Player, item: item, dropSource: DroppedItemSource.Inventory);
-                },
-                CalcDurabilityCostBonusForItem = item => 0f,
-                CalcDurabilityBurnBonusForItem = item => 0f
-            });
-            GameContext.Init(GameMode.Normal);
-            InteractablesViewController.Init(BaseSettings<InteractablesBaseSettings, InteractablesSettings>.Settings);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(ItemsController), out ItemsSaveData itemsSave);
-            ItemsController.Init(Asset<ItemsSettings>("ItemsSettings"), itemsSave);
-            DayNightCycleController.Init(BaseSettings<DayNightCycleBaseSettings, DayNightCycleSettings>.Settings);
-            PerksController.Init(Asset<PerksDatabase>("PerksDatabase"));
-            FishingController.Init(BaseSettings<FishingBaseSettings, FishingSettings>.Settings);
-            Regions.Init(() => Player);
-            PointsOfInterest.Init();
-
-            foreach (string itemName in new[] { "Stick", "Stone", "RawMeat", "Herb" })
-            {
-                // The item's model, which a dropped item's view rests on the ground by its bounds.
-                GameObject model = ItemDatabase.GetItemSettings(Def(itemName)).ItemPrefab;
-                if (model.GetComponent<Renderer>() == null) model.AddComponent<MeshRenderer>();
-            }
-
-            // MainSceneDispatcher.Start
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(InventoryController), out InventorySaveData inventorySave);
-            InventoryController.Init(Asset<InventoryBaseSettings>("InventoryBaseSettings").InventorySettings, inventorySave);
-            BuildingController.Init(BaseSettings<BuildingBaseSettings, BuildingSettings>.Settings);
-            DestroyablesController.Init(BaseSettings<DestroyablesBaseSettings, DestroyablesSettings>.Settings);
-            DestroyablesViewController.Init();
-            CameraController.Init();
-            var sleepingSettings = BaseSettings<SleepingSpotsBaseSettings, SleepingSettings>.Settings;
-            if (sleepingSettings.SleepingSpotPrefab.GetComponentInChildren<MeshRenderer>() == null)
-            {
-                // The tent model, which the building preview measures.
-                sleepingSettings.SleepingSpotPrefab.gameObject.AddComponent<MeshRenderer>();
-            }
-            SleepingSpotsController.Init(sleepingSettings);
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(LootableController), out var lootableSaveData);
-            LootableController.Init(BaseSettings<LootableBaseSettings, LootablesSettings>.Settings, lootableSaveData as LootableSaveData);
-            InteriorController.Init(BaseSettings<InteriorsSettingsBase, InteriorSettings>.Settings);
-            WorldTemperatureController.Init(BaseSettings<WorldTemperatureBaseSettings, WorldTemperatureSettings>.Settings);
-            WorldTemperatureViewController.Init();
-            VantagePointController.Init(Asset<VantagePointSettingsBase>("VantagePointSettingsBase").Settings);
-            DroppedItemsViewController.Init();
-            Lying.Clear();
-            DroppedItemsController.onItemDropped.AddListener(OnItemDropped);
-            DroppedItemsController.onItemPickedUp.AddListener(OnItemPickedUp);
-            DroppedItemsController.Init(BaseSettings<DroppedItemsBaseSettings, DroppedItemsSettings>.Settings);
-            LootableViewController.Init();
-            SleepingSpotsViewController.Init();
-            BuildingViewController.Init();
-            SaveLoadingController.TryDeserializeAndGetModuleSaveData(typeof(GameTimeController), out var gameTimeSaveData);
-            GameTimeController.Init(gameTimeSaveData as GameTimeSaveData);
-            DayNightCycleController.Init(BaseSettings<DayNightCycleBaseSettings, DayNightCycleSettings>.Settings);
-            DayNightCycleViewController.Init();
-            DayNightCycleEventsController.Init();
-            ForageableController.Init(BaseSettings<ForageableBaseSettings, ForageablesSettings>.Settings);
-            ForageableViewController.Init();
-            CustomLightingViewController.Init();
-            MapViewController.Init(BaseSettings<MapBaseSettings, MapSettings>.Settings);
-            InteriorViewController.Init();
-            DroppedItemSpawnController.Init();
-            WorldTemperatureController.SetTargetTransform(Player);
-            MapViewController.SetTarget(Player);
-            GameTimeController.StartTimer();
-            // The first frame: the scene's views run their Start.
-            Frames(1);
-        }
-
-        /// <summary>
-        /// Engine.Reset destroys the placeholders (prefabs, models) that the settings assets cached
-        /// by ScriptableSingleton still hold, so the assets are loaded afresh from data/.
-        /// </summary>
-        private static void ForgetLoadedAssets()
-        {
-            foreach (Type type in typeof(DestroyablesController).Assembly.GetTypes())
-            {
-                for (Type t = type.BaseType; t != null; t = t.BaseType)
-                {
-                    if (!t.IsGenericType || t.ContainsGenericParameters || t.GetGenericTypeDefinition() != typeof(ScriptableSingleton<>)) continue;
-                    t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-                }
-            }
-        }
-
-        /// <summary>
-        /// A teardown step whose failure is recorded and does not stop the teardown.
-        /// </summary>
-        private static void Step(Action deinit)
-        {
-            try
-            {
-                deinit();
-            }
-            catch (Exception exception)
-            {
-                Errors.Add("Deinit: " + exception);
-            }
-        }
-
         private static void OnLogged(LogType type, string message)
         {
             if (type == LogType.Error || type == LogType.Exception) Errors.Add(message);
         }
 
         /// <summary>
-        /// MainSceneDispatcher.Deinit's calls for these modules, in its order.
+        /// The game's start with the level's objects (and its ground) in the main scene, until the
+        /// wake-up cutscene has run out and game time runs.
         /// </summary>
-        public static void Shutdown()
+        public static void Boot(Action placeLevelObjects, string saveFolder = null)
         {
-            Step(() => ItemsController.Deinit());
-            Step(() => PerksController.Deinit());
-            Step(() => DestroyablesController.Deinit());
-            Step(() => ForageableController.Deinit());
-            Step(() => ForageableViewController.Deinit());
-            Step(() => DestroyablesViewController.Deinit());
-            Step(() => InteractablesController.Deinit());
-            Step(() => MIVEREX.DeliveryPoints.DeliveryPointsController.Deinit());
-            DroppedItemsController.onItemDropped.RemoveListener(OnItemDropped);
-            Step(() => DroppedItemsController.Deinit());
-            Step(() => DroppedItemSpawnController.Deinit());
-            Step(() => DroppedItemsViewController.Deinit());
-            Step(() => DayNightCycleViewController.Deinit());
-            Step(() => InteriorController.Deinit());
-            Step(() => InventoryController.Deinit());
-            Step(() => LootableController.Deinit());
-            Step(() => SleepingSpotsController.Deinit());
-            Step(() => SleepingSpotsViewController.Deinit());
-            Step(() => FishingController.Deinit());
-            Step(() => WorldTemperatureController.Deinit());
-            Step(() => WorldTemperatureViewController.Deinit());
-            Step(() => DayNightCycleEventsController.Deinit());
-            Step(() => DayNightCycleController.Deinit());
-            Step(() => BuildingController.Deinit());
-            Step(() => BuildingViewController.Deinit());
-            Step(() => MIVEREX.Input.ClearHandlers());
-            Step(() => MIVEREX.Input.ClearRegionStack());
-            Step(() => AreaTriggerController.Deinit());
-            Step(() => GameTimeController.Deinit());
-            Step(() => ModuleState.ClearAll());
-            Step(() => MapViewController.Deinit());
-            Step(() => Regions.Deinit());
-            Step(() => PointsOfInterest.Deinit());
-            Step(() => SoundController.Deinit());
-            Step(() => MIVEREX.Input.Deinit());
-            Step(() => LocalizationController.Deinit());
-            Engine.Reset();
+            SaveFolder = saveFolder ?? GameFixture.NewSaveFolder();
+            UnityEngine.Debug.Logged -= OnLogged;
+            UnityEngine.Debug.Logged += OnLogged;
+            GameFixture.Start(SaveFolder, () =>
+            {
+                Lying.Clear();
+                DroppedItemsController.onItemDropped.AddListener(OnItemDropped);
+                DroppedItemsController.onItemPickedUp.AddListener(OnItemPickedUp);
+                PlaceSceneObjects();
+                placeLevelObjects?.Invoke();
+            });
+            for (int i = 0; i < 600 && MIVEREX.Input.IsRegionOnStack(MIVEREX.Input.InputRegion.Cutscene); i++)
+                Engine.Frame(FRAME);
+            // The player outlives the long waits out in the cold without food.
+            Assert.Equal("God mode is on", GameFixture.Type("godmode"));
         }
 
         /// <summary>
-        /// One engine frame, then this package's modules in MainSceneDispatcher.Update's order.
+        /// The player's wake-up after the cutscene, until the gameplay input region is on top.
         /// </summary>
+        public static void WakeUp()
+        {
+            for (int i = 0; i < 600 && MIVEREX.Input.IsRegionOnStack(MIVEREX.Input.InputRegion.WakeUp); i++)
+                Engine.Frame(FRAME);
+        }
+
+        public static void Shutdown()
+        {
+            DroppedItemsController.onItemDropped.RemoveListener(OnItemDropped);
+            GameFixture.Stop();
+        }
+
+        public static void Restart()
+        {
+            SaveLoadingController.SaveAllModules();
+            Shutdown();
+        }
+
+        public static void Dispose()
+        {
+            Shutdown();
+            UnityEngine.Debug.Logged -= OnLogged;
+            if (SaveFolder != null && Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
+        }
+
         public static void Frames(int count, float deltaTime = FRAME)
         {
             for (int i = 0; i < count; i++)
-            {
-                // GlobalDispatcher.Update: the input of this frame goes to the top region.
-                MIVEREX.Input.DispatchInputToRegions();
                 Engine.Frame(deltaTime);
-                CameraController.Update();
-                GameTimeController.UpdateGameTime();
-                WorldTemperatureController.Update();
-                WorldTemperatureViewController.Update();
-                InteriorController.Update();
-                DayNightCycleController.Update();
-                DayNightCycleViewController.Update();
-                FishingController.Update();
-                Regions.Update();
-                BuildingController.Update();
-                BuildingViewController.Update();
-                MapViewController.Update();
-                DroppedItemSpawnController.Update();
-                DestroyablesController.Update();
-                ForageableController.Update();
-                LootableController.Update();
-            }
         }
 
         /// <summary>
@@ -323,12 +139,6 @@ namespace WorldTests
         public static void PassGameTime(float seconds)
         {
             Frames(Mathf.CeilToInt(seconds), 1f);
-        }
-
-        public static void Restart()
-        {
-            SaveLoadingController.SaveAllModules();
-            Shutdown();
         }
 
         public static void SetField(object target, string name, object value)
@@ -426,45 +236,7 @@ namespace WorldTests
         }
 
         /// <summary>
-        /// The loot popup with two slot grids and their gamepad navigation, as the scene lays them out.
-        /// </summary>
-        private static void PlaceLootablePopup()
-        {
-            var popup = new GameObject("LootablePopup").AddComponent<LootablePopup>();
-            foreach (string side in new[] { "container", "storage" })
-            {
-                var grid = new GameObject(side + "Slots").AddComponent<ItemsGridView>();
-                grid.transform.SetParent(popup.transform);
-                var navigation = new GameObject(side + "Navigation").AddComponent<NavigationGraphGenerator>();
-                navigation.transform.SetParent(popup.transform);
-                var slots = new List<ItemStorageView>();
-                var rects = new RectTransform[8];
-                for (int i = 0; i < rects.Length; i++)
-                {
-                    var slot = new GameObject(side + "Slot" + i).AddComponent<ItemStorageView>();
-                    slot.transform.SetParent(grid.transform);
-                    slot.transform.localPosition = new Vector3(i % 4 * 100f, -(i / 4) * 100f, 0f);
-                    slots.Add(slot);
-                    rects[i] = (RectTransform)slot.transform;
-                }
-                SetField(grid, "itemStorageViews", slots);
-                SetField(navigation, "nodeRects", rects);
-                SetField(popup, side + "Slots", grid);
-                SetField(popup, side + "GraphGenerator", navigation);
-            }
-            var infoPanels = new List<ItemInfoPanelView>();
-            for (int i = 0; i < 2; i++)
-            {
-                var panel = new GameObject("ItemInfoPanel" + i).AddComponent<ItemInfoPanelView>();
-                panel.transform.SetParent(popup.transform);
-                infoPanels.Add(panel);
-            }
-            SetField(popup, "itemInfoPanelViews", infoPanels);
-        }
-
-        /// <summary>
-        /// The objects the main scene holds that these modules look up: ground, player, camera and
-        /// the views.
+        /// The level's ground, and the views the level holds that these tests read.
         /// </summary>
         private static void PlaceSceneObjects()
         {
@@ -472,51 +244,38 @@ namespace WorldTests
             ground.AddComponent<BoxCollider>();
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.transform.localScale = new Vector3(400f, 1f, 400f);
-
-            var player = new GameObject("Player") { tag = "Player" };
-            player.AddComponent<BoxCollider>();
-            player.transform.position = new Vector3(0f, 1f, 0f);
-            Player = player.transform;
-
-            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
-            camera.transform.position = new Vector3(0f, 20f, -15f);
-            camera.transform.rotation = Quaternion.Euler(50f, 0f, 0f);
-
-            var map = new GameObject("MapPopup").AddComponent<MapPopup>();
-            var mapImage = new GameObject("MapVisuals").AddComponent<Image>();
-            mapImage.transform.SetParent(map.transform);
-            mapImage.sprite = new Sprite();
-            SetField(map, "mapVisualsImage", mapImage);
-            new GameObject("MapCompass").AddComponent<MapCompassView>();
-            PlaceLootablePopup();
-            new GameObject("SleepingTimeView").AddComponent<SleepingTimeView>();
-            var indicator = new GameObject("InteractableIndicator").AddComponent<InteractableIndicator>();
-            SetField(indicator, "indicatorEntries", new List<InteractableIndicatorEntry>
-            {
-                new GameObject("Entry0").AddComponent<InteractableIndicatorEntry>(),
-                new GameObject("Entry1").AddComponent<InteractableIndicatorEntry>()
-            });
-            new GameObject("InteractableIconIndicator").AddComponent<InteractableIconIndicator>();
+            // The camera over the player, where the camera rig holds it.
+            Transform camera = Camera.main.transform;
+            camera.position = new Vector3(0f, 20f, -15f);
+            camera.rotation = Quaternion.Euler(50f, 0f, 0f);
             for (int i = 0; i < 8; i++)
             {
                 new GameObject("DroppedItemView" + i).AddComponent<DroppedItemView>();
             }
             new GameObject("Snowstorm").AddComponent<SnowstormView>();
-            new GameObject("WorldTemperature").AddComponent<WorldTemperatureStateView>();
             new GameObject("DayNightClock").AddComponent<DayNightCycleView>();
-            new GameObject("Lighting").AddComponent<CustomLightingView>();
-            var fade = new GameObject("Fade");
-            fade.AddComponent<CanvasGroup>();
-            fade.AddComponent<FadeViewController>();
+            // The indicator's entries, as its prefab holds them.
+            SetField(UnityEngine.Object.FindAnyObjectByType<InteractableIndicator>(), "indicatorEntries", new List<InteractableIndicatorEntry>
+            {
+                new GameObject("Entry0").AddComponent<InteractableIndicatorEntry>(),
+                new GameObject("Entry1").AddComponent<InteractableIndicatorEntry>()
+            });
+        }
+
+        public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
+        {
+            SetField(view, "type", type);
+            return view;
         }
     }
 
     public class WorldTests : IDisposable
     {
+        public WorldTests() => World.Errors.Clear();
+
         public void Dispose()
         {
-            World.Shutdown();
+            World.Dispose();
             Assert.Empty(World.Errors);
         }
 
@@ -530,6 +289,8 @@ namespace WorldTests
                 zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                 zone.transform.localScale = new Vector3(4f, 4f, 4f);
                 World.Place<BoxCollider>("Wolf", new Vector3(30f, 1f, 0f));
+                // The player's body, as its prefab holds it.
+                UnityEngine.Object.FindAnyObjectByType<PlayerView>().gameObject.AddComponent<BoxCollider>();
             });
             var entered = new List<string>();
             AreaTriggerController.OnAreaTriggered.AddListener(id => entered.Add(id.ID));
@@ -916,7 +677,7 @@ namespace WorldTests
         public void TheLootRollStopsWhenThePoolRunsOutAndAddsNoEmptyStacks()
         {
             Assert.All(RolledSlots(Pool(new[] { (3, 100) }, 2, (1, 100)), 3), count => Assert.Equal(2, count));
-            World.Shutdown();
+            World.Dispose();
             Assert.All(RolledSlots(Pool(new[] { (2, 100) }, 4, (0, 100)), 3), count => Assert.Equal(0, count));
         }
 
@@ -1040,6 +801,13 @@ namespace WorldTests
             Assert.Equal(new Vector3(40f, 0f, 25f), cabin.worldPosition);
         }
 
+        private static T[] Views<T>(Component parent, int count) where T : Component => Enumerable.Range(0, count).Select(i =>
+        {
+            var view = new GameObject(typeof(T).Name + i).AddComponent<T>();
+            view.transform.SetParent(parent.transform, false);
+            return view;
+        }).ToArray();
+
         private static SleepingSpotView PlaceBed(string name, Vector3 position, bool repaired)
         {
             var bed = World.Place<SleepingSpotView>(name, position);
@@ -1053,7 +821,19 @@ namespace WorldTests
             World.Boot(() =>
             {
                 PlaceBed("Bed", new Vector3(0f, 0f, 1.5f), true);
-                PlaceBed("BrokenBed", new Vector3(60f, 0f, 60f), false);
+                // The broken bed's repair: a delivery point on it, as the level holds it.
+                var repair = PlaceBed("BrokenBed", new Vector3(60f, 0f, 60f), false).gameObject.AddComponent<DeliveryPointView>();
+                World.SetField(repair, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = "CabinWoodshed" } });
+                // The delivery popup's item views and its navigation over the storage slots, as its prefab holds them.
+                var popup = UnityEngine.Object.FindAnyObjectByType<DeliveryPointPopup>(FindObjectsInactive.Include);
+                ItemsGridView storage = Views<ItemsGridView>(popup, 1)[0];
+                ItemStorageView[] slots = Views<ItemStorageView>(storage, 8);
+                World.SetField(storage, "itemStorageViews", slots.ToList());
+                NavigationGraphGenerator navigation = Views<NavigationGraphGenerator>(popup, 1)[0];
+                World.SetField(navigation, "nodeRects", slots.Select(slot => (RectTransform)slot.transform).ToArray());
+                World.SetField(popup, "storageItems", storage);
+                World.SetField(popup, "navigationGraphGenerator", navigation);
+                World.SetField(popup, "requiredItemViews", Views<DeliveryPointRequiredItemView>(popup, 2));
             });
             var rested = new List<Transform>();
             var repaired = new List<Transform>();
@@ -1067,7 +847,7 @@ namespace WorldTests
             Assert.Equal(LocalizationController.GetLocalizedString("HINT_NOT_TIRED"), awake.interactionFailureMessage);
             Assert.False(view.gameObject.activeSelf);
 
-            World.Energy = 30f;
+            World.Energy = 10f;
             Assert.True(InteractablesController.StartInteractionWithObject(World.Context(bed)).succeded);
             Assert.True(InteractablesController.PerformInteractionWithObject(World.Context(bed)).succeded);
             Assert.Equal(new[] { bed, bed }, rested);
@@ -1079,12 +859,16 @@ namespace WorldTests
 
             Assert.False(view.gameObject.activeSelf);
             Assert.InRange(GameTimeController.GetGameTime() - before, 400f, 405f);
-            Assert.Equal(110f, World.Energy, 3);
+            Assert.Equal(90f, World.Energy, 0);
 
             Transform brokenBed = UnityEngine.Object.FindObjectsByType<SleepingSpotView>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(spot => spot.name == "BrokenBed").transform;
             World.Player.position = new Vector3(60f, 1f, 58.5f);
-            Assert.Null(World.SelectNearest());
-            MIVEREX.DeliveryPoints.DeliveryPointsController.OnDeliveryPointCompleted.Invoke(brokenBed, null);
+            Assert.Equal(InteractableType.DeliveryPoint, World.SelectNearest().Type);
+            InventoryController.TryAddItemsToStorage(new Item(World.Def("Stick"), 1f), out _, 3);
+            InteractablesController.PerformInteractionWithObject(World.Context(brokenBed));
+            DeliveryPointsController.DeliverAvailableItemsToLatestDeliveryPoint();
+            DeliveryPointsController.TryCompleteLatestDeliveryPoint();
+            World.Frames(120);
             Assert.Equal(new[] { brokenBed }, repaired);
             Assert.Same(brokenBed, World.SelectNearest().Transform);
         }
@@ -1135,27 +919,43 @@ namespace WorldTests
             World.Boot(() => World.Place<BuildingBlockerEffect>("Camp", new Vector3(0f, 0f, 40f)).range = 5f);
             var tent = new ItemDefinition(ItemType.Material, 3, 1);
             Assert.True(BuildingController.IsItemABuilding(tent));
+            World.WakeUp();
 
-            GameObject preview = BuildingController.StartBuildingPlacement(tent, World.Player);
+            // The shipped items hold no tent to use from the inventory: its placement starts as using one would.
+            GameObject preview = WithModel(BuildingController.StartBuildingPlacement(tent, World.Player));
             World.Frames(2);
             Assert.Equal(new Vector3(0f, 0f, 2f), preview.transform.position);
             World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
             Assert.False(BuildingController.IsInPlacementMode);
             Assert.Same(preview.transform, World.SelectNearest().Transform);
 
+            // A campfire used from the inventory, in the camp's no-build zone.
+            var campfire = new ItemDefinition(ItemType.Material, 3, 0);
+            InventoryController.TryAddItemsToStorage(new Item(campfire, 1f), out _, 1);
             World.Player.position = new Vector3(0f, 1f, 37f);
-            GameObject blocked = BuildingController.StartBuildingPlacement(tent, World.Player);
+            InventoryController.ConsumeItemInStorageSlot(InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == campfire));
+            GameObject blocked = WithModel(BuildingController.CurrentlyPlacedBuilding);
             World.Frames(2);
             World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
             Assert.True(BuildingController.IsInPlacementMode);
             World.Press(MIVEREX.Input.ControlScheme.Default.Close);
             Assert.False(BuildingController.IsInPlacementMode);
             Assert.False(blocked.activeSelf);
+            Assert.Equal(1, InventoryController.GetItemCountInStorage(campfire));
 
             World.Restart();
             World.Boot(null, World.SaveFolder);
             World.Frames(2);
             Assert.Equal(new Vector3(0f, 0f, 2f), World.SelectNearest().Transform.position);
+        }
+
+        /// <summary>
+        /// A building's preview with its model, which the placement measures.
+        /// </summary>
+        private static GameObject WithModel(GameObject building)
+        {
+            if (building.GetComponentInChildren<MeshRenderer>() == null) building.AddComponent<MeshRenderer>();
+            return building;
         }
 
         [Fact]
@@ -1215,18 +1015,6 @@ namespace WorldTests
             DayNightCycleController.Reinitialize(false);
             Assert.Equal(1, DayNightCycleController.CurrentDay);
             Assert.InRange(DayNightCycleController.GetTimeInCurrentDay(), 0f, 0.1f);
-        }
-    }
-}
-
-namespace WorldTests
-{
-    internal static class LevelObjectExtensions
-    {
-        public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
-        {
-            World.SetField(view, "type", type);
-            return view;
         }
     }
 }
