@@ -98,6 +98,10 @@ namespace MIVEREXHost
                 player.gameObject.tag = "Player";
                 player.gameObject.AddComponent<ManifoldCharacterController>();
                 player.gameObject.AddComponent<CharacterStateController>();
+                // The body the area triggers see (they check its "Player" tag), on the layer of the
+                // character's parts (CharacterStateController), which building placement does not test.
+                player.gameObject.AddComponent<BoxCollider>();
+                player.gameObject.layer = LayerMask.NameToLayer("Character");
             });
             Add<PlayerSpawnPoint>(spawn => Set(spawn, "<IsDefault>k__BackingField", true));
             foreach (PlayerNeed need in Enum.GetValues(typeof(PlayerNeed)))
@@ -108,6 +112,9 @@ namespace MIVEREXHost
             Add<PlayerDeadBodyView>();
 
             Add<RequiredItemsTrackingView>();
+            // The pool of dropped item views, hidden until an item drops (DroppedItemsViewController's capacity).
+            for (int i = 0; i < 128; i++)
+                Add<DroppedItemView>(view => view.gameObject.SetActive(false));
             InventorySettings inventory = Addressables.LoadAssetAsync<InventoryBaseSettings>(nameof(InventoryBaseSettings)).WaitForCompletion().InventorySettings;
             int containerCapacity = BaseSettings<LootableBaseSettings, LootablesSettings>.Settings.DefaultContainerItemCapacity;
             Add<InventoryPopup>(popup =>
@@ -115,6 +122,9 @@ namespace MIVEREXHost
                 Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount);
                 // One slot view per equipment slot (InventoryController's six).
                 Slots(popup, "equipmentSlots", "equipmentGraphGenerator", 6);
+                // The body picture: an image a clothing slot (the slots of InventorySettings' default pictures).
+                Set(popup, "equipmentSlotsRepresentations", Array.ConvertAll(new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs },
+                    slot => new EquipmentSlotRepresentation { targetSlot = slot, image = Children<Image>(popup, 1)[0] }));
             });
             Add<HUDToolView>();
             Add<QuickAccessView>(view => Slots(view, "itemSlots", null, inventory.QuickAccessSlotIndices.Count));
@@ -152,7 +162,8 @@ namespace MIVEREXHost
             Add<MapCompassView>();
             Add<NotificationPanel>();
             Add<InteractableIconIndicator>();
-            Add<InteractableIndicator>();
+            // The prompt's rows: at most two show at once (building's cancel and place).
+            Add<InteractableIndicator>(indicator => Set(indicator, "indicatorEntries", new List<InteractableIndicatorEntry>(Children<InteractableIndicatorEntry>(indicator, 2))));
             Add<CutsceneController>();
 
             // The Dialogue Manager: its database from data/, and the events on the same object, as the

@@ -66,23 +66,8 @@ namespace ItemsTests
         /// </summary>
         private void Start(Action placeInScene = null)
         {
-            GameFixture.Start(_saveFolder, () =>
-            {
-                PlacePrefabParts();
-                placeInScene?.Invoke();
-            });
+            GameFixture.Start(_saveFolder, placeInScene);
             Engine.Run(10f);
-        }
-
-        /// <summary>
-        /// What the prefabs of the scene's views hold and its placeholders leave out: the
-        /// backpack's body picture, an image a clothing slot, and the interaction prompt's rows.
-        /// </summary>
-        private static void PlacePrefabParts()
-        {
-            SetField(Find<InventoryPopup>(), "equipmentSlotsRepresentations", new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs }
-                .Select(slot => new EquipmentSlotRepresentation { targetSlot = slot, image = Add<UnityEngine.UI.Image>() }).ToArray());
-            SetField(Find<InteractableIndicator>(), "indicatorEntries", Enumerable.Range(0, 4).Select(_ => Add<InteractableIndicatorEntry>()).ToList());
         }
 
         private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
@@ -114,15 +99,13 @@ namespace ItemsTests
 
         private static void Click(Component view, string buttonField) => Field<UnityEngine.UI.Button>(view, buttonField).onClick.Invoke();
 
-        /// <summary>The level's ground, where dropped items land, and its pool of dropped item views.</summary>
+        /// <summary>The level's ground, where dropped items land.</summary>
         private static void PlaceGround()
         {
             var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
             BoxCollider collider = ground.AddComponent<BoxCollider>();
             collider.center = new Vector3(0f, -0.5f, 0f);
             collider.size = new Vector3(400f, 1f, 400f);
-            for (int i = 0; i < 16; i++)
-                Add<DroppedItemView>().gameObject.SetActive(false);
         }
 
         // Adding, stacking, the full inventory ---------------------------------------------------

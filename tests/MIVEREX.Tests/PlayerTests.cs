@@ -68,8 +68,8 @@ namespace PlayerTests
         /// <summary>
         /// What the level and the prefabs hold beyond the host scene's placeholders: an enemy's agent
         /// on its root, the trap's renderer and collider, the ground, the cabin's spawn point, the
-        /// clothing slots' pictures, the attack animation, the camera above the player, the storm,
-        /// the interaction prompt's rows, the floating text and the pools of dropped item and notice views.
+        /// attack animation, the camera above the player, the storm, the floating text and the pool
+        /// of notice views.
         /// </summary>
         private static void PlaceLevel()
         {
@@ -97,9 +97,6 @@ namespace PlayerTests
             cabinSpawn.transform.position = new Vector3(30f, 0f, 30f);
             Set(cabinSpawn, "<ID>k__BackingField", new GUID(11, 2));
 
-            Set(Object.FindAnyObjectByType<MIVEREX.Inventory.InventoryPopup>(), "equipmentSlotsRepresentations",
-                new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs }
-                .Select(slot => new EquipmentSlotRepresentation { targetSlot = slot, image = new GameObject(slot + "Slot").AddComponent<UnityEngine.UI.Image>() }).ToArray());
             Set(Object.FindAnyObjectByType<CharacterStateController>(), "attackAnimations", new List<AnimationClip> { new AnimationClip { name = "Attack" } });
 
             Transform camera = Camera.main.transform;
@@ -107,10 +104,6 @@ namespace PlayerTests
             camera.rotation = Quaternion.Euler(50f, 0f, 0f);
 
             new GameObject("Snowstorm").AddComponent<SnowstormView>();
-            for (int i = 0; i < 8; i++)
-                new GameObject("DroppedItem " + i).AddComponent<DroppedItemView>().gameObject.SetActive(false);
-            Set(Object.FindAnyObjectByType<MIVEREX.Interactables.InteractableIndicator>(), "indicatorEntries", Enumerable.Range(0, 3)
-                .Select(i => new GameObject("Entry " + i).AddComponent<MIVEREX.Interactables.InteractableIndicatorEntry>()).ToList());
             var floatingTextView = new GameObject("FloatingTextView");
             floatingTextView.AddComponent<RectTransform>();
             Set(new GameObject("FloatingText").AddComponent<ALVETRO.FloatingText.FloatingTextController>(), "floatingTextView",

@@ -1227,14 +1227,13 @@ namespace MIVEREX.Tests
 
         // ---- story sequences ----
 
-        /// <summary>The cabin's interior effect with its light, and the player's collider, as the level and the player's prefab hold them.</summary>
+        /// <summary>The cabin's interior effect with its light, as the level holds it.</summary>
         private static List<Light> PlaceCabinEffect()
         {
             var cabin = StoryGame.Place<Interior.InteriorEffect>("CabinEffect");
             StoryGame.SetField(cabin, "interiorID", "Cabin");
             var lights = new List<Light> { new GameObject("CabinLight").AddComponent<Light>() };
             StoryGame.SetField(cabin, "interiorLights", lights);
-            StoryGame.Find<PlayerView>().gameObject.AddComponent<BoxCollider>();
             return lights;
         }
 

@@ -248,18 +248,8 @@ namespace WorldTests
             Transform camera = Camera.main.transform;
             camera.position = new Vector3(0f, 20f, -15f);
             camera.rotation = Quaternion.Euler(50f, 0f, 0f);
-            for (int i = 0; i < 8; i++)
-            {
-                new GameObject("DroppedItemView" + i).AddComponent<DroppedItemView>();
-            }
             new GameObject("Snowstorm").AddComponent<SnowstormView>();
             new GameObject("DayNightClock").AddComponent<DayNightCycleView>();
-            // The indicator's entries, as its prefab holds them.
-            SetField(UnityEngine.Object.FindAnyObjectByType<InteractableIndicator>(), "indicatorEntries", new List<InteractableIndicatorEntry>
-            {
-                new GameObject("Entry0").AddComponent<InteractableIndicatorEntry>(),
-                new GameObject("Entry1").AddComponent<InteractableIndicatorEntry>()
-            });
         }
 
         public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
@@ -289,8 +279,6 @@ namespace WorldTests
                 zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
                 zone.transform.localScale = new Vector3(4f, 4f, 4f);
                 World.Place<BoxCollider>("Wolf", new Vector3(30f, 1f, 0f));
-                // The player's body, as its prefab holds it.
-                UnityEngine.Object.FindAnyObjectByType<PlayerView>().gameObject.AddComponent<BoxCollider>();
             });
             var entered = new List<string>();
             AreaTriggerController.OnAreaTriggered.AddListener(id => entered.Add(id.ID));
