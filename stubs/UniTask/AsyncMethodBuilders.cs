@@ -44,16 +44,7 @@ namespace Cysharp.Threading.Tasks.CompilerServices
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            if (m_moveNext == null)
-            {
-                m_promise ??= new UniTaskPromise();
-                var runner = new StateMachineRunner<TStateMachine>();
-                m_moveNext = runner.Run;
-                runner.Take(ref stateMachine);
-            }
-            awaiter.UnsafeOnCompleted(m_moveNext);
-        }
+            => AwaitOnCompleted(ref awaiter, ref stateMachine);
     }
 
     public struct AsyncUniTaskMethodBuilder<T>
@@ -97,16 +88,7 @@ namespace Cysharp.Threading.Tasks.CompilerServices
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            if (m_moveNext == null)
-            {
-                m_promise ??= new UniTaskPromise<T>();
-                var runner = new StateMachineRunner<TStateMachine>();
-                m_moveNext = runner.Run;
-                runner.Take(ref stateMachine);
-            }
-            awaiter.UnsafeOnCompleted(m_moveNext);
-        }
+            => AwaitOnCompleted(ref awaiter, ref stateMachine);
     }
 
     internal sealed class StateMachineRunner<TStateMachine> where TStateMachine : IAsyncStateMachine

@@ -47,16 +47,7 @@ namespace MIVEREX.Tests
 
         static GameSettingsPopup SettingsWindow() => UnityEngine.Object.FindAnyObjectByType<GameSettingsPopup>();
 
-        static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        static T Field<T>(object target, string name) => GameFixture.Field<T>(target, name);
 
         [Fact]
         public void SettingsChosenInTheSettingsWindowAreAppliedAndKept()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ALVETRO.DevTools.CommandLine;
 using MIVEREXHost;
 using UnityEngine.SceneManagement;
@@ -58,6 +59,21 @@ namespace MIVEREX.Tests
             int before = CommandController.Scrollback.Count;
             UnityEngine.Object.FindAnyObjectByType<CommandLineView>().Submit(line);
             return string.Join("\n", CommandController.Scrollback.Skip(before + 1));
+        }
+            /// <summary>A serialized or private field of an object or its base classes, as a scene or prefab sets it.</summary>
+        public static T Field<T>(object target, string name) => (T)FieldOf(target, name).GetValue(target);
+
+        public static void SetField(object target, string name, object value) => FieldOf(target, name).SetValue(target, value);
+
+        private static FieldInfo FieldOf(object target, string name)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return field;
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
         }
     }
 }

@@ -189,33 +189,12 @@ namespace PlayerTests
 
         private static float Need(PlayerNeed need) => PlayerController.NeedStates[(int)need].CurrentAmount;
 
-        private static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        private static T Field<T>(object target, string name) => GameFixture.Field<T>(target, name);
 
         private static T StaticField<T>(Type type, string name) =>
             (T)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 
-        private static void Set(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        private static void Set(object target, string name, object value) => GameFixture.SetField(target, name, value);
 
         private static Item NewItem(string name)
         {

@@ -244,29 +244,9 @@ namespace MIVEREX.Tests
 
         public static void Seconds(float seconds) => Frames(Mathf.CeilToInt(seconds / FRAME));
 
-        public static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null) return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        public static T Field<T>(object target, string name) => GameFixture.Field<T>(target, name);
 
-        public static void SetField(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        public static void SetField(object target, string name, object value) => GameFixture.SetField(target, name, value);
     }
 
     public class StoryTests : IDisposable

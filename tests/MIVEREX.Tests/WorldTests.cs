@@ -141,27 +141,9 @@ namespace WorldTests
             Frames(Mathf.CeilToInt(seconds), 1f);
         }
 
-        public static void SetField(object target, string name, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field == null) continue;
-                field.SetValue(target, value);
-                return;
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        public static void SetField(object target, string name, object value) => GameFixture.SetField(target, name, value);
 
-        public static T GetField<T>(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null) return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
+        public static T GetField<T>(object target, string name) => GameFixture.Field<T>(target, name);
 
         public static T Place<T>(string name, Vector3 position) where T : Component
         {
