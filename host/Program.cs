@@ -31,6 +31,8 @@ namespace MIVEREXHost
             if (args.Length > 0)
                 Engine.PersistentDataPath = Path.GetFullPath(args[0]);
             Directory.CreateDirectory(Engine.PersistentDataPath);
+            // A development build, as the game is run here: its debug console keys work.
+            UnityEngine.Debug.isDebugBuild = true;
             CommandController.OnLineWritten.AddListener(Console.WriteLine);
 
             Scenes.Register();

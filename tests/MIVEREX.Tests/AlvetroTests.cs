@@ -252,9 +252,25 @@ namespace AlvetroTests
             Assert.Equal(11f, view.FontSize);
             view.DecreaseFontSize();
             Assert.Equal(10f, view.FontSize);
-            Assert.False(view.IsVisible);
-            view.ToggleVisible();
+
+            // In the development build the console key shows the window, and Ctrl with the font key
+            // enlarges its text.
+            var settings = BaseSettings<MIVEREX.Debug.CommandLineBaseSettings, MIVEREX.Debug.CommandLineSettings>.Settings;
+            GameObject window = GameFixture.Field<GameObject>(view, "window");
+            Assert.False(window.activeSelf);
+            PressKey(settings.ToggleKeyCode);
             Assert.True(view.IsVisible);
+            Assert.True(window.activeSelf);
+            UnityEngine.Input.StandInSetKey(KeyCode.LeftControl, true);
+            PressKey(settings.FontSizeUpKeyCode);
+            Assert.Equal(13f, view.FontSize);
+        }
+
+        private static void PressKey(KeyCode key)
+        {
+            UnityEngine.Input.StandInSetKey(key, true);
+            Engine.Frame(FRAME);
+            UnityEngine.Input.StandInSetKey(key, false);
         }
     }
 

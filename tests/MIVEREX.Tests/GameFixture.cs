@@ -10,9 +10,9 @@ using UnityEngine.StandIn;
 namespace MIVEREX.Tests
 {
     /// <summary>
-    /// Starts the game as host/ does, on the shipped data/ and a save folder: the boot object with
-    /// GlobalDispatcher, the main scene of host/Scenes.cs with MainSceneDispatcher, frames at 60 a
-    /// second, and the start popup's play button.
+    /// Starts the game as host/ does, a development build on the shipped data/ and a save folder:
+    /// the boot object with GlobalDispatcher, the main scene of host/Scenes.cs with
+    /// MainSceneDispatcher, frames at 60 a second, and the start popup's play button.
     /// </summary>
     public static class GameFixture
     {
@@ -34,6 +34,7 @@ namespace MIVEREX.Tests
             Engine.Reset();
             Engine.PersistentDataPath = saveFolder;
             Directory.CreateDirectory(saveFolder);
+            UnityEngine.Debug.isDebugBuild = true;
             Scenes.Register(placeInScene);
             Scenes.CreateBootObject();
             SceneManager.LoadScene(Scenes.Main, LoadSceneMode.Single);

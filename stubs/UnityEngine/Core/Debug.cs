@@ -41,7 +41,8 @@ namespace UnityEngine
         private static Logger s_logger = new Logger();
 
         public static ILogger unityLogger => s_logger;
-        public static bool isDebugBuild => false;
+        /// <summary>A development build; the stand-in's is set by the host (and the tests, as the host).</summary>
+        public static bool isDebugBuild { get; set; }
 
         /// <summary>Stand-in only: every message that passes the logger's filter (for hosts and tests).</summary>
         public static event Action<LogType, string> Logged;
