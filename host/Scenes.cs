@@ -5,6 +5,7 @@ using System.Reflection;
 using ALVETRO;
 using ALVETRO.DevTools;
 using ALVETRO.DevTools.CommandLine;
+using ALVETRO.FloatingText;
 using Cinemachine;
 using MIVEREX;
 using MIVEREX.CameraSystem;
@@ -15,6 +16,7 @@ using MIVEREX.DayNightCycle.SleepingSpots;
 using MIVEREX.DeathScreen;
 using MIVEREX.DeliveryPoints;
 using MIVEREX.Equipment;
+using MIVEREX.GameSettings;
 using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
@@ -27,6 +29,7 @@ using MIVEREX.Notifications;
 using MIVEREX.Player;
 using MIVEREX.PlayerTemperature;
 using MIVEREX.Quests;
+using MIVEREX.SaveLoading;
 using MIVEREX.SceneManagement;
 using MIVEREX.VisualUtilities;
 using Modules.Player;
@@ -111,7 +114,22 @@ namespace MIVEREXHost
             Add<PlayerTemperatureStateView>();
             Add<PlayerDeadBodyView>();
 
-            Add<RequiredItemsTrackingView>();
+            // The tracker's rows, an icon and a have/need count each.
+            Add<RequiredItemsTrackingView>(view =>
+            {
+                Set(view, "itemIcons", new List<Image>(Children<Image>(view, 4)));
+                Set(view, "itemCountTexts", new List<TMPro.TMP_Text>(Children<TMPro.TextMeshProUGUI>(view, 4)));
+            });
+            Add<SaveLoadingView>();
+            Add<FloatingTextController>(controller => Set(controller, "floatingTextView", Children<FloatingTextView>(controller, 1)[0]));
+            // The settings window's eight rows in their on-screen order, each with its selector.
+            Add<GameSettingsPopup>(popup =>
+            {
+                foreach (string row in new[] { "languageView", "resolutionView", "vsyncView", "frameLimiterView", "screenModeView" })
+                    Set(popup, row, Row<DiscreteOptionView, OptionSelector>(popup, "optionSelector"));
+                foreach (string row in new[] { "masterVolumeView", "musicVolumeView", "sfxVolumeView" })
+                    Set(popup, row, Row<SliderOptionView, SliderSelector>(popup, "sliderSelector"));
+            });
             // The pool of dropped item views, hidden until an item drops (DroppedItemsViewController's capacity).
             for (int i = 0; i < 128; i++)
                 Add<DroppedItemView>(view => view.gameObject.SetActive(false));
@@ -119,29 +137,53 @@ namespace MIVEREXHost
             int containerCapacity = BaseSettings<LootableBaseSettings, LootablesSettings>.Settings.DefaultContainerItemCapacity;
             Add<InventoryPopup>(popup =>
             {
-                Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount);
+                Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount, new Vector2(1000f, 600f));
                 // One slot view per equipment slot (InventoryController's six).
-                Slots(popup, "equipmentSlots", "equipmentGraphGenerator", 6);
+                Slots(popup, "equipmentSlots", "equipmentGraphGenerator", 6, new Vector2(400f, 600f));
                 // The body picture: an image a clothing slot (the slots of InventorySettings' default pictures).
                 Set(popup, "equipmentSlotsRepresentations", Array.ConvertAll(new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs },
                     slot => new EquipmentSlotRepresentation { targetSlot = slot, image = Children<Image>(popup, 1)[0] }));
             });
             Add<HUDToolView>();
-            Add<QuickAccessView>(view => Slots(view, "itemSlots", null, inventory.QuickAccessSlotIndices.Count));
+            Add<QuickAccessView>(view => Slots(view, "itemSlots", null, inventory.QuickAccessSlotIndices.Count, new Vector2(860f, 100f)));
             Add<LootablePopup>(popup =>
             {
-                Slots(popup, "containerSlots", "containerGraphGenerator", containerCapacity);
-                Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount);
+                Slots(popup, "containerSlots", "containerGraphGenerator", containerCapacity, new Vector2(400f, 600f));
+                Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount, new Vector2(1000f, 600f));
             });
-            Add<EquipmentPopup>();
+            // A panel parent and a tab button for each panel the game registers.
+            Add<EquipmentPopup>(popup => Set(popup, "panelParents", Array.ConvertAll(
+                new[] { EquipmentPanel.Inventory, EquipmentPanel.Crafting, EquipmentPanel.QuestBoard, EquipmentPanel.Journal, EquipmentPanel.Map },
+                panel => new EquipmentPopup.EquipmentPanelParent { panel = panel, panelParent = Children<RectTransform>(popup, 1)[0].gameObject, tabButton = Children<EquipmentTabButtonView>(popup, 1)[0] })));
             Add<CraftingPopup>(popup =>
             {
                 // Three rows of recipe views, with the navigation graph over them.
                 CraftingRecipeListElement[] recipeViews = Children<CraftingRecipeListElement>(popup, 12);
+                Grid(recipeViews, new Vector2(600f, 700f));
                 Set(popup, "craftingList", recipeViews);
                 Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, Array.ConvertAll(recipeViews, view => (RectTransform)view.transform)));
+                // A tab for each category, and the selected recipe's ingredient rows.
+                Set(popup, "tabs", Children<CraftingTabView>(popup, 4));
+                CraftingRecipeView selected = Children<CraftingRecipeView>(popup, 1)[0];
+                Set(selected, "requiredItems", Children<CraftingRequiedItemView>(selected, 4));
+                Set(popup, "selectedRecipe", selected);
             });
-            Add<CookingPopup>();
+            Add<CookingPopup>(popup =>
+            {
+                // Two rows of recipe thumbnails with the navigation graph over them, and the recipe view
+                // with its ingredient rows and its cook button.
+                CookingRecipeThumbnail[] thumbnails = Children<CookingRecipeThumbnail>(popup, 8);
+                Grid(thumbnails, new Vector2(600f, 600f));
+                Set(popup, "recipeThumbnails", thumbnails);
+                Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, Array.ConvertAll(thumbnails, view => (RectTransform)view.transform)));
+                CookingRecipeView recipe = Children<CookingRecipeView>(popup, 1)[0];
+                Set(recipe, "ingredientViews", Children<CookingIngredientView>(recipe, 3));
+                Button cook = Children<Button>(recipe, 1)[0];
+                cook.targetGraphic = cook.gameObject.AddComponent<Image>();
+                Set(recipe, "craftButton", cook);
+                Set(popup, "recipeView", recipe);
+            });
+            Add<CookingVFXView>();
             Add<TiersPopup>();
             Add<SleepingTimeView>();
             Add<DeathScreen>();
@@ -183,14 +225,17 @@ namespace MIVEREXHost
         }
 
         /// <summary>
-        /// A popup's item grid with its slot views, as its prefab holds it, and the navigation graph
-        /// over them (when navigationField is given).
+        /// A popup's item grid with its slot views, as its prefab holds it: laid out from position,
+        /// each view its own hit area; and the navigation graph over them (when navigationField is given).
         /// </summary>
-        private static void Slots(Component popup, string gridField, string navigationField, int slots)
+        private static void Slots(Component popup, string gridField, string navigationField, int slots, Vector2 position)
         {
             var grid = new GameObject(gridField).AddComponent<ItemsGridView>();
             grid.transform.SetParent(popup.transform, false);
             ItemStorageView[] views = Children<ItemStorageView>(grid, slots);
+            Grid(views, position);
+            foreach (ItemStorageView view in views)
+                Set(view, "mainRectTransform", view.transform);
             Set(grid, "itemStorageViews", new List<ItemStorageView>(views));
             Set(popup, gridField, grid);
             if (navigationField != null)
@@ -231,5 +276,20 @@ namespace MIVEREXHost
 
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        /// <summary>Views laid out on screen in rows of four cells of 100 x 100, the first at position.</summary>
+        private static void Grid(Component[] views, Vector2 position)
+        {
+            for (int i = 0; i < views.Length; i++)
+                views[i].transform.position = new Vector3(position.x + i % 4 * 100f, position.y - i / 4 * 100f, 0f);
+        }
+
+        /// <summary>A settings row under the window, with its selector under it.</summary>
+        private static TRow Row<TRow, TSelector>(Component window, string selectorField) where TRow : Component where TSelector : Component
+        {
+            TRow row = Children<TRow>(window, 1)[0];
+            Set(row, selectorField, Children<TSelector>(row, 1)[0]);
+            return row;
+        }
     }
 }

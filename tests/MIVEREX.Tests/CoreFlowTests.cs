@@ -41,10 +41,6 @@ namespace MIVEREX.Tests
 
         // ---- settings window ----
 
-        /// <summary>The settings window, which the host's scene does not hold, placed in the level.</summary>
-        static void PlaceSettingsWindow() =>
-            Placeholders.Wire(new GameObject("GameSettingsPopup").AddComponent<GameSettingsPopup>().gameObject);
-
         static GameSettingsPopup SettingsWindow() => UnityEngine.Object.FindAnyObjectByType<GameSettingsPopup>();
 
         static T Field<T>(object target, string name) => GameFixture.Field<T>(target, name);
@@ -52,7 +48,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void SettingsChosenInTheSettingsWindowAreAppliedAndKept()
         {
-            GameFixture.Start(_saveFolder, PlaceSettingsWindow);
+            GameFixture.Start(_saveFolder);
             var popup = SettingsWindow();
             var mixer = ALVETRO.BaseSettings<GameSettingsBaseSettings, GameSettingsSettings>.Settings.AudioMixer;
             Assert.True(mixer.GetFloat("MusicVolume", out float music));
@@ -68,8 +64,6 @@ namespace MIVEREX.Tests
             // Shown rows report their slider changes; a step is 0.1.
             var musicVolumeView = Field<SliderOptionView>(popup, "musicVolumeView");
             var sfxVolumeView = Field<SliderOptionView>(popup, "sfxVolumeView");
-            musicVolumeView.gameObject.SetActive(true);
-            sfxVolumeView.gameObject.SetActive(true);
             for (int i = 0; i < 5; i++)
                 musicVolumeView.SelectPrevious();
             for (int i = 0; i < 10; i++)
@@ -90,7 +84,7 @@ namespace MIVEREX.Tests
             GameFixture.Stop();
             Application.targetFrameRate = -1;
             mixer.SetFloat("MusicVolume", 0f);
-            GameFixture.Start(_saveFolder, PlaceSettingsWindow);
+            GameFixture.Start(_saveFolder);
             Assert.Equal(144, Application.targetFrameRate);
             Assert.True(mixer.GetFloat("MusicVolume", out music));
             Assert.Equal(-6.02f, music, 2);
@@ -99,7 +93,7 @@ namespace MIVEREX.Tests
         [Fact]
         public void SettingsWindowClosedWithoutApplyingKeepsTheAppliedSettings()
         {
-            GameFixture.Start(_saveFolder, PlaceSettingsWindow);
+            GameFixture.Start(_saveFolder);
             var popup = SettingsWindow();
             GameSettingsController.OpenSettingsWindow();
             var frameLimiterView = Field<DiscreteOptionView>(popup, "frameLimiterView");
@@ -122,20 +116,43 @@ namespace MIVEREX.Tests
 
         // ---- escape menu ----
 
-        [Fact]
-        public void MenuKeyDuringPlayPausesTheGameInTheSettingsWindowUntilItCloses()
+        /// <summary>An action pressed for a frame, then released for a frame.</summary>
+        static void Tap(UnityEngine.InputSystem.InputAction action, object value = null)
         {
-            StartPlaying(PlaceSettingsWindow);
-            var popup = SettingsWindow();
-            var menu = MIVEREX.Input.ControlScheme.Default.Menu;
-
-            menu.StandInPress();
+            action.StandInSetValue(value ?? 1f);
             Engine.Frame(FRAME);
-            menu.StandInRelease();
+            action.StandInRelease();
+            Engine.Frame(FRAME);
+        }
+
+        [Fact]
+        public void MenuKeyDuringPlayPausesTheGameInTheSettingsWindowWhereTheGamepadSetsTheVolumeUntilItCloses()
+        {
+            StartPlaying();
+            var popup = SettingsWindow();
+            var actions = MIVEREX.Input.ControlScheme.Default;
+            var mixer = ALVETRO.BaseSettings<GameSettingsBaseSettings, GameSettingsSettings>.Settings.AudioMixer;
+
+            Tap(actions.Menu);
             Assert.True(popup.IsOpen);
             Assert.True(GameTimeController.ModuleState.GamePaused);
 
-            Field<Button>(popup, "backButton").onClick.Invoke();
+            // In play the language row is locked: down from the resolution row to the master volume, then one step lower.
+            for (int i = 0; i < 4; i++)
+                Tap(actions.UIMove, new Vector2(0f, -1f));
+            Tap(actions.UIMove, new Vector2(-1f, 0f));
+            Assert.True(Field<GameObject>(popup, "applyDirtyMarker").activeSelf);
+
+            // Held for a second, the apply button applies and keeps the volume.
+            actions.UIApplySettings.StandInPress();
+            Engine.Run(1.1f);
+            actions.UIApplySettings.StandInRelease();
+            Assert.True(mixer.GetFloat("MasterVolume", out float master));
+            Assert.Equal(-0.92f, master, 2);
+            Assert.Contains("\"masterVolume\":0.9", File.ReadAllText(Path.Combine(_saveFolder, "GameSettings.json")));
+
+            Tap(actions.Close);
+            Assert.False(popup.IsOpen);
             Assert.False(GameTimeController.ModuleState.GamePaused);
         }
 

@@ -94,10 +94,22 @@ namespace ItemsTests
         private static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
-        private static void SetField(object target, string name, object value) =>
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         private static void Click(Component view, string buttonField) => Field<UnityEngine.UI.Button>(view, buttonField).onClick.Invoke();
+
+        /// <summary>An action pressed for a frame, then released for a frame.</summary>
+        private static void Tap(UnityEngine.InputSystem.InputAction action, object value = null)
+        {
+            action.StandInSetValue(value ?? 1f);
+            Engine.Frame(FRAME);
+            action.StandInRelease();
+            Engine.Frame(FRAME);
+        }
+
+        private static ControlSchemeMain.DefaultActions Actions => MIVEREX.Input.ControlScheme.Default;
+
+        /// <summary>The backpack's slot views.</summary>
+        private static List<ItemStorageView> StorageViews() =>
+            Field<List<ItemStorageView>>(Field<ItemsGridView>(Find<InventoryPopup>(), "storageSlots"), "itemStorageViews");
 
         /// <summary>The level's ground, where dropped items land.</summary>
         private static void PlaceGround()
@@ -188,17 +200,29 @@ namespace ItemsTests
         }
 
         [Fact]
-        public void MovingAStack_EmptiesItsSlot_AndAToolIsNotEaten()
+        public void DraggingAStack_MovesItToTheSlotItIsDroppedOn_AndAToolIsNotEaten()
         {
             Start();
             InventoryController.TryAddItemsToStorage(NewItem("cookedmeat"), out _, 3);
             InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 7);
             InventoryController.TryAddItemsToStorage(NewItem("stoneaxe"), out _);
+            Tap(Actions.OpenEquipment);
+            List<ItemStorageView> storage = StorageViews();
 
-            // Moving a stack to an empty slot, as the backpack's drag and drop does.
-            IReadOnlyItem sticks = InventoryController.MainStorageSlotStates[1];
-            InventoryController.TryPutItemIntoStorageSlot(sticks.Item.Value, sticks.ContainedItemCount, 5);
-            InventoryController.RemoveItemFromStorageSlot(1, sticks.ContainedItemCount);
+            // Once the opening's input cooldown is over, the gamepad moves the selection from the first
+            // slot to its right neighbour.
+            Assert.True(Field<GameObject>(storage[0], "selectedIndicator").activeSelf);
+            Engine.Run(0.3f);
+            Tap(Actions.UIMove, new Vector2(1f, 0f));
+            Assert.True(Field<GameObject>(storage[1], "selectedIndicator").activeSelf);
+            Assert.False(Field<GameObject>(storage[0], "selectedIndicator").activeSelf);
+
+            // The sticks dragged from their slot and let go over slot 5.
+            var pointer = new PointerEventData(null);
+            storage[1].OnBeginDrag(pointer);
+            UnityEngine.InputSystem.LowLevel.InputState.Change(UnityEngine.InputSystem.Mouse.current.position, (Vector2)storage[5].transform.position);
+            storage[1].OnDrag(pointer);
+            storage[1].OnEndDrag(pointer);
             Assert.Equal((7, (ItemDefinition?)null), (SlotCount(5), SlotItem(1)));
 
             InventoryController.ConsumeItemInStorageSlot(13);
@@ -247,8 +271,7 @@ namespace ItemsTests
         [Fact]
         public void ToolWear_IsLessenedByAPerk_AndBreaksTheToolAtZero()
         {
-            // The HUD's floating text, which tells of the broken tool.
-            Start(() => SetField(Add<ALVETRO.FloatingText.FloatingTextController>(), "floatingTextView", Add<ALVETRO.FloatingText.FloatingTextView>()));
+            Start();
             InventoryController.TryEquipItem(NewItem("stoneaxe"));
             var broken = new List<Item>();
             InventoryController.OnItemBroken.AddListener(broken.Add);
@@ -263,6 +286,7 @@ namespace ItemsTests
             InventoryController.DepleteDurabilityInSlot(ItemTargetSlot.Tool, 200f);
             Assert.Null(EquippedIn(ItemTargetSlot.Tool));
             Assert.Equal(0f, broken.Single().Durability);
+            Assert.Equal("Broken Stone Axe", FloatingText());
         }
 
         [Fact]
@@ -384,14 +408,8 @@ namespace ItemsTests
         [Fact]
         public void RequiredItems_AreTrackedOnTheHud_UntilTrackingStops()
         {
-            RequiredItemsTrackingView view = null;
-            Start(() =>
-            {
-                // The tracker's two icon rows, as its prefab holds them.
-                view = Find<RequiredItemsTrackingView>();
-                SetField(view, "itemIcons", new List<UnityEngine.UI.Image> { Add<UnityEngine.UI.Image>(), Add<UnityEngine.UI.Image>() });
-                SetField(view, "itemCountTexts", new List<TMPro.TMP_Text> { Add<TMPro.TextMeshProUGUI>(), Add<TMPro.TextMeshProUGUI>() });
-            });
+            Start();
+            var view = UnityEngine.Object.FindAnyObjectByType<RequiredItemsTrackingView>(FindObjectsInactive.Include);
             var needed = new List<RequiredItemData>
             {
                 new RequiredItemData { ItemDef = Def("stick"), RequiredCount = 3, CollectedCount = 1 },
@@ -404,7 +422,7 @@ namespace ItemsTests
             Assert.Equal("Camp", RequiredItemsTrackingController.TrackedID);
             Assert.True(Field<GameObject>(view, "mainGameObject").activeSelf);
             var counts = Field<List<TMPro.TMP_Text>>(view, "itemCountTexts");
-            Assert.Equal(new[] { "1/3", "2/2" }, counts.Select(t => t.text));
+            Assert.Equal(new[] { "1/3", "2/2" }, counts.Where(t => t.gameObject.activeSelf).Select(t => t.text));
             Assert.Equal(ItemsController.Settings.DeliveryPointTrackerFulfillmentMaterial, counts[1].fontSharedMaterial);
             Assert.Equal(ItemsController.Settings.DeliveryPointTrackerBasicMaterial, counts[0].fontSharedMaterial);
 
@@ -415,16 +433,12 @@ namespace ItemsTests
 
         // Crafting -------------------------------------------------------------------------------
 
-        /// <summary>
-        /// The crafting panel's four category tabs, as its prefab holds them (the scene's
-        /// placeholder has none).
-        /// </summary>
-        private static CraftingTabView[] PlaceCraftingTabs()
-        {
-            CraftingTabView[] tabs = Enumerable.Range(0, 4).Select(_ => Add<CraftingTabView>()).ToArray();
-            SetField(Find<CraftingPopup>(), "tabs", tabs);
-            return tabs;
-        }
+        /// <summary>The crafting panel's category tabs.</summary>
+        private static CraftingTabView[] Tabs() => Field<CraftingTabView[]>(Find<CraftingPopup>(), "tabs");
+
+        /// <summary>The text the HUD's floating text shows now.</summary>
+        private static string FloatingText() =>
+            Field<TMPro.TMP_Text>(Find<ALVETRO.FloatingText.FloatingText>(), "textMeshPro").text;
 
         private static CraftingRecipeListElement[] Recipes() => Field<CraftingRecipeListElement[]>(Find<CraftingPopup>(), "craftingList");
 
@@ -444,8 +458,8 @@ namespace ItemsTests
         [Fact]
         public void Crafting_TakesTheIngredients_AndGivesTheItem_OfAnUnlockedRecipe()
         {
-            CraftingTabView[] tabs = null;
-            Start(() => tabs = PlaceCraftingTabs());
+            Start();
+            CraftingTabView[] tabs = Tabs();
             OpenCraftingFromTheMenu();
             InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 3);
             InventoryController.TryAddItemsToStorage(NewItem("stone"), out _, 2);
@@ -456,6 +470,9 @@ namespace ItemsTests
             Click(tabs[3], "mainButton");
             Assert.Equal(1, ShownRecipes());
             Click(Recipes()[0], "mainButton");
+            // The recipe's ingredients, had over needed.
+            var ingredients = Field<CraftingRequiedItemView[]>(Field<CraftingRecipeView>(Find<CraftingPopup>(), "selectedRecipe"), "requiredItems");
+            Assert.Equal(new[] { "3/2", "2/2" }, ingredients.Where(v => v.gameObject.activeSelf).Select(v => Field<TMPro.TMP_Text>(v, "itemCount").text));
             HoldCraftButton();
 
             Assert.Equal(Def("stoneaxe"), crafted.Single().Recipe.Result.Item);
@@ -469,6 +486,14 @@ namespace ItemsTests
             HoldCraftButton();
             Assert.Single(crafted);
 
+            // Too tired, the hold tells so and crafts nothing.
+            InventoryController.TryAddItemsToStorage(NewItem("stone"), out _, 2);
+            InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 1);
+            PlayerController.AddNeedAmount(PlayerNeed.Energy, 1f - Energy());
+            HoldCraftButton();
+            Assert.Single(crafted);
+            Assert.Equal("Not enough energy to craft", FloatingText());
+
             // Unlocking the tier-1 recipe lists it.
             ItemsController.SetCurrentTier(1);
             GameFixture.Type("unlockrecipe torch");
@@ -479,8 +504,8 @@ namespace ItemsTests
         [Fact]
         public void CraftFree_CraftsWithoutIngredients_AndCostsNoEnergy()
         {
-            CraftingTabView[] tabs = null;
-            Start(() => tabs = PlaceCraftingTabs());
+            Start();
+            CraftingTabView[] tabs = Tabs();
             OpenCraftingFromTheMenu();
             float energy = Energy();
             Click(tabs[3], "mainButton");
@@ -500,13 +525,9 @@ namespace ItemsTests
         [Fact]
         public void TableRecipes_CraftOnlyWhenThePanelIsOpenedAtACraftingTable()
         {
-            CraftingTabView[] tabs = null;
             CraftingTableView table = null;
-            Start(() =>
-            {
-                tabs = PlaceCraftingTabs();
-                table = Add<CraftingTableView>();
-            });
+            Start(() => table = Add<CraftingTableView>());
+            CraftingTabView[] tabs = Tabs();
             ItemsController.SetCurrentTier(1);
             GameFixture.Type("unlockrecipe furhat");
             InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 2);
@@ -529,27 +550,10 @@ namespace ItemsTests
 
         // Cooking --------------------------------------------------------------------------------
 
-        /// <summary>
-        /// The cooking popup's recipe thumbnails and cook button, as its prefab holds them, the
-        /// cooking VFX, and the ground the level holds.
-        /// </summary>
+        /// <summary>The ground the level holds, where a campfire is built.</summary>
         private static void PlaceCooking()
         {
             PlaceGround();
-            var popup = Find<CookingPopup>();
-            CookingRecipeThumbnail[] thumbnails = Enumerable.Range(0, 2).Select(_ => Add<CookingRecipeThumbnail>()).ToArray();
-            SetField(popup, "recipeThumbnails", thumbnails);
-            NavigationGraphGenerator navigation = Add<NavigationGraphGenerator>();
-            for (int i = 0; i < thumbnails.Length; i++)
-                thumbnails[i].transform.position = new Vector3(i * 100f, 0f, 0f);
-            SetField(navigation, "nodeRects", thumbnails.Select(v => (RectTransform)v.transform).ToArray());
-            SetField(popup, "recipeNavigationGraphGenerator", navigation);
-            CookingRecipeView recipeView = Add<CookingRecipeView>();
-            SetField(popup, "recipeView", recipeView);
-            var cookButton = Add<UnityEngine.UI.Button>();
-            cookButton.targetGraphic = Add<UnityEngine.UI.Image>();
-            SetField(recipeView, "craftButton", cookButton);
-            Add<CookingVFXView>();
             // The campfire prefab's fire mesh, which building placement measures.
             GameObject campfirePrefab = CampfireSpotType().Prefab.gameObject;
             if (campfirePrefab.GetComponentInChildren<MeshRenderer>() == null)
@@ -590,6 +594,7 @@ namespace ItemsTests
             CookingController.OnCookingSpotBurnout.AddListener((_, type) => burnouts.Add(type));
 
             Transform campfire = PlaceCampfire();
+            // The player's interaction there (the story unlocks interacting with its first talk).
             InteractablesController.PerformInteractionWithObject(new InteractionContext { target = campfire });
             Assert.True(popup.IsOpen);
             Assert.Equal(120f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining);
@@ -604,6 +609,7 @@ namespace ItemsTests
             HoldCookButton();
             Assert.Equal(1, InventoryController.GetItemCountInStorage(Def("cookedmeat")));
             Assert.Equal(0, InventoryController.GetItemCountInStorage(Def("rawmeat")));
+            Assert.True(Field<ParticleSystem>(Find<CookingVFXView>(), "particles").isPlaying);
 
             MIVEREX.Time.GameTimeController.SetTimeScale(100f);
             Engine.Run(1.2f);
@@ -705,49 +711,39 @@ namespace ItemsTests
         // Equipment popup ------------------------------------------------------------------------
 
         [Fact]
-        public void EquipmentPopup_OpensTheAskedPanel_AndShowsPanelBadges()
+        public void EquipmentKey_OpensTheBackpack_TabButtonsSwitchPanels_AndShowTheNewRecipeBadge()
         {
-            EquipmentPopup.EquipmentPanelParent[] parents = null;
-            CraftingTabView[] tabs = null;
-            Start(() =>
-            {
-                // The popup's inventory and crafting panels with their tab buttons, as its prefab holds them.
-                parents = new[] { EquipmentPanel.Inventory, EquipmentPanel.Crafting }.Select(panel => new EquipmentPopup.EquipmentPanelParent
-                {
-                    panel = panel,
-                    panelParent = new GameObject(panel.ToString()),
-                    tabButton = Add<EquipmentTabButtonView>(),
-                }).ToArray();
-                SetField(Find<EquipmentPopup>(), "panelParents", parents);
-                tabs = PlaceCraftingTabs();
-            });
+            Start();
+            var parents = Field<EquipmentPopup.EquipmentPanelParent[]>(Find<EquipmentPopup>(), "panelParents");
+            EquipmentPopup.EquipmentPanelParent Panel(EquipmentPanel panel) => parents.Single(parent => parent.panel == panel);
             GameObject inventoryShown = Field<GameObject>(Find<InventoryPopup>(), "mainGameObject");
-            GameObject craftingBadge = Field<GameObject>(parents[1].tabButton, "notificationIcon");
+            GameObject craftingBadge = Field<GameObject>(Panel(EquipmentPanel.Crafting).tabButton, "notificationIcon");
 
-            EquipmentViewController.OpenPopup(EquipmentViewSource.CraftingTable,
-                new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
-
-            Assert.Equal(EquipmentViewSource.CraftingTable, EquipmentViewController.Source);
-            Assert.True(parents[1].panelParent.activeSelf);
-            Assert.False(parents[0].panelParent.activeSelf);
-            Assert.False(inventoryShown.activeSelf);
+            Tap(Actions.OpenEquipment);
+            Assert.True(Panel(EquipmentPanel.Inventory).panelParent.activeSelf);
+            Assert.True(inventoryShown.activeSelf);
+            Assert.All(parents, parent => Assert.True(parent.tabButton.gameObject.activeSelf));
             Assert.True(MIVEREX.Time.GameTimeController.ModuleState.GamePaused);
-
-            // A new game marks the stone axe recipe new; seeing it clears the crafting badge.
+            // A new game marks the stone axe recipe new.
             Assert.True(craftingBadge.activeSelf);
-            Click(tabs[3], "mainButton");
-            Click(Recipes()[0], "mainButton");
-            Assert.False(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
-            Assert.False(craftingBadge.activeSelf);
 
-            // A recipe unlocked is new again.
+            Click(Panel(EquipmentPanel.Crafting).tabButton, "mainButton");
+            Assert.True(Panel(EquipmentPanel.Crafting).panelParent.activeSelf);
+            Assert.False(Panel(EquipmentPanel.Inventory).panelParent.activeSelf);
+            Assert.False(inventoryShown.activeSelf);
+
+            // Seeing the recipe clears the crafting badge; a recipe unlocked is new again.
+            Click(Tabs()[3], "mainButton");
+            Click(Recipes()[0], "mainButton");
+            Assert.False(craftingBadge.activeSelf);
             ItemsController.SetCurrentTier(1);
             GameFixture.Type("unlockrecipe torch");
-            Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.Crafting));
             Assert.True(craftingBadge.activeSelf);
 
-            EquipmentViewController.ClosePopup();
-            Assert.False(parents[1].panelParent.activeSelf);
+            // The same key closes it.
+            Tap(Actions.OpenEquipment);
+            Assert.All(parents, parent => Assert.False(parent.panelParent.activeSelf));
+            Assert.False(MIVEREX.Time.GameTimeController.ModuleState.GamePaused);
         }
     }
 }

@@ -51,9 +51,13 @@ namespace MIVEREX.Tests
             Assert.Equal("", GameFixture.Type("currencyadd 0 5"));
             Assert.Equal("", GameFixture.Type("additem Stick 2"));
 
+            GameObject savingIndicator = GameFixture.Field<GameObject>(UnityEngine.Object.FindAnyObjectByType<SaveLoadingView>(), "savingIndicator");
+            Assert.False(savingIndicator.activeSelf);
+
             Assert.True(GameFixture.ClickPlay());
             Engine.Frame(GameFixture.FRAME);
             Assert.True(File.Exists(Path.Combine(_saveFolder, "SaveData.json")));
+            Assert.True(savingIndicator.activeSelf);
             Assert.True(MIVEREX.Input.IsRegionOnStack(MIVEREX.Input.InputRegion.Cutscene));
 
             // The wake-up cutscene, its fades and the 2.5 s wake-up: then only the gameplay region is left.
@@ -61,6 +65,7 @@ namespace MIVEREX.Tests
             Assert.False(MIVEREX.Input.IsRegionOnStack(MIVEREX.Input.InputRegion.Cutscene));
             Assert.False(MIVEREX.Input.IsRegionOnStack(MIVEREX.Input.InputRegion.WakeUp));
             Assert.True(MIVEREX.Input.IsRegionOnStack(MIVEREX.Input.InputRegion.Main));
+            Assert.False(savingIndicator.activeSelf);
             GameFixture.Stop();
 
             GameFixture.Start(_saveFolder);
