@@ -8,13 +8,18 @@ using ALVETRO.DevTools.CommandLine;
 using Cinemachine;
 using MIVEREX;
 using MIVEREX.CameraSystem;
+using MIVEREX.CombatTutorial;
 using MIVEREX.Cooking;
+using MIVEREX.Currency;
 using MIVEREX.Crafting;
 using MIVEREX.Cutscene;
 using MIVEREX.DayNightCycle.SleepingSpots;
 using MIVEREX.DeathScreen;
 using MIVEREX.DeliveryPoints;
+using MIVEREX.DialogueSystemWrapper;
 using MIVEREX.Equipment;
+using MIVEREX.EscapeMenu;
+using MIVEREX.Hints;
 using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
@@ -28,6 +33,7 @@ using MIVEREX.Player;
 using MIVEREX.PlayerTemperature;
 using MIVEREX.Quests;
 using MIVEREX.SceneManagement;
+using MIVEREX.SurvivedStreak;
 using MIVEREX.VisualUtilities;
 using Modules.Player;
 using Newtonsoft.Json.Linq;
@@ -145,13 +151,22 @@ namespace MIVEREXHost
             Add<TiersPopup>();
             Add<SleepingTimeView>();
             Add<DeathScreen>();
-            Add<DeliveryPointPopup>();
-            Add<QuestBoardPopupView>();
+            Add<DeliveryPointPopup>(popup =>
+            {
+                // A row of required item views (a point asks for up to four items), and the storage
+                // grid with the navigation graph over its slots.
+                var requiredItems = new GameObject("RequiredItems");
+                requiredItems.transform.SetParent(popup.transform, false);
+                Set(popup, "requiredItemViews", Children<DeliveryPointRequiredItemView>(requiredItems.transform, 4));
+                Slots(popup, "storageItems", "navigationGraphGenerator", inventory.InventorySlotCount);
+            });
+            // One button a place on the board (QuestsBaseSettings' four columns, three rows).
+            Add<QuestBoardPopupView>(board => Set(board, "questBoardButtons", new List<QuestBoardButton>(Buttons<QuestBoardButton>(board, 12, 4))));
             Add<QuestPopupView>();
             Add<NotePopupView>();
             Add<PhotoPopupView>();
-            Add<NotesPopupView>();
-            Add<PhotosPopupView>();
+            Add<NotesPopupView>(popup => Set(popup, "noteButtons", new List<NoteButton>(Buttons<NoteButton>(popup, 6, 1))));
+            Add<PhotosPopupView>(popup => Set(popup, "photoButtons", new List<PhotoButton>(Buttons<PhotoButton>(popup, 6, 3))));
             Add<JournalView>();
             Add<MapPopup>(popup =>
             {
@@ -160,7 +175,19 @@ namespace MIVEREXHost
                 Set(popup, "mapVisualsImage", map);
             });
             Add<MapCompassView>();
-            Add<NotificationPanel>();
+            Add<NotificationPanel>(panel =>
+            {
+                // Three slots on top of each other, and a notice view for each.
+                RectTransform[] slots = Children<RectTransform>(panel, 3);
+                for (int i = 0; i < slots.Length; i++)
+                    slots[i].position = new Vector3(0f, 100f * i, 0f);
+                Set(panel, "notificationSlots", slots);
+                Children<NotificationView>(panel, slots.Length);
+            });
+            Add<HintView>();
+            // The experience counter (targetCurrency's default, Exp) and the streak counter.
+            Add<CurrencyStateView>();
+            Add<SurvivedStreakView>();
             Add<InteractableIconIndicator>();
             // The prompt's rows: at most two show at once (building's cancel and place).
             Add<InteractableIndicator>(indicator => Set(indicator, "indicatorEntries", new List<InteractableIndicatorEntry>(Children<InteractableIndicatorEntry>(indicator, 2))));
@@ -173,7 +200,46 @@ namespace MIVEREXHost
                 manager.initialDatabase = Addressables.LoadAssetAsync<DialogueDatabase>("DialogueDatabase").WaitForCompletion();
                 manager.gameObject.AddComponent<DialogueSystemEvents>();
             });
-            Add<PixelCrushers.DialogueSystem.Wrappers.StandardDialogueUI>();
+            Add<PixelCrushers.DialogueSystem.Wrappers.StandardDialogueUI>(ui =>
+            {
+                // The response menu, hidden until the player answers, with its buttons (each clicks
+                // through its AlvetroButton).
+                var menu = Children<PixelCrushers.DialogueSystem.Wrappers.StandardUIMenuPanel>(ui, 1)[0];
+                menu.buttons = Array.ConvertAll(Buttons<PixelCrushers.DialogueSystem.Wrappers.StandardUIResponseButton>(menu, 4, 1), button =>
+                {
+                    Set(button, "alvetroButton", button.gameObject.AddComponent<AlvetroButton>());
+                    return (StandardUIResponseButton)button;
+                });
+                menu.gameObject.SetActive(false);
+                // The continue button: its key trigger clicks it on the "Continue" input button.
+                var continueButton = Children<CustomUIContinueButtonFastForward>(ui, 1)[0];
+                continueButton.continueButton = continueButton.gameObject.AddComponent<Button>();
+                continueButton.continueButton.onClick.AddListener(continueButton.OnFastForward);
+                continueButton.gameObject.AddComponent<PixelCrushers.DialogueSystem.Wrappers.UIButtonKeyTrigger>().buttonName = "Continue";
+            });
+            Add<CombatTutorialPopup>(popup =>
+            {
+                AlvetroButton continueButton = Buttons<AlvetroButton>(popup, 1, 1)[0];
+                Set(popup, "continueButton", continueButton);
+                Set(popup, "navigationGraphGenerator", Navigation(popup.transform, (RectTransform)continueButton.transform));
+            });
+            // The endings' screens, hidden until a sequence shows them.
+            Add<CreditsPopup>(popup =>
+            {
+                Set(popup, "canvasGroup", popup.gameObject.AddComponent<CanvasGroup>());
+                Set(popup, "logo", Children<Image>(popup, 1)[0]);
+                Set(popup, "scrollRect", Children<ScrollRect>(popup, 1)[0]);
+                Set(popup, "endLogoImage", Children<Image>(popup, 1)[0]);
+                CanvasGroup skipGroup = Children<CanvasGroup>(popup, 1)[0];
+                Set(popup, "skipGroup", skipGroup);
+                Set(popup, "skipFill", Children<Image>(skipGroup, 1)[0]);
+                popup.gameObject.SetActive(false);
+            });
+            Add<EndGamePopup>(popup =>
+            {
+                Set(popup, "closeButton", Children<Button>(popup, 1)[0]);
+                popup.gameObject.SetActive(false);
+            });
         }
 
         private static void Add<T>(Action<T> setUp = null) where T : Component
@@ -231,5 +297,23 @@ namespace MIVEREXHost
 
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        /// <summary>
+        /// A popup's buttons as its prefab lays them out, each with its rect and image: a grid of
+        /// the given columns, row after row.
+        /// </summary>
+        private static T[] Buttons<T>(Component parent, int count, int columns) where T : Component
+        {
+            var buttons = new T[count];
+            for (int i = 0; i < count; i++)
+            {
+                var button = new GameObject(typeof(T).Name);
+                button.transform.SetParent(parent.transform, false);
+                button.AddComponent<RectTransform>().position = new Vector3(i % columns * 200f, -(i / columns) * 100f, 0f);
+                button.AddComponent<Image>();
+                buttons[i] = button.AddComponent<T>();
+            }
+            return buttons;
+        }
     }
 }

@@ -68,7 +68,6 @@ namespace PixelCrushers.DialogueSystem
     public class UsableUnityUI : MonoBehaviour { }
     public class ConversationControl : MonoBehaviour { }
     public class PreloadActorPortraits : MonoBehaviour { }
-    public class UIButtonKeyTrigger : MonoBehaviour { }
     public class UnityUIColorText : MonoBehaviour { }
     public class UnityUIIgnorePauseCodes : MonoBehaviour { }
     public class AlwaysFaceCamera : MonoBehaviour { }

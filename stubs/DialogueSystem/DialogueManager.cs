@@ -284,5 +284,7 @@ namespace PixelCrushers.DialogueSystem
         public static void RegisterInputAction(string name, UnityEngine.InputSystem.InputAction inputAction) => InputActions[name] = inputAction;
 
         public static void UnregisterInputAction(string name) => InputActions.Remove(name);
+
+        public static bool IsButtonDown(string name) => InputActions.TryGetValue(name, out var action) && action.WasPressedThisFrame();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Pixel Crushers Dialogue System's dialogue UI and events (AbstractDialogueUI, StandardDialogueUI, StandardUIMenuPanel, StandardUIResponseButton, StandardUIContinueButtonFastForward, typewriter effects, DialogueSystemEvents).
+// Stand-in for Pixel Crushers Dialogue System's dialogue UI and events (AbstractDialogueUI, StandardDialogueUI, StandardUIMenuPanel, StandardUIResponseButton, StandardUIContinueButtonFastForward, UIButtonKeyTrigger, typewriter effects, DialogueSystemEvents).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -240,6 +240,21 @@ namespace PixelCrushers.DialogueSystem
             if (continueSubtitlePanel && continueAlertPanel) ui.OnContinue();
             else if (continueSubtitlePanel) ui.OnContinueConversation();
             else if (continueAlertPanel) ui.OnContinueAlert();
+        }
+    }
+
+    /// <summary>
+    /// Clicks the button on its object when the input button registered under buttonName with
+    /// InputDeviceManager is pressed (the continue button's "Continue").
+    /// </summary>
+    public class UIButtonKeyTrigger : MonoBehaviour
+    {
+        public string buttonName = string.Empty;
+
+        protected virtual void Update()
+        {
+            var button = GetComponent<UnityEngine.UI.Button>();
+            if (button != null && button.IsInteractable() && InputDeviceManager.IsButtonDown(buttonName)) button.onClick.Invoke();
         }
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using ALVETRO;
 using ALVETRO.ThirdParty.Steam;
+using MIVEREX.AreaTriggers;
 using MIVEREX.CombatTutorial;
 using MIVEREX.Currency;
 using MIVEREX.Cutscene;
@@ -69,6 +70,9 @@ namespace MIVEREX.Tests
             GameFixture.Start(SaveFolder, placeInScene);
         }
 
+        /// <summary>A game loaded on its save starts with the player in bed: lying, then waking up.</summary>
+        public static void AwaitWakeUp() => Seconds(3f);
+
         /// <summary>Runs after each frame's Update, until the test ends.</summary>
         public static void EveryFrame(Action hook)
         {
@@ -112,35 +116,15 @@ namespace MIVEREX.Tests
             Assert.Equal(0, notAdded);
         }
 
-        /// <summary>
-        /// The woodpile the delivery job acts on, and the scene's delivery popup as its prefab holds
-        /// it: one required item row and the storage grid's slots, which its navigation graph walks.
-        /// </summary>
-        public static (DeliveryPointView view, DeliveryPointPopup popup) PlaceWoodpile()
+        /// <summary>The woodpile the delivery job acts on.</summary>
+        public static DeliveryPointView PlaceWoodpile() => PlaceDeliveryPoint("HermitWoodpile", new Vector3(5f, 0f, 5f));
+
+        public static Transform PlaceHermit()
         {
-            var view = PlaceDeliveryPoint("HermitWoodpile", new Vector3(5f, 0f, 5f));
-            var popup = Find<DeliveryPointPopup>();
-            Placeholders.Wire(popup.gameObject);
-            var row = new GameObject("RequiredItems");
-            var rowViews = new DeliveryPointRequiredItemView[2];
-            for (int i = 0; i < rowViews.Length; i++)
-            {
-                rowViews[i] = Place<DeliveryPointRequiredItemView>("RequiredItem" + i);
-                rowViews[i].gameObject.SetActive(false);
-                rowViews[i].transform.SetParent(row.transform);
-            }
-            SetField(popup, "requiredItemViews", rowViews);
-            var slots = new List<ItemStorageView>();
-            for (int i = 0; i < 12; i++)
-            {
-                var slot = Place<ItemStorageView>("StorageSlot" + i);
-                slot.gameObject.AddComponent<RectTransform>();
-                slots.Add(slot);
-            }
-            SetField(Field<ItemsGridView>(popup, "storageItems"), "itemStorageViews", slots);
-            SetField(Field<NavigationGraphGenerator>(popup, "navigationGraphGenerator"), "nodeRects",
-                slots.Select(slot => slot.GetComponent<RectTransform>()).ToArray());
-            return (view, popup);
+            var hermit = Place<DialogueCharacterView>("Hermit");
+            SetField(hermit, "actor", "Hermit");
+            hermit.transform.position = new Vector3(-5f, 0f, 2f);
+            return hermit.transform;
         }
 
         public static DeliveryPointView PlaceDeliveryPoint(string id, Vector3 position)
@@ -151,11 +135,51 @@ namespace MIVEREX.Tests
             return view;
         }
 
+        /// <summary>The area by the shore a new game walks into, with its first conversation.</summary>
+        public static void PlaceArrival()
+        {
+            var zone = Place<AreaTriggerView>("LakeshoreArrival");
+            SetField(zone, "ID", new AreaTriggerID("LakeshoreArrival"));
+            zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            zone.transform.position = new Vector3(0f, 1f, -6f);
+            zone.transform.localScale = new Vector3(4f, 4f, 4f);
+        }
+
+        /// <summary>
+        /// A new game with the arrival and the given level objects, walked into the arrival area
+        /// and talked through: interaction is unlocked.
+        /// </summary>
+        public static void StartArrived(Action placeInScene)
+        {
+            Start(() => { PlaceArrival(); placeInScene(); });
+            Walk(new Vector2(0f, -1f), 1.5f);
+            Continue();
+            Assert.False(DialogueManager.isConversationActive);
+        }
+
+        /// <summary>Holds the move stick for the given seconds, then lets it go.</summary>
+        public static void Walk(Vector2 direction, float seconds)
+        {
+            Input.ControlScheme.Default.Move.StandInSetValue(direction);
+            Seconds(seconds);
+            Input.ControlScheme.Default.Move.StandInSetValue(Vector2.zero);
+            Frames(1);
+        }
+
+        public static void Press(UnityEngine.InputSystem.InputAction action)
+        {
+            action.StandInPress();
+            Frames(1);
+            action.StandInRelease();
+            Frames(1);
+        }
+
+        /// <summary>Steps up to an object and presses the interaction key (past the cooldown of the last one).</summary>
         public static void Interact(Transform target)
         {
-            var context = new InteractionContext { target = target };
-            InteractablesController.StartInteractionWithObject(context);
-            InteractablesController.PerformInteractionWithObject(context);
+            PlayerController.PlayerTransform.position = target.position + new Vector3(0f, 0f, -1f);
+            Seconds(0.25f);
+            Press(Input.ControlScheme.Default.Interaction);
         }
 
         /// <summary>
@@ -171,48 +195,12 @@ namespace MIVEREX.Tests
         }
 
         /// <summary>
-        /// The scene's Dialogue Manager with its database, and its dialogue UI with a two-button
-        /// response menu and a continue button, as their prefabs hold them.
-        /// </summary>
-        public static void PlaceDialogue()
-        {
-            var manager = Find<DialogueSystemController>();
-            manager.initialDatabase = DialogueWrapperDatabase.DialogueDatabase;
-            // The conversation events reach the DialogueSystemEvents on the Dialogue Manager.
-            if (manager.GetComponent<DialogueSystemEvents>() == null)
-            {
-                UnityEngine.Object.DestroyImmediate(Find<DialogueSystemEvents>());
-                manager.gameObject.AddComponent<DialogueSystemEvents>();
-            }
-            var ui = Find<Wrappers.StandardDialogueUI>();
-            var panel = new GameObject("Response Menu").AddComponent<Wrappers.StandardUIMenuPanel>();
-            panel.transform.SetParent(ui.transform);
-            var buttons = new List<PixelCrushers.DialogueSystem.StandardUIResponseButton>();
-            for (int i = 0; i < 2; i++)
-            {
-                // The button clicks its AlvetroButton (with its Image) on the same object.
-                var buttonObject = new GameObject("Response" + i);
-                buttonObject.AddComponent<RectTransform>();
-                buttonObject.AddComponent<Image>();
-                var responseButton = buttonObject.AddComponent<Wrappers.StandardUIResponseButton>();
-                SetField(responseButton, "alvetroButton", buttonObject.AddComponent<AlvetroButton>());
-                buttons.Add(responseButton);
-                buttonObject.transform.SetParent(panel.transform);
-                buttonObject.GetComponent<RectTransform>().position = new Vector3(0f, -60f * i, 0f);
-            }
-            panel.buttons = buttons.ToArray();
-            panel.gameObject.SetActive(false);
-            new GameObject("Continue").AddComponent<CustomUIContinueButtonFastForward>().transform.SetParent(ui.transform);
-        }
-
-        /// <summary>
         /// Presses the dialogue's continue (the "Continue" action the continue button answers).
         /// </summary>
         public static void Continue()
         {
             Frames(1);
-            UnityEngine.Object.FindObjectOfType<CustomUIContinueButtonFastForward>().OnFastForward();
-            Frames(1);
+            Press(Input.ControlScheme.Default.DialogueSkipButton);
         }
 
         /// <summary>
@@ -251,18 +239,36 @@ namespace MIVEREX.Tests
 
     public class StoryTests : IDisposable
     {
-        public StoryTests() => StoryGame.SaveFolder = GameFixture.NewSaveFolder();
+        private readonly List<string> _errors = new List<string>();
 
-        public void Dispose() => StoryGame.Shutdown();
+        /// <summary>Errors a test knows of and leaves to another part of the scene.</summary>
+        private Func<string, bool> _knownError = _ => false;
+
+        private void OnLogged(LogType type, string message)
+        {
+            if ((type == LogType.Error || type == LogType.Exception) && !_knownError(message)) _errors.Add(message);
+        }
+
+        public StoryTests()
+        {
+            StoryGame.SaveFolder = GameFixture.NewSaveFolder();
+            UnityEngine.Debug.Logged += OnLogged;
+        }
+
+        public void Dispose()
+        {
+            StoryGame.Shutdown();
+            UnityEngine.Debug.Logged -= OnLogged;
+            Assert.Empty(_errors);
+        }
 
         // ---- experience ----
 
         [Fact]
         public void ExperienceIsEarnedSpentShownOnTheHudAndSaved()
         {
-            CurrencyStateView counter = null;
-            void PlaceCounter() => counter = StoryGame.Place<CurrencyStateView>("ExpCounter");
-            StoryGame.Start(PlaceCounter);
+            StoryGame.Start();
+            var counter = StoryGame.Find<CurrencyStateView>();
             var amountText = StoryGame.Field<TMP_Text>(counter, "amountText");
             Assert.Equal("0", amountText.text);
             Assert.Equal("Icon_Exp", StoryGame.Field<Image>(counter, "currencyIcon").sprite.name);
@@ -274,10 +280,10 @@ namespace MIVEREX.Tests
             Assert.Equal("25", amountText.text);
 
             // The main scene is loaded again: its counter is a new object, which keeps updating.
-            StoryGame.SaveAndReload(PlaceCounter);
+            StoryGame.SaveAndReload();
             Assert.Equal(25, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
             CurrencyController.AddCurrency(CurrencyType.Exp, 7);
-            Assert.Equal("32", StoryGame.Field<TMP_Text>(counter, "amountText").text);
+            Assert.Equal("32", StoryGame.Field<TMP_Text>(StoryGame.Find<CurrencyStateView>(), "amountText").text);
         }
 
         [Fact]
@@ -351,18 +357,23 @@ namespace MIVEREX.Tests
 
         // ---- combat tutorial ----
 
-        private static CombatTutorialPopup StartCombatTutorial()
+        /// <summary>An area trigger of a scene sequence, as the level holds it.</summary>
+        private static void PlaceSequenceTrigger(string triggerID, Vector3 position)
         {
-            CombatTutorialPopup popup = null;
-            StoryGame.Start(() => popup = StoryGame.Place<CombatTutorialPopup>("CombatTutorialPopup"));
-            return popup;
+            var trigger = StoryGame.Place<SequenceAreaTriggerView>(triggerID);
+            StoryGame.SetField(trigger, "triggerID", triggerID);
+            trigger.transform.position = position;
         }
 
         [Fact]
-        public void CombatTutorialPausesGameTimeUntilItsContinueButton()
+        public void TheCombatTutorialOpensOnTheWayToTheWolfDenAndPausesGameTimeUntilItsContinueButton()
         {
-            var popup = StartCombatTutorial();
-            popup.Open();
+            StoryGame.Start(() => PlaceSequenceTrigger("Trigger_WolfDen", new Vector3(0f, 0f, 8f)));
+            var popup = StoryGame.Find<CombatTutorialPopup>();
+            Assert.False(StoryGame.Field<GameObject>(popup, "mainGameObject").activeSelf);
+
+            StoryGame.Walk(new Vector2(0f, 1f), 1f);
+            Assert.True(StoryGame.Field<GameObject>(popup, "mainGameObject").activeSelf);
             Assert.True(GameTimeController.ModuleState.GamePaused);
             Assert.True(Input.IsRegionOnStack(Input.InputRegion.CombatTutorialPopup));
             float before = GameTimeController.GetGameTime();
@@ -379,8 +390,8 @@ namespace MIVEREX.Tests
         [Fact]
         public void CombatTutorialClosesOnReleaseOfThePrimaryAction()
         {
-            var popup = StartCombatTutorial();
-            popup.Open();
+            StoryGame.Start();
+            StoryGame.Find<CombatTutorialPopup>().Open();
             var primary = Input.ControlScheme.Default.UIActionPrimary;
             primary.StandInPress();
             StoryGame.Frames(1);
@@ -393,42 +404,33 @@ namespace MIVEREX.Tests
 
         // ---- notifications ----
 
-        /// <summary>The scene's notification panel with its slots and views, as its prefab holds them.</summary>
-        private static List<NotificationView> StartNotifications(int slots)
+        /// <summary>A new game, and the notice views of the scene's notification panel.</summary>
+        private static List<NotificationView> StartNotifications()
         {
-            var views = new List<NotificationView>();
-            StoryGame.Start(() =>
-            {
-                var slotTransforms = new RectTransform[slots];
-                for (int i = 0; i < slots; i++)
-                {
-                    slotTransforms[i] = new GameObject("Slot" + i).AddComponent<RectTransform>();
-                    slotTransforms[i].position = new Vector3(0f, 100f * i, 0f);
-                    views.Add(StoryGame.Place<NotificationView>("NotificationView" + i));
-                }
-                StoryGame.SetField(StoryGame.Find<NotificationPanel>(), "notificationSlots", slotTransforms);
-            });
-            return views;
+            StoryGame.Start();
+            return UnityEngine.Object.FindObjectsByType<NotificationView>(FindObjectsInactive.Include, FindObjectsSortMode.None).ToList();
         }
         private static string ShownText(NotificationView view) => StoryGame.Field<TMP_Text>(view, "notificationText").text;
 
         [Fact]
         public void NotificationsBeyondTheFreeSlotsWaitInTheQueueAndShowInTurn()
         {
-            var views = StartNotifications(2);
+            var views = StartNotifications();
             NotificationViewController.ShowNewNotification(null, "first");
             NotificationViewController.ShowNewNotification(null, "second");
-            NotificationViewController.ShowNewNotification(null, "third", "+5");
+            NotificationViewController.ShowNewNotification(null, "third");
+            NotificationViewController.ShowNewNotification(null, "fourth", "+5");
 
-            Assert.Equal(new[] { "first", "second" }, views.Where(v => v.gameObject.activeSelf).Select(ShownText).OrderBy(t => t));
+            // The panel's three slots are taken from the bottom up.
+            Assert.Equal(new[] { "first", "second", "third" }, views.Where(v => v.gameObject.activeSelf).Select(ShownText).OrderBy(t => t));
             Assert.Equal(new Vector3(0f, 100f, 0f), views.First(v => ShownText(v) == "second").transform.position);
 
             // Shown for 3 s, then a 0.25 s fade: a view is free again and the queued one shows.
             StoryGame.Seconds(3.4f);
-            var third = views.Single(v => v.gameObject.activeSelf);
-            Assert.Equal("third", ShownText(third));
-            Assert.Equal("+5", StoryGame.Field<TMP_Text>(third, "notificationIconText").text);
-            Assert.Equal(new Vector3(0f, 0f, 0f), third.transform.position);
+            var fourth = views.Single(v => v.gameObject.activeSelf);
+            Assert.Equal("fourth", ShownText(fourth));
+            Assert.Equal("+5", StoryGame.Field<TMP_Text>(fourth, "notificationIconText").text);
+            Assert.Equal(new Vector3(0f, 0f, 0f), fourth.transform.position);
 
             StoryGame.Seconds(3.5f);
             Assert.DoesNotContain(views, v => v.gameObject.activeSelf);
@@ -437,21 +439,20 @@ namespace MIVEREX.Tests
         [Fact]
         public void NotificationsBeyondTheQueueLimitAreDropped()
         {
-            var views = StartNotifications(1);
+            var views = StartNotifications();
             for (int i = 0; i < 40; i++)
                 NotificationViewController.ShowNewNotification(null, "n" + i);
 
             var shown = new List<string>();
-            for (int frame = 0; frame < 40 * 4 * 60; frame++)
+            for (int frame = 0; frame < 50 * 60; frame++)
             {
-                var active = views.FirstOrDefault(v => v.gameObject.activeSelf);
-                if (active != null && (shown.Count == 0 || shown[^1] != ShownText(active))) shown.Add(ShownText(active));
+                shown.AddRange(views.Where(v => v.gameObject.activeSelf).Select(ShownText).Except(shown).ToList());
                 StoryGame.Frames(1);
             }
 
-            // One on screen and 32 waiting: the last seven were dropped.
-            Assert.Equal(33, shown.Count);
-            Assert.Equal("n32", shown[^1]);
+            // Three on screen and 32 waiting: the last five were dropped.
+            Assert.Equal(35, shown.Count);
+            Assert.Equal("n34", shown[^1]);
         }
         // ---- journal ----
 
@@ -475,7 +476,7 @@ namespace MIVEREX.Tests
         private static DeliveryPointView StartDeliveryGame()
         {
             DeliveryPointView view = null;
-            StoryGame.Start(() => view = StoryGame.PlaceWoodpile().view);
+            StoryGame.StartArrived(() => view = StoryGame.PlaceWoodpile());
             return view;
         }
 
@@ -500,14 +501,17 @@ namespace MIVEREX.Tests
             Assert.True(GameTimeController.ModuleState.GamePaused);
             StoryGame.HoldDeliver();
             Assert.Equal(new[] { 2 }, changed);
+            // The popup's row for the sticks counts them.
+            var row = StoryGame.Field<DeliveryPointRequiredItemView[]>(StoryGame.Find<DeliveryPointPopup>(), "requiredItemViews")[0];
+            Assert.Equal("2/3", StoryGame.Field<TMP_Text>(row, "counterText").text);
             Assert.Equal(0, InventoryController.GetTotalItemCount(StoryGame.Stick));
             Assert.False(DeliveryPointsController.FindLatestDeliveryPointState().IsCompleted);
 
             // What the unfinished point holds is saved.
-            StoryGame.SaveAndReload(() => view = StoryGame.PlaceWoodpile().view);
+            StoryGame.SaveAndReload(() => view = StoryGame.PlaceWoodpile());
             Listen();
             // The hermit's quest opens the woodpile again.
-            StoryGame.Frames(1);
+            StoryGame.AwaitWakeUp();
             DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
             StoryGame.Interact(view.transform);
             Assert.Equal(2, DeliveryPointsController.FindLatestDeliveryPointState().DeliveredItemCounts[0]);
@@ -547,7 +551,7 @@ namespace MIVEREX.Tests
         public void ItemsHandedInFillEveryRequirementForTheSameItemInTurn()
         {
             DeliveryPointView woodshed = null;
-            StoryGame.Start(() =>
+            StoryGame.StartArrived(() =>
             {
                 StoryGame.PlaceWoodpile();
                 woodshed = StoryGame.PlaceDeliveryPoint("CabinWoodshed", new Vector3(-8f, 0f, 5f));
@@ -574,8 +578,8 @@ namespace MIVEREX.Tests
         [Fact]
         public void EachNewDayLivedThroughCountsTowardsTheStreakAndPaysItsReward()
         {
-            SurvivedStreakView counter = null;
-            StoryGame.Start(() => counter = StoryGame.Place<SurvivedStreakView>("StreakCounter"));
+            StoryGame.Start();
+            var counter = StoryGame.Find<SurvivedStreakView>();
             var streaks = new List<SurvivedStreakController.SurvivalStreakInfo>();
             SurvivedStreakController.OnSurvivalStreak.AddListener(streaks.Add);
 
@@ -625,12 +629,7 @@ namespace MIVEREX.Tests
 
         // ---- scene sequences ----
 
-        private static void PlaceHermitCampTrigger()
-        {
-            var trigger = StoryGame.Place<SequenceAreaTriggerView>("HermitCampTrigger");
-            StoryGame.SetField(trigger, "triggerID", "Trigger_HermitCamp");
-            trigger.transform.position = new Vector3(20f, 0f, 0f);
-        }
+        private static void PlaceHermitCampTrigger() => PlaceSequenceTrigger("Trigger_HermitCamp", new Vector3(20f, 0f, 0f));
 
         private static Transform StartSequences()
         {
@@ -686,25 +685,26 @@ namespace MIVEREX.Tests
         // ---- quests ----
 
         /// <summary>
-        /// The woodpile, the scene's dialogue UI and the hermit, as the level holds them; a new game,
-        /// or the game loaded again on its save.
+        /// The woodpile and the hermit, as the level holds them; a new game past its arrival, or the
+        /// game loaded again on its save.
         /// </summary>
         private static Transform StartHermitGame(out DeliveryPointView woodpile, bool reload = false)
         {
             DeliveryPointView placed = null;
-            DialogueCharacterView hermit = null;
+            Transform hermit = null;
             void Place()
             {
-                placed = StoryGame.PlaceWoodpile().view;
-                StoryGame.PlaceDialogue();
-                hermit = StoryGame.Place<DialogueCharacterView>("Hermit");
-                StoryGame.SetField(hermit, "actor", "Hermit");
-                hermit.transform.position = new Vector3(-5f, 0f, 2f);
+                placed = StoryGame.PlaceWoodpile();
+                hermit = StoryGame.PlaceHermit();
             }
-            if (reload) StoryGame.SaveAndReload(Place);
-            else StoryGame.Start(Place);
+            if (reload)
+            {
+                StoryGame.SaveAndReload(Place);
+                StoryGame.AwaitWakeUp();
+            }
+            else StoryGame.StartArrived(Place);
             woodpile = placed;
-            return hermit.transform;
+            return hermit;
         }
 
         private static QuestState Quest(string id) => QuestController.CurrentQuests.FirstOrDefault(q => q.QuestID == id);
@@ -741,12 +741,12 @@ namespace MIVEREX.Tests
             Assert.Equal(new[] { "Q_HermitWood" }, started);
             Assert.Equal(new[] { "Q_HermitWood:0" }, newObjectives);
             Assert.True(Quest("Q_HermitWood").HasNewObjective);
+            StoryGame.Continue();
+            Assert.False(DialogueManager.isConversationActive);
             // Its first objective opened the woodpile.
             StoryGame.Interact(woodpile.transform);
             Assert.True(DeliveryPointsController.FindLatestDeliveryPointState().IsActive);
             UnityEngine.Object.FindObjectOfType<DeliveryPointPopup>(true).Close();
-            StoryGame.Continue();
-            Assert.False(DialogueManager.isConversationActive);
 
             FillWoodpile(woodpile);
             Assert.Equal(new[] { "Q_HermitWood:0", "Q_HermitWood:1" }, newObjectives);
@@ -821,20 +821,10 @@ namespace MIVEREX.Tests
         public void QuestBoardShowsTheStartedQuestsAndTheChosenQuestsObjectives()
         {
             QuestBoardPopupView board = null;
-            var buttons = new List<QuestBoardButton>();
-            // The scene's quest board with its buttons, held by the equipment popup as its quest
-            // panel, as their prefabs hold them.
+            // The scene's quest board, held by the equipment popup as its quest panel.
             StoryGame.Start(() =>
             {
                 board = StoryGame.Find<QuestBoardPopupView>();
-                for (int i = 0; i < 12; i++)
-                {
-                    var buttonObject = new GameObject("QuestButton" + i);
-                    buttonObject.AddComponent<RectTransform>();
-                    buttonObject.AddComponent<Image>();
-                    buttons.Add(buttonObject.AddComponent<QuestBoardButton>());
-                }
-                StoryGame.SetField(board, "questBoardButtons", buttons);
                 StoryGame.SetField(StoryGame.Find<EquipmentPopup>(), "panelParents", new[]
                 {
                     new EquipmentPopup.EquipmentPanelParent
@@ -845,6 +835,7 @@ namespace MIVEREX.Tests
                     }
                 });
             });
+            var buttons = StoryGame.Field<List<QuestBoardButton>>(board, "questBoardButtons");
             var questPopup = StoryGame.Find<QuestPopupView>();
             Assert.False(questPopup.gameObject.activeSelf);
             Assert.True(EquipmentViewController.HasNotification(EquipmentPanel.QuestBoard));
@@ -915,9 +906,8 @@ namespace MIVEREX.Tests
 
         private static HintView StartHints()
         {
-            HintView view = null;
-            StoryGame.Start(() => view = StoryGame.Place<HintView>("HintView"));
-            return view;
+            StoryGame.Start();
+            return StoryGame.Find<HintView>();
         }
         private static string ShownHint(HintView view) =>
             StoryGame.Field<GameObject>(view, "mainGameObject").activeSelf ? StoryGame.Field<TMP_Text>(view, "hintText").text : null;
@@ -952,24 +942,71 @@ namespace MIVEREX.Tests
             Assert.Null(ShownHint(view));
         }
 
+        // ---- the arrival ----
+
+        [Fact]
+        public void ANewGameWalksIntoTheArrivalTalkAfterWhichThePlayerCanInteract()
+        {
+            Transform hermit = null;
+            void Place()
+            {
+                StoryGame.PlaceArrival();
+                hermit = StoryGame.PlaceHermit();
+            }
+            StoryGame.Start(Place);
+            var ended = new List<string>();
+            DialogueWrapperController.OnConversationEnded.AddListener(ended.Add);
+            // Nothing can be interacted with yet: the hermit does not answer.
+            StoryGame.Interact(hermit);
+            Assert.False(DialogueManager.isConversationActive);
+
+            // From where the game woke up down to the shore.
+            PlayerController.PlayerTransform.position = Vector3.zero;
+            StoryGame.Walk(new Vector2(0f, -1f), 1.5f);
+            Assert.True(DialogueManager.isConversationActive);
+            StoryGame.Continue();
+            Assert.Equal(new[] { "Intro_Arrival" }, ended);
+            StoryGame.Interact(hermit);
+            Assert.True(DialogueManager.isConversationActive);
+            StoryGame.Continue();
+            StoryGame.ChooseResponse(1);
+
+            // The save keeps interaction unlocked, and the arrival talk is not held again.
+            StoryGame.SaveAndReload(Place);
+            StoryGame.AwaitWakeUp();
+            PlayerController.PlayerTransform.position = Vector3.zero;
+            StoryGame.Walk(new Vector2(0f, -1f), 1.5f);
+            Assert.False(DialogueManager.isConversationActive);
+            StoryGame.Interact(hermit);
+            Assert.True(DialogueManager.isConversationActive);
+        }
+
         // ---- dialogue ----
 
         [Fact]
-        public void TalkingToTheHermitAndAcceptingSetsTheVariableAndEndsTheConversation()
+        public void TalkingToTheHermitTheContinueKeyAdvancesAndTheChosenAnswerAcceptsTheQuest()
         {
             var hermit = StartHermitGame(out _);
             var ended = new List<string>();
             DialogueWrapperController.OnConversationEnded.AddListener(ended.Add);
             Assert.Equal("false", DialogueLua.GetVariable("HermitHelped").asString);
+            var menu = StoryGame.Find<Wrappers.StandardUIMenuPanel>();
 
             StoryGame.Interact(hermit);
             Assert.True(DialogueManager.isConversationActive);
             Assert.True(GameTimeController.ModuleState.GamePaused);
             Assert.False(PlayerController.CanTakeDamage);
             Assert.True(Input.IsRegionOnStack(Input.InputRegion.DialogueWindow));
+            StoryGame.Seconds(0.25f);
+            Assert.False(menu.gameObject.activeSelf);
+            // The continue key ends the hermit's line: the two answers show.
             StoryGame.Continue();
+            StoryGame.Seconds(0.25f);
+            Assert.Equal(2, menu.buttons.Count(button => button.gameObject.activeSelf));
             StoryGame.ChooseResponse(0);
             Assert.Equal("true", DialogueLua.GetVariable("HermitHelped").asString);
+            Assert.Equal(PixelCrushers.DialogueSystem.QuestState.Active, Quest("Q_HermitWood").State);
+            Assert.False(menu.gameObject.activeSelf);
             StoryGame.Continue();
 
             Assert.False(DialogueManager.isConversationActive);
@@ -1008,18 +1045,16 @@ namespace MIVEREX.Tests
             StoryGame.Continue();
             Assert.Equal(new[] { "Hermit_Greeting", "Hermit_Thanks" }, started);
             Assert.Equal(2, MIVEREX.Inventory.InventoryController.GetTotalItemCount(StoryGame.Charcoal));
-            Assert.Equal(1, DialogueWrapperController.FinishedDialoguesCount);
+            // The arrival's and the thanks.
+            Assert.Equal(2, DialogueWrapperController.FinishedDialoguesCount);
 
             hermit = StartHermitGame(out _, reload: true);
             DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
             Assert.Equal("true", DialogueLua.GetVariable("HermitHelped").asString);
             Assert.True(DeliveryPointsController.IsCompleted("HermitWoodpile"));
-            // The thanks was a one-time conversation.
-            started.Clear();
+            // The thanks was a one-time conversation: now the hermit asks the player to stay.
             StoryGame.Interact(hermit);
-            StoryGame.Continue();
-            StoryGame.ChooseResponse(1);
-            Assert.Equal(new[] { "Hermit_Greeting" }, started);
+            Assert.Equal("Hermit_Stay", DialogueManager.currentConversationState.subtitle.activeConversationRecord.conversationTitle);
         }
 
         // ---- conditioned hints ----
@@ -1127,28 +1162,7 @@ namespace MIVEREX.Tests
 
         // ---- journal pick-up and views ----
 
-        /// <summary>The scene's note and photo lists with their buttons, as their prefabs hold them.</summary>
-        private static void FitJournalPopups()
-        {
-            StoryGame.SetField(StoryGame.Find<NotesPopupView>(), "noteButtons", new List<NoteButton> { PlaceButton<NoteButton>("Note0"), PlaceButton<NoteButton>("Note1") });
-            StoryGame.SetField(StoryGame.Find<PhotosPopupView>(), "photoButtons", new List<PhotoButton> { PlaceButton<PhotoButton>("Photo0"), PlaceButton<PhotoButton>("Photo1") });
-        }
-
-        private static T PlaceButton<T>(string name) where T : Component
-        {
-            var buttonObject = new GameObject(name);
-            buttonObject.AddComponent<RectTransform>();
-            buttonObject.AddComponent<UnityEngine.UI.Image>();
-            return buttonObject.AddComponent<T>();
-        }
-
-        private static void PressClose()
-        {
-            Input.ControlScheme.Default.Close.StandInPress();
-            StoryGame.Frames(1);
-            Input.ControlScheme.Default.Close.StandInRelease();
-            StoryGame.Frames(1);
-        }
+        private static void PressClose() => StoryGame.Press(Input.ControlScheme.Default.Close);
 
         [Fact]
         public void APickedUpNoteAndPhotoOpenInTheJournalAreKeptInPickupOrderAndListedThereAfterLoading()
@@ -1158,9 +1172,8 @@ namespace MIVEREX.Tests
             {
                 note = StoryGame.PlaceJournalItem(JournalItemType.Note, "Note_HermitLetter", new Vector3(2f, 0f, 0f));
                 photo = StoryGame.PlaceJournalItem(JournalItemType.Photo, "Photo_Lighthouse", new Vector3(-2f, 0f, 0f));
-                FitJournalPopups();
             }
-            StoryGame.Start(Place);
+            StoryGame.StartArrived(Place);
             var noteData = JournalDatabase.GetNote("Note_HermitLetter");
             var added = new List<(JournalItemType, string)>();
             JournalController.JournalItemAdded.AddListener((type, id) => added.Add((type, id)));
@@ -1170,8 +1183,12 @@ namespace MIVEREX.Tests
             Assert.True(notePopup.gameObject.activeSelf);
             Assert.Equal(noteData.NoteTitle, StoryGame.Field<TextMeshProUGUI>(notePopup, "noteTitleDisplyed").text);
             Assert.Equal(noteData.NoteContent, StoryGame.Field<TextMeshProUGUI>(notePopup, "noteContentDisplyed").text);
-            var notesList = UnityEngine.Object.FindObjectOfType<NotesPopupView>(true);
+            var notesList = StoryGame.Find<NotesPopupView>();
             Assert.True(notesList.gameObject.activeSelf);
+            // The list behind it holds the note.
+            var noteButtons = StoryGame.Field<List<NoteButton>>(notesList, "noteButtons");
+            Assert.Equal(new[] { true, false }, noteButtons.Take(2).Select(button => button.gameObject.activeSelf));
+            Assert.Equal(noteData.NoteTitle, StoryGame.Field<TextMeshProUGUI>(noteButtons[0], "noteTitleDisplayed").text);
             // The note popup closes first, then the list.
             PressClose();
             Assert.False(notePopup.gameObject.activeSelf);
@@ -1185,6 +1202,8 @@ namespace MIVEREX.Tests
             Assert.True(photoPopup.gameObject.activeSelf);
             Assert.Equal("Photo_Lighthouse", StoryGame.Field<UnityEngine.UI.Image>(photoPopup, "photo").sprite.name);
             Assert.Equal(JournalDatabase.GetPhoto("Photo_Lighthouse").PhotoDescription, StoryGame.Field<TextMeshProUGUI>(photoPopup, "photoDescription").text);
+            var photoButtons = StoryGame.Field<List<PhotoButton>>(StoryGame.Find<PhotosPopupView>(), "photoButtons");
+            Assert.Equal(new[] { true, false }, photoButtons.Take(2).Select(button => button.gameObject.activeSelf));
             PressClose();
             PressClose();
             Assert.False(Input.IsRegionOnStack(Input.InputRegion.PhotosPopup));
@@ -1198,11 +1217,64 @@ namespace MIVEREX.Tests
             Assert.Equal(new[] { "Photo_Lighthouse" }, JournalController.PhotosIds);
             // What is in the journal no longer lies in the world.
             Assert.False(photo.gameObject.activeSelf);
-            JournalViewController.OpenNotesPanel();
-            var buttons = StoryGame.Field<List<NoteButton>>(UnityEngine.Object.FindObjectOfType<NotesPopupView>(true), "noteButtons");
+            // The journal's notes button lists it.
+            StoryGame.Field<AlvetroButton>(StoryGame.Find<JournalView>(), "notesButton").OnClick.Invoke();
+            var buttons = StoryGame.Field<List<NoteButton>>(StoryGame.Find<NotesPopupView>(), "noteButtons");
             Assert.True(buttons[0].gameObject.activeSelf);
             Assert.Equal(noteData.NoteTitle, StoryGame.Field<TextMeshProUGUI>(buttons[0], "noteTitleDisplayed").text);
             Assert.False(buttons[1].gameObject.activeSelf);
+        }
+
+        // ---- endings ----
+
+        [Fact]
+        public void WalkingOntoTheBoatPlaysTheCreditsSavesTheEndAndLoadsTheMenu()
+        {
+            StoryGame.Start(() => PlaceSequenceTrigger("Trigger_Boat", new Vector3(0f, 0f, 8f)));
+            var credits = StoryGame.Find<CreditsPopup>();
+
+            StoryGame.Walk(new Vector2(0f, 1f), 1f);
+            Assert.True(credits.gameObject.activeSelf);
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.Credits));
+            Assert.True(QuestController.IsQuestCompleted("Q_Ending"));
+            StoryGame.Seconds(15f);
+            Assert.True(credits.gameObject.activeSelf);
+            StoryGame.Seconds(5f);
+            Assert.Equal(MIVEREXHost.Scenes.MainMenu, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            // The game started again on its save has ended.
+            GameFixture.Start(StoryGame.SaveFolder);
+            Assert.True(QuestController.IsQuestCompleted("Q_Ending"));
+        }
+
+        [Fact]
+        public void StayingWithTheHermitPlaysTheCreditsThenThePlayerWakesUpToTheEndPopup()
+        {
+            StoryGame.Start();
+            var hints = RecordHints();
+            var credits = StoryGame.Find<CreditsPopup>();
+            DialogueManager.StartConversation("Hermit_Stay", null);
+            StoryGame.Continue();
+            Assert.True(credits.gameObject.activeSelf);
+            Assert.True(Input.IsRegionOnStack(Input.InputRegion.SequenceLock));
+
+            // Holding skip once the logo has landed cuts the credits short.
+            StoryGame.Seconds(3.5f);
+            Input.ControlScheme.Default.Skip.StandInPress();
+            StoryGame.Seconds(1.1f);
+            Input.ControlScheme.Default.Skip.StandInRelease();
+            StoryGame.Seconds(3.5f);
+            Assert.False(credits.gameObject.activeSelf);
+            Assert.False(Input.IsRegionOnStack(Input.InputRegion.SequenceLock));
+            Assert.Contains(Localization.LocalizationController.GetLocalizedString("HINT_ENDING_STAY"), hints);
+            Assert.True(QuestController.IsQuestCompleted("Q_Ending"));
+
+            // The end popup waits for the player.
+            var endPopup = StoryGame.Find<EscapeMenu.EndGamePopup>();
+            Assert.True(endPopup.gameObject.activeSelf);
+            StoryGame.Press(Input.ControlScheme.Default.Close);
+            Assert.False(endPopup.gameObject.activeSelf);
+            Assert.Equal(MIVEREXHost.Scenes.Main, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
         // ---- story sequences ----
@@ -1224,6 +1296,8 @@ namespace MIVEREX.Tests
         public void TheParanormalEncounterPlaysOnceWhenTheClearingIsEntered()
         {
             List<Light> lights = null;
+            // Until the scene holds the SnowstormView, the inside/outside switch throws there.
+            _knownError = message => message.Contains("WorldTemperatureViewController.ToggleSnowstormVisualsAndAudio");
             StoryGame.Start(() => lights = PlaceCabinEffect());
             Enemies.EnemyView Shade() => UnityEngine.Object.FindObjectsByType<Enemies.EnemyView>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .FirstOrDefault(v => v.transform.position.z == 4f || v.transform.position == new Vector3(10f, 0f, 4f));
