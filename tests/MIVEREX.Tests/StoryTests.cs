@@ -14,7 +14,6 @@ using MIVEREX.DeliveryPoints;
 using MIVEREX.DialogueSystemWrapper;
 using MIVEREX.Equipment;
 using MIVEREX.Hints;
-using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
 using MIVEREX.Journal;
