@@ -11,6 +11,7 @@ using MIVEREX.CameraSystem;
 using MIVEREX.Cooking;
 using MIVEREX.Crafting;
 using MIVEREX.Cutscene;
+using MIVEREX.DayNightCycle;
 using MIVEREX.DayNightCycle.SleepingSpots;
 using MIVEREX.DeathScreen;
 using MIVEREX.DeliveryPoints;
@@ -28,6 +29,7 @@ using MIVEREX.Player;
 using MIVEREX.PlayerTemperature;
 using MIVEREX.Quests;
 using MIVEREX.SceneManagement;
+using MIVEREX.Temperature;
 using MIVEREX.VisualUtilities;
 using Modules.Player;
 using Newtonsoft.Json.Linq;
@@ -109,6 +111,8 @@ namespace MIVEREXHost
             Add<PlayerHealthBarView>();
             Add<PlayerStaminaBarView>();
             Add<PlayerTemperatureStateView>();
+            Add<SnowstormView>(view => Set(view, "particleSystems", Children<ParticleSystem>(view, 1)));
+            Add<DayNightCycleView>();
             Add<PlayerDeadBodyView>();
 
             Add<RequiredItemsTrackingView>();

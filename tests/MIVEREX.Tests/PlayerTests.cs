@@ -68,7 +68,7 @@ namespace PlayerTests
         /// <summary>
         /// What the level and the prefabs hold beyond the host scene's placeholders: an enemy's agent
         /// on its root, the trap's renderer and collider, the ground, the cabin's spawn point, the
-        /// attack animation, the camera above the player, the storm, the floating text and the pool
+        /// attack animation, the camera above the player, the floating text and the pool
         /// of notice views.
         /// </summary>
         private static void PlaceLevel()
@@ -103,7 +103,6 @@ namespace PlayerTests
             camera.position = new Vector3(0f, 15f, -12f);
             camera.rotation = Quaternion.Euler(50f, 0f, 0f);
 
-            new GameObject("Snowstorm").AddComponent<SnowstormView>();
             var floatingTextView = new GameObject("FloatingTextView");
             floatingTextView.AddComponent<RectTransform>();
             Set(new GameObject("FloatingText").AddComponent<ALVETRO.FloatingText.FloatingTextController>(), "floatingTextView",

@@ -23,6 +23,7 @@ using MIVEREX.Localization;
 using MIVEREX.Lootables;
 using MIVEREX.Map;
 using MIVEREX.Player;
+using MIVEREX.Player.Interaction;
 using MIVEREX.Regions;
 using MIVEREX.SaveLoading;
 using MIVEREX.Temperature;
@@ -218,7 +219,7 @@ namespace WorldTests
         }
 
         /// <summary>
-        /// The level's ground, and the views the level holds that these tests read.
+        /// The level's ground, and the camera where the rig holds it.
         /// </summary>
         private static void PlaceSceneObjects()
         {
@@ -230,8 +231,6 @@ namespace WorldTests
             Transform camera = Camera.main.transform;
             camera.position = new Vector3(0f, 20f, -15f);
             camera.rotation = Quaternion.Euler(50f, 0f, 0f);
-            new GameObject("Snowstorm").AddComponent<SnowstormView>();
-            new GameObject("DayNightClock").AddComponent<DayNightCycleView>();
         }
 
         public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
@@ -665,41 +664,62 @@ namespace WorldTests
             return door;
         }
 
-        [Fact]
-        public void GoingThroughADoorEntersTheInteriorAndTheWayBackLeavesIt()
+        /// <summary>
+        /// The cabin the player wakes up in (InteriorController.Init takes the player to start inside), with its
+        /// lamp, its door out to the snow and the door back in.
+        /// </summary>
+        private static Light PlaceCabin()
         {
-            World.Boot(() =>
-            {
-                PlaceDoor("CabinDoor", new Vector3(0f, 0f, 1.5f), 1, 2, false, new Vector3(0f, 1f, -1f));
-                PlaceDoor("CabinDoorInside", new Vector3(100f, 0f, 100f), 2, 1, true, new Vector3(100f, 1f, 98.5f));
-                var cabin = World.Place<InteriorEffect>("Cabin", new Vector3(100f, 0f, 100f));
-                World.SetField(cabin, "interiorID", "Cabin");
-                World.SetField(cabin, "range", 10f);
-            });
+            var cabin = World.Place<InteriorEffect>("Cabin", Vector3.zero);
+            World.SetField(cabin, "interiorID", "Cabin");
+            World.SetField(cabin, "range", 10f);
+            Light lamp = World.Place<Light>("CabinLamp", new Vector3(0f, 2f, 0f));
+            lamp.enabled = false;
+            World.SetField(cabin, "activeLights", new List<Light> { lamp });
+            PlaceDoor("CabinDoorInside", new Vector3(0f, 0f, 1.5f), 2, 1, true, new Vector3(0f, 1f, 0f));
+            PlaceDoor("CabinDoor", new Vector3(50f, 0f, 50f), 1, 2, false, new Vector3(50f, 1f, 48.5f));
+            return lamp;
+        }
+
+        /// <summary>
+        /// What the player's Interaction press does with the nearest interactable (PlayerViewController's
+        /// interaction handling; the press itself waits for the story's first conversation), then the way through.
+        /// </summary>
+        private static void OpenNearestDoor()
+        {
+            PlayerInteractionController.StartInteractionWithObject(PlayerInteractionController.ScanForInteractableObjects());
+            World.Frames(180);
+        }
+
+        [Fact]
+        public void GoingOutOfTheCabinAndInAgainTwiceSwitchesTheLightsEachTime()
+        {
+            Light lamp = null;
+            World.Boot(() => lamp = PlaceCabin());
+            World.WakeUp();
             var changes = new List<bool>();
-            var arrived = new List<int>();
             InteriorController.PlayerInteriorStateChanged.AddListener((inside, effect) => changes.Add(inside));
-            InteriorController.PlayerTeleportedToEntrance.AddListener(entrance => arrived.Add(entrance.ID));
+            ParticleSystem snowfall = World.GetField<ParticleSystem[]>(UnityEngine.Object.FindAnyObjectByType<SnowstormView>(), "particleSystems").Single();
+            Assert.True(lamp.enabled);
 
-            Transform door = World.SelectNearest().Transform;
-            InteractionResult open = InteractablesController.StartInteractionWithObject(World.Context(door));
-            Assert.Equal(InteractionType.OneTimeInteraction, open.interactionType);
-            InteractablesController.PerformInteractionWithObject(World.Context(door));
-            World.Frames(180);
+            for (int round = 0; round < 2; round++)
+            {
+                OpenNearestDoor();
+                Assert.Equal(new Vector3(50f, 1f, 48.5f), World.Player.position);
+                Assert.False(InteriorController.IsInsideInterior);
+                Assert.Equal(InteriorGroundType.Snow, InteriorController.CurrentGroundType);
+                Assert.False(lamp.enabled);
+                Assert.True(snowfall.isPlaying);
 
-            Assert.Equal(new[] { 2 }, arrived);
-            Assert.Equal(new Vector3(100f, 1f, 98.5f), World.Player.position);
-            Assert.True(InteriorController.IsInsideInterior);
-            Assert.Equal(InteriorGroundType.Wood, InteriorController.CurrentGroundType);
-            Assert.Equal(new[] { true }, changes);
-            Assert.Equal(new Vector3(40f, 0f, 25f), InteriorController.GetWorldPositionOfCurrentInterior());
-
-            Transform way = World.SelectNearest().Transform;
-            InteractablesController.PerformInteractionWithObject(World.Context(way));
-            World.Frames(180);
-            Assert.Equal(new[] { 2, 1 }, arrived);
-            Assert.False(InteriorController.IsInsideInterior);
-            Assert.Equal(new[] { true, false }, changes);
+                OpenNearestDoor();
+                Assert.Equal(new Vector3(0f, 1f, 0f), World.Player.position);
+                Assert.True(InteriorController.IsInsideInterior);
+                Assert.Equal(InteriorGroundType.Wood, InteriorController.CurrentGroundType);
+                Assert.Equal(new Vector3(40f, 0f, 25f), InteriorController.GetWorldPositionOfCurrentInterior());
+                Assert.True(lamp.enabled);
+                Assert.False(snowfall.isPlaying);
+            }
+            Assert.Equal(new[] { false, true, false, true }, changes);
         }
 
         [Fact]

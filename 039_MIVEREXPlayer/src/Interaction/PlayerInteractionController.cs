@@ -60,6 +60,7 @@ namespace MIVEREX.Player.Interaction
         {
             _generalSettings = generalSettings;
             _playerInteractionState = new PlayerInteractionState();
+            _delayedInteractionRoutine = null;
         }
 
         public static void Deinit()
@@ -201,6 +202,7 @@ namespace MIVEREX.Player.Interaction
                         _playerInteractionState.LatestInteractionResult = result;
                         _appliedEnergyDrain = result.energyCost;
                         _delayedInteractionRoutine = StartRoutine(DelayedInteraction(obj.Transform, result.interactionDuration));
+                        if (!_playerInteractionState.IsPerformingAnAction) _delayedInteractionRoutine = null;
                         break;
                 }
 
