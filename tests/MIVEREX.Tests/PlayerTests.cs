@@ -66,29 +66,12 @@ namespace PlayerTests
         // ---------------------------------------------------------------- the level
 
         /// <summary>
-        /// What the level and the prefabs hold beyond the host scene's placeholders: an enemy's agent
-        /// on its root, the trap's renderer and collider, the ground, the cabin's spawn point, the
-        /// attack animation, the camera above the player, the floating text and the pool
-        /// of notice views.
+        /// What the level and the prefabs hold beyond the host scene's placeholders: the ground, the
+        /// cabin's spawn point, the attack animation, the camera above the player, the floating text and
+        /// the pool of notice views.
         /// </summary>
         private static void PlaceLevel()
         {
-            EnemyDatabase.InitializeSettingsMap();
-            foreach (string enemyID in EnemyDatabase.AllEnemyIDs)
-            {
-                EnemyView prefab = EnemyDatabase.GetSettingsForEnemyID(enemyID).Prefab;
-                if (prefab.NavMeshAgent == null || prefab.NavMeshAgent.gameObject != prefab.gameObject)
-                    Set(prefab, "navMeshAgent", prefab.gameObject.GetComponent<UnityEngine.AI.NavMeshAgent>() ?? prefab.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>());
-            }
-            // The trap prefab has a renderer (building placement measures it) and a box collider.
-            HuntingTrapView trapPrefab = BaseSettings<HuntingBaseSettings, HuntingSettings>.Settings.TrapPrefab;
-            if (trapPrefab.GetComponentInChildren<MeshRenderer>() == null)
-            {
-                trapPrefab.gameObject.AddComponent<MeshRenderer>();
-                var placeholderCollider = Field<Collider>(trapPrefab, "boxCollider");
-                Set(trapPrefab, "boxCollider", placeholderCollider.gameObject.AddComponent<BoxCollider>());
-                Object.DestroyImmediate(placeholderCollider);
-            }
             var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") }.AddComponent<BoxCollider>();
             ground.center = new Vector3(0f, -0.5f, 0f);
             ground.size = new Vector3(400f, 1f, 400f);

@@ -13,6 +13,7 @@ using MIVEREX.DayNightCycle.Events;
 using MIVEREX.DayNightCycle.SleepingSpots;
 using MIVEREX.DeliveryPoints;
 using MIVEREX.Destroyables;
+using MIVEREX.Enemies;
 using MIVEREX.Fishing;
 using MIVEREX.Forageable;
 using MIVEREX.Interactables;
@@ -543,7 +544,7 @@ namespace WorldTests
             return crate;
         }
 
-        private static void DoubleClick(LootablePopup popup, string grid, int slot)
+        private static void DoubleClick(Component popup, string grid, int slot)
         {
             var slots = World.GetField<List<ItemStorageView>>(World.GetField<ItemsGridView>(popup, grid), "itemStorageViews");
             slots[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
@@ -903,49 +904,59 @@ namespace WorldTests
             Assert.Equal(-5f, WorldTemperatureController.CurrentWorldTemperature);
         }
 
+        /// <summary>
+        /// A building put in the bag and used from it: the bag opened, its slot double-clicked; the preview it starts.
+        /// </summary>
+        private static GameObject BuildFromTheBag(string item)
+        {
+            InventoryController.TryAddItemsToStorage(new Item(World.Def(item), 1f), out _, 1);
+            World.Press(MIVEREX.Input.ControlScheme.Default.OpenEquipment);
+            var popup = UnityEngine.Object.FindAnyObjectByType<InventoryPopup>();
+            int slot = InventoryController.MainStorageSlotStates.ToList().FindIndex(state => state.Item?.Definition == World.Def(item));
+            DoubleClick(popup, "storageSlots", slot);
+            World.Frames(2);
+            return BuildingController.CurrentlyPlacedBuilding;
+        }
+
         [Fact]
-        public void ATentIsPreviewedOnTheGroundRefusedInANoBuildZoneThenPlacedOrCancelled()
+        public void ACampfireATentAndATrapArePlacedFromTheBag_RefusedInANoBuildZone()
         {
             World.Boot(() => World.Place<BuildingBlockerEffect>("Camp", new Vector3(0f, 0f, 40f)).range = 5f);
-            var tent = new ItemDefinition(ItemType.Material, 3, 1);
-            Assert.True(BuildingController.IsItemABuilding(tent));
             World.WakeUp();
 
-            // The shipped items hold no tent to use from the inventory: its placement starts as using one would.
-            GameObject preview = WithModel(BuildingController.StartBuildingPlacement(tent, World.Player));
-            World.Frames(2);
-            Assert.Equal(new Vector3(0f, 0f, 2f), preview.transform.position);
-            World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
-            Assert.False(BuildingController.IsInPlacementMode);
-            Assert.Same(preview.transform, World.SelectNearest().Transform);
+            var placed = new List<GameObject>();
+            foreach (var (item, x) in new[] { ("Campfire", -4f), ("Tent", 0f), ("SnareTrap", 4f) })
+            {
+                World.Player.position = new Vector3(x, 1f, 0f);
+                GameObject building = BuildFromTheBag(item);
+                Assert.Equal(new Vector3(x, 0f, 2f), building.transform.position);
+                World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
+                Assert.False(BuildingController.IsInPlacementMode);
+                Assert.Equal(0, World.CountInInventory(item));
+                placed.Add(building);
+            }
+            // The campfire and the tent are now interactables of the world where they were put; the trap waits for prey.
+            foreach (GameObject building in placed.Take(2))
+            {
+                World.Player.position = building.transform.position + new Vector3(0f, 1f, -1f);
+                Assert.Same(building.transform, World.SelectNearest()?.Transform);
+            }
+            Assert.True(HuntingController.IsTransformATrap(placed[2].transform));
 
-            // A campfire used from the inventory, in the camp's no-build zone.
-            var campfire = new ItemDefinition(ItemType.Material, 3, 0);
-            InventoryController.TryAddItemsToStorage(new Item(campfire, 1f), out _, 1);
+            // In the camp's no-build zone the campfire is refused; cancelled, it goes back to the bag.
             World.Player.position = new Vector3(0f, 1f, 37f);
-            InventoryController.ConsumeItemInStorageSlot(InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == campfire));
-            GameObject blocked = WithModel(BuildingController.CurrentlyPlacedBuilding);
-            World.Frames(2);
+            GameObject blocked = BuildFromTheBag("Campfire");
             World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
             Assert.True(BuildingController.IsInPlacementMode);
             World.Press(MIVEREX.Input.ControlScheme.Default.Close);
             Assert.False(BuildingController.IsInPlacementMode);
             Assert.False(blocked.activeSelf);
-            Assert.Equal(1, InventoryController.GetItemCountInStorage(campfire));
+            Assert.Equal(1, World.CountInInventory("Campfire"));
 
             World.Restart();
             World.Boot(null, World.SaveFolder);
             World.Frames(2);
             Assert.Equal(new Vector3(0f, 0f, 2f), World.SelectNearest().Transform.position);
-        }
-
-        /// <summary>
-        /// A building's preview with its model, which the placement measures.
-        /// </summary>
-        private static GameObject WithModel(GameObject building)
-        {
-            if (building.GetComponentInChildren<MeshRenderer>() == null) building.AddComponent<MeshRenderer>();
-            return building;
         }
 
         [Fact]

@@ -14,8 +14,9 @@ namespace UnityEngine.StandIn
     /// parameterless constructor (sprites, clips, materials ...) a new instance named after the field, a ScriptableObject
     /// the asset shipped under its type's name (data/, as ScriptableSingleton loads it) or else a blank one; [Serializable]
     /// values get an instance; arrays and lists become empty, strings "". A field named *prefab* gets an asset instead
-    /// (outside the scenes: inert, active, not found by Find*, kept across loads). The fields of a placeholder are wired
-    /// in turn (two levels), with its own parts as active children, so that Instantiate copies them with it.
+    /// (outside the scenes: inert, active, not found by Find*, kept across loads): a blank model, carrying the component
+    /// when the field's type is one. The fields of a placeholder are wired in turn (two levels), with its own parts as
+    /// active children (its colliders and navigation agent on its own object), so that Instantiate copies them with it.
     /// </summary>
     public static class Placeholders
     {
@@ -32,6 +33,9 @@ namespace UnityEngine.StandIn
             go.AddComponent<MeshRenderer>();
             return go;
         }
+
+        /// <summary>Components a prefab holds on its own root: they move or bound the object itself.</summary>
+        private static bool OnRoot(Type t) => typeof(Collider).IsAssignableFrom(t) || t == typeof(AI.NavMeshAgent);
 
         public static void Wire(GameObject root)
         {
@@ -51,7 +55,9 @@ namespace UnityEngine.StandIn
             if (typeof(Component).IsAssignableFrom(t))
             {
                 if (t.IsAbstract) return null;
-                Component c = NewObject(name, owner).AddComponent(t);
+                if (t == typeof(Collider)) t = typeof(BoxCollider); // a collider of no shape cannot be added in Unity
+                // A prefab (an asset of no owner) is the blank model carrying the component.
+                Component c = (owner != null && OnRoot(t) ? owner.gameObject : owner == null && Engine.CreatingAssets ? BlankModel(name) : NewObject(name, owner)).AddComponent(t);
                 if (depth <= MaxDepth) WireFields(c, depth, c.transform);
                 return c;
             }
