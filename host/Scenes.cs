@@ -92,7 +92,12 @@ namespace MIVEREXHost
                 camera.gameObject.tag = "MainCamera";
                 camera.gameObject.AddComponent<Camera>();
             });
-            Add<CinemachineVirtualCamera>();
+            // The rig over the player, looking down on it.
+            Add<CinemachineVirtualCamera>(rig =>
+            {
+                rig.FollowOffset = new Vector3(0f, 15f, -12f);
+                rig.transform.rotation = Quaternion.Euler(50f, 0f, 0f);
+            });
             Add<UnityEngine.EventSystems.EventSystem>();
 
             Add<PlayerView>(player =>

@@ -67,8 +67,7 @@ namespace PlayerTests
 
         /// <summary>
         /// What the level and the prefabs hold beyond the host scene's placeholders: the ground, the
-        /// cabin's spawn point, the attack animation, the camera above the player, the floating text and
-        /// the pool of notice views.
+        /// cabin's spawn point, the attack animation, the floating text and the pool of notice views.
         /// </summary>
         private static void PlaceLevel()
         {
@@ -81,10 +80,6 @@ namespace PlayerTests
             Set(cabinSpawn, "<ID>k__BackingField", new GUID(11, 2));
 
             Set(Object.FindAnyObjectByType<CharacterStateController>(), "attackAnimations", new List<AnimationClip> { new AnimationClip { name = "Attack" } });
-
-            Transform camera = Camera.main.transform;
-            camera.position = new Vector3(0f, 15f, -12f);
-            camera.rotation = Quaternion.Euler(50f, 0f, 0f);
 
             var floatingTextView = new GameObject("FloatingTextView");
             floatingTextView.AddComponent<RectTransform>();
@@ -451,6 +446,15 @@ namespace PlayerTests
             Assert.Empty(EnemyController.EnemyStates);
 
             Assert.EndsWith("Enemy spawning is on", GameFixture.Type("spawntoggle"));
+            for (int i = 0; i < 360 && EnemyController.EnemyStates.Count == 0; i++)
+                Engine.Frame(FRAME);
+            // Each comes in near the player, just off the screen of the camera that follows it.
+            Assert.All(EnemyController.EnemyStates.Values, wolf =>
+            {
+                Vector3 seen = Camera.main.WorldToViewportPoint(wolf.MainTransform.position);
+                Assert.False(seen.x >= 0f && seen.x <= 1f && seen.y >= 0f && seen.y <= 1f);
+                Assert.InRange(Vector3.Distance(wolf.MainTransform.position, PlayerPosition), 5f, 40f);
+            });
             Run(6f); // every 5 s, 1 or 2 at once, never more than 2 alive
             int spawned = EnemyController.CountSpawnedEnemiesWithID("wolf");
             Assert.InRange(spawned, 1, 2);

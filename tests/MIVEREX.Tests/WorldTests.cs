@@ -220,7 +220,7 @@ namespace WorldTests
         }
 
         /// <summary>
-        /// The level's ground, and the camera where the rig holds it.
+        /// The level's ground.
         /// </summary>
         private static void PlaceSceneObjects()
         {
@@ -228,10 +228,6 @@ namespace WorldTests
             ground.AddComponent<BoxCollider>();
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.transform.localScale = new Vector3(400f, 1f, 400f);
-            // The camera over the player, where the camera rig holds it.
-            Transform camera = Camera.main.transform;
-            camera.position = new Vector3(0f, 20f, -15f);
-            camera.rotation = Quaternion.Euler(50f, 0f, 0f);
         }
 
         public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
