@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using ALVETRO;
 using ALVETRO.DevTools;
 using ALVETRO.DevTools.CommandLine;
+using Animancer;
 using Cinemachine;
 using MIVEREX;
 using MIVEREX.CameraSystem;
@@ -19,6 +21,7 @@ using MIVEREX.Equipment;
 using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
+using MIVEREX.Items.Clothes;
 using MIVEREX.Items.Tiers;
 using MIVEREX.Journal;
 using MIVEREX.Lootables;
@@ -109,6 +112,7 @@ namespace MIVEREXHost
                 // character's parts (CharacterStateController), which building placement does not test.
                 player.gameObject.AddComponent<BoxCollider>();
                 player.gameObject.layer = LayerMask.NameToLayer("Character");
+                PlayerParts(player);
             });
             Add<PlayerSpawnPoint>(spawn => Set(spawn, "<IsDefault>k__BackingField", true));
             foreach (PlayerNeed need in Enum.GetValues(typeof(PlayerNeed)))
@@ -240,5 +244,53 @@ namespace MIVEREXHost
 
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        /// <summary>
+        /// The player prefab's parts: the animated model, which relays its clips' events, with the feet and
+        /// the footprint the steps leave; the character's light; the character's own idle, walking and attack
+        /// clips (those of the player's animation settings) and its clothes, hidden until worn, over the bare
+        /// look of each clothing category.
+        /// </summary>
+        private static void PlayerParts(PlayerView player)
+        {
+            AnimancerComponent model = Children<AnimancerComponent>(player, 1)[0];
+            model.gameObject.AddComponent<PlayerAnimationEventsHandler>();
+            Set(player, "animator", model);
+            Set(player, "feetTransform", Array.ConvertAll(new[] { -0.15f, 0.15f }, x =>
+            {
+                Transform foot = new GameObject("Foot").transform;
+                foot.SetParent(model.transform, false);
+                foot.localPosition = new Vector3(x, 0f, 0f);
+                return foot;
+            }));
+            var footprint = (FootprintDecalView)Placeholders.Create(typeof(FootprintDecalView), "FootprintDecal");
+            Set(footprint, "baseOpacity", 1f);
+            Set(player, "footprintDecalView", footprint);
+
+            Set(player.gameObject.AddComponent<PlayerLightController>(), "characterLight", Children<Light>(player, 1)[0]);
+
+            var character = player.GetComponent<CharacterStateController>();
+            var clips = BaseSettings<PlayerVisualBaseSettings, PlayerVisualSettings>.Settings.PlayerAnimationStateSettings;
+            AnimationClip Clip(PlayerState state) => clips.First(setting => setting.CorrespondingState == state).Clip;
+            Set(character, "defaultState", new CharacterStateController.CharacterState
+            {
+                stateName = "Default",
+                stateSpecificObjects = new List<GameObject>(),
+                idleAnimation = Clip(PlayerState.Idle),
+                walkingAnimation = Clip(PlayerState.Walking)
+            });
+            Set(character, "attackAnimations", new List<AnimationClip> { Clip(PlayerState.Attack) });
+            Set(character, "clothesObjects", ClothesDatabase.Clothes.Select(clothes =>
+            {
+                SkinnedMeshRenderer worn = Children<SkinnedMeshRenderer>(model, 1)[0];
+                worn.enabled = false;
+                return new CharacterStateController.ClothesObject { targetItem = clothes.Definition, renderer = worn };
+            }).ToList());
+            Set(character, "defaultObjects", Enumerable.Range(0, ItemDatabase.GetItemSubtypeNamesForType(ItemType.Clothes).Count).Select(category => new CharacterStateController.ClothesSubtypeObject
+            {
+                targetItemSubtype = new ItemSubtypeDefinition(ItemType.Clothes, category),
+                renderer = Children<SkinnedMeshRenderer>(model, 1)[0]
+            }).ToList());
+        }
     }
 }

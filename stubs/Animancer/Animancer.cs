@@ -1,5 +1,6 @@
-// Stand-in for Animancer (Animancer.AnimancerComponent, AnimancerNode, AnimancerState, FadeMode): one state a clip whose time advances with the frames; no blending.
+// Stand-in for Animancer (Animancer.AnimancerComponent, AnimancerNode, AnimancerState, FadeMode): one state a clip whose time advances with the frames, raising the clip's events; no blending.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Animancer
@@ -46,10 +47,21 @@ namespace Animancer
             return state;
         }
 
+        /// <summary>
+        /// Advances the playing states; each event of a clip whose time the state passes (each turn of a looping clip)
+        /// is sent to the components of this object, as Unity's animation events are.
+        /// </summary>
         private void Update()
         {
-            foreach (AnimancerState state in m_states.Values)
-                if (state.IsPlaying) state.Time += UnityEngine.Time.deltaTime * state.Speed;
+            foreach (AnimancerState state in m_states.Values.ToArray())
+            {
+                if (!state.IsPlaying) continue;
+                float from = state.Time, to = state.Time += UnityEngine.Time.deltaTime * state.Speed;
+                bool looping = state.Clip.isLooping && state.Length > 0f;
+                foreach (AnimationEvent e in state.Clip.events)
+                    for (float t = e.time + (looping ? Mathf.Floor(from / state.Length) * state.Length : 0f); t < to; t += looping ? state.Length : float.PositiveInfinity)
+                        if (t >= from) gameObject.SendMessage(e.functionName, e.intParameter, SendMessageOptions.DontRequireReceiver);
+            }
         }
     }
 }

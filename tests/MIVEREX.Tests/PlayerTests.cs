@@ -66,8 +66,8 @@ namespace PlayerTests
         // ---------------------------------------------------------------- the level
 
         /// <summary>
-        /// What the level and the prefabs hold beyond the host scene's placeholders: the ground, the
-        /// cabin's spawn point, the attack animation, the floating text and the pool of notice views.
+        /// What the level holds: the ground and the cabin's spawn point; and the floating text and the
+        /// pool of notice views.
         /// </summary>
         private static void PlaceLevel()
         {
@@ -78,8 +78,6 @@ namespace PlayerTests
             var cabinSpawn = new GameObject("CabinSpawn").AddComponent<PlayerSpawnPoint>();
             cabinSpawn.transform.position = new Vector3(30f, 0f, 30f);
             Set(cabinSpawn, "<ID>k__BackingField", new GUID(11, 2));
-
-            Set(Object.FindAnyObjectByType<CharacterStateController>(), "attackAnimations", new List<AnimationClip> { new AnimationClip { name = "Attack" } });
 
             var floatingTextView = new GameObject("FloatingTextView");
             floatingTextView.AddComponent<RectTransform>();
@@ -567,6 +565,30 @@ namespace PlayerTests
             PlayerController.AddNeedAmount(PlayerNeed.Temperature, -100f);
             Run(1f);
             Assert.InRange(PlayerController.CurrentHealth, 97.9f, 98.1f);                  // 2 a second
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void AHatPutOnFromTheBagShowsOnTheModelInPlaceOfTheBareHead()
+        {
+            Start();
+            var character = Object.FindAnyObjectByType<CharacterStateController>();
+            ItemDefinition hat = ItemDatabase.FindItemSettingsByName("FurHat").Definition;
+            Renderer worn = Field<List<CharacterStateController.ClothesObject>>(character, "clothesObjects").Single(clothes => clothes.targetItem == hat).renderer;
+            Renderer bare = Field<List<CharacterStateController.ClothesSubtypeObject>>(character, "defaultObjects")
+                .Single(look => look.targetItemSubtype.Equals(new ItemSubtypeDefinition(ItemType.Clothes, hat.ItemSubtype))).renderer;
+            Assert.False(worn.enabled);
+            Assert.True(bare.enabled);
+
+            InventoryController.TryAddItemsToStorage(NewItem("FurHat"), out _);
+            Press(Actions.OpenEquipment);
+            var slot = Field<List<ItemStorageView>>(Field<ItemsGridView>(Object.FindAnyObjectByType<InventoryPopup>(), "storageSlots"), "itemStorageViews")[0];
+            slot.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+            slot.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+
+            Assert.True(InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Head, out _));
+            Assert.True(worn.enabled);
+            Assert.False(bare.enabled);
             Assert.Empty(_exceptions);
         }
 

@@ -25,6 +25,7 @@ using MIVEREX.Lootables;
 using MIVEREX.Map;
 using MIVEREX.Player;
 using MIVEREX.Player.Interaction;
+using MIVEREX.PlayerTemperature;
 using MIVEREX.Regions;
 using MIVEREX.SaveLoading;
 using MIVEREX.Temperature;
@@ -717,6 +718,55 @@ namespace WorldTests
                 Assert.False(snowfall.isPlaying);
             }
             Assert.Equal(new[] { false, true, false, true }, changes);
+        }
+
+        [Fact]
+        public void OutsideAtDuskThePlayersLightTakesItsColourAndIndoorsItGoesOff()
+        {
+            World.Boot(() => PlaceCabin());
+            World.WakeUp();
+            Light light = World.GetField<Light>(UnityEngine.Object.FindAnyObjectByType<PlayerLightController>(), "characterLight");
+            OpenNearestDoor();
+
+            World.PassGameTime(0.5f * 1200f + 5f - GameTimeController.GetGameTime());
+            World.Frames(150); // it fades over 2 s
+            Assert.True(light.enabled);
+            Assert.Equal(0.6f, light.intensity, 3);
+            Assert.Equal(0.55f, light.color.b, 3);
+
+            OpenNearestDoor();
+            Assert.False(light.enabled);
+            Assert.Equal(0f, light.intensity);
+        }
+
+        [Fact]
+        public void WalkingOnTheSnowLeavesFootprintsAndPlaysFootsteps_OnTheCabinsFloorOnlyFootsteps()
+        {
+            World.Boot(() => PlaceCabin());
+            World.WakeUp();
+            var move = MIVEREX.Input.ControlScheme.Default.Move;
+            void Walk()
+            {
+                move.StandInSetValue(new Vector2(1f, 0f));
+                World.Frames(60);
+                move.StandInSetValue(Vector2.zero);
+                World.Frames(1);
+            }
+            List<string> Footsteps() => UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None)
+                .Where(source => source.isPlaying).Select(source => source.clip.name).Where(clip => clip.StartsWith("footsteps")).ToList();
+
+            Walk();
+            Assert.Empty(UnityEngine.Object.FindObjectsByType<FootprintDecalView>(FindObjectsSortMode.None));
+            Assert.NotEmpty(Footsteps());
+            Assert.All(Footsteps(), clip => Assert.StartsWith("footstepsWood_", clip));
+
+            World.Player.position = new Vector3(0f, 1f, 0f);
+            OpenNearestDoor();
+            Walk();
+            var prints = UnityEngine.Object.FindObjectsByType<FootprintDecalView>(FindObjectsSortMode.None);
+            Assert.Equal(2, prints.Length);
+            Assert.All(prints, print => Assert.Equal(0.01f, print.transform.position.y, 3));
+            Assert.Contains(Footsteps(), clip => clip.StartsWith("footsteps_"));
         }
 
         [Fact]
