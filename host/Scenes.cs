@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using ALVETRO;
 using ALVETRO.DevTools;
 using ALVETRO.DevTools.CommandLine;
 using ALVETRO.FloatingText;
+using Animancer;
 using Cinemachine;
 using MIVEREX;
 using MIVEREX.CameraSystem;
@@ -14,6 +16,7 @@ using MIVEREX.Cooking;
 using MIVEREX.Currency;
 using MIVEREX.Crafting;
 using MIVEREX.Cutscene;
+using MIVEREX.DayNightCycle;
 using MIVEREX.DayNightCycle.SleepingSpots;
 using MIVEREX.DeathScreen;
 using MIVEREX.DeliveryPoints;
@@ -25,6 +28,7 @@ using MIVEREX.Hints;
 using MIVEREX.Interactables;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
+using MIVEREX.Items.Clothes;
 using MIVEREX.Items.Tiers;
 using MIVEREX.Journal;
 using MIVEREX.Lootables;
@@ -37,6 +41,7 @@ using MIVEREX.Quests;
 using MIVEREX.SaveLoading;
 using MIVEREX.SceneManagement;
 using MIVEREX.SurvivedStreak;
+using MIVEREX.Temperature;
 using MIVEREX.VisualUtilities;
 using Modules.Player;
 using Newtonsoft.Json.Linq;
@@ -99,7 +104,12 @@ namespace MIVEREXHost
                 camera.gameObject.tag = "MainCamera";
                 camera.gameObject.AddComponent<Camera>();
             });
-            Add<CinemachineVirtualCamera>();
+            // The rig over the player, looking down on it.
+            Add<CinemachineVirtualCamera>(rig =>
+            {
+                rig.FollowOffset = new Vector3(0f, 15f, -12f);
+                rig.transform.rotation = Quaternion.Euler(50f, 0f, 0f);
+            });
             Add<UnityEngine.EventSystems.EventSystem>();
 
             Add<PlayerView>(player =>
@@ -111,6 +121,7 @@ namespace MIVEREXHost
                 // character's parts (CharacterStateController), which building placement does not test.
                 player.gameObject.AddComponent<BoxCollider>();
                 player.gameObject.layer = LayerMask.NameToLayer("Character");
+                PlayerParts(player);
             });
             Add<PlayerSpawnPoint>(spawn => Set(spawn, "<IsDefault>k__BackingField", true));
             foreach (PlayerNeed need in Enum.GetValues(typeof(PlayerNeed)))
@@ -118,6 +129,8 @@ namespace MIVEREXHost
             Add<PlayerHealthBarView>();
             Add<PlayerStaminaBarView>();
             Add<PlayerTemperatureStateView>();
+            Add<SnowstormView>(view => Set(view, "particleSystems", Children<ParticleSystem>(view, 1)));
+            Add<DayNightCycleView>();
             Add<PlayerDeadBodyView>();
 
             // The tracker's rows, an icon and a have/need count each.
@@ -157,10 +170,6 @@ namespace MIVEREXHost
                 Slots(popup, "containerSlots", "containerGraphGenerator", containerCapacity, new Vector2(400f, 600f));
                 Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount, new Vector2(1000f, 600f));
             });
-            // A panel parent and a tab button for each panel the game registers.
-            Add<EquipmentPopup>(popup => Set(popup, "panelParents", Array.ConvertAll(
-                new[] { EquipmentPanel.Inventory, EquipmentPanel.Crafting, EquipmentPanel.QuestBoard, EquipmentPanel.Journal, EquipmentPanel.Map },
-                panel => new EquipmentPopup.EquipmentPanelParent { panel = panel, panelParent = Children<RectTransform>(popup, 1)[0].gameObject, tabButton = Children<EquipmentTabButtonView>(popup, 1)[0] })));
             Add<CraftingPopup>(popup =>
             {
                 // Three rows of recipe views, with the navigation graph over them.
@@ -217,6 +226,12 @@ namespace MIVEREXHost
                 Set(popup, "mapVisualsImage", map);
             });
             Add<MapCompassView>();
+            // The panels the game registers, each shown by its view's own object, with a tab button each.
+            Add<EquipmentPopup>(popup => Set(popup, "panelParents", new[]
+            {
+                Panel<InventoryPopup>(popup, EquipmentPanel.Inventory), Panel<CraftingPopup>(popup, EquipmentPanel.Crafting),
+                Panel<QuestBoardPopupView>(popup, EquipmentPanel.QuestBoard), Panel<JournalView>(popup, EquipmentPanel.Journal), Panel<MapPopup>(popup, EquipmentPanel.Map)
+            }));
             Add<NotificationPanel>(panel =>
             {
                 // Three slots on top of each other, and a notice view for each.
@@ -343,6 +358,10 @@ namespace MIVEREXHost
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
+        /// <summary>A panel of the equipment popup: the panel's view, and its tab button under the popup.</summary>
+        private static EquipmentPopup.EquipmentPanelParent Panel<T>(EquipmentPopup popup, EquipmentPanel panel) where T : Component =>
+            new EquipmentPopup.EquipmentPanelParent { panel = panel, panelParent = UnityEngine.Object.FindAnyObjectByType<T>().gameObject, tabButton = Children<EquipmentTabButtonView>(popup, 1)[0] };
+
         /// <summary>Views laid out on screen in rows of four cells of 100 x 100, the first at position.</summary>
         private static void Grid(Component[] views, Vector2 position)
         {
@@ -374,6 +393,54 @@ namespace MIVEREXHost
                 buttons[i] = button.AddComponent<T>();
             }
             return buttons;
+        }
+
+        /// <summary>
+        /// The player prefab's parts: the animated model, which relays its clips' events, with the feet and
+        /// the footprint the steps leave; the character's light; the character's own idle, walking and attack
+        /// clips (those of the player's animation settings) and its clothes, hidden until worn, over the bare
+        /// look of each clothing category.
+        /// </summary>
+        private static void PlayerParts(PlayerView player)
+        {
+            AnimancerComponent model = Children<AnimancerComponent>(player, 1)[0];
+            model.gameObject.AddComponent<PlayerAnimationEventsHandler>();
+            Set(player, "animator", model);
+            Set(player, "feetTransform", Array.ConvertAll(new[] { -0.15f, 0.15f }, x =>
+            {
+                Transform foot = new GameObject("Foot").transform;
+                foot.SetParent(model.transform, false);
+                foot.localPosition = new Vector3(x, 0f, 0f);
+                return foot;
+            }));
+            var footprint = (FootprintDecalView)Placeholders.Create(typeof(FootprintDecalView), "FootprintDecal");
+            Set(footprint, "baseOpacity", 1f);
+            Set(player, "footprintDecalView", footprint);
+
+            Set(player.gameObject.AddComponent<PlayerLightController>(), "characterLight", Children<Light>(player, 1)[0]);
+
+            var character = player.GetComponent<CharacterStateController>();
+            var clips = BaseSettings<PlayerVisualBaseSettings, PlayerVisualSettings>.Settings.PlayerAnimationStateSettings;
+            AnimationClip Clip(PlayerState state) => clips.First(setting => setting.CorrespondingState == state).Clip;
+            Set(character, "defaultState", new CharacterStateController.CharacterState
+            {
+                stateName = "Default",
+                stateSpecificObjects = new List<GameObject>(),
+                idleAnimation = Clip(PlayerState.Idle),
+                walkingAnimation = Clip(PlayerState.Walking)
+            });
+            Set(character, "attackAnimations", new List<AnimationClip> { Clip(PlayerState.Attack) });
+            Set(character, "clothesObjects", ClothesDatabase.Clothes.Select(clothes =>
+            {
+                SkinnedMeshRenderer worn = Children<SkinnedMeshRenderer>(model, 1)[0];
+                worn.enabled = false;
+                return new CharacterStateController.ClothesObject { targetItem = clothes.Definition, renderer = worn };
+            }).ToList());
+            Set(character, "defaultObjects", Enumerable.Range(0, ItemDatabase.GetItemSubtypeNamesForType(ItemType.Clothes).Count).Select(category => new CharacterStateController.ClothesSubtypeObject
+            {
+                targetItemSubtype = new ItemSubtypeDefinition(ItemType.Clothes, category),
+                renderer = Children<SkinnedMeshRenderer>(model, 1)[0]
+            }).ToList());
         }
     }
 }

@@ -70,7 +70,7 @@ namespace ItemsTests
             Engine.Run(10f);
         }
 
-        private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
+        private static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>(FindObjectsInactive.Include);
 
         private static ItemDefinition Def(string name) => ItemDatabase.FindItemSettingsByName(name).Definition;
 
@@ -438,7 +438,7 @@ namespace ItemsTests
 
         /// <summary>The text the HUD's floating text shows now.</summary>
         private static string FloatingText() =>
-            Field<TMPro.TMP_Text>(Find<ALVETRO.FloatingText.FloatingText>(), "textMeshPro").text;
+            Field<TMPro.TMP_Text>(UnityEngine.Object.FindAnyObjectByType<ALVETRO.FloatingText.FloatingText>(), "textMeshPro").text;
 
         private static CraftingRecipeListElement[] Recipes() => Field<CraftingRecipeListElement[]>(Find<CraftingPopup>(), "craftingList");
 
@@ -550,16 +550,6 @@ namespace ItemsTests
 
         // Cooking --------------------------------------------------------------------------------
 
-        /// <summary>The ground the level holds, where a campfire is built.</summary>
-        private static void PlaceCooking()
-        {
-            PlaceGround();
-            // The campfire prefab's fire mesh, which building placement measures.
-            GameObject campfirePrefab = CampfireSpotType().Prefab.gameObject;
-            if (campfirePrefab.GetComponentInChildren<MeshRenderer>() == null)
-                campfirePrefab.AddComponent<MeshRenderer>();
-        }
-
         private static CookingPopup CookingPopup() => Find<CookingPopup>();
 
         private static CookingSpotType CampfireSpotType() =>
@@ -586,7 +576,7 @@ namespace ItemsTests
         [Fact]
         public void Campfire_IsPlaced_Fuelled_CooksAMeal_AndBurnsOut()
         {
-            Start(PlaceCooking);
+            Start(PlaceGround);
             CookingPopup popup = CookingPopup();
             InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 2);
             InventoryController.TryAddItemsToStorage(NewItem("rawmeat"), out _, 1);
@@ -621,7 +611,7 @@ namespace ItemsTests
         [Fact]
         public void CookFree_CooksWithoutIngredients()
         {
-            Start(PlaceCooking);
+            Start(PlaceGround);
             InteractablesController.PerformInteractionWithObject(new InteractionContext { target = PlaceCampfire() });
             ClickRecipe(0);
 
@@ -638,14 +628,14 @@ namespace ItemsTests
         [Fact]
         public void PlacedCampfire_SurvivesSaveAndLoad_WithItsFuel()
         {
-            Start(PlaceCooking);
+            Start(PlaceGround);
             Transform campfire = PlaceCampfire();
             campfire.position = new Vector3(4f, 0f, 2f);
             Engine.Run(20f);
             SaveLoadingController.SaveAllModules();
             GameFixture.Stop();
 
-            GameFixture.Start(_saveFolder, PlaceCooking);
+            GameFixture.Start(_saveFolder, PlaceGround);
 
             CookingSpotView restored = UnityEngine.Object.FindObjectsByType<CookingSpotView>(FindObjectsSortMode.None).Single();
             Assert.Equal(new Vector3(4f, 0f, 2f), restored.transform.position);

@@ -66,29 +66,10 @@ namespace PlayerTests
         // ---------------------------------------------------------------- the level
 
         /// <summary>
-        /// What the level and the prefabs hold beyond the host scene's placeholders: an enemy's agent
-        /// on its root, the trap's renderer and collider, the ground, the cabin's spawn point, the
-        /// attack animation, the camera above the player, the storm, the floating text and the pool
-        /// of notice views.
+        /// What the level holds: the ground and the cabin's spawn point.
         /// </summary>
         private static void PlaceLevel()
         {
-            EnemyDatabase.InitializeSettingsMap();
-            foreach (string enemyID in EnemyDatabase.AllEnemyIDs)
-            {
-                EnemyView prefab = EnemyDatabase.GetSettingsForEnemyID(enemyID).Prefab;
-                if (prefab.NavMeshAgent == null || prefab.NavMeshAgent.gameObject != prefab.gameObject)
-                    Set(prefab, "navMeshAgent", prefab.gameObject.GetComponent<UnityEngine.AI.NavMeshAgent>() ?? prefab.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>());
-            }
-            // The trap prefab has a renderer (building placement measures it) and a box collider.
-            HuntingTrapView trapPrefab = BaseSettings<HuntingBaseSettings, HuntingSettings>.Settings.TrapPrefab;
-            if (trapPrefab.GetComponentInChildren<MeshRenderer>() == null)
-            {
-                trapPrefab.gameObject.AddComponent<MeshRenderer>();
-                var placeholderCollider = Field<Collider>(trapPrefab, "boxCollider");
-                Set(trapPrefab, "boxCollider", placeholderCollider.gameObject.AddComponent<BoxCollider>());
-                Object.DestroyImmediate(placeholderCollider);
-            }
             var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") }.AddComponent<BoxCollider>();
             ground.center = new Vector3(0f, -0.5f, 0f);
             ground.size = new Vector3(400f, 1f, 400f);
@@ -97,21 +78,6 @@ namespace PlayerTests
             cabinSpawn.transform.position = new Vector3(30f, 0f, 30f);
             Set(cabinSpawn, "<ID>k__BackingField", new GUID(11, 2));
 
-            Set(Object.FindAnyObjectByType<CharacterStateController>(), "attackAnimations", new List<AnimationClip> { new AnimationClip { name = "Attack" } });
-
-            Transform camera = Camera.main.transform;
-            camera.position = new Vector3(0f, 15f, -12f);
-            camera.rotation = Quaternion.Euler(50f, 0f, 0f);
-
-            new GameObject("Snowstorm").AddComponent<SnowstormView>();
-            var floatingTextView = new GameObject("FloatingTextView");
-            floatingTextView.AddComponent<RectTransform>();
-            Set(new GameObject("FloatingText").AddComponent<ALVETRO.FloatingText.FloatingTextController>(), "floatingTextView",
-                floatingTextView.AddComponent<ALVETRO.FloatingText.FloatingTextView>());
-            Set(Object.FindAnyObjectByType<NotificationPanel>(), "notificationSlots",
-                Enumerable.Range(0, 4).Select(i => new GameObject("Slot " + i).AddComponent<RectTransform>()).ToArray());
-            for (int i = 0; i < 4; i++)
-                new GameObject("Notification " + i).AddComponent<NotificationView>();
         }
 
         /// <summary>
@@ -469,6 +435,15 @@ namespace PlayerTests
             Assert.Empty(EnemyController.EnemyStates);
 
             Assert.EndsWith("Enemy spawning is on", GameFixture.Type("spawntoggle"));
+            for (int i = 0; i < 360 && EnemyController.EnemyStates.Count == 0; i++)
+                Engine.Frame(FRAME);
+            // Each comes in near the player, just off the screen of the camera that follows it.
+            Assert.All(EnemyController.EnemyStates.Values, wolf =>
+            {
+                Vector3 seen = Camera.main.WorldToViewportPoint(wolf.MainTransform.position);
+                Assert.False(seen.x >= 0f && seen.x <= 1f && seen.y >= 0f && seen.y <= 1f);
+                Assert.InRange(Vector3.Distance(wolf.MainTransform.position, PlayerPosition), 5f, 40f);
+            });
             Run(6f); // every 5 s, 1 or 2 at once, never more than 2 alive
             int spawned = EnemyController.CountSpawnedEnemiesWithID("wolf");
             Assert.InRange(spawned, 1, 2);
@@ -581,6 +556,30 @@ namespace PlayerTests
             PlayerController.AddNeedAmount(PlayerNeed.Temperature, -100f);
             Run(1f);
             Assert.InRange(PlayerController.CurrentHealth, 97.9f, 98.1f);                  // 2 a second
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void AHatPutOnFromTheBagShowsOnTheModelInPlaceOfTheBareHead()
+        {
+            Start();
+            var character = Object.FindAnyObjectByType<CharacterStateController>();
+            ItemDefinition hat = ItemDatabase.FindItemSettingsByName("FurHat").Definition;
+            Renderer worn = Field<List<CharacterStateController.ClothesObject>>(character, "clothesObjects").Single(clothes => clothes.targetItem == hat).renderer;
+            Renderer bare = Field<List<CharacterStateController.ClothesSubtypeObject>>(character, "defaultObjects")
+                .Single(look => look.targetItemSubtype.Equals(new ItemSubtypeDefinition(ItemType.Clothes, hat.ItemSubtype))).renderer;
+            Assert.False(worn.enabled);
+            Assert.True(bare.enabled);
+
+            InventoryController.TryAddItemsToStorage(NewItem("FurHat"), out _);
+            Press(Actions.OpenEquipment);
+            var slot = Field<List<ItemStorageView>>(Field<ItemsGridView>(Object.FindAnyObjectByType<InventoryPopup>(), "storageSlots"), "itemStorageViews")[0];
+            slot.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+            slot.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+
+            Assert.True(InventoryController.TryGetEquippedItemInSlot(ItemTargetSlot.Head, out _));
+            Assert.True(worn.enabled);
+            Assert.False(bare.enabled);
             Assert.Empty(_exceptions);
         }
 

@@ -240,12 +240,9 @@ namespace MIVEREX.Tests
     {
         private readonly List<string> _errors = new List<string>();
 
-        /// <summary>Errors a test knows of and leaves to another part of the scene.</summary>
-        private Func<string, bool> _knownError = _ => false;
-
         private void OnLogged(LogType type, string message)
         {
-            if ((type == LogType.Error || type == LogType.Exception) && !_knownError(message)) _errors.Add(message);
+            if (type == LogType.Error || type == LogType.Exception) _errors.Add(message);
         }
 
         public StoryTests()
@@ -819,21 +816,8 @@ namespace MIVEREX.Tests
         [Fact]
         public void QuestBoardShowsTheStartedQuestsAndTheChosenQuestsObjectives()
         {
-            QuestBoardPopupView board = null;
-            // The scene's quest board, held by the equipment popup as its quest panel.
-            StoryGame.Start(() =>
-            {
-                board = StoryGame.Find<QuestBoardPopupView>();
-                StoryGame.SetField(StoryGame.Find<EquipmentPopup>(), "panelParents", new[]
-                {
-                    new EquipmentPopup.EquipmentPanelParent
-                    {
-                        panel = EquipmentPanel.QuestBoard,
-                        panelParent = board.gameObject,
-                        tabButton = StoryGame.Place<EquipmentTabButtonView>("QuestBoardTab")
-                    }
-                });
-            });
+            StoryGame.Start();
+            QuestBoardPopupView board = StoryGame.Find<QuestBoardPopupView>();
             var buttons = StoryGame.Field<List<QuestBoardButton>>(board, "questBoardButtons");
             var questPopup = StoryGame.Find<QuestPopupView>();
             Assert.False(questPopup.gameObject.activeSelf);
@@ -1295,8 +1279,6 @@ namespace MIVEREX.Tests
         public void TheParanormalEncounterPlaysOnceWhenTheClearingIsEntered()
         {
             List<Light> lights = null;
-            // Until the scene holds the SnowstormView, the inside/outside switch throws there.
-            _knownError = message => message.Contains("WorldTemperatureViewController.ToggleSnowstormVisualsAndAudio");
             StoryGame.Start(() => lights = PlaceCabinEffect());
             Enemies.EnemyView Shade() => UnityEngine.Object.FindObjectsByType<Enemies.EnemyView>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .FirstOrDefault(v => v.transform.position.z == 4f || v.transform.position == new Vector3(10f, 0f, 4f));

@@ -13,6 +13,7 @@ using MIVEREX.DayNightCycle.Events;
 using MIVEREX.DayNightCycle.SleepingSpots;
 using MIVEREX.DeliveryPoints;
 using MIVEREX.Destroyables;
+using MIVEREX.Enemies;
 using MIVEREX.Fishing;
 using MIVEREX.Forageable;
 using MIVEREX.Interactables;
@@ -23,6 +24,8 @@ using MIVEREX.Localization;
 using MIVEREX.Lootables;
 using MIVEREX.Map;
 using MIVEREX.Player;
+using MIVEREX.Player.Interaction;
+using MIVEREX.PlayerTemperature;
 using MIVEREX.Regions;
 using MIVEREX.SaveLoading;
 using MIVEREX.Temperature;
@@ -218,7 +221,7 @@ namespace WorldTests
         }
 
         /// <summary>
-        /// The level's ground, and the views the level holds that these tests read.
+        /// The level's ground.
         /// </summary>
         private static void PlaceSceneObjects()
         {
@@ -226,12 +229,6 @@ namespace WorldTests
             ground.AddComponent<BoxCollider>();
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.transform.localScale = new Vector3(400f, 1f, 400f);
-            // The camera over the player, where the camera rig holds it.
-            Transform camera = Camera.main.transform;
-            camera.position = new Vector3(0f, 20f, -15f);
-            camera.rotation = Quaternion.Euler(50f, 0f, 0f);
-            new GameObject("Snowstorm").AddComponent<SnowstormView>();
-            new GameObject("DayNightClock").AddComponent<DayNightCycleView>();
         }
 
         public static DestroyableObjectView SetTypeForTest(this DestroyableObjectView view, DestroyableType type)
@@ -544,7 +541,7 @@ namespace WorldTests
             return crate;
         }
 
-        private static void DoubleClick(LootablePopup popup, string grid, int slot)
+        private static void DoubleClick(Component popup, string grid, int slot)
         {
             var slots = World.GetField<List<ItemStorageView>>(World.GetField<ItemsGridView>(popup, grid), "itemStorageViews");
             slots[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
@@ -665,41 +662,111 @@ namespace WorldTests
             return door;
         }
 
-        [Fact]
-        public void GoingThroughADoorEntersTheInteriorAndTheWayBackLeavesIt()
+        /// <summary>
+        /// The cabin the player wakes up in (InteriorController.Init takes the player to start inside), with its
+        /// lamp, its door out to the snow and the door back in.
+        /// </summary>
+        private static Light PlaceCabin()
         {
-            World.Boot(() =>
-            {
-                PlaceDoor("CabinDoor", new Vector3(0f, 0f, 1.5f), 1, 2, false, new Vector3(0f, 1f, -1f));
-                PlaceDoor("CabinDoorInside", new Vector3(100f, 0f, 100f), 2, 1, true, new Vector3(100f, 1f, 98.5f));
-                var cabin = World.Place<InteriorEffect>("Cabin", new Vector3(100f, 0f, 100f));
-                World.SetField(cabin, "interiorID", "Cabin");
-                World.SetField(cabin, "range", 10f);
-            });
+            var cabin = World.Place<InteriorEffect>("Cabin", Vector3.zero);
+            World.SetField(cabin, "interiorID", "Cabin");
+            World.SetField(cabin, "range", 10f);
+            Light lamp = World.Place<Light>("CabinLamp", new Vector3(0f, 2f, 0f));
+            lamp.enabled = false;
+            World.SetField(cabin, "activeLights", new List<Light> { lamp });
+            PlaceDoor("CabinDoorInside", new Vector3(0f, 0f, 1.5f), 2, 1, true, new Vector3(0f, 1f, 0f));
+            PlaceDoor("CabinDoor", new Vector3(50f, 0f, 50f), 1, 2, false, new Vector3(50f, 1f, 48.5f));
+            return lamp;
+        }
+
+        /// <summary>
+        /// What the player's Interaction press does with the nearest interactable (PlayerViewController's
+        /// interaction handling; the press itself waits for the story's first conversation), then the way through.
+        /// </summary>
+        private static void OpenNearestDoor()
+        {
+            PlayerInteractionController.StartInteractionWithObject(PlayerInteractionController.ScanForInteractableObjects());
+            World.Frames(180);
+        }
+
+        [Fact]
+        public void GoingOutOfTheCabinAndInAgainTwiceSwitchesTheLightsEachTime()
+        {
+            Light lamp = null;
+            World.Boot(() => lamp = PlaceCabin());
+            World.WakeUp();
             var changes = new List<bool>();
-            var arrived = new List<int>();
             InteriorController.PlayerInteriorStateChanged.AddListener((inside, effect) => changes.Add(inside));
-            InteriorController.PlayerTeleportedToEntrance.AddListener(entrance => arrived.Add(entrance.ID));
+            ParticleSystem snowfall = World.GetField<ParticleSystem[]>(UnityEngine.Object.FindAnyObjectByType<SnowstormView>(), "particleSystems").Single();
+            Assert.True(lamp.enabled);
 
-            Transform door = World.SelectNearest().Transform;
-            InteractionResult open = InteractablesController.StartInteractionWithObject(World.Context(door));
-            Assert.Equal(InteractionType.OneTimeInteraction, open.interactionType);
-            InteractablesController.PerformInteractionWithObject(World.Context(door));
-            World.Frames(180);
+            for (int round = 0; round < 2; round++)
+            {
+                OpenNearestDoor();
+                Assert.Equal(new Vector3(50f, 1f, 48.5f), World.Player.position);
+                Assert.False(InteriorController.IsInsideInterior);
+                Assert.Equal(InteriorGroundType.Snow, InteriorController.CurrentGroundType);
+                Assert.False(lamp.enabled);
+                Assert.True(snowfall.isPlaying);
 
-            Assert.Equal(new[] { 2 }, arrived);
-            Assert.Equal(new Vector3(100f, 1f, 98.5f), World.Player.position);
-            Assert.True(InteriorController.IsInsideInterior);
-            Assert.Equal(InteriorGroundType.Wood, InteriorController.CurrentGroundType);
-            Assert.Equal(new[] { true }, changes);
-            Assert.Equal(new Vector3(40f, 0f, 25f), InteriorController.GetWorldPositionOfCurrentInterior());
+                OpenNearestDoor();
+                Assert.Equal(new Vector3(0f, 1f, 0f), World.Player.position);
+                Assert.True(InteriorController.IsInsideInterior);
+                Assert.Equal(InteriorGroundType.Wood, InteriorController.CurrentGroundType);
+                Assert.Equal(new Vector3(40f, 0f, 25f), InteriorController.GetWorldPositionOfCurrentInterior());
+                Assert.True(lamp.enabled);
+                Assert.False(snowfall.isPlaying);
+            }
+            Assert.Equal(new[] { false, true, false, true }, changes);
+        }
 
-            Transform way = World.SelectNearest().Transform;
-            InteractablesController.PerformInteractionWithObject(World.Context(way));
-            World.Frames(180);
-            Assert.Equal(new[] { 2, 1 }, arrived);
-            Assert.False(InteriorController.IsInsideInterior);
-            Assert.Equal(new[] { true, false }, changes);
+        [Fact]
+        public void OutsideAtDuskThePlayersLightTakesItsColourAndIndoorsItGoesOff()
+        {
+            World.Boot(() => PlaceCabin());
+            World.WakeUp();
+            Light light = World.GetField<Light>(UnityEngine.Object.FindAnyObjectByType<PlayerLightController>(), "characterLight");
+            OpenNearestDoor();
+
+            World.PassGameTime(0.5f * 1200f + 5f - GameTimeController.GetGameTime());
+            World.Frames(150); // it fades over 2 s
+            Assert.True(light.enabled);
+            Assert.Equal(0.6f, light.intensity, 3);
+            Assert.Equal(0.55f, light.color.b, 3);
+
+            OpenNearestDoor();
+            Assert.False(light.enabled);
+            Assert.Equal(0f, light.intensity);
+        }
+
+        [Fact]
+        public void WalkingOnTheSnowLeavesFootprintsAndPlaysFootsteps_OnTheCabinsFloorOnlyFootsteps()
+        {
+            World.Boot(() => PlaceCabin());
+            World.WakeUp();
+            var move = MIVEREX.Input.ControlScheme.Default.Move;
+            void Walk()
+            {
+                move.StandInSetValue(new Vector2(1f, 0f));
+                World.Frames(60);
+                move.StandInSetValue(Vector2.zero);
+                World.Frames(1);
+            }
+            List<string> Footsteps() => UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None)
+                .Where(source => source.isPlaying).Select(source => source.clip.name).Where(clip => clip.StartsWith("footsteps")).ToList();
+
+            Walk();
+            Assert.Empty(UnityEngine.Object.FindObjectsByType<FootprintDecalView>(FindObjectsSortMode.None));
+            Assert.NotEmpty(Footsteps());
+            Assert.All(Footsteps(), clip => Assert.StartsWith("footstepsWood_", clip));
+
+            World.Player.position = new Vector3(0f, 1f, 0f);
+            OpenNearestDoor();
+            Walk();
+            var prints = UnityEngine.Object.FindObjectsByType<FootprintDecalView>(FindObjectsSortMode.None);
+            Assert.Equal(2, prints.Length);
+            Assert.All(prints, print => Assert.Equal(0.01f, print.transform.position.y, 3));
+            Assert.Contains(Footsteps(), clip => clip.StartsWith("footsteps_"));
         }
 
         [Fact]
@@ -883,49 +950,59 @@ namespace WorldTests
             Assert.Equal(-5f, WorldTemperatureController.CurrentWorldTemperature);
         }
 
+        /// <summary>
+        /// A building put in the bag and used from it: the bag opened, its slot double-clicked; the preview it starts.
+        /// </summary>
+        private static GameObject BuildFromTheBag(string item)
+        {
+            InventoryController.TryAddItemsToStorage(new Item(World.Def(item), 1f), out _, 1);
+            World.Press(MIVEREX.Input.ControlScheme.Default.OpenEquipment);
+            var popup = UnityEngine.Object.FindAnyObjectByType<InventoryPopup>();
+            int slot = InventoryController.MainStorageSlotStates.ToList().FindIndex(state => state.Item?.Definition == World.Def(item));
+            DoubleClick(popup, "storageSlots", slot);
+            World.Frames(2);
+            return BuildingController.CurrentlyPlacedBuilding;
+        }
+
         [Fact]
-        public void ATentIsPreviewedOnTheGroundRefusedInANoBuildZoneThenPlacedOrCancelled()
+        public void ACampfireATentAndATrapArePlacedFromTheBag_RefusedInANoBuildZone()
         {
             World.Boot(() => World.Place<BuildingBlockerEffect>("Camp", new Vector3(0f, 0f, 40f)).range = 5f);
-            var tent = new ItemDefinition(ItemType.Material, 3, 1);
-            Assert.True(BuildingController.IsItemABuilding(tent));
             World.WakeUp();
 
-            // The shipped items hold no tent to use from the inventory: its placement starts as using one would.
-            GameObject preview = WithModel(BuildingController.StartBuildingPlacement(tent, World.Player));
-            World.Frames(2);
-            Assert.Equal(new Vector3(0f, 0f, 2f), preview.transform.position);
-            World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
-            Assert.False(BuildingController.IsInPlacementMode);
-            Assert.Same(preview.transform, World.SelectNearest().Transform);
+            var placed = new List<GameObject>();
+            foreach (var (item, x) in new[] { ("Campfire", -4f), ("Tent", 0f), ("SnareTrap", 4f) })
+            {
+                World.Player.position = new Vector3(x, 1f, 0f);
+                GameObject building = BuildFromTheBag(item);
+                Assert.Equal(new Vector3(x, 0f, 2f), building.transform.position);
+                World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
+                Assert.False(BuildingController.IsInPlacementMode);
+                Assert.Equal(0, World.CountInInventory(item));
+                placed.Add(building);
+            }
+            // The campfire and the tent are now interactables of the world where they were put; the trap waits for prey.
+            foreach (GameObject building in placed.Take(2))
+            {
+                World.Player.position = building.transform.position + new Vector3(0f, 1f, -1f);
+                Assert.Same(building.transform, World.SelectNearest()?.Transform);
+            }
+            Assert.True(HuntingController.IsTransformATrap(placed[2].transform));
 
-            // A campfire used from the inventory, in the camp's no-build zone.
-            var campfire = new ItemDefinition(ItemType.Material, 3, 0);
-            InventoryController.TryAddItemsToStorage(new Item(campfire, 1f), out _, 1);
+            // In the camp's no-build zone the campfire is refused; cancelled, it goes back to the bag.
             World.Player.position = new Vector3(0f, 1f, 37f);
-            InventoryController.ConsumeItemInStorageSlot(InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == campfire));
-            GameObject blocked = WithModel(BuildingController.CurrentlyPlacedBuilding);
-            World.Frames(2);
+            GameObject blocked = BuildFromTheBag("Campfire");
             World.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
             Assert.True(BuildingController.IsInPlacementMode);
             World.Press(MIVEREX.Input.ControlScheme.Default.Close);
             Assert.False(BuildingController.IsInPlacementMode);
             Assert.False(blocked.activeSelf);
-            Assert.Equal(1, InventoryController.GetItemCountInStorage(campfire));
+            Assert.Equal(1, World.CountInInventory("Campfire"));
 
             World.Restart();
             World.Boot(null, World.SaveFolder);
             World.Frames(2);
             Assert.Equal(new Vector3(0f, 0f, 2f), World.SelectNearest().Transform.position);
-        }
-
-        /// <summary>
-        /// A building's preview with its model, which the placement measures.
-        /// </summary>
-        private static GameObject WithModel(GameObject building)
-        {
-            if (building.GetComponentInChildren<MeshRenderer>() == null) building.AddComponent<MeshRenderer>();
-            return building;
         }
 
         [Fact]
