@@ -210,6 +210,9 @@ namespace MIVEREXHost
                 requiredItems.transform.SetParent(popup.transform, false);
                 Set(popup, "requiredItemViews", Children<DeliveryPointRequiredItemView>(requiredItems.transform, 4));
                 Slots(popup, "storageItems", "navigationGraphGenerator", inventory.InventorySlotCount, new Vector2(1000f, 600f));
+                // The track and untrack buttons, with their images.
+                foreach (string button in new[] { "trackButton", "untrackButton" })
+                    Set(popup, button, Buttons<AlvetroButton>(popup, 1, 1)[0]);
             });
             // One button a place on the board (QuestsBaseSettings' four columns, three rows).
             Add<QuestBoardPopupView>(board => Set(board, "questBoardButtons", new List<QuestBoardButton>(Buttons<QuestBoardButton>(board, 12, 4))));

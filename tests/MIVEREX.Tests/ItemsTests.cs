@@ -403,34 +403,6 @@ namespace ItemsTests
             Assert.False(ItemsController.FindConsumableRestores(Def("stick"), out _, out _, out _, out _));
         }
 
-        // Required items ---------------------------------------------------------------------------
-
-        [Fact]
-        public void RequiredItems_AreTrackedOnTheHud_UntilTrackingStops()
-        {
-            Start();
-            var view = UnityEngine.Object.FindAnyObjectByType<RequiredItemsTrackingView>(FindObjectsInactive.Include);
-            var needed = new List<RequiredItemData>
-            {
-                new RequiredItemData { ItemDef = Def("stick"), RequiredCount = 3, CollectedCount = 1 },
-                new RequiredItemData { ItemDef = Def("stone"), RequiredCount = 2, CollectedCount = 2 },
-            };
-
-            RequiredItemsTrackingController.TrackRecipe(RequiredItemsTrackingType.DeliveryPoint, "Camp", "Camp fire", needed);
-
-            Assert.True(RequiredItemsTrackingController.IsTracking);
-            Assert.Equal("Camp", RequiredItemsTrackingController.TrackedID);
-            Assert.True(Field<GameObject>(view, "mainGameObject").activeSelf);
-            var counts = Field<List<TMPro.TMP_Text>>(view, "itemCountTexts");
-            Assert.Equal(new[] { "1/3", "2/2" }, counts.Where(t => t.gameObject.activeSelf).Select(t => t.text));
-            Assert.Equal(ItemsController.Settings.DeliveryPointTrackerFulfillmentMaterial, counts[1].fontSharedMaterial);
-            Assert.Equal(ItemsController.Settings.DeliveryPointTrackerBasicMaterial, counts[0].fontSharedMaterial);
-
-            RequiredItemsTrackingController.StopTracking();
-            Assert.False(RequiredItemsTrackingController.IsTracking);
-            Assert.False(Field<GameObject>(view, "mainGameObject").activeSelf);
-        }
-
         // Crafting -------------------------------------------------------------------------------
 
         /// <summary>The crafting panel's category tabs.</summary>
@@ -576,18 +548,20 @@ namespace ItemsTests
         [Fact]
         public void Campfire_IsPlaced_Fuelled_CooksAMeal_AndBurnsOut()
         {
-            Start(PlaceGround);
+            Start(() => { PlaceGround(); StoryGame.PlaceArrival(); });
             CookingPopup popup = CookingPopup();
             InventoryController.TryAddItemsToStorage(NewItem("stick"), out _, 2);
             InventoryController.TryAddItemsToStorage(NewItem("rawmeat"), out _, 1);
             var burnouts = new List<CookingSpotType>();
             CookingController.OnCookingSpotBurnout.AddListener((_, type) => burnouts.Add(type));
+            // The first talk, at the shore, lets the player interact.
+            StoryGame.Walk(new Vector2(0f, -1f), 1.5f);
+            StoryGame.Continue();
 
             Transform campfire = PlaceCampfire();
-            // The player's interaction there (the story unlocks interacting with its first talk).
-            InteractablesController.PerformInteractionWithObject(new InteractionContext { target = campfire });
+            StoryGame.Interact(campfire);
             Assert.True(popup.IsOpen);
-            Assert.Equal(120f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining);
+            Assert.Equal(120f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);
 
             Engine.Run(40f);
             Assert.Equal(80f, popup.CurrentCookingSpotUsed.ActiveTimeRemaining, 0);

@@ -437,12 +437,21 @@ namespace PlayerTests
             Assert.EndsWith("Enemy spawning is on", GameFixture.Type("spawntoggle"));
             for (int i = 0; i < 360 && EnemyController.EnemyStates.Count == 0; i++)
                 Engine.Frame(FRAME);
-            // Each comes in near the player, just off the screen of the camera that follows it.
+            // Each comes in just off the screen of the camera that follows the player: off the view, and
+            // within the spawn offset of its edge on the way to the player.
+            static bool OnScreen(Vector3 position)
+            {
+                Vector3 seen = Camera.main.WorldToViewportPoint(position);
+                return seen.x >= 0f && seen.x <= 1f && seen.y >= 0f && seen.y <= 1f;
+            }
             Assert.All(EnemyController.EnemyStates.Values, wolf =>
             {
-                Vector3 seen = Camera.main.WorldToViewportPoint(wolf.MainTransform.position);
-                Assert.False(seen.x >= 0f && seen.x <= 1f && seen.y >= 0f && seen.y <= 1f);
-                Assert.InRange(Vector3.Distance(wolf.MainTransform.position, PlayerPosition), 5f, 40f);
+                Vector3 position = wolf.MainTransform.position;
+                Vector3 towardsPlayer = PlayerPosition - position;
+                towardsPlayer.y = 0f;
+                towardsPlayer = towardsPlayer.normalized;
+                Assert.False(OnScreen(position));
+                Assert.True(OnScreen(position + towardsPlayer * (EnemyBaseSettings.Settings.OffscreenSpawnOffsetMax + 0.5f)));
             });
             Run(6f); // every 5 s, 1 or 2 at once, never more than 2 alive
             int spawned = EnemyController.CountSpawnedEnemiesWithID("wolf");

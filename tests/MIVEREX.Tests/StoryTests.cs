@@ -532,6 +532,30 @@ namespace MIVEREX.Tests
         }
 
         [Fact]
+        public void ThePopupsTrackButtonListsWhatThePointStillNeedsOnTheHudUntilUntracked()
+        {
+            var view = StartDeliveryGame();
+            DeliveryPointsController.ActivateDeliveryPoint("HermitWoodpile");
+            StoryGame.GiveItems(StoryGame.Stick, 1);
+            var popup = StoryGame.Find<DeliveryPointPopup>();
+            var tracker = StoryGame.Find<RequiredItemsTrackingView>();
+            var counts = StoryGame.Field<List<TMP_Text>>(tracker, "itemCountTexts");
+
+            StoryGame.Interact(view.transform);
+            StoryGame.Field<AlvetroButton>(popup, "trackButton").OnClick.Invoke();
+            Assert.True(StoryGame.Field<GameObject>(tracker, "mainGameObject").activeSelf);
+            Assert.Equal(new[] { "1/3" }, counts.Where(text => text.gameObject.activeSelf).Select(text => text.text));
+            Assert.Equal(ItemsController.Settings.DeliveryPointTrackerBasicMaterial, counts[0].fontSharedMaterial);
+            StoryGame.GiveItems(StoryGame.Stick, 2);
+            Assert.Equal("3/3", counts[0].text);
+            Assert.Equal(ItemsController.Settings.DeliveryPointTrackerFulfillmentMaterial, counts[0].fontSharedMaterial);
+
+            StoryGame.Field<AlvetroButton>(popup, "untrackButton").OnClick.Invoke();
+            Assert.False(RequiredItemsTrackingController.IsTracking);
+            Assert.False(StoryGame.Field<GameObject>(tracker, "mainGameObject").activeSelf);
+        }
+
+        [Fact]
         public void AnInactivePointTakesNoItems()
         {
             var view = StartDeliveryGame();

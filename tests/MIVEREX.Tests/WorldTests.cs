@@ -680,21 +680,31 @@ namespace WorldTests
         }
 
         /// <summary>
-        /// What the player's Interaction press does with the nearest interactable (PlayerViewController's
-        /// interaction handling; the press itself waits for the story's first conversation), then the way through.
+        /// A new game in the cabin, awake and walked through the first talk (by the shore, placed beside the
+        /// cabin's door), which lets the player interact.
         /// </summary>
+        private static Light BootInCabin()
+        {
+            Light lamp = null;
+            World.Boot(() => { lamp = PlaceCabin(); StoryGame.PlaceArrival(); });
+            World.WakeUp();
+            StoryGame.Walk(new Vector2(0f, -1f), 1.5f);
+            StoryGame.Continue();
+            StoryGame.Walk(new Vector2(0f, 1f), 1.5f);
+            return lamp;
+        }
+
+        /// <summary>The player's Interaction press on the nearest interactable, then the way through.</summary>
         private static void OpenNearestDoor()
         {
-            PlayerInteractionController.StartInteractionWithObject(PlayerInteractionController.ScanForInteractableObjects());
+            StoryGame.Press(MIVEREX.Input.ControlScheme.Default.Interaction);
             World.Frames(180);
         }
 
         [Fact]
         public void GoingOutOfTheCabinAndInAgainTwiceSwitchesTheLightsEachTime()
         {
-            Light lamp = null;
-            World.Boot(() => lamp = PlaceCabin());
-            World.WakeUp();
+            Light lamp = BootInCabin();
             var changes = new List<bool>();
             InteriorController.PlayerInteriorStateChanged.AddListener((inside, effect) => changes.Add(inside));
             ParticleSystem snowfall = World.GetField<ParticleSystem[]>(UnityEngine.Object.FindAnyObjectByType<SnowstormView>(), "particleSystems").Single();
@@ -723,8 +733,7 @@ namespace WorldTests
         [Fact]
         public void OutsideAtDuskThePlayersLightTakesItsColourAndIndoorsItGoesOff()
         {
-            World.Boot(() => PlaceCabin());
-            World.WakeUp();
+            BootInCabin();
             Light light = World.GetField<Light>(UnityEngine.Object.FindAnyObjectByType<PlayerLightController>(), "characterLight");
             OpenNearestDoor();
 
@@ -742,8 +751,7 @@ namespace WorldTests
         [Fact]
         public void WalkingOnTheSnowLeavesFootprintsAndPlaysFootsteps_OnTheCabinsFloorOnlyFootsteps()
         {
-            World.Boot(() => PlaceCabin());
-            World.WakeUp();
+            BootInCabin();
             var move = MIVEREX.Input.ControlScheme.Default.Move;
             void Walk()
             {
