@@ -846,13 +846,6 @@ namespace WorldTests
             Assert.Equal(new Vector3(40f, 0f, 25f), cabin.worldPosition);
         }
 
-        private static T[] Views<T>(Component parent, int count) where T : Component => Enumerable.Range(0, count).Select(i =>
-        {
-            var view = new GameObject(typeof(T).Name + i).AddComponent<T>();
-            view.transform.SetParent(parent.transform, false);
-            return view;
-        }).ToArray();
-
         private static SleepingSpotView PlaceBed(string name, Vector3 position, bool repaired)
         {
             var bed = World.Place<SleepingSpotView>(name, position);
@@ -869,16 +862,6 @@ namespace WorldTests
                 // The broken bed's repair: a delivery point on it, as the level holds it.
                 var repair = PlaceBed("BrokenBed", new Vector3(60f, 0f, 60f), false).gameObject.AddComponent<DeliveryPointView>();
                 World.SetField(repair, "deliveryPointIDs", new List<DeliveryPointID> { new DeliveryPointID { ID = "CabinWoodshed" } });
-                // The delivery popup's item views and its navigation over the storage slots, as its prefab holds them.
-                var popup = UnityEngine.Object.FindAnyObjectByType<DeliveryPointPopup>(FindObjectsInactive.Include);
-                ItemsGridView storage = Views<ItemsGridView>(popup, 1)[0];
-                ItemStorageView[] slots = Views<ItemStorageView>(storage, 8);
-                World.SetField(storage, "itemStorageViews", slots.ToList());
-                NavigationGraphGenerator navigation = Views<NavigationGraphGenerator>(popup, 1)[0];
-                World.SetField(navigation, "nodeRects", slots.Select(slot => (RectTransform)slot.transform).ToArray());
-                World.SetField(popup, "storageItems", storage);
-                World.SetField(popup, "navigationGraphGenerator", navigation);
-                World.SetField(popup, "requiredItemViews", Views<DeliveryPointRequiredItemView>(popup, 2));
             });
             var rested = new List<Transform>();
             var repaired = new List<Transform>();
