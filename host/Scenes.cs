@@ -14,6 +14,7 @@ using MIVEREX.CameraSystem;
 using MIVEREX.CombatTutorial;
 using MIVEREX.Cooking;
 using MIVEREX.Currency;
+using MIVEREX.CustomLighting;
 using MIVEREX.Crafting;
 using MIVEREX.Cutscene;
 using MIVEREX.DayNightCycle;
@@ -131,6 +132,14 @@ namespace MIVEREXHost
             Add<PlayerTemperatureStateView>();
             Add<SnowstormView>(view => Set(view, "particleSystems", Children<ParticleSystem>(view, 1)));
             Add<DayNightCycleView>();
+            // The scene's lights: the sun on, the interior light off until the player goes in.
+            Add<CustomLightingView>(view =>
+            {
+                Light[] lights = Children<Light>(view, 2);
+                Set(view, "globalLight", lights[0]);
+                Set(view, "interiorLight", lights[1]);
+                lights[1].enabled = false;
+            });
             Add<PlayerDeadBodyView>();
 
             // The tracker's rows, an icon and a have/need count each.
@@ -162,6 +171,30 @@ namespace MIVEREXHost
                 // The body picture: an image a clothing slot (the slots of InventorySettings' default pictures).
                 Set(popup, "equipmentSlotsRepresentations", Array.ConvertAll(new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs },
                     slot => new EquipmentSlotRepresentation { targetSlot = slot, image = Children<Image>(popup, 1)[0] }));
+                // The selected item's info panel, its parts on its inner object: name, description, bonus rows
+                // (up to four), warmth, perk and markers.
+                ItemInfoPanelView info = Children<ItemInfoPanelView>(popup, 1)[0];
+                Transform panel = Children<RectTransform>(info, 1)[0];
+                Set(info, "mainGameObject", panel.gameObject);
+                Set(info, "itemBonusUndiscoveredView", Children<RectTransform>(panel, 1)[0].gameObject);
+                Part<TMPro.TextMeshProUGUI>(info, "itemNameText", panel);
+                Part<TMPro.TextMeshProUGUI>(info, "itemDescriptionText", panel);
+                Part<Image>(info, "perkInfluenceIcon", panel);
+                Part<Image>(info, "brokenImage", panel);
+                WarmthIndicator warmth = Part<WarmthIndicator>(info, "warmthIndicator", panel);
+                Part<TMPro.TextMeshProUGUI>(warmth, "temperatureText", warmth);
+                Part<Image>(warmth, "typeIcon", warmth);
+                ItemPerkView perk = Part<ItemPerkView>(info, "itemPerkView", panel);
+                Set(perk, "mainGameObject", perk.gameObject);
+                Part<TMPro.TextMeshProUGUI>(perk, "descriptionText", perk);
+                ItemBonusView[] bonuses = Children<ItemBonusView>(panel, 4);
+                foreach (ItemBonusView bonus in bonuses)
+                {
+                    Part<Image>(bonus, "iconImage", bonus);
+                    Part<TMPro.TextMeshProUGUI>(bonus, "amountText", bonus);
+                }
+                Set(info, "itemBonusViews", new List<ItemBonusView>(bonuses));
+                Set(popup, "itemInfoPanelView", info);
             });
             Add<HUDToolView>();
             Add<QuickAccessView>(view => Slots(view, "itemSlots", null, inventory.QuickAccessSlotIndices.Count, new Vector2(860f, 100f)));
@@ -336,6 +369,14 @@ namespace MIVEREXHost
                 children[i].transform.SetParent(parent.transform, false);
             }
             return children;
+        }
+
+        /// <summary>A view's part under the given parent, set in the view's field.</summary>
+        private static T Part<T>(Component view, string field, Component parent) where T : Component
+        {
+            T part = Children<T>(parent, 1)[0];
+            Set(view, field, part);
+            return part;
         }
 
         /// <summary>A popup's navigation graph over the given nodes.</summary>

@@ -237,7 +237,16 @@ namespace ItemsTests
             var storage = Field<List<ItemStorageView>>(Field<ItemsGridView>(popup, "storageSlots"), "itemStorageViews");
             GameFixture.Type("addmaterial stick 5");
             GameFixture.Type("addtool stoneaxe");
+            GameFixture.Type("additem furhat 1");
             EquipmentViewController.OpenPopup(EquipmentViewSource.Equipment, EquipmentViewController.EquipmentPanels, EquipmentPanel.Inventory);
+
+            // Selecting the hat shows its name and its perk on the info panel.
+            storage[1].OnPointerDown(new PointerEventData(null));
+            var info = Field<ItemInfoPanelView>(popup, "itemInfoPanelView");
+            var name = Field<TMPro.TMP_Text>(info, "itemNameText");
+            var perk = Field<TMPro.TMP_Text>(Field<ItemPerkView>(info, "itemPerkView"), "descriptionText");
+            Assert.True(name.gameObject.activeInHierarchy && perk.gameObject.activeInHierarchy);
+            Assert.Equal(("Fur Hat", "Warmer in the cold"), (name.text, perk.text));
 
             storage[13].OnPointerDown(new PointerEventData(null));
             storage[13].OnPointerDown(new PointerEventData(null));

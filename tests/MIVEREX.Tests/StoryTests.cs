@@ -122,6 +122,7 @@ namespace MIVEREX.Tests
         {
             var hermit = Place<DialogueCharacterView>("Hermit");
             SetField(hermit, "actor", "Hermit");
+            SetField(hermit, "displayNameKey", "CHARACTER_HERMIT");
             hermit.transform.position = new Vector3(-5f, 0f, 2f);
             return hermit.transform;
         }
@@ -1006,6 +1007,7 @@ namespace MIVEREX.Tests
             Assert.True(Input.IsRegionOnStack(Input.InputRegion.DialogueWindow));
             StoryGame.Seconds(0.25f);
             Assert.False(menu.gameObject.activeSelf);
+            Assert.Contains("Met Hermit", UnityEngine.Object.FindObjectsByType<NotificationView>(FindObjectsSortMode.None).Select(ShownText));
             // The continue key ends the hermit's line: the two answers show.
             StoryGame.Continue();
             StoryGame.Seconds(0.25f);

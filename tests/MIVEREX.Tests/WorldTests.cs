@@ -8,6 +8,7 @@ using ALVETRO.Utility;
 using MIVEREX;
 using MIVEREX.AreaTriggers;
 using MIVEREX.Building;
+using MIVEREX.CustomLighting;
 using MIVEREX.DayNightCycle;
 using MIVEREX.DayNightCycle.Events;
 using MIVEREX.DayNightCycle.SleepingSpots;
@@ -671,6 +672,8 @@ namespace WorldTests
             var cabin = World.Place<InteriorEffect>("Cabin", Vector3.zero);
             World.SetField(cabin, "interiorID", "Cabin");
             World.SetField(cabin, "range", 10f);
+            World.SetField(cabin, "overrideAmbientLight", true);
+            World.SetField(cabin, "ambientLightColor", new Color(0.3f, 0.2f, 0.1f, 1f));
             Light lamp = World.Place<Light>("CabinLamp", new Vector3(0f, 2f, 0f));
             lamp.enabled = false;
             World.SetField(cabin, "activeLights", new List<Light> { lamp });
@@ -708,6 +711,8 @@ namespace WorldTests
             var changes = new List<bool>();
             InteriorController.PlayerInteriorStateChanged.AddListener((inside, effect) => changes.Add(inside));
             ParticleSystem snowfall = World.GetField<ParticleSystem[]>(UnityEngine.Object.FindAnyObjectByType<SnowstormView>(), "particleSystems").Single();
+            var lighting = UnityEngine.Object.FindAnyObjectByType<CustomLightingView>();
+            Light sun = World.GetField<Light>(lighting, "globalLight"), interiorLight = World.GetField<Light>(lighting, "interiorLight");
             Assert.True(lamp.enabled);
 
             for (int round = 0; round < 2; round++)
@@ -718,6 +723,8 @@ namespace WorldTests
                 Assert.Equal(InteriorGroundType.Snow, InteriorController.CurrentGroundType);
                 Assert.False(lamp.enabled);
                 Assert.True(snowfall.isPlaying);
+                Assert.Equal((true, false), (sun.enabled, interiorLight.enabled));
+                Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), lighting.AmbientLightColor);
 
                 OpenNearestDoor();
                 Assert.Equal(new Vector3(0f, 1f, 0f), World.Player.position);
@@ -726,6 +733,8 @@ namespace WorldTests
                 Assert.Equal(new Vector3(40f, 0f, 25f), InteriorController.GetWorldPositionOfCurrentInterior());
                 Assert.True(lamp.enabled);
                 Assert.False(snowfall.isPlaying);
+                Assert.Equal((false, true), (sun.enabled, interiorLight.enabled));
+                Assert.Equal(new Color(0.3f, 0.2f, 0.1f, 1f), lighting.AmbientLightColor);
             }
             Assert.Equal(new[] { false, true, false, true }, changes);
         }
