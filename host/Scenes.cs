@@ -199,7 +199,22 @@ namespace MIVEREXHost
                 Set(popup, "recipeView", recipe);
             });
             Add<CookingVFXView>();
-            Add<TiersPopup>();
+            // The tier panels one under the other, inside the scroll band (400..830 of 1080), each
+            // panel's recipes in a row.
+            Add<TiersPopup>(popup =>
+            {
+                RectTransform main = Children<RectTransform>(popup, 1)[0];
+                Set(popup, "mainGameObject", main.gameObject);
+                GridLayoutGroup panels = Children<GridLayoutGroup>(main, 1)[0];
+                panels.transform.position = new Vector3(600f, 700f, 0f);
+                (panels.cellSize, panels.constraintCount) = (new Vector2(400f, 150f), 1);
+                Set(popup, "tierPanelViewsParent", panels.transform);
+                var panel = (TierPanelView)Placeholders.Create(typeof(TierPanelView), "TierPanelView");
+                GridLayoutGroup recipes = Children<GridLayoutGroup>(panel, 1)[0];
+                recipes.constraintCount = 4;
+                Set(panel, "itemViewsParent", recipes.transform);
+                Set(popup, "tierPanelViewPrefab", panel);
+            });
             Add<SleepingTimeView>();
             Add<DeathScreen>();
             Add<DeliveryPointPopup>(popup =>

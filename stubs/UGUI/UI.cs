@@ -1,4 +1,4 @@
-// Stand-in for Unity UI's UnityEngine.UI controls (Graphic, Image, RawImage, Text, Selectable, Button, Slider, ScrollRect, CanvasScaler, LayoutRebuilder): value holders with their events; nothing is drawn or laid out.
+// Stand-in for Unity UI's UnityEngine.UI controls (Graphic, Image, RawImage, Text, Selectable, Button, Slider, ScrollRect, CanvasScaler, LayoutRebuilder): value holders with their events; nothing is drawn, nor laid out but by GridLayoutGroup (LayoutGroup.cs).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -634,24 +634,31 @@ namespace ItemsTests
             Assert.Equal(TierItemState.AvailableToUnlock, View("Torch").State);
             Assert.Equal(TierItemState.Locked, View("Leather Gloves").State);
 
-            View("Torch").OnPointerDown();
+            // Once the navigation graph is built over the laid-out views and the opening's cooldown is
+            // over, a step right selects the fur hat; holding the primary action unlocks it.
+            Engine.Run(0.3f);
+            Tap(Actions.UIMove, new Vector2(1f, 0f));
+            Actions.UIActionPrimary.StandInPress();
             Engine.Run(ItemsController.Settings.UnlockTierItemButtonTriggerTime + ItemsController.Settings.UnlockTierItemButtonHoldTime + 0.1f);
-            View("Torch").OnPointerUp();
+            Actions.UIActionPrimary.StandInRelease();
 
-            Assert.True(ItemsController.HasUnlockedRecipe(View("Torch").Recipe));
-            Assert.Equal(2, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
-            Assert.Equal(TierItemState.Unlocked, View("Torch").State);
-            Assert.Equal(TierItemState.UnavailableToUnlock, View("Fur Hat").State);
+            Assert.True(ItemsController.HasUnlockedRecipe(View("Fur Hat").Recipe));
+            Assert.Equal(7, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+            Assert.Equal(TierItemState.Unlocked, View("Fur Hat").State);
+            Assert.Equal(TierItemState.UnavailableToUnlock, View("Torch").State);
             Assert.True(Field<TierRecipeUnlockedPopup>(popup, "recipeUnlockedPopup").IsOpen);
 
-            // Letting go before the hold is full unlocks nothing.
+            // Letting go before the hold is full unlocks nothing: the unlocked popup closed, a step back
+            // left to the torch, half a second held.
+            Tap(Actions.Close);
             CurrencyController.AddCurrency(CurrencyType.Exp, 10);
-            View("Fur Hat").OnPointerDown();
+            Tap(Actions.UIMove, new Vector2(-1f, 0f));
+            Actions.UIActionPrimary.StandInPress();
             Engine.Run(0.5f);
-            View("Fur Hat").OnPointerUp();
+            Actions.UIActionPrimary.StandInRelease();
             Engine.Run(1.5f);
-            Assert.False(ItemsController.HasUnlockedRecipe(View("Fur Hat").Recipe));
-            Assert.Equal(12, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
+            Assert.False(ItemsController.HasUnlockedRecipe(View("Torch").Recipe));
+            Assert.Equal(17, CurrencyController.GetCurrencyAmount(CurrencyType.Exp));
         }
 
         [Fact]
