@@ -424,6 +424,37 @@ namespace PlayerTests
             Assert.Empty(_exceptions);
         }
 
+        [Fact]
+        public void AWanderingShadeKeepsToTheGround_AndTheAimedHitLandsOnIt()
+        {
+            EnemyView shade = null;
+            Start(() => shade = PlaceEnemy("shade", new Vector3(0f, 0f, 20f), new GUID(27, 1)));
+            EnemyState state = StateOf(shade);
+            shade.NavMeshAgent.enabled = true;
+
+            var wanderTargets = new HashSet<Vector3>();
+            for (int i = 0; i < 30; i++) // 15 s, beyond its notice (8 m) of the player
+            {
+                Run(0.5f);
+                if (state.BehaviourState == EnemyBehaviourState.IdleWandering)
+                    wanderTargets.Add(state.TargetPosition.Value);
+                Assert.InRange(shade.transform.position.y, -0.01f, 0.01f);
+            }
+            Assert.True(wanderTargets.Count >= 2);
+
+            // The player walks up to it; it notices him and comes, and the aimed hit lands.
+            for (int i = 0; i < 300 && Vector3.Distance(PlayerPosition, shade.transform.position) > 2f; i++)
+            {
+                Vector3 toShade = shade.transform.position - PlayerPosition;
+                Actions.Move.StandInSetValue(new Vector2(toShade.x, toShade.z).normalized);
+                Engine.Frame(FRAME);
+            }
+            Actions.Move.StandInSetValue(Vector2.zero);
+            StrikeUntilDead(shade.transform, 1);
+            Assert.Equal(30, state.CurrentHP); // the axe: 10
+            Assert.Empty(_exceptions);
+        }
+
         // ---------------------------------------------------------------- the spawner
 
         [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Unity's navigation module (UnityEngine.AI: NavMesh, NavMeshAgent, NavMeshPath, ...): the whole world is walkable; an agent walks straight to its destination.
+// Stand-in for Unity's navigation module (UnityEngine.AI: NavMesh, NavMeshAgent, NavMeshPath, ...): the walkable surface is the top of the colliders on the "Ground" layer; an agent walks straight to its destination.
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
@@ -30,7 +30,7 @@ namespace UnityEngine.AI
         public Vector3[] corners => (Vector3[])m_Corners.Clone();
     }
 
-    /// <summary>Every point is on the mesh: sampling returns the point asked for, a path is the straight line.</summary>
+    /// <summary>The mesh is the top of the "Ground" colliders: sampling finds the ground above or below the point, a path is the straight line.</summary>
     public static class NavMesh
     {
         public const int AllAreas = -1;
@@ -47,10 +47,13 @@ namespace UnityEngine.AI
 
         public static NavMeshBuildSettings GetSettingsByIndex(int index) => new NavMeshBuildSettings { agentTypeID = index };
 
+        /// <summary>The highest ground surface within maxDistance above or below the point (a ray down from maxDistance above it); false where there is none.</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition };
-            return true;
+            bool found = Physics.Raycast(sourcePosition + Vector3.up * maxDistance, Vector3.down, out RaycastHit ground, 2f * maxDistance,
+                1 << LayerMask.NameToLayer("Ground"));
+            hit = new NavMeshHit { position = found ? ground.point : sourcePosition };
+            return found;
         }
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, NavMeshQueryFilter filter, NavMeshPath path)
