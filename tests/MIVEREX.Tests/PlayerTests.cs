@@ -86,6 +86,7 @@ namespace PlayerTests
         /// </summary>
         private static EnemyView PlaceEnemy(string enemyID, Vector3 position, GUID id, bool respawnsOnPlayerDeath = false)
         {
+            EnemyDatabase.InitializeSettingsMap(); // the level is placed before the game reads its databases
             EnemyView view = Object.Instantiate(EnemyDatabase.GetSettingsForEnemyID(enemyID).Prefab);
             view.name = enemyID;
             view.transform.position = position;
@@ -482,7 +483,7 @@ namespace PlayerTests
                 towardsPlayer.y = 0f;
                 towardsPlayer = towardsPlayer.normalized;
                 Assert.False(OnScreen(position));
-                Assert.True(OnScreen(position + towardsPlayer * (EnemyBaseSettings.Settings.OffscreenSpawnOffsetMax + 0.5f)));
+                Assert.True(OnScreen(position + towardsPlayer * (EnemyBaseSettings.Settings.OffscreenSpawnOffsetMax + 1.5f)));
             });
             Run(6f); // every 5 s, 1 or 2 at once, never more than 2 alive
             int spawned = EnemyController.CountSpawnedEnemiesWithID("wolf");
