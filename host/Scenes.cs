@@ -39,6 +39,7 @@ using MIVEREX.Notifications;
 using MIVEREX.Player;
 using MIVEREX.PlayerTemperature;
 using MIVEREX.Quests;
+using MIVEREX.Regions;
 using MIVEREX.SaveLoading;
 using MIVEREX.SceneManagement;
 using MIVEREX.SurvivedStreak;
@@ -125,8 +126,14 @@ namespace MIVEREXHost
                 PlayerParts(player);
             });
             Add<PlayerSpawnPoint>(spawn => Set(spawn, "<IsDefault>k__BackingField", true));
+            // Each need's bar with two down and two up arrows (the change-rate stages reach -2 and 2).
             foreach (PlayerNeed need in Enum.GetValues(typeof(PlayerNeed)))
-                Add<PlayerNeedView>(view => Set(view, "correspondingPlayerNeed", need));
+                Add<PlayerNeedView>(view =>
+                {
+                    Set(view, "correspondingPlayerNeed", need);
+                    foreach (string arrows in new[] { "negativeChangeRateIndicators", "positiveChangeRateIndicators" })
+                        Set(view, arrows, Array.ConvertAll(Children<RectTransform>(view, 2), arrow => arrow.gameObject));
+                });
             Add<PlayerHealthBarView>();
             Add<PlayerStaminaBarView>();
             Add<PlayerTemperatureStateView>();
@@ -171,30 +178,7 @@ namespace MIVEREXHost
                 // The body picture: an image a clothing slot (the slots of InventorySettings' default pictures).
                 Set(popup, "equipmentSlotsRepresentations", Array.ConvertAll(new[] { ItemTargetSlot.Head, ItemTargetSlot.Body, ItemTargetSlot.Feet, ItemTargetSlot.Hands, ItemTargetSlot.Legs },
                     slot => new EquipmentSlotRepresentation { targetSlot = slot, image = Children<Image>(popup, 1)[0] }));
-                // The selected item's info panel, its parts on its inner object: name, description, bonus rows
-                // (up to four), warmth, perk and markers.
-                ItemInfoPanelView info = Children<ItemInfoPanelView>(popup, 1)[0];
-                Transform panel = Children<RectTransform>(info, 1)[0];
-                Set(info, "mainGameObject", panel.gameObject);
-                Set(info, "itemBonusUndiscoveredView", Children<RectTransform>(panel, 1)[0].gameObject);
-                Part<TMPro.TextMeshProUGUI>(info, "itemNameText", panel);
-                Part<TMPro.TextMeshProUGUI>(info, "itemDescriptionText", panel);
-                Part<Image>(info, "perkInfluenceIcon", panel);
-                Part<Image>(info, "brokenImage", panel);
-                WarmthIndicator warmth = Part<WarmthIndicator>(info, "warmthIndicator", panel);
-                Part<TMPro.TextMeshProUGUI>(warmth, "temperatureText", warmth);
-                Part<Image>(warmth, "typeIcon", warmth);
-                ItemPerkView perk = Part<ItemPerkView>(info, "itemPerkView", panel);
-                Set(perk, "mainGameObject", perk.gameObject);
-                Part<TMPro.TextMeshProUGUI>(perk, "descriptionText", perk);
-                ItemBonusView[] bonuses = Children<ItemBonusView>(panel, 4);
-                foreach (ItemBonusView bonus in bonuses)
-                {
-                    Part<Image>(bonus, "iconImage", bonus);
-                    Part<TMPro.TextMeshProUGUI>(bonus, "amountText", bonus);
-                }
-                Set(info, "itemBonusViews", new List<ItemBonusView>(bonuses));
-                Set(popup, "itemInfoPanelView", info);
+                Set(popup, "itemInfoPanelView", ItemInfoPanel(popup));
             });
             Add<HUDToolView>();
             Add<QuickAccessView>(view => Slots(view, "itemSlots", null, inventory.QuickAccessSlotIndices.Count, new Vector2(860f, 100f)));
@@ -202,6 +186,8 @@ namespace MIVEREXHost
             {
                 Slots(popup, "containerSlots", "containerGraphGenerator", containerCapacity, new Vector2(400f, 600f));
                 Slots(popup, "storageSlots", "storageGraphGenerator", inventory.InventorySlotCount, new Vector2(1000f, 600f));
+                // The item info panels: index 0 for the container's items, 1 for the bag's.
+                Set(popup, "itemInfoPanelViews", new List<ItemInfoPanelView> { ItemInfoPanel(popup), ItemInfoPanel(popup) });
             });
             Add<CraftingPopup>(popup =>
             {
@@ -210,22 +196,26 @@ namespace MIVEREXHost
                 Grid(recipeViews, new Vector2(600f, 700f));
                 Set(popup, "craftingList", recipeViews);
                 Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, Array.ConvertAll(recipeViews, view => (RectTransform)view.transform)));
-                // A tab for each category, and the selected recipe's ingredient rows.
+                // A tab for each category, and the selected recipe's ingredient rows, bonus rows and
+                // durability points.
                 Set(popup, "tabs", Children<CraftingTabView>(popup, 4));
                 CraftingRecipeView selected = Children<CraftingRecipeView>(popup, 1)[0];
                 Set(selected, "requiredItems", Children<CraftingRequiedItemView>(selected, 4));
+                BonusRows(selected, selected);
+                DurabilityPoints(selected, selected);
                 Set(popup, "selectedRecipe", selected);
             });
             Add<CookingPopup>(popup =>
             {
                 // Two rows of recipe thumbnails with the navigation graph over them, and the recipe view
-                // with its ingredient rows and its cook button.
+                // with its ingredient rows, its bonus rows and its cook button.
                 CookingRecipeThumbnail[] thumbnails = Children<CookingRecipeThumbnail>(popup, 8);
                 Grid(thumbnails, new Vector2(600f, 600f));
                 Set(popup, "recipeThumbnails", thumbnails);
                 Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, Array.ConvertAll(thumbnails, view => (RectTransform)view.transform)));
                 CookingRecipeView recipe = Children<CookingRecipeView>(popup, 1)[0];
                 Set(recipe, "ingredientViews", Children<CookingIngredientView>(recipe, 3));
+                BonusRows(recipe, recipe);
                 Button cook = Children<Button>(recipe, 1)[0];
                 cook.targetGraphic = cook.gameObject.AddComponent<Image>();
                 Set(recipe, "craftButton", cook);
@@ -247,6 +237,14 @@ namespace MIVEREXHost
                 recipes.constraintCount = 4;
                 Set(panel, "itemViewsParent", recipes.transform);
                 Set(popup, "tierPanelViewPrefab", panel);
+                // The recipe's tooltip: its ingredient rows (as many as the crafting view's), bonus rows
+                // and durability points on its inner object.
+                TierTooltipView tooltip = Part<TierTooltipView>(popup, "tooltipView", popup);
+                RectTransform tooltipMain = Children<RectTransform>(tooltip, 1)[0];
+                Set(tooltip, "mainGameObject", tooltipMain.gameObject);
+                Set(tooltip, "ingredientViews", new List<TierTooltipIngredientView>(Children<TierTooltipIngredientView>(tooltipMain, 4)));
+                BonusRows(tooltip, tooltipMain);
+                DurabilityPoints(tooltip, tooltipMain);
             });
             Add<SleepingTimeView>();
             Add<DeathScreen>();
@@ -275,6 +273,8 @@ namespace MIVEREXHost
                 Image map = Children<Image>(popup, 1)[0];
                 map.sprite = new Sprite { name = "Map" };
                 Set(popup, "mapVisualsImage", map);
+                // A legend row for each point of interest.
+                Set(popup, "legendViews", Children<MapLegendElementView>(popup, PointOfInterestDatabase.Points.Count()));
             });
             Add<MapCompassView>();
             // The panels the game registers, each shown by its view's own object, with a tab button each.
@@ -392,6 +392,50 @@ namespace MIVEREXHost
             T part = Children<T>(parent, 1)[0];
             Set(view, field, part);
             return part;
+        }
+
+        /// <summary>
+        /// An item info panel under the popup, its parts on its inner object: name, description, bonus
+        /// rows, warmth, perk and markers.
+        /// </summary>
+        private static ItemInfoPanelView ItemInfoPanel(Component popup)
+        {
+            ItemInfoPanelView info = Children<ItemInfoPanelView>(popup, 1)[0];
+            Transform panel = Children<RectTransform>(info, 1)[0];
+            Set(info, "mainGameObject", panel.gameObject);
+            Set(info, "itemBonusUndiscoveredView", Children<RectTransform>(panel, 1)[0].gameObject);
+            Part<TMPro.TextMeshProUGUI>(info, "itemNameText", panel);
+            Part<TMPro.TextMeshProUGUI>(info, "itemDescriptionText", panel);
+            Part<Image>(info, "perkInfluenceIcon", panel);
+            Part<Image>(info, "brokenImage", panel);
+            WarmthIndicator warmth = Part<WarmthIndicator>(info, "warmthIndicator", panel);
+            Part<TMPro.TextMeshProUGUI>(warmth, "temperatureText", warmth);
+            Part<Image>(warmth, "typeIcon", warmth);
+            ItemPerkView perk = Part<ItemPerkView>(info, "itemPerkView", panel);
+            Set(perk, "mainGameObject", perk.gameObject);
+            Part<TMPro.TextMeshProUGUI>(perk, "descriptionText", perk);
+            BonusRows(info, panel);
+            return info;
+        }
+
+        /// <summary>A view's four bonus rows under parent, each with its icon and amount text.</summary>
+        private static void BonusRows(Component view, Component parent)
+        {
+            ItemBonusView[] bonuses = Children<ItemBonusView>(parent, 4);
+            foreach (ItemBonusView bonus in bonuses)
+            {
+                Part<Image>(bonus, "iconImage", bonus);
+                Part<TMPro.TextMeshProUGUI>(bonus, "amountText", bonus);
+            }
+            Set(view, "itemBonusViews", new List<ItemBonusView>(bonuses));
+        }
+
+        /// <summary>A view's durability row under parent: a point image for each of ItemsSettings' points.</summary>
+        private static void DurabilityPoints(Component view, Component parent)
+        {
+            DurabilityPointsView row = Part<DurabilityPointsView>(view, "durabilityPointsView", parent);
+            int points = Addressables.LoadAssetAsync<ItemsSettings>(nameof(ItemsSettings)).WaitForCompletion().MaxDurabilityPoints;
+            Set(row, "points", new List<Image>(Children<Image>(row, points)));
         }
 
         /// <summary>A popup's navigation graph over the given nodes.</summary>

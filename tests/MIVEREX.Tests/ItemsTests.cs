@@ -433,6 +433,19 @@ namespace ItemsTests
             craftButton.OnPointerUp(new PointerEventData(null));
         }
 
+        /// <summary>The amounts a view's shown bonus rows read.</summary>
+        private static string[] BonusRows(Component view) =>
+            Field<List<ItemBonusView>>(view, "itemBonusViews").Where(row => row.gameObject.activeInHierarchy).Select(row => Field<TMPro.TMP_Text>(row, "amountText").text).ToArray();
+
+        /// <summary>How many of a view's durability points show, and how many of those are filled.</summary>
+        private static (int, int) DurabilityPoints(Component view)
+        {
+            var points = Field<DurabilityPointsView>(view, "durabilityPointsView");
+            Sprite filled = Field<Sprite>(points, "filledPointSprite");
+            List<UnityEngine.UI.Image> shown = Field<List<UnityEngine.UI.Image>>(points, "points").Where(point => point.gameObject.activeInHierarchy).ToList();
+            return (shown.Count, shown.Count(point => point.sprite == filled));
+        }
+
         private static void OpenCraftingFromTheMenu() =>
             EquipmentViewController.OpenPopup(EquipmentViewSource.Equipment, new HashSet<EquipmentPanel> { EquipmentPanel.Inventory, EquipmentPanel.Crafting }, EquipmentPanel.Crafting);
 
@@ -454,6 +467,9 @@ namespace ItemsTests
             // The recipe's ingredients, had over needed.
             var ingredients = Field<CraftingRequiedItemView[]>(Field<CraftingRecipeView>(Find<CraftingPopup>(), "selectedRecipe"), "requiredItems");
             Assert.Equal(new[] { "3/2", "2/2" }, ingredients.Where(v => v.gameObject.activeSelf).Select(v => Field<TMPro.TMP_Text>(v, "itemCount").text));
+            // Its bonus rows: damage and attack speed.
+            CraftingRecipeView selected = Field<CraftingRecipeView>(Find<CraftingPopup>(), "selectedRecipe");
+            Assert.Equal(new[] { "10", "Normal" }, BonusRows(selected));
             HoldCraftButton();
 
             Assert.Equal(Def("stoneaxe"), crafted.Single().Recipe.Result.Item);
@@ -480,6 +496,12 @@ namespace ItemsTests
             GameFixture.Type("unlockrecipe torch");
             Click(tabs[3], "mainButton");
             Assert.Equal(2, ShownRecipes());
+
+            // A piece of clothing shows its durability, a new one's points all filled.
+            GameFixture.Type("unlockrecipe furhat");
+            Click(tabs[2], "mainButton");
+            Click(Recipes()[0], "mainButton");
+            Assert.Equal((5, 5), DurabilityPoints(selected));
         }
 
         [Fact]
@@ -579,10 +601,25 @@ namespace ItemsTests
             Assert.Equal(1, InventoryController.GetItemCountInStorage(Def("stick")));
 
             ClickRecipe(0);
+            var recipe = Field<CookingRecipeView>(popup, "recipeView");
+            Assert.Empty(BonusRows(recipe));
             HoldCookButton();
             Assert.Equal(1, InventoryController.GetItemCountInStorage(Def("cookedmeat")));
             Assert.Equal(0, InventoryController.GetItemCountInStorage(Def("rawmeat")));
             Assert.True(Field<ParticleSystem>(Find<CookingVFXView>(), "particles").isPlaying);
+
+            // A meal shows what it restores once eaten (health, energy, food), not before.
+            ClickRecipe(0);
+            Assert.Empty(BonusRows(recipe));
+            Tap(Actions.Close);
+            Tap(Actions.OpenEquipment);
+            ItemStorageView meal = StorageViews()[InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == Def("cookedmeat"))];
+            meal.OnPointerDown(new PointerEventData(null));
+            meal.OnPointerDown(new PointerEventData(null));
+            Tap(Actions.Close);
+            StoryGame.Interact(campfire);
+            ClickRecipe(0);
+            Assert.Equal(new[] { "+10", "+5", "+30" }, BonusRows(recipe));
 
             MIVEREX.Time.GameTimeController.SetTimeScale(100f);
             Engine.Run(1.2f);
@@ -677,15 +714,28 @@ namespace ItemsTests
             var popup = Find<TiersPopup>();
             var tooltip = Field<TierTooltipView>(popup, "tooltipView");
             var warmth = Field<WarmthIndicator>(tooltip, "warmthIndicator");
-            TierItemView anyView = Field<List<TierItemView>>(popup, "_allViews")[0];
+            string[] Ingredients() => Field<List<TierTooltipIngredientView>>(tooltip, "ingredientViews")
+                .Where(row => row.gameObject.activeInHierarchy).Select(row => Field<TMPro.TMP_Text>(row, "amountText").text).ToArray();
+            ItemsController.IncreaseCurrentTier();
+            TiersViewController.OpenPopup();
+            Engine.Run(0.3f);
 
-            tooltip.SetContent(anyView, ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Stone Axe"));
-            Assert.False(warmth.gameObject.activeSelf);
+            // A press on the torch, a tool: its ingredients and its bonus rows, no warmth.
+            Tap(Actions.UIActionPrimary);
+            Assert.True(tooltip.IsVisible);
+            Assert.Equal(new[] { "x1", "x1" }, Ingredients());
+            Assert.Equal(new[] { "+3", "Slow" }, BonusRows(tooltip));
+            Assert.False(warmth.gameObject.activeInHierarchy);
 
-            tooltip.SetContent(anyView, ItemDatabase.RecipesDatabase.GetItemRecipeByInstance("Fur Hat"));
-            Assert.True(warmth.gameObject.activeSelf);
+            // A press on the fur hat: its ingredients, its warmth and its durability, no bonus rows.
+            Tap(Actions.UIMove, new Vector2(1f, 0f));
+            Tap(Actions.UIActionPrimary);
+            Assert.True(tooltip.IsVisible);
+            Assert.Equal(new[] { "x1", "x2" }, Ingredients());
+            Assert.Empty(BonusRows(tooltip));
+            Assert.True(warmth.gameObject.activeInHierarchy);
             Assert.Equal("+5°C", Field<TMPro.TextMeshProUGUI>(warmth, "temperatureText").text);
-            Assert.True(Field<DurabilityPointsView>(tooltip, "durabilityPointsView").gameObject.activeSelf);
+            Assert.Equal((5, 5), DurabilityPoints(tooltip));
         }
 
         // Equipment popup ------------------------------------------------------------------------

@@ -10,6 +10,7 @@ using MIVEREX.Cooking;
 using MIVEREX.Crafting;
 using MIVEREX.Currency;
 using MIVEREX.DayNightCycle.SleepingSpots;
+using MIVEREX.Destroyables;
 using MIVEREX.Enemies;
 using MIVEREX.Inventory;
 using MIVEREX.Items;
@@ -252,7 +253,15 @@ namespace PlayerTests
         [Fact]
         public void NeedsDropOverGameTime_AnEmptyNeedCostsHealth_FoodAndSleepRestore()
         {
-            Start();
+            Start(() =>
+            {
+                StoryGame.PlaceArrival();
+                new GameObject("Campfire").AddComponent<TemperatureZone>().transform.position = new Vector3(0f, 0f, 30f);
+                var tree = new GameObject("Pine").AddComponent<DestroyableObjectView>();
+                tree.transform.position = new Vector3(0f, 0f, 1.5f);
+                Set(tree, "id", new GUID(31, 1));
+                Set(tree, "type", DestroyableType.Tree);
+            });
             float hunger = Need(PlayerNeed.Hunger), energy = Need(PlayerNeed.Energy);
             float temperature = Need(PlayerNeed.Temperature);
 
@@ -261,10 +270,12 @@ namespace PlayerTests
             Assert.InRange(energy - Need(PlayerNeed.Energy), 0.45f, 0.55f);   // 0.05 a second
             Assert.InRange(temperature - Need(PlayerNeed.Temperature), 2.3f, 2.7f); // -5 degrees: 0.25 a second
             Assert.Equal(100f, PlayerController.CurrentHealth);
+            Assert.Equal((1, 0), Arrows(PlayerNeed.Hunger));                        // a fall under 1 a second: one down arrow
 
             PlayerController.AddNeedAmount(PlayerNeed.Hunger, -100f);
             Run(2f);
             Assert.InRange(PlayerController.CurrentHealth, 97.9f, 98.1f);        // 1 a second
+            Assert.Equal((0, 0), Arrows(PlayerNeed.Hunger));                        // an empty need shows none
 
             // Eating from the inventory: Cooked Meat gives 30 hunger and 10 health.
             InventoryController.TryAddItemsToStorage(NewItem("CookedMeat"), out _);
@@ -277,7 +288,29 @@ namespace PlayerTests
             SleepingSpotsController.PerformSleep(4);
             Run(3f);
             Assert.InRange(Need(PlayerNeed.Energy), 59f, 61f);
+
+            // Chopping a tree (the arrival talk unlocks interaction) drains energy faster than 1 a second
+            // while held: two down arrows. By the fire (10 degrees) the warmth rises: an up arrow.
+            StoryGame.Walk(new Vector2(0f, -1f), 1.5f);
+            StoryGame.Continue();
+            PlayerController.PlayerTransform.position = Vector3.zero;
+            InventoryController.TryEquipItem(NewItem("StoneAxe"));
+            Actions.Interaction.StandInPress();
+            Run(0.5f);
+            Assert.Equal((2, 0), Arrows(PlayerNeed.Energy));
+            Actions.Interaction.StandInRelease();
+            PlayerController.PlayerTransform.position = new Vector3(0f, 0f, 28f);
+            Run(0.5f);
+            Assert.Equal((0, 1), Arrows(PlayerNeed.Temperature));
             Assert.Empty(_exceptions);
+        }
+
+        /// <summary>How many down and up arrows the need's bar on the HUD shows.</summary>
+        private static (int, int) Arrows(PlayerNeed need)
+        {
+            PlayerNeedView view = Object.FindObjectsByType<PlayerNeedView>(FindObjectsSortMode.None).Single(bar => bar.CorrespondingPlayerNeed == need);
+            int Shown(string arrows) => Field<GameObject[]>(view, arrows).Count(arrow => arrow.activeInHierarchy);
+            return (Shown("negativeChangeRateIndicators"), Shown("positiveChangeRateIndicators"));
         }
 
         // ---------------------------------------------------------------- fighting

@@ -542,11 +542,13 @@ namespace WorldTests
             return crate;
         }
 
+        private static void Click(Component popup, string grid, int slot) =>
+            World.GetField<List<ItemStorageView>>(World.GetField<ItemsGridView>(popup, grid), "itemStorageViews")[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+
         private static void DoubleClick(Component popup, string grid, int slot)
         {
-            var slots = World.GetField<List<ItemStorageView>>(World.GetField<ItemsGridView>(popup, grid), "itemStorageViews");
-            slots[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
-            slots[slot].OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+            Click(popup, grid, slot);
+            Click(popup, grid, slot);
         }
 
         [Fact]
@@ -564,6 +566,12 @@ namespace WorldTests
             InteractablesController.PerformInteractionWithObject(World.Context(crate));
             Assert.True(popup.IsOpen);
             Assert.True(GameTimeController.ModuleState.GamePaused);
+            // A clicked slot's item shows on the info panel of its side: 0 for the crate's, 1 for the bag's.
+            var panels = World.GetField<List<ItemInfoPanelView>>(popup, "itemInfoPanelViews");
+            string[] Shown() => panels.Select(panel => World.GetField<GameObject>(panel, "mainGameObject").activeInHierarchy
+                ? World.GetField<TMPro.TMP_Text>(panel, "itemNameText").text : null).ToArray();
+            Click(popup, "containerSlots", 1);
+            Assert.Equal(new[] { "Stone", null }, Shown());
 
             DoubleClick(popup, "containerSlots", 0);
             Assert.Equal(3, World.CountInInventory("Stick"));
@@ -576,6 +584,8 @@ namespace WorldTests
             World.Frames(2);
             Assert.Equal(3, World.CountInInventory("Stick"));
             Assert.Equal(2, World.CountInInventory("Stone"));
+            Click(popup, "storageSlots", InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == World.Def("Stick")));
+            Assert.Equal(new[] { null, "Stick" }, Shown());
 
             InventoryController.TryAddItemsToStorage(new Item(World.Def("Herb"), 1f), out _, 1);
             int herbSlot = InventoryController.MainStorageSlotStates.ToList().FindIndex(slot => slot.Item?.Definition == World.Def("Herb"));
@@ -792,6 +802,14 @@ namespace WorldTests
             World.Boot(null);
             var popup = UnityEngine.Object.FindAnyObjectByType<MapPopup>(FindObjectsInactive.Include);
             var compass = UnityEngine.Object.FindAnyObjectByType<MapCompassView>(FindObjectsInactive.Include);
+            // The Map key shows the legend: a row for the hinted radio tower, not yet discovered, none
+            // for the hidden cabin and body.
+            World.WakeUp();
+            World.Press(MIVEREX.Input.ControlScheme.Default.Map);
+            MapLegendElementView[] legend = World.GetField<MapLegendElementView[]>(popup, "legendViews").Where(row => row.gameObject.activeInHierarchy).ToArray();
+            Assert.Equal(new[] { "Radio Tower" }, legend.Select(row => World.GetField<TMPro.TMP_Text>(row, "text").text));
+            Assert.True(World.GetField<GameObject>(legend[0], "notDiscoveredMarker").activeSelf);
+            World.Press(MIVEREX.Input.ControlScheme.Default.Map);
             popup.Refresh();
             var markers = World.GetField<List<PointOfInterestIndicator>>(popup, "_poiIndicators");
             Assert.Single(markers);
