@@ -470,8 +470,9 @@ namespace PlayerTests
             for (int i = 0; i < 30; i++) // 15 s, beyond its notice (8 m) of the player
             {
                 Run(0.5f);
-                if (state.BehaviourState == EnemyBehaviourState.IdleWandering)
-                    wanderTargets.Add(state.TargetPosition.Value);
+                // On the frame it starts wandering it has no target yet (the next frame picks one).
+                if (state.BehaviourState == EnemyBehaviourState.IdleWandering && state.TargetPosition is Vector3 target)
+                    wanderTargets.Add(target);
                 Assert.InRange(shade.transform.position.y, -0.01f, 0.01f);
             }
             Assert.True(wanderTargets.Count >= 2);
