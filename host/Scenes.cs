@@ -201,8 +201,8 @@ namespace MIVEREXHost
                 Set(popup, "tabs", Children<CraftingTabView>(popup, 4));
                 CraftingRecipeView selected = Children<CraftingRecipeView>(popup, 1)[0];
                 Set(selected, "requiredItems", Children<CraftingRequiedItemView>(selected, 4));
-                BonusRows(selected, selected);
-                DurabilityPoints(selected, selected);
+                BonusRows(selected, PartObject(selected, "itemBonusesParent"));
+                DurabilityPoints(selected, PartObject(selected, "clothingBonusesParent"));
                 Set(popup, "selectedRecipe", selected);
             });
             Add<CookingPopup>(popup =>
@@ -215,7 +215,7 @@ namespace MIVEREXHost
                 Set(popup, "recipeNavigationGraphGenerator", Navigation(popup.transform, Array.ConvertAll(thumbnails, view => (RectTransform)view.transform)));
                 CookingRecipeView recipe = Children<CookingRecipeView>(popup, 1)[0];
                 Set(recipe, "ingredientViews", Children<CookingIngredientView>(recipe, 3));
-                BonusRows(recipe, recipe);
+                BonusRows(recipe, PartObject(recipe, "itemBonusesParent"));
                 Button cook = Children<Button>(recipe, 1)[0];
                 cook.targetGraphic = cook.gameObject.AddComponent<Image>();
                 Set(recipe, "craftButton", cook);
@@ -240,8 +240,7 @@ namespace MIVEREXHost
                 // The recipe's tooltip: its ingredient rows (as many as the crafting view's), bonus rows
                 // and durability points on its inner object.
                 TierTooltipView tooltip = Part<TierTooltipView>(popup, "tooltipView", popup);
-                RectTransform tooltipMain = Children<RectTransform>(tooltip, 1)[0];
-                Set(tooltip, "mainGameObject", tooltipMain.gameObject);
+                RectTransform tooltipMain = PartObject(tooltip, "mainGameObject");
                 Set(tooltip, "ingredientViews", new List<TierTooltipIngredientView>(Children<TierTooltipIngredientView>(tooltipMain, 4)));
                 BonusRows(tooltip, tooltipMain);
                 DurabilityPoints(tooltip, tooltipMain);
@@ -394,6 +393,14 @@ namespace MIVEREXHost
             return part;
         }
 
+        /// <summary>A view's part object (a GameObject field) under it, holding other parts.</summary>
+        private static RectTransform PartObject(Component view, string field)
+        {
+            RectTransform part = Children<RectTransform>(view, 1)[0];
+            Set(view, field, part.gameObject);
+            return part;
+        }
+
         /// <summary>
         /// An item info panel under the popup, its parts on its inner object: name, description, bonus
         /// rows, warmth, perk and markers.
@@ -401,8 +408,7 @@ namespace MIVEREXHost
         private static ItemInfoPanelView ItemInfoPanel(Component popup)
         {
             ItemInfoPanelView info = Children<ItemInfoPanelView>(popup, 1)[0];
-            Transform panel = Children<RectTransform>(info, 1)[0];
-            Set(info, "mainGameObject", panel.gameObject);
+            Transform panel = PartObject(info, "mainGameObject");
             Set(info, "itemBonusUndiscoveredView", Children<RectTransform>(panel, 1)[0].gameObject);
             Part<TMPro.TextMeshProUGUI>(info, "itemNameText", panel);
             Part<TMPro.TextMeshProUGUI>(info, "itemDescriptionText", panel);
