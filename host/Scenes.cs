@@ -226,8 +226,7 @@ namespace MIVEREXHost
             // panel's recipes in a row.
             Add<TiersPopup>(popup =>
             {
-                RectTransform main = Children<RectTransform>(popup, 1)[0];
-                Set(popup, "mainGameObject", main.gameObject);
+                RectTransform main = PartObject(popup, "mainGameObject");
                 GridLayoutGroup panels = Children<GridLayoutGroup>(main, 1)[0];
                 panels.transform.position = new Vector3(600f, 700f, 0f);
                 (panels.cellSize, panels.constraintCount) = (new Vector2(400f, 150f), 1);
