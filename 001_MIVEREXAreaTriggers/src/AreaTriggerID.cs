@@ -34,9 +34,9 @@ namespace MIVEREX.AreaTriggers
             System.HashCode.Combine(id);
 
         public static bool operator ==(AreaTriggerID a, AreaTriggerID b) =>
-           a.id == b.id;
+           ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && !ReferenceEquals(b, null) && a.id == b.id);
         public static bool operator !=(AreaTriggerID a, AreaTriggerID b) =>
-            a.id != b.id;
+            !(a == b);
 
         private List<string> GetAllTriggerIDs()
         {
