@@ -174,6 +174,7 @@ namespace MIVEREX.Cooking
                     cookingSpotState.ActiveTimeRemaining    = cookingSpotType.Durability;
                     cookingSpotState.Burnout                = cookingSpotType.Durability;
                     cookingSpotState.Built                  = true;
+                    cookingSpotState.Active                 = true;
                     // Add throws if this transform is already a key, so each pooled view must be
                     // out of the dictionary before it is spawned again.
                     _activeCookingSpots.Add(cookingSpotView.transform        , cookingSpotState);
