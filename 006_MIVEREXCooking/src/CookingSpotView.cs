@@ -86,12 +86,15 @@ namespace MIVEREX.Cooking
 
         /// <summary>
         /// Updates fire objects and audio together and notifies the controller with this spot's
-        /// transform.
+        /// transform when the spot turns on.
         /// </summary>
         private void SetActive(bool isActive)
         {
             _isActive = isActive;
-            CookingController.ActivateCookingSpot(transform);
+            if (isActive)
+            {
+                CookingController.ActivateCookingSpot(transform);
+            }
             foreach (GameObject activeStateObject in activeStateObjects)
             {
                 activeStateObject.SetActive(isActive);
