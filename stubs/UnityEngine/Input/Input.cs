@@ -30,6 +30,8 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => s_MousePosition;
+        /// <summary>The connected gamepad's name, as a joystick; empty without one.</summary>
+        public static string[] GetJoystickNames() => InputSystem.Gamepad.current != null ? new[] { InputSystem.Gamepad.current.name } : System.Array.Empty<string>();
 
         public static void StandInSetKey(KeyCode key, bool down)
         {

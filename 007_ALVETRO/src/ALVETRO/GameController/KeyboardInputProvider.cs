@@ -20,6 +20,8 @@ namespace ALVETRO.GameController
         private Action onDisconnected;
         private bool wasControllerConnected;
         private Vector3 lastMousePos;
+        private float oldLt;
+        private float oldRt;
 
         public void PollAllInputs(out uint downInputsThisFrame, out uint upInputsThisFrame, out Vector2 leftStick, out Vector2 rightStick, out Vector2 mousePos)
         {
@@ -27,7 +29,7 @@ namespace ALVETRO.GameController
             upInputsThisFrame = 0;
             // Mouse position comes from the Input System while the rest uses legacy Input;
             // Mouse.current is null without a mouse.
-            mousePos = Mouse.current.position.value;
+            mousePos = Mouse.current != null ? Mouse.current.position.value : (Vector2)lastMousePos;
 
             leftStick = new Vector2(Input.GetAxis("LS Horizontal"), Input.GetAxis("LS Vertical"));
             // Vertical right stick is negated relative to the left stick.
@@ -40,26 +42,26 @@ namespace ALVETRO.GameController
                 onConnected?.Invoke();
                 wasControllerConnected = true;
             }
-            if (wasControllerConnected)
+            if (wasControllerConnected && Array.TrueForAll(Input.GetJoystickNames(), string.IsNullOrEmpty))
             {
                 wasControllerConnected = false;
                 onDisconnected?.Invoke();
             }
-            // Triggers: left trigger negative means pressed and positive released, right trigger
-            // the reverse.
-            if (lt < 0)
+            // Triggers: left trigger turning negative means pressed and turning positive released,
+            // right trigger the reverse.
+            if (lt < 0 && oldLt >= 0)
             {
                 downInputsThisFrame = downInputsThisFrame | (uint)ScanCode.LeftBumper;
             }
-            else if (lt > 0)
+            else if (lt > 0 && oldLt <= 0)
             {
                 upInputsThisFrame = upInputsThisFrame | (uint)ScanCode.LeftBumper;
             }
-            if (rt > 0)
+            if (rt > 0 && oldRt <= 0)
             {
                 downInputsThisFrame = downInputsThisFrame | (uint)ScanCode.RightBumper;
             }
-            else if (rt < 0)
+            else if (rt < 0 && oldRt >= 0)
             {
                 upInputsThisFrame = upInputsThisFrame | (uint)ScanCode.RightBumper;
             }
@@ -201,6 +203,8 @@ namespace ALVETRO.GameController
             }
 
             oldDpad = dpad;
+            oldLt = lt;
+            oldRt = rt;
             lastMousePos = Input.mousePosition;
         }
 
