@@ -34,7 +34,14 @@ namespace ALVETRO
                         property.SetValue(this, null);
 
                     if (typeof(IList).IsAssignableFrom(property.PropertyType) || property.PropertyType.GetInterface("IEnumerable") != null)
-                        ((IList)property.GetValue(this)).Clear();
+                    {
+                        var value = property.GetValue(this);
+                        var clear = value?.GetType().GetMethod("Clear", System.Type.EmptyTypes);
+                        if (clear != null)
+                            clear.Invoke(value, null);
+                        else
+                            property.SetValue(this, null);
+                    }
                     else
                         property.SetValue(this, null);
                 }
