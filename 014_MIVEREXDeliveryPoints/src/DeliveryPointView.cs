@@ -67,8 +67,10 @@ namespace MIVEREX.DeliveryPoints
             if (!isFixingMechanic)
                 return;
 
-            standardView?.SetActive(!isDelivered);
-            deliveredView?.SetActive(isDelivered);
+            if (standardView != null)
+                standardView.SetActive(!isDelivered);
+            if (deliveredView != null)
+                deliveredView.SetActive(isDelivered);
         }
 
         /// <summary>
