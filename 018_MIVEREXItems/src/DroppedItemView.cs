@@ -40,9 +40,9 @@ namespace MIVEREX.Items
 
         public Bounds GetItemModelBoundingBox()
         {
-            // Uses only the renderer on the model's root object, not on its children.
+            // Uses the renderer on the model's root object, or else the first one found on its children.
             if(_itemModel != null)
-                return _itemModel.GetComponent<Renderer>().bounds;
+                return _itemModel.GetComponentInChildren<Renderer>(true).bounds;
 
             // Without a model the box is empty, so the snap offset in the view controller is zero.
             return new Bounds();
