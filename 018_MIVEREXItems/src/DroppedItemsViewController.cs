@@ -10,8 +10,8 @@ namespace MIVEREX.Items
     public static class DroppedItemsViewController
     {
         /// <summary>
-        /// Views are not created here; only DroppedItemView objects found in the scene at Init fill
-        /// the pool.
+        /// DroppedItemView objects found in the scene at Init fill the pool; a new view is created
+        /// when the pool has no free view.
         /// </summary>
         private static Queue<DroppedItemView> droppedItemViewPool = new Queue<DroppedItemView>(128);
         private static Dictionary<ulong, DroppedItemView> activeDroppedViews = new Dictionary<ulong, DroppedItemView>(128);
@@ -44,8 +44,11 @@ namespace MIVEREX.Items
         /// </summary>
         static void OnItemDropped(DroppedItemInfo info)
         {
-            // The result is not checked, so the pool is expected to have a free view.
-            droppedItemViewPool.TryDequeue(out DroppedItemView droppedItemView);
+            // A new view is created when the pool has no free view.
+            if (!droppedItemViewPool.TryDequeue(out DroppedItemView droppedItemView))
+            {
+                droppedItemView = new GameObject(nameof(DroppedItemView)).AddComponent<DroppedItemView>();
+            }
 
             ItemSettings itemSettings = ItemDatabase.GetItemSettings(info.itemState.Item.Definition);
             GameObject? itemVisuals = null;

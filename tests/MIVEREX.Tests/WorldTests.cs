@@ -373,6 +373,10 @@ namespace WorldTests
             DroppedItem restored = DroppedItemsController.GetClosestPickupableItem(World.Player.position, 10f);
             Assert.Equal(World.Def("Stick"), restored.Item.Definition);
             Assert.Null(DroppedItemsController.GetClosestPickupableItem(World.Player.position, 1f));
+
+            // Drops beyond the scene's 128 pooled views get a view too and are picked up as any other.
+            var sticks = Enumerable.Range(0, 128).Select(_ => DroppedItemsController.TryDropItem(World.Player, new Item(World.Def("Stick"), 1f)).droppedItem).ToList();
+            Assert.Equal(World.Def("Stick"), DroppedItemsController.PickUpDroppedItem(sticks[^1], false).Definition);
         }
 
         [Fact]
