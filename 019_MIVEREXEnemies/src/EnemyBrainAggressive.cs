@@ -101,7 +101,8 @@ namespace MIVEREX.Enemies
 
                     // Arrival starts a fresh idle pause drawn between the min and max standing
                     // times.
-                    if (state.NavMeshAgent.remainingDistance < settings.NewPathThreshold)
+                    if (!state.NavMeshAgent.pathPending &&
+                        state.NavMeshAgent.remainingDistance < settings.NewPathThreshold)
                     {
                         state.TargetPosition = null;
                         state.IdleTimeRemainingInSeconds = Random.Range(settings.MinIdleStandingTime,
