@@ -76,9 +76,9 @@ namespace MIVEREX.Enemies
                 {
                     state.NavMeshAgent.speed = settings.ChasingMovementSpeed;
 
-                    // Fleeing reads target.position without a null check. It stops once the target
-                    // is beyond AggroResetRange or the flee point is within 0.3 units.
-                    if (Vector3.Distance(state.MainTransform.position, target.position) > settings.AggroResetRange || (state.TargetPosition.HasValue && Vector3.Distance(state.MainTransform.position, state.TargetPosition.Value) < .3f))
+                    // Fleeing stops once the target is gone, the target is beyond AggroResetRange,
+                    // or the flee point is within 0.3 units.
+                    if (target == null || Vector3.Distance(state.MainTransform.position, target.position) > settings.AggroResetRange || (state.TargetPosition.HasValue && Vector3.Distance(state.MainTransform.position, state.TargetPosition.Value) < .3f))
                     {
                         state.TargetPosition = null;
                         // Resets home to where the flight ended, so later wandering centres on the
