@@ -41,6 +41,7 @@ namespace MIVEREX.Enemies
         private AnimancerState _animancerState;
         private Tween _attackAnimation;
         private bool _wasStopped;
+        private Quaternion? _defaultMainVisualObjectLocalRotation;
 
 
         /// <summary>
@@ -113,6 +114,10 @@ namespace MIVEREX.Enemies
         public void ResetToDefaultPosition()
         {
             mainVisualObject.localPosition = defaultMainVisualObjectLocalPosition;
+            if (_defaultMainVisualObjectLocalRotation.HasValue)
+            {
+                mainVisualObject.localRotation = _defaultMainVisualObjectLocalRotation.Value;
+            }
         }
 
         public void PlayWindUpVFX(float range, float angle)
@@ -197,6 +202,10 @@ namespace MIVEREX.Enemies
         public void PlayDeathEffect()
         {
             // Tips the visual over sideways within 0.33 s to stand in for a missing death clip.
+            if (!_defaultMainVisualObjectLocalRotation.HasValue)
+            {
+                _defaultMainVisualObjectLocalRotation = mainVisualObject.localRotation;
+            }
             mainVisualObject.DOLocalMoveZ(-1, 0.33f);
             mainVisualObject.DOLocalMoveX(-0.8f, 0.33f);
             mainVisualObject.DOLocalRotate(new Vector3(0, -90, 90), 0.33f, RotateMode.Fast);
