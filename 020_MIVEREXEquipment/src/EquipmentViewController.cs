@@ -269,9 +269,9 @@ namespace MIVEREX.Equipment
 
         public static bool HasNotification(EquipmentPanel panel)
         {
-	        // Only values from 1 up to the slot count are checked; anything else reports no
+	        // Only values from 0 up to the slot count are checked; anything else reports no
 	        // notification.
-	        if ((int)panel >= _equipmentPanelHandlers.Length || (int)panel <= 0)
+	        if ((int)panel >= _equipmentPanelHandlers.Length || (int)panel < 0)
 	        {
 		        return false;
 	        }
