@@ -265,7 +265,7 @@ namespace MIVEREX {
                 foreach (InputRegionHandler handler in _regionHandlerMap[stackedRegion]) {
                     // A handler may push or remove regions. Once the top changes, the remaining
                     // handlers of the old region are skipped.
-                    if (_regionStack[^1] != stackedRegion) {
+                    if (_regionStack.Count == 0 || _regionStack[^1] != stackedRegion) {
                         break;
                     }
                     
@@ -407,7 +407,7 @@ namespace MIVEREX {
             
             // Any stick past 0.1 or any actuated control counts as gamepad use. This takes
             // priority over keyboard, mouse and touch in the same frame.
-            if (Gamepad.current != null && (Gamepad.current.leftStick.magnitude > 0.1f || Gamepad.current.rightStick.magnitude > 0.1f || Gamepad.current.allControls.Any(control => control.IsActuated()))) {
+            if (Gamepad.current != null && (Gamepad.current.leftStick.magnitude > 0.1f || Gamepad.current.rightStick.magnitude > 0.1f || Gamepad.current.allControls.Any(control => control.IsActuated(0.1f)))) {
                 outInputState = InputState.Gamepad;
                 inputStateChanged = true;
                 _lastUsedGamepad = Gamepad.current;
