@@ -134,6 +134,7 @@ namespace MIVEREX
                             {
                                 Node node2 = transition.to;
                                 bool foundValidTargetNode = true;
+                                int skipSteps = 0;
 
                                 // If node2 is currently not active / enabled,
                                 // let's find another node that is based on the 
@@ -153,7 +154,7 @@ namespace MIVEREX
 
                                     // A dead end leaves the selection where it was and lets later
                                     // transitions be tried.
-                                    if (!foundNextDirection)
+                                    if (!foundNextDirection || ++skipSteps > transitions.Length)
                                     {
                                         foundValidTargetNode = false;
                                         break;
