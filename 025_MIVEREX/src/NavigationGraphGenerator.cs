@@ -66,7 +66,7 @@ namespace MIVEREX
                 {
                     NavigationGraph.Node from = null;
                     // A saved rect missing from nodeRects leaves from or to null, and such a
-                    // transition would fault once navigation reads it.
+                    // transition is skipped.
                     for (int j = 0; j < nodes.Length; j++)
                     {
                         if (nodes[j].targetRect == savedTransitions[i].from)
@@ -84,6 +84,11 @@ namespace MIVEREX
                         }
                     }
                     
+                    if (from == null || to == null)
+                    {
+                        continue;
+                    }
+
                     transitions.Add(new NavigationGraph.Transition()
                     {
                         from = from,
