@@ -34,8 +34,7 @@ namespace MIVEREX.Interactables
         {
             if (animationDuration > 0)
             {
-                // Earlier tweens are not killed on this path, so a running opposite fade can fight
-                // this one.
+                mainCanvasGroup.DOKill();
                 mainCanvasGroup.DOFade(1, animationDuration);
             }
             else
@@ -49,6 +48,7 @@ namespace MIVEREX.Interactables
         {
             if (animationDuration > 0)
             {
+                mainCanvasGroup.DOKill();
                 mainCanvasGroup.DOFade(0, animationDuration);
             }
             else
