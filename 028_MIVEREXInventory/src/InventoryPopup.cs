@@ -314,14 +314,15 @@ namespace MIVEREX.Inventory
 					// item is moved back over its start node so the end-drag lands on the source
 					// slot.
 					actions.Close.Reset();
-					draggedItem.SetPosition(_currentNavigationGraph.GetNode(_startDragNodeIndex).targetRect.position);
+					NavigationGraph sourceGraph = _draggedItemSourceGrid == equipmentSlots ? _equipmentNavigationGraph : _storageNavigationGraph;
+					draggedItem.SetPosition(sourceGraph.GetNode(_draggedItemSourceIndex).targetRect.position);
 					OnEndDrag(_draggedItemSourceGrid, _draggedItemSourceIndex);
 				}
 			}
 			
-			// Under mouse and keyboard the dragged item follows the focused node each frame while
-			// a drag is active.
-			if (Input.CurrentInputState == Input.InputState.MouseAndKeyboard && _isDraggingItem)
+			// Away from mouse and keyboard the dragged item follows the focused node each frame while
+			// a drag is active; under the mouse it follows the pointer.
+			if (Input.CurrentInputState != Input.InputState.MouseAndKeyboard && _isDraggingItem)
 			{
 				draggedItem.SetPosition(_currentNavigationGraph.currentNode.targetRect.position);
 			}

@@ -225,6 +225,27 @@ namespace ItemsTests
             storage[1].OnEndDrag(pointer);
             Assert.Equal((7, (ItemDefinition?)null), (SlotCount(5), SlotItem(1)));
 
+            // On a gamepad the primary action picks the sticks up, they follow the selection two slots
+            // right and are put down there.
+            var gamepad = UnityEngine.InputSystem.InputSystem.AddDevice<UnityEngine.InputSystem.Gamepad>();
+            UnityEngine.InputSystem.LowLevel.InputState.Change(gamepad.rightStick, new Vector2(0.5f, 0f));
+            Engine.Frame(FRAME);
+            UnityEngine.InputSystem.LowLevel.InputState.Change(gamepad.rightStick, Vector2.zero);
+            Tap(Actions.UIActionPrimary);
+            Engine.Run(0.3f);
+            Tap(Actions.UIMove, new Vector2(1f, 0f));
+            Engine.Run(0.3f);
+            Tap(Actions.UIMove, new Vector2(1f, 0f));
+            Engine.Run(0.3f);
+            Tap(Actions.UIActionPrimary);
+            var moved = (SlotCount(7), SlotItem(5));
+            // The gamepad unplugged and the mouse moved, the game is back on mouse and keyboard.
+            UnityEngine.InputSystem.InputSystem.RemoveDevice(gamepad);
+            UnityEngine.InputSystem.LowLevel.InputState.Change(UnityEngine.InputSystem.Mouse.current.position, Vector2.zero);
+            Engine.Frame(FRAME);
+            Assert.Equal(MIVEREX.Input.InputState.KeyboardMouse, MIVEREX.Input.CurrentInputState);
+            Assert.Equal((7, (ItemDefinition?)null), moved);
+
             InventoryController.ConsumeItemInStorageSlot(13);
             Assert.Equal(Def("stoneaxe"), SlotItem(13));
         }
