@@ -93,9 +93,9 @@ namespace MIVEREX.Items
         {
             if (itemPrefab != null)
             {
-                // Only a Renderer on the prefab's root is measured; child renderers are not
-                // included.
-                return itemPrefab.GetComponent<Renderer>().bounds;
+                // The first Renderer found on the prefab's root or its children is measured.
+                Renderer renderer = itemPrefab.GetComponentInChildren<Renderer>();
+                if (renderer != null) return renderer.bounds;
             }
 
             // With no prefab the result is a zero-size box at the origin, not the placeholder's
