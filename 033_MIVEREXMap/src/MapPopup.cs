@@ -53,8 +53,9 @@ namespace MIVEREX.Map
 
 			if (_combinedMaskTexture)
 			{
-				// A destroyed texture compares false, so RefreshRegionMask allocates a fresh one.
+				// Cleared so that RefreshRegionMask allocates a fresh one.
 				Destroy(_combinedMaskTexture);
+				_combinedMaskTexture = null;
 			}
 			
 			_commandBuffer ??= new CommandBuffer();
@@ -105,7 +106,7 @@ namespace MIVEREX.Map
 				}
 			}
 			
-			if (UnityEngine.InputSystem.Mouse.current.leftButton.wasPressedThisFrame)
+			if (UnityEngine.InputSystem.Mouse.current != null && UnityEngine.InputSystem.Mouse.current.leftButton.wasPressedThisFrame)
 			{
 				Vector3 clickPosition = ((Vector3)UnityEngine.InputSystem.Mouse.current.position.value - mapRectTransform.position) / pixelSizeMultiplier + _settings.MapSizeInPx.xyz() / 2;
 
