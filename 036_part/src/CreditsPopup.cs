@@ -155,8 +155,8 @@ public class CreditsPopup : MonoBehaviour
         var target = 1f;
         while (target > 0 && IsOpen)
         {
-            // This uses scaled time, so the half-second ease-in ramp stalls if timeScale is zero.
-            time += Time.deltaTime;
+            // This uses unscaled time, so the half-second ease-in ramp runs even if timeScale is zero.
+            time += Time.unscaledDeltaTime;
             // The step is measured from the current position rather than the last target, so the
             // loop ends only once the rect reaches 0.
             target = Mathf.MoveTowards(scrollRect.verticalNormalizedPosition, 0,
