@@ -153,8 +153,8 @@ namespace MIVEREX.GameSettings
             frameLimiterView.Initialize(settingChoices.frameLimiterOptions, settingChoices.currentFrameLimiter, onOptionSelected);
             screenModeView.Initialize(settingChoices.screenModeOptions, settingChoices.currentScreenMode, onOptionSelected);
             masterVolumeView.Initialize(new List<Option>{settingChoices.masterVolume}, settingChoices.masterVolume, onOptionSelected);
-            musicVolumeView.Initialize(new List<Option>{settingChoices.musicVolume}, settingChoices.masterVolume, onOptionSelected);
-            sfxVolumeView.Initialize(new List<Option>{settingChoices.sfxVolume}, settingChoices.masterVolume, onOptionSelected);
+            musicVolumeView.Initialize(new List<Option>{settingChoices.musicVolume}, settingChoices.musicVolume, onOptionSelected);
+            sfxVolumeView.Initialize(new List<Option>{settingChoices.sfxVolume}, settingChoices.sfxVolume, onOptionSelected);
         }
 
         void SelectOptionView(int index)
