@@ -81,6 +81,18 @@ namespace MIVEREX.Regions
                 _bounds.yMax = Mathf.Max(v.y, _bounds.yMax);
             }
 
+            // Ear clipping expects clockwise order on the XZ plane, so counter-clockwise input is
+            // reversed.
+            var signedArea = 0f;
+            for (int i = 0; i < vertices.Count; i++)
+            {
+                var p0 = vertices[i].Item1;
+                var p1 = vertices[(i + 1) % vertices.Count].Item1;
+                signedArea += p0.x * p1.y - p1.x * p0.y;
+            }
+            if (signedArea > 0)
+                vertices.Reverse();
+
             var maxIterationCount = 0;
             while (vertices.Count > 2)
             {

@@ -852,7 +852,12 @@ namespace WorldTests
         [Fact]
         public void EnteringARegionDiscoversItAndARevealedPointStaysRevealedAfterLoading()
         {
-            Action level = () => PlaceRegion("PineForest", 1002, 20f, 20f, 60f, 60f);
+            Action level = () =>
+            {
+                PlaceRegion("PineForest", 1002, 20f, 20f, 60f, 60f);
+                // The same corner order mirrored on x: counter-clockwise seen from above.
+                PlaceRegion("Lakeshore", 1001, -20f, 20f, -60f, 60f);
+            };
             World.Boot(level);
             var discovered = new List<GUID>();
             RegionsController.OnPlayerDiscoveredRegion.AddListener(region => discovered.Add(region.guid));
@@ -867,6 +872,12 @@ namespace WorldTests
             World.Frames(2);
             Assert.Equal(new[] { new GUID(1002, 1) }, discovered);
             Assert.True(RegionsController.IsRegionVisited(new GUID(1002, 1)));
+            // A region whose corners run counter-clockwise is entered all the same.
+            var entered = new List<GUID>();
+            RegionsController.OnPlayerEnterRegion.AddListener(region => entered.Add(region.guid));
+            World.Player.position = new Vector3(-40f, 1f, 40f);
+            World.Frames(2);
+            Assert.Equal(new[] { new GUID(1001, 1) }, entered);
             PointOfInterestController.UpdatePointOfInterestState(new GUID(2001, 1), poi => poi.visibility = PointOfInterestVisibility.Revealed);
 
             World.Restart();
