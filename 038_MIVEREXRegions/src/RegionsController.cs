@@ -51,8 +51,8 @@ namespace MIVEREX.Regions
 
 			// Validation only logs; bad or duplicate GUIDs are still kept and tested each frame.
 			ValidateRegions();
-			// States must exist before Update runs, since Update indexes _states directly and
-			// throws for a trigger whose GUID has no entry.
+			// States must exist before Update runs, since Update skips a trigger whose GUID has
+			// no entry.
 			InitializeStates();
 		}
 
@@ -73,8 +73,8 @@ namespace MIVEREX.Regions
 				if (region.ContainsPoint(playerPos))
 				{
 					if (_activeRegions.Contains(instId)) continue;
+					if (!_states.TryGetValue(region.GUID, out var state)) continue;
 					_activeRegions.Add(instId);
-					var state = _states[region.GUID];
 					// Discovery is set before the enter event is raised, so enter handlers already
 					// see the region as discovered.
 					if (state.visibility != RegionVisibility.Discovered)
