@@ -34,6 +34,7 @@ namespace MIVEREX.Player
 
 		public void SetVisibleImmediate(bool visible)
 		{
+			_fadeTween?.Kill();
 			_isVisible = visible;
 			mainCanvasGroup.alpha = visible ? 1.0f : 0.0f;
 		}
