@@ -46,7 +46,7 @@ namespace MIVEREX.Health
         }
 
         /// <summary>
-        /// Only the maximum drops, so current can end up above max and the percentage can exceed 1.
+        /// Lowers the maximum and caps current to it, so the percentage does not exceed 1.
         /// </summary>
         public static void RemoveHealthPoint()
         {
@@ -54,6 +54,7 @@ namespace MIVEREX.Health
             if (maxValue > 0)
             {
                 maxValue--;
+                currentValue = Mathf.Min(currentValue, maxValue);
             }
 
             NotifyHealthStateChanged();
