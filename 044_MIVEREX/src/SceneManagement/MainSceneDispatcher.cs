@@ -376,6 +376,10 @@ namespace MIVEREX.SceneManagement
         /// </summary>
         private void LateUpdate()
         {
+            if (_deinitRequested)
+            {
+                return;
+            }
             CookingController.LateUpdate();
             CombatController.LateUpdate();
             GameTimeController.LateUpdate();
