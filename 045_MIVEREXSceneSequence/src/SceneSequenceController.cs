@@ -192,7 +192,7 @@ namespace MIVEREX.SceneSequence
 
                     // Replays only the states marked ExecuteOnLoading from each completed
                     // sequence.
-                    CoroutineUtility.StartRoutine(RunLoadingStates(completedSequences));
+                    CoroutineUtility.StartRoutine(RunLoadingStates(completedSequences.ToList()));
                 }
             }
             isReloadingFromSave = false;
@@ -291,7 +291,7 @@ namespace MIVEREX.SceneSequence
         }
 
         /// <summary>
-        /// The parameter hides the field of the same name and receives the restored set.
+        /// The parameter hides the field of the same name and receives a copy of the restored set.
         /// </summary>
         static IEnumerator RunLoadingStates(IEnumerable<string> completedSequences)
         {
