@@ -22,6 +22,7 @@ namespace MIVEREX.SceneSequence
             if (conversationData == null)
             {
                 Debug.LogError("[SEQUENCE] ConversationData is null. Cannot start conversation.");
+                isComplete = true;
                 yield break;
             }
             DialogueWrapperController.ForceStartConversation(conversationData);
