@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Cysharp.Threading.Tasks;
 using NaughtyAttributes;
 using MIVEREX.AreaTriggers;
@@ -23,6 +24,8 @@ namespace MIVEREX.StorySequences
         [SerializeField] private EnemyID enemyToSpawn;
         [SerializeField] private Vector3 enemySpawnPosition;
         [SerializeField] private Vector3 enemyDestinationPosition;
+        
+        private CancellationTokenSource _encounterCts;
 
         #endregion
         
@@ -35,6 +38,9 @@ namespace MIVEREX.StorySequences
         public override void Deinit()
         {
             AreaTriggerController.OnAreaTriggered.RemoveListener(OnTriggered);
+            _encounterCts?.Cancel();
+            _encounterCts?.Dispose();
+            _encounterCts = null;
         }
         
         private async void OnTriggered(AreaTriggerID triggerID)
@@ -46,29 +52,43 @@ namespace MIVEREX.StorySequences
             // Unsubscribes before the first await so a repeat entry of the same trigger cannot
             // start a second run while this one is still going.
             Deinit();
+            _encounterCts = new CancellationTokenSource();
+            CancellationToken token = _encounterCts.Token;
             
             InteriorViewController.SetInteriorLightsEnabled(interiorID, false);
             
             // Seconds are converted to milliseconds and truncated, so 1.25 seconds becomes 1250 ms
             // and anything under 0.001 becomes 0.
-            await UniTask.Delay((int)(initialLightsOutDurationInSeconds * 1000));
+            if (await UniTask.Delay((int)(initialLightsOutDurationInSeconds * 1000), cancellationToken: token).SuppressCancellationThrow())
+            {
+                return;
+            }
             
             object enemy = EnemyViewController.SpawnDummyEnemy(enemyToSpawn.ID, enemySpawnPosition);
             // The spawned enemy needs one frame in the scene before the sound is played at its
             // position.
-            await UniTask.DelayFrame(1); // We need a delay here, so the sound play on top of the dummy enemy
+            if (await UniTask.DelayFrame(1, cancellationToken: token).SuppressCancellationThrow()) // We need a delay here, so the sound play on top of the dummy enemy
+            {
+                return;
+            }
             
             SoundController.PlayOneTimeSound(SoundDatabase.ParanormalSpawnSettings, enemySpawnPosition, 1);
             EnemyViewController.SetTargetPositionForDummyEnemy(enemy, enemyDestinationPosition);
             EnemyViewController.SetAnimationForDummyEnemy(enemyToSpawn.ID, enemy, EnemyAnimationState.ATTACK);
             InteriorViewController.SetInteriorLightsEnabled(interiorID, true);
             
-            await UniTask.Delay((int)(paranormalEncounterDurationInSeconds * 1000));
+            if (await UniTask.Delay((int)(paranormalEncounterDurationInSeconds * 1000), cancellationToken: token).SuppressCancellationThrow())
+            {
+                return;
+            }
             
             InteriorViewController.SetInteriorLightsEnabled(interiorID, false);
             EnemyViewController.DespawnDummyEnemy(enemyToSpawn.ID, enemy);
             
-            await UniTask.Delay((int)(finalLightsOutDurationInSeconds * 1000));
+            if (await UniTask.Delay((int)(finalLightsOutDurationInSeconds * 1000), cancellationToken: token).SuppressCancellationThrow())
+            {
+                return;
+            }
             
             InteriorViewController.SetInteriorLightsEnabled(interiorID, true);
             

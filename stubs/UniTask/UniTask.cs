@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using Cysharp.Threading.Tasks.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -23,13 +24,14 @@ namespace Cysharp.Threading.Tasks
         internal UniTask(UniTaskPromise promise) => m_promise = promise;
 
         /// <summary>Waits the milliseconds in game time (scaled: stops while Time.timeScale is 0) unless ignoreTimeScale.
-        /// The frame it is called in does not count.</summary>
-        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update)
+        /// The frame it is called in does not count. A cancelled token ends it with an OperationCanceledException.</summary>
+        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
             var promise = new UniTaskPromise();
             float remaining = millisecondsDelay / 1000f;
             FrameLoop.Add(() =>
             {
+                if (promise.TrySetCanceled(cancellationToken)) return false;
                 remaining -= ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
                 if (remaining > 0f) return true;
                 promise.TrySetResult();
@@ -38,18 +40,33 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(promise);
         }
 
-        /// <summary>Resumes after the given number of frames (1: the next frame).</summary>
-        public static UniTask DelayFrame(int delayFrameCount)
+        /// <summary>Resumes after the given number of frames (1: the next frame), or is cancelled as Delay is.</summary>
+        public static UniTask DelayFrame(int delayFrameCount, CancellationToken cancellationToken = default)
         {
             var promise = new UniTaskPromise();
             int remaining = delayFrameCount;
             FrameLoop.Add(() =>
             {
+                if (promise.TrySetCanceled(cancellationToken)) return false;
                 if (--remaining > 0) return true;
                 promise.TrySetResult();
                 return false;
             });
             return new UniTask(promise);
+        }
+
+        /// <summary>Completes with true where the task was cancelled, instead of throwing.</summary>
+        public async UniTask<bool> SuppressCancellationThrow()
+        {
+            try
+            {
+                await this;
+                return false;
+            }
+            catch (OperationCanceledException)
+            {
+                return true;
+            }
         }
 
         public Awaiter GetAwaiter() => new Awaiter(m_promise);
@@ -135,6 +152,14 @@ namespace Cysharp.Threading.Tasks
             m_error = ExceptionDispatchInfo.Capture(exception);
             IsCompleted = true;
             RunContinuation();
+        }
+
+        /// <summary>Ends the work with an OperationCanceledException once the token is cancelled.</summary>
+        public bool TrySetCanceled(CancellationToken cancellationToken)
+        {
+            if (!cancellationToken.IsCancellationRequested) return false;
+            TrySetException(new OperationCanceledException(cancellationToken));
+            return true;
         }
 
         public void OnCompleted(Action continuation)
