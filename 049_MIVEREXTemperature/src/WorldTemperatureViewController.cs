@@ -60,6 +60,10 @@ namespace MIVEREX.Temperature
                 else 
                     OnSnowstormDeactivated();
             }
+            else
+            {
+                SoundController.PauseSpecificAudio(SoundDatabase.SnowstormAmbienceSettings);
+            }
         }
         
         private static void OnSnowstormActivated(int level)
