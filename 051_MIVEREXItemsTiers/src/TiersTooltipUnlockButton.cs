@@ -111,6 +111,7 @@ namespace MIVEREX.Items.Tiers
 
             SetProgress(1);
             _onFillChanged(1);
+            _buttonHoldCoroutine = null;
             // The button deactivates before the unlock callback so the tooltip refresh that
             // follows can set it again.
             SetActive(false);
