@@ -1,68 +1,106 @@
-using NaughtyAttributes;
 using System.Collections.Generic;
+using ALVETRO;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace MIVEREX.Player
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
-    /// One band of need change rates mapped to an indicator stage from −3 to 3.
+    /// Serializable settings data for the player's look; it is wrapped in a settings asset by
+    /// PlayerVisualBaseSettings below.
     /// </summary>
     [System.Serializable]
-    public class PlayerNeedChangeRateIndicatorStageRange
+    public class PlayerVisualSettings
     {
-        [SerializeField, MinMaxSlider(-1000.0f, 1000.0f)]
-        private Vector2 range;
-        [SerializeField, Range(-3,3)]
-        private int indicatorStage;
-
-        public float MinValue => range.x;
-        public float MaxValue => range.y;
-        public int IndicatorStage => indicatorStage;
-    }
-
-    [System.Serializable]
-    public class PlayerNeedsVisualSettings
-    {
-        [SerializeField] private PlayerNeed correspondingNeed;
-        [SerializeField] private PlayerNeedChangeRateIndicatorStageRange[] needChangeRateIndicatorStageRanges;
+        [SerializeField] private PlayerNeedsVisualSettings[] playerNeedsVisualSettings;
         /// <summary>
-        /// A fraction from 0 to 1 of the need's amount.
+        /// Fraction of health, from 0 to 1, below which health counts as critical.
         /// </summary>
-        [SerializeField, Range(0, 1)] private float criticalStateThresholdPercent;
+        [SerializeField, Range(0, 1)] private float hpCriticalStateThresholdPercent;
+        [SerializeField] private VignetteSettings hpVFXSettings;
+        [SerializeField] private NeedVFXSettings[] needVFXSettings;
+        /// <summary>
+        /// Input vectors shorter than this, from 0 to 1, are treated as no movement.
+        /// </summary>
+        [Range(0, 1)]
+        [SerializeField] private float minMovementInputMagnitude;
+        [SerializeField] private float minVignetteSize;
+        [SerializeField] private float maxVignetteSize;
+        [SerializeField] private string vignetteRadiusProperty;
+        [SerializeField] private string[] materialPropertiesToChangeOnDeath;
+        [SerializeField] private PlayerAnimationStateSettingsDefaults[] playerAnimationStateSettings;
+        [SerializeField] private float footprintDisplayDuration;
+        [SerializeField] private float footprintFadeOutDuration;
+        
+        // ===== PUBLIC DATA API ===========
+        public IReadOnlyList<PlayerNeedsVisualSettings> PlayerNeedsVisualSettings => playerNeedsVisualSettings;
+        public IReadOnlyList<string> MaterialPropertiesToChangeOnDeath => materialPropertiesToChangeOnDeath;
+        public NeedVFXSettings[] NeedVFXSettings => needVFXSettings;
+        public VignetteSettings HpVFXSettings => hpVFXSettings;
+        public float HpCriticalStateThresholdPercent => hpCriticalStateThresholdPercent;
+        public string VignetteRadiusProperty => vignetteRadiusProperty;
+        public float MinVignetteSize => minVignetteSize;
+        public float MaxVignetteSize => maxVignetteSize;
+        public IReadOnlyList<PlayerAnimationStateSettingsDefaults> PlayerAnimationStateSettings => playerAnimationStateSettings;
 
-        public IReadOnlyList<PlayerNeedChangeRateIndicatorStageRange> NeedChangeRateIndicatorStageRanges => needChangeRateIndicatorStageRanges;
-        public PlayerNeed CorrespondingNeed => correspondingNeed;
-        public float CriticalStateThresholdPercent => criticalStateThresholdPercent;
+        public float MinMovementInputMagnitude => minMovementInputMagnitude;
+        public float FootprintDisplayDuration => footprintDisplayDuration;
+        public float FootprintFadeOutDuration => footprintFadeOutDuration;
+        // =================================
+
+        // ===== PUBLIC API ================
+        public PlayerNeedsVisualSettings GetSettingsForNeed(PlayerNeed needType)
+        {
+            // Linear search that returns the first match, so if two entries share a need, the
+            // later one is ignored.
+            foreach(var needVisual in playerNeedsVisualSettings)
+            {
+                if(needVisual.CorrespondingNeed == needType)
+                {
+                    return needVisual;
+                }
+            }
+
+            // A missing need is logged as an error and null is returned, so callers must handle
+            // null.
+            Debug.LogError($"Settings not found for need {needType}!");
+            return null;
+        }
+
+        public NeedVFXSettings GetNeedVFXSettings(PlayerNeed needType)
+        {
+            // Unlike GetSettingsForNeed, a missing entry here is treated as normal and returns
+            // null without logging.
+            foreach(var setting in NeedVFXSettings)
+            {
+                if(setting.TargetNeed == needType)
+                {
+                    return setting;
+                }
+            }
+
+            return null;
+        }
+        
+        /// <summary>
+        /// Returns the first entry whose CorrespondingState matches, or null when the state has no
+        /// defaults.
+        /// </summary>
+        public PlayerAnimationStateSettingsDefaults GetDefaultAnimationSettingsForState(PlayerState state)
+        {
+            foreach (var stateSetting in playerAnimationStateSettings)
+            {
+                if (stateSetting.CorrespondingState == state)
+                {
+                    return stateSetting;
+                }
+            }
+
+            return null;
+        }
     }
-
-    [System.Serializable]
-    public class NeedVFXSettings
-    {
-        [SerializeField] private PlayerNeed targetNeed;
-        [SerializeField] private VignetteSettings vignetteSettings;
-
-        public PlayerNeed TargetNeed => targetNeed;
-        public VignetteSettings VignetteSettings => vignetteSettings;
-    }
-
-    /// <summary>
-    /// Vignette look for a need; the two string fields name shader properties that are set by name.
-    /// </summary>
-    [System.Serializable]
-    public class VignetteSettings
-    {
-        [SerializeField] private float appearBelowThreshold;
-        [SerializeField] private float minVignetteIntensity;
-        [SerializeField] private float maxVignetteIntensity;
-        [SerializeField] private string vignetteIntensityShaderProperty;
-        [SerializeField] private string vignetteTintShaderProperty;
-        [SerializeField] private Color vignetteTint;
-
-        public float AppearBelowThreshold => appearBelowThreshold;
-        public float MinVignetteIntensity => minVignetteIntensity;
-        public float MaxVignetteIntensity => maxVignetteIntensity;
-        public Color VignetteTint => vignetteTint;
-        public string VignetteIntensityShaderProperty => vignetteIntensityShaderProperty;
-        public string VignetteTintShaderProperty => vignetteTintShaderProperty;
-    }
+    
+    [CreateAssetMenu(menuName = "Modules/Player/VisualSettings")]
+    public class PlayerVisualBaseSettings : BaseSettings<PlayerVisualBaseSettings, PlayerVisualSettings> {}
 }
