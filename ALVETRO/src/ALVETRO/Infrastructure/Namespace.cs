@@ -1,4 +1,4 @@
-// 017_MIVEREXDialogueSystemWrapper/src/DialogueWrapperDatabase.cs imports this namespace but uses
+// MIVEREXDialogueSystemWrapper/src/DialogueWrapperDatabase.cs imports this namespace but uses
 // nothing from it; the declaration lets the using line compile.
 namespace ALVETRO.Infrastructure
 {

@@ -1,5 +1,0 @@
-// 039_MIVEREXPlayer/src/Interaction/PlayerInteractionController.cs imports this namespace but uses
-// nothing from it; the declaration lets the using line compile.
-namespace ALVETRO.Interfaces
-{
-}
