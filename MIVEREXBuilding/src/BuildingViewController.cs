@@ -34,10 +34,10 @@ namespace MIVEREX.Building
             // result.
             if (BuildingController.CurrentlyPlacedBuilding != null)
             {
-                bool isInRange = BuildingController.IsPlacementPossible(BuildingController.CurrentlyPlacedBuilding);
+                bool isPlacementPossible = BuildingController.IsPlacementPossible(BuildingController.CurrentlyPlacedBuilding);
                 foreach (MeshRenderer meshRenderer in _latestPlacedBuildingMeshRenderers)
                 {
-                    meshRenderer.material = isInRange ? BuildingController.Settings.BuildingAvailableMaterial : BuildingController.Settings.BuildingUnavailableMaterial;
+                    meshRenderer.material = isPlacementPossible ? BuildingController.Settings.BuildingAvailableMaterial : BuildingController.Settings.BuildingUnavailableMaterial;
                 }
             }
         }

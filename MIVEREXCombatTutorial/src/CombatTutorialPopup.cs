@@ -60,7 +60,7 @@ namespace MIVEREX.CombatTutorial
 			}
 		}
 
-		void SelectMainButton(int f) {
+		void SelectMainButton(int nodeIndex) {
 			continueButton.OnMouseOver();
 		}
 

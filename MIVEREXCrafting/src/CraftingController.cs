@@ -72,12 +72,12 @@ namespace MIVEREX.Crafting
         {
             if (_isFree) { return true; }
 
-            // The names are swapped: this one holds a bit per satisfied ingredient, the next one
-            // holds a bit per ingredient. Since satisfied bits are a subset of all bits, ">=" is
+            // The first mask holds a bit per satisfied ingredient, the second a bit per
+            // ingredient. Since satisfied bits are a subset of all bits, ">=" is
             // true only when every ingredient is satisfied. For three ingredients with the second
             // one short, 0b101 (5) is less than 0b111 (7).
-            int availableItemsBitmask = GetRequiredItemsStatesBitmask(recipe);
-            int requiredItemsBitmask = GetCompletedItemsStatesBitmask(recipe);
+            int availableItemsBitmask = GetSatisfiedIngredientsBitmask(recipe);
+            int requiredItemsBitmask = GetAllIngredientsBitmask(recipe);
             bool enoughResourcesToCraft = availableItemsBitmask >= requiredItemsBitmask;
 
             return enoughResourcesToCraft;
@@ -142,7 +142,7 @@ namespace MIVEREX.Crafting
             }
         }
 
-        private static int GetRequiredItemsStatesBitmask(ItemRecipe recipe)
+        private static int GetSatisfiedIngredientsBitmask(ItemRecipe recipe)
         {
             int bitmask = 0;
             // One bit per ingredient in an int, so recipes with more than about 31 ingredients
@@ -157,7 +157,7 @@ namespace MIVEREX.Crafting
             return bitmask;
         }
 
-        private static int GetCompletedItemsStatesBitmask(ItemRecipe recipe)
+        private static int GetAllIngredientsBitmask(ItemRecipe recipe)
         {
             int bitmask = 0;
             for (int i = 0; i < recipe.Ingredients.Count; i++)

@@ -377,9 +377,9 @@ namespace MIVEREX.Crafting
                     // Clamps the scroll only enough to bring the selected row into view. For
                     // example, with 4 rows (visibleRowCount 2) and row 2, the band is 0.5 to 0.0.
                     rowIndex--;
-                    float valueMin = 1.0f - (1.0f / visibleRowCount) * rowIndex;
-                    float valueMax = 1.0f - (1.0f / visibleRowCount) * (rowIndex + 1);
-                    recipeScrollRect.verticalNormalizedPosition = Mathf.Clamp(recipeScrollRect.verticalNormalizedPosition, valueMax, valueMin);
+                    float valueMax = 1.0f - (1.0f / visibleRowCount) * rowIndex;
+                    float valueMin = 1.0f - (1.0f / visibleRowCount) * (rowIndex + 1);
+                    recipeScrollRect.verticalNormalizedPosition = Mathf.Clamp(recipeScrollRect.verticalNormalizedPosition, valueMin, valueMax);
                 }
             }
 

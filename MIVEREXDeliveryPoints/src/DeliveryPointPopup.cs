@@ -490,8 +490,8 @@ namespace MIVEREX.DeliveryPoints
 					{
 						// Free room in the target stack. Example: stack size 20 with 15 in the
 						// target leaves 5, so dropping 8 moves 5 and leaves 3 in the source.
-						var maxStackSize = ItemDatabase.GetItemSettings(targetItemState.item.Definition).StackSize - targetItemState.count;
-						var itemsToTransfer = Mathf.Min(sourceItemState.count, maxStackSize);
+						var spaceLeft = ItemDatabase.GetItemSettings(targetItemState.item.Definition).StackSize - targetItemState.count;
+						var itemsToTransfer = Mathf.Min(sourceItemState.count, spaceLeft);
 						var sourceItemsLeft = sourceItemState.count - itemsToTransfer;
 						
 						var newCount = itemsToTransfer + targetItemState.count;

@@ -612,7 +612,7 @@ namespace MIVEREX.Inventory
 			
 			Item item = itemState.Item.Value;
 			ItemDefinition itemDefinition = item.Definition;
-			ItemSettings itemSettingsSOFillManuallyOrModifyThisScript = ItemDatabase.GetItemSettings(itemDefinition);
+			ItemSettings itemSettings = ItemDatabase.GetItemSettings(itemDefinition);
 
 			if (isEquipmentSlot)
 			{
@@ -625,12 +625,12 @@ namespace MIVEREX.Inventory
 				_latestSelectedStorageSlot = slotID;
 				// The equip button only applies to storage selections; for equipment slots it
 				// stays hidden from the deselect above.
-				equipButton.gameObject.SetActive(itemSettingsSOFillManuallyOrModifyThisScript.Equippable);
+				equipButton.gameObject.SetActive(itemSettings.Equippable);
 			}
 			
-			dropButton.gameObject.SetActive(!itemSettingsSOFillManuallyOrModifyThisScript.DroppingBlocked);
-			consumeButton.gameObject.SetActive(itemSettingsSOFillManuallyOrModifyThisScript.Consumable);
-			if (itemSettingsSOFillManuallyOrModifyThisScript.Consumable)
+			dropButton.gameObject.SetActive(!itemSettings.DroppingBlocked);
+			consumeButton.gameObject.SetActive(itemSettings.Consumable);
+			if (itemSettings.Consumable)
 			{
 				// Set button text based on if item is food or not.
 				bool usesConsumeAction = true;

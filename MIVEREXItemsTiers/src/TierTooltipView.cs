@@ -161,9 +161,9 @@ namespace MIVEREX.Items.Tiers
                 }
             }
 
-            var rectTransformPosition = tooltipTransform.parent as RectTransform;
+            var parentRectTransform = tooltipTransform.parent as RectTransform;
 
-            RectTransformUtility.ScreenPointToWorldPointInRectangle(rectTransformPosition, screenPoint, null,
+            RectTransformUtility.ScreenPointToWorldPointInRectangle(parentRectTransform, screenPoint, null,
                 out var worldPoint);
             tooltipTransform.position = new Vector3(worldPoint.x, worldPoint.y, tooltipTransform.position.z);
 

@@ -245,11 +245,11 @@ namespace MIVEREX.Lootables
 				{
 					if (item.ItemDefinition != pickedDefinition) continue;
 
-					var rr = UnityEngine.Random.Range(0, 100);
+					var roll = UnityEngine.Random.Range(0, 100);
 					var current = 0;
 					foreach (var chance in item.WeightedCountChances)
 					{
-						if (rr >= current && rr < current + chance.Weight)
+						if (roll >= current && roll < current + chance.Weight)
 						{
 							itemCount = chance.Count;
 							break;

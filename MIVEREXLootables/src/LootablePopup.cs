@@ -510,14 +510,14 @@ namespace MIVEREX.Lootables {
                         // Hopefully this can't happen
                         // But just in case, select the source slot
                         if (sourceWasContainer) {
-                            var sourceIndex = _containerSlotStates[sourceSlotID];
-                            InitInfoPanelViews(sourceIndex.Item!.Value);
+                            var sourceState = _containerSlotStates[sourceSlotID];
+                            InitInfoPanelViews(sourceState.Item!.Value);
                             SetInfoPanelViewsVisible(true);
                             containerSlots.SetSlotSelected(sourceSlotID, true);
                         }
                         else {
-                            var sourceIndex = _storageItems[sourceSlotID];
-                            InitInfoPanelViews(sourceIndex.Item!.Value);
+                            var sourceState = _storageItems[sourceSlotID];
+                            InitInfoPanelViews(sourceState.Item!.Value);
                             SetInfoPanelViewsVisible(true, 1);
                             storageSlots.SetSlotSelected(sourceSlotID, true);
                         }

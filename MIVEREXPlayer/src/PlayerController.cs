@@ -432,12 +432,12 @@ namespace MIVEREX.Player
         {
             // Rotation is frozen while lying on a bed, while waking up and after death, so
             // animations control facing there.
-            var cond1 = PlayerViewController.CurrentPlayerState != MIVEREX.Player.PlayerState.LayingOnBed;
-            var cond2 = !_playerState.IsDead;
-            var cond3 = PlayerViewController.CurrentPlayerState != MIVEREX.Player.PlayerState.WakeUp;
-            var cond4 = _playerTransform.rotation != _targetRotation;
+            var notLyingOnBed = PlayerViewController.CurrentPlayerState != MIVEREX.Player.PlayerState.LayingOnBed;
+            var isAlive = !_playerState.IsDead;
+            var notWakingUp = PlayerViewController.CurrentPlayerState != MIVEREX.Player.PlayerState.WakeUp;
+            var needsRotation = _playerTransform.rotation != _targetRotation;
             
-            if (cond1 && cond2 && cond3 && cond4)
+            if (notLyingOnBed && isAlive && notWakingUp && needsRotation)
             {
                 var rotationSpeed = _generalSettings.RotationSpeed;
 

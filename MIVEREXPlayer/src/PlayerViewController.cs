@@ -739,9 +739,9 @@ namespace MIVEREX.Player
 
             var _rayIntersectionPos = _A + _BMinusA;
 
-            var _intersectionToPlayer = _rayIntersectionPos - PlayerController.PlayerTransform.position;
+            var _playerToIntersection = _rayIntersectionPos - PlayerController.PlayerTransform.position;
 
-            return (_intersectionToPlayer.normalized, _rayIntersectionPos);
+            return (_playerToIntersection.normalized, _rayIntersectionPos);
         }
 
         /// <summary>

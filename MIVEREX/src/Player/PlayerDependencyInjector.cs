@@ -100,10 +100,10 @@ namespace MIVEREX.Player
 			// durability; a count of 0 drops nothing.
 			CookingController.OnCookingSpotBurnout.AddListener((transform, cookingSpotType) =>
 			{
-				int fat = cookingSpotType.FindRandomDropCount();
+				int dropCount = cookingSpotType.FindRandomDropCount();
 				var ingredientDef = CookingController.Settings.ItemDroppedFromBurnout;
 				var settings = ItemDatabase.GetItemSettings(ingredientDef);
-				for (int i = 0; i < fat; i++)
+				for (int i = 0; i < dropCount; i++)
 					DroppedItemsController.TryDropItem(transform, new Item(ingredientDef, settings.MaxDurability));
 			});
 
@@ -483,7 +483,7 @@ namespace MIVEREX.Player
 
 				if (!result.Item1)
 				{
-					InventoryController.TryAddItemsToStorage(item, out int fat);
+					InventoryController.TryAddItemsToStorage(item, out _);
 				}
 			}
 		}

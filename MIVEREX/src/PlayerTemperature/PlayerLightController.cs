@@ -33,7 +33,7 @@ namespace MIVEREX.PlayerTemperature
             InteriorController.PlayerInteriorStateChanged.RemoveListener(OnInteriorStateChanged);
         }
 
-        private void OnInteriorStateChanged(bool isInInterior, InteriorEffect m)
+        private void OnInteriorStateChanged(bool isInInterior, InteriorEffect interiorEffect)
         {
             // Interior changes reuse the period handler so leaving an interior fades the light
             // back to the current period's settings.
