@@ -20,12 +20,12 @@ namespace MIVEREX {
 
         private static InputSettings      _settings;
         private static InputState         _currentInputState = InputState.KeyboardMouse;
-        private static GamepadType        _currenGamepadType = GamepadType.Other;
+        private static GamepadType        _currentGamepadType = GamepadType.Other;
         private static bool               _latestRequestedVirtualCursorState = false;
         private static Gamepad            _lastUsedGamepad = null;
         
         public static InputState         CurrentInputState         => _currentInputState;
-        public static GamepadType        CurrentGamepadType        => _currenGamepadType;
+        public static GamepadType        CurrentGamepadType        => _currentGamepadType;
         public static ControlSchemeMain  ControlScheme             => _controlScheme;
 
         /// <summary>
@@ -302,25 +302,25 @@ namespace MIVEREX {
                 }
                 
                 if (_currentInputState == InputState.Gamepad) {
-                    _currenGamepadType = DetectCurrentGamepadType();
-                    UnityEngine.Debug.Log($"[INPUT] Detected gamepad: {_currenGamepadType}");
+                    _currentGamepadType = DetectCurrentGamepadType();
+                    UnityEngine.Debug.Log($"[INPUT] Detected gamepad: {_currentGamepadType}");
                 }
 
                 OnInputStateChanged.Invoke(new InputStateChangedData() {
                     CurrentInputState = _currentInputState,
                     LastInputState = lastInputState,
-                    CurrentGamepadType = _currenGamepadType
+                    CurrentGamepadType = _currentGamepadType
                 });
             }
 
             if (lastUsedGamepad != _lastUsedGamepad) {
-                _currenGamepadType = DetectCurrentGamepadType();
-                UnityEngine.Debug.Log($"[INPUT] Detected gamepad: {_currenGamepadType}");
+                _currentGamepadType = DetectCurrentGamepadType();
+                UnityEngine.Debug.Log($"[INPUT] Detected gamepad: {_currentGamepadType}");
                 
                 OnInputStateChanged.Invoke(new InputStateChangedData() {
                     CurrentInputState = _currentInputState,
                     LastInputState = lastInputState,
-                    CurrentGamepadType = _currenGamepadType
+                    CurrentGamepadType = _currentGamepadType
                 });
             }
         }

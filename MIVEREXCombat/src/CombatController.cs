@@ -169,10 +169,10 @@ namespace MIVEREX.Combat
             success = false;
             // SetExternalFunctions must have been called with CalcDamageBonus set before any cone
             // attack, otherwise this call has no delegate to invoke.
-            var damageModifiierPercentage = _externalFunctions.CalcDamageBonus(attackerFaction);
+            var damageModifierPercentage = _externalFunctions.CalcDamageBonus(attackerFaction);
             // The bonus is a percentage rounded up, so any positive bonus adds at least one point:
             // 10 damage with a 15% bonus gives 10 + ceil(1.5) = 12.
-            damage += Mathf.CeilToInt(damage * (damageModifiierPercentage / 100f));
+            damage += Mathf.CeilToInt(damage * (damageModifierPercentage / 100f));
 
             // Every faction other than the attacker's is treated as hostile, and one attack can
             // hit many targets, raising OnAttackLanded once for each.

@@ -26,7 +26,7 @@ namespace MIVEREX.Interactables
 		private static readonly Dictionary<InteractableType, InteractionHandlerInitData>        _interactionHandlers            = new (8);
 		private static          InteractableObject                                              _selectedInteractable           = null;
 		private static          float                                                           _greatestInteractionDistance;
-		private static          List<int>                                                       _cellsToSeachForInteractables   = new (6);
+		private static          List<int>                                                       _cellsToSearchForInteractables   = new (6);
 		private static readonly ObjectPool<InteractableObject>                                  _interactablesPool              = new ();
 
 		public static readonly ALVETRO.Event<Transform, string>     OnInteractableObjectRequestedAndFound;
@@ -147,12 +147,12 @@ namespace MIVEREX.Interactables
 
 			using (new ProfilerMarker("Finding closest interactable").Auto())
 			{
-				_cellsToSeachForInteractables.Clear();
+				_cellsToSearchForInteractables.Clear();
 				// The cells probed use the greatest registered reach, so every handler's range is
 				// covered by the same set.
-				GetWorldCellsToCheckIntoList(TerrainBaseSettings.GetWorldCellForPosition(position), position, _greatestInteractionDistance, _cellsToSeachForInteractables);
+				GetWorldCellsToCheckIntoList(TerrainBaseSettings.GetWorldCellForPosition(position), position, _greatestInteractionDistance, _cellsToSearchForInteractables);
 
-				foreach (var cell in _cellsToSeachForInteractables)
+				foreach (var cell in _cellsToSearchForInteractables)
 				{
 					if (_partitionedInteractableObjects.ContainsKey(cell))
 					{

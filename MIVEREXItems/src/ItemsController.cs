@@ -239,12 +239,12 @@ namespace MIVEREX.Items
 			outRestoredTemperature = 0f;
 			outRestoredHunger = 0f;
 
-			if (FindConsumableBaseRestores(itemDefinition, out float baseHealth, out float baseEnery, out float baseTemperature, out float baseHunger))
+			if (FindConsumableBaseRestores(itemDefinition, out float baseHealth, out float baseEnergy, out float baseTemperature, out float baseHunger))
 			{
 				// Each base value passes through the injected bonus function, for example base
 				// health 10 becoming whatever the active health bonuses yield.
 				outRestoredHealth = _dependencyInterface.FindImpactedBonusValue(itemDefinition.ItemType, ItemBonusType.Health, baseHealth);
-				outRestoredEnergy = _dependencyInterface.FindImpactedBonusValue(itemDefinition.ItemType, ItemBonusType.Energy, baseEnery);
+				outRestoredEnergy = _dependencyInterface.FindImpactedBonusValue(itemDefinition.ItemType, ItemBonusType.Energy, baseEnergy);
 				outRestoredHunger = _dependencyInterface.FindImpactedBonusValue(itemDefinition.ItemType, ItemBonusType.Hunger, baseHunger);
 				outRestoredTemperature = _dependencyInterface.FindImpactedBonusValue(itemDefinition.ItemType, ItemBonusType.Temperature, baseTemperature);
 				return true;

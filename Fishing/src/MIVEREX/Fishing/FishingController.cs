@@ -208,9 +208,9 @@ namespace MIVEREX.Fishing
                 succeded = false
             };
 
-            ItemDefinition equippedIemDefinition = interactionContext.equippedItem.Definition;
+            ItemDefinition equippedItemDefinition = interactionContext.equippedItem.Definition;
 
-            if (!equippedIemDefinition.IsItemType(Settings.RequiredItemType, Settings.RequiredItemSubtype))
+            if (!equippedItemDefinition.IsItemType(Settings.RequiredItemType, Settings.RequiredItemSubtype))
             {
                 result.interactionFailureMessage = Settings.IncorrectToolMessage;
                 return result;
