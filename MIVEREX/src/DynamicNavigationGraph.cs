@@ -205,9 +205,7 @@ namespace MIVEREX {
             int screenHorizontalConnections = rows * (columns - 1);
             int screenVerticalConnections = columns * (rows - 1);
 
-            int totalScreenConnections = screenHorizontalConnections + screenVerticalConnections;
-
-            return totalScreenConnections;
+            return screenHorizontalConnections + screenVerticalConnections;
         }
 
         /// <summary>

@@ -66,8 +66,7 @@ namespace MIVEREX.Building
         {
             if (currentlyPlacedBuilding != null)
             {
-                Vector3 rayOriginNoHeight = latestBuilderTransform.position + latestBuilderTransform.transform.forward * settings.DistanceFromBuilder;
-                Vector3 rayOrigin = rayOriginNoHeight;
+                Vector3 rayOrigin = latestBuilderTransform.position + latestBuilderTransform.transform.forward * settings.DistanceFromBuilder;
                 // The probe's height is fixed rather than taken from the builder, so ground above
                 // y = 100 is missed.
                 rayOrigin.y = RAY_ORIGIN_HEIGHT;

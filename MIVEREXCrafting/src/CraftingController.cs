@@ -78,9 +78,7 @@ namespace MIVEREX.Crafting
             // one short, 0b101 (5) is less than 0b111 (7).
             int availableItemsBitmask = GetSatisfiedIngredientsBitmask(recipe);
             int requiredItemsBitmask = GetAllIngredientsBitmask(recipe);
-            bool enoughResourcesToCraft = availableItemsBitmask >= requiredItemsBitmask;
-
-            return enoughResourcesToCraft;
+            return availableItemsBitmask >= requiredItemsBitmask;
         }
 
         public static bool HasEnoughEnergyToCraft(ItemRecipe recipe)
@@ -88,9 +86,7 @@ namespace MIVEREX.Crafting
             if (_isFree) { return true; }
 
             // A cost equal to the available energy is enough.
-            bool enoughEnergyToCraft = _dependencyInterface.GetAvailableEnergyAmount() >= _settings.EnergyCost;
-
-            return enoughEnergyToCraft;
+            return _dependencyInterface.GetAvailableEnergyAmount() >= _settings.EnergyCost;
         }
 
         public static bool CanCraftRecipe(ItemRecipe recipe)

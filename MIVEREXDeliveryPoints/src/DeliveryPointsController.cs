@@ -591,10 +591,7 @@ namespace MIVEREX.DeliveryPoints
 
 		public static DeliveryPointState FindLatestDeliveryPointState()
 		{
-			var lastInteractedTarget = latestDeliveryPointTransformInteractedWith;
-			var lastInteractedState = activeDeliveryPoints[lastInteractedTarget];
-
-			return lastInteractedState;
+			return activeDeliveryPoints[latestDeliveryPointTransformInteractedWith];
 		}
 
 		private static async UniTask<bool> CompleteDeliveryPoint(Transform target, DeliveryPointState state,

@@ -107,9 +107,8 @@ namespace MIVEREX.Items.Tiers
 
             foreach (var (transform, tiersUnlockView) in _tiersUnlockViews)
             {
-                var t = transform;
                 var tiersUnlockViewName = tiersUnlockView.name;
-                var offset = t.position + _settings.TierUnlockAvailableIndicatorOffset;
+                var offset = transform.position + _settings.TierUnlockAvailableIndicatorOffset;
 
                 // Inactive stations get neither an icon nor a hide call.
                 if (!tiersUnlockView.IsActive)

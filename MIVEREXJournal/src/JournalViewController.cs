@@ -81,7 +81,7 @@ namespace MIVEREX.Journal
             // Day pages are built once here for days 0 to 19; later days reuse the last page
             // through the Mathf.Min clamps below.
             _journalDayDataArray = new JournalViewDayData[20];
-            for (int day = 0; day < 20; day++)
+            for (int day = 0; day < _journalDayDataArray.Length; day++)
                 _journalDayDataArray[day] = CreateJournalDayData(day);
 
 

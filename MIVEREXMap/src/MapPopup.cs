@@ -178,9 +178,8 @@ namespace MIVEREX.Map
 
 			if (!_combinedMaskTexture)
 			{
-				Texture2D tex = (Texture2D) mapVisualsImage.sprite.texture;
-				// The mask matches the map sprite's texture size. The cast requires that texture
-				// to be a Texture2D.
+				Texture2D tex = mapVisualsImage.sprite.texture;
+				// The mask matches the map sprite's texture size.
 				_combinedMaskTexture = new RenderTexture(tex.width, tex.height, 0);
 			}
 			

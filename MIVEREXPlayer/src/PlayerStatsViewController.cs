@@ -155,11 +155,11 @@ namespace MIVEREX.Player
             _lastFrameStaminaValue = stamina;
 
             //set potential amounts
-            for (int needType = 0; needType < 3; ++needType)
+            for (int needType = 0; needType < playerNeedStates.Count; ++needType)
             {
                 PlayerNeed currentNeedType = (PlayerNeed)needType;
                 float potentialStatChange = _potentialStatChanges[currentNeedType];
-                float potentialValue = playerNeedStates[(int)currentNeedType].CurrentAmount + potentialStatChange;
+                float potentialValue = playerNeedStates[needType].CurrentAmount + potentialStatChange;
 
                 _needViews[currentNeedType].SetPotentialAmount(potentialValue);
             }

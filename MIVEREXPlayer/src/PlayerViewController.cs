@@ -481,8 +481,7 @@ namespace MIVEREX.Player
                     // moving also turns the character.
                     if (!newAttackGuid.Equals(_lastAttackGUID) || _combatSettings.RotateOnEveryAttack)
                     {
-                        var lookDirection = CalculateLookDirection();
-                        PlayerController.Rotate(lookDirection.look);
+                        PlayerController.Rotate(CalculateLookDirection().look);
                     }
 
                     _lastAttackGUID = newAttackGuid;
@@ -721,8 +720,7 @@ namespace MIVEREX.Player
             var _A = desiredWorldPosition;
             var _BMinusA = _MouseRayEndpoint - _A;
 
-            var _upDotBMinusA = Vector3.Dot(Vector3.up, _BMinusA);
-            var _t_denominator = _upDotBMinusA;
+            var _t_denominator = Vector3.Dot(Vector3.up, _BMinusA);
 
             if (Mathf.Abs(_t_denominator) <= 0.0f)
             {

@@ -165,8 +165,7 @@ namespace MIVEREX.Regions
             var angle = AngleCW(b, a);
             // Angles up to π count as convex, so straight (collinear) vertices can be clipped as
             // ears.
-            var isConvex = angle <= Mathf.PI;
-            return isConvex;
+            return angle <= Mathf.PI;
         }
 
         private bool InsideTriangle(Vector2 v1, Vector2 v2, Vector2 v3, Vector2 p)

@@ -227,8 +227,7 @@ namespace MIVEREX.Energy
             {
                 throw new System.ArgumentOutOfRangeException("percentage", "Percentage must be between 0 and 1.");
             }
-            float staminaRegained = percentage;
-            currentRunningStamina = Mathf.Min(1, currentRunningStamina + staminaRegained);
+            currentRunningStamina = Mathf.Min(1, currentRunningStamina + percentage);
             StaminaStateChanged.Invoke(new CurrentPlayerStaminaState() { PercentageStamina = currentRunningStamina });
 
         }

@@ -23,7 +23,7 @@ namespace MIVEREX.Items.Ingredients
     /// <summary>
     /// Inspector range is 1 to 1000.
     /// </summary>
-    [SerializeField, Range(1, 1000)]
+    [SerializeField, Range(MIN_ITEMS_IN_STACK, MAX_ITEMS_IN_STACK)]
     protected int stackSize = 1;
     [SerializeField] private bool isFood = false;
     

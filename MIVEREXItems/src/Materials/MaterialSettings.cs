@@ -11,7 +11,7 @@ namespace MIVEREX.Items.Materials
   {
     [AllowNesting, ReadOnly, SerializeField] private int id;
     [SerializeField] private MaterialTypeIndex subtype;
-    [Range(1, 1000)] 
+    [Range(MIN_ITEMS_IN_STACK, MAX_ITEMS_IN_STACK)] 
     [SerializeField] protected int stackSize = 1;
     
     

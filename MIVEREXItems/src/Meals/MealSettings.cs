@@ -23,7 +23,7 @@ namespace MIVEREX.Items.Meals
     /// </summary>
     [SerializeField] private float restoredPercentageTemperature = 0f;
     [SerializeField] private float restoredHunger = 0f;
-    [SerializeField, Range(1, 1000)]
+    [SerializeField, Range(MIN_ITEMS_IN_STACK, MAX_ITEMS_IN_STACK)]
     protected int stackSize = 1;
     [SerializeField] private bool isDiscoverable = false;
     

@@ -98,8 +98,7 @@ namespace ALVETRO.GameController
 
         public static UIRegion GetUIRegion()
         {
-            var region = regionPool.GetItemFromPool();
-            return region;
+            return regionPool.GetItemFromPool();
         }
         
         public static bool HasRegion(Region region) => typeRegions.ContainsKey(region);

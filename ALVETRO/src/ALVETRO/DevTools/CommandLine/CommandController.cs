@@ -104,8 +104,7 @@ namespace ALVETRO.DevTools.CommandLine
             {
                 if (type.IsEnum)
                 {
-                    bool parsed = Enum.TryParse(type, word, true, out value);
-                    return parsed;
+                    return Enum.TryParse(type, word, true, out value);
                 }
 
                 value = Convert.ChangeType(word, type, CultureInfo.InvariantCulture);
