@@ -458,9 +458,8 @@ namespace MIVEREX.DialogueSystemWrapper
                 
                 if (conditions == null)
                 {
-                    // A response with no conditions ends the whole check, so responses after it in
-                    // the list are not evaluated and keep their current enabled state.
-                    return;
+                    // A response with no conditions keeps its current enabled state.
+                    continue;
                 }
                 
                 foreach (ItemDialogueEntry condition in conditions)
