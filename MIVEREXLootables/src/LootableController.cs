@@ -66,9 +66,11 @@ namespace MIVEREX.Lootables
 					}
 
 					// Refill timers are saved by container ID so a countdown resumes after loading
-					// instead of starting over.
+					// instead of starting over. Like the contents, a container with a default ID is skipped.
 					foreach (var state in _respawningStates)
 					{
+						if (state.ID == default)
+							continue;
 						saveData.RespawnStates.Add(new StorageRespawnInfo
 						{
 							ID = state.ID,
@@ -306,6 +308,8 @@ namespace MIVEREX.Lootables
 					state = new LootableState(_settings.DefaultContainerItemCapacity);
 					state.Init(container.LootList, container, container.Type, container.SupportsStorage, container.ID);
 				}
+				else if (container.Type == LootableType.ResettableContainer)
+					state.ClearSlots(); // a reused state's roll replaces its contents
 
 				if (container.Type == LootableType.ResettableContainer)
 				{
@@ -544,6 +548,7 @@ namespace MIVEREX.Lootables
 			var state = _lootables[transform];
 			OnLootableContainerRemoved.Invoke(transform, state);
 			_lootables.Remove(transform);
+			_respawningStates.Remove(state);
 			InteractablesController.RemoveInteractable(transform);
 		}
 
