@@ -264,9 +264,13 @@ namespace PlayerTests
             });
             float hunger = Need(PlayerNeed.Hunger), energy = Need(PlayerNeed.Energy);
             float temperature = Need(PlayerNeed.Temperature);
+            var hungerStates = new List<MIVEREX.Health.CurrentPlayerResourceState>();
+            MIVEREX.Hunger.PlayerHungerController.HungerStateChanged.AddListener(hungerStates.Add);
 
             Run(10f);
             Assert.InRange(hunger - Need(PlayerNeed.Hunger), 0.95f, 1.05f);   // 0.1 a second
+            // The hunger module's event tells its listeners the share from before each drop.
+            Assert.Contains(hungerStates, state => state.PreviousValuePercentage > state.PercentageValue);
             Assert.InRange(energy - Need(PlayerNeed.Energy), 0.45f, 0.55f);   // 0.05 a second
             Assert.InRange(temperature - Need(PlayerNeed.Temperature), 2.3f, 2.7f); // -5 degrees: 0.25 a second
             Assert.Equal(100f, PlayerController.CurrentHealth);

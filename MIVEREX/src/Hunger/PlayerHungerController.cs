@@ -56,12 +56,12 @@ namespace MIVEREX.Hunger
 
         public static void UpdatePlayerHunger()
         {
+            // The previous percentage is taken before the change, so listeners get the value from
+            // before it.
+            previousHungerPercentage = CurrentPercentageHunger;
             // The clamp keeps the value at or above zero, so a large delta or a negative rate
             // cannot push it out of 0..max.
             playerHunger = Mathf.Clamp(playerHunger - currentFallRate * GameTimeController.DeltaTime, 0, maxHungerUnits);
-            // The previous percentage is taken after the change, so listeners get equal previous
-            // and current values.
-            previousHungerPercentage = CurrentPercentageHunger;
             NotifyHungerStateChanged();
         }
 
@@ -71,18 +71,18 @@ namespace MIVEREX.Hunger
         public static float GetPercentageHungerValue(float value) => value / currentSettings.MaxHunger;
         public static void RegainHunger(float regainValueInUnits)
         {
+            previousHungerPercentage = CurrentPercentageHunger;
             // Negative input also works and lowers hunger; the clamp bounds both directions.
             playerHunger += regainValueInUnits;
             playerHunger = Mathf.Clamp(playerHunger, 0,maxHungerUnits);
-            previousHungerPercentage = CurrentPercentageHunger;
             NotifyHungerStateChanged();
         }
 
         public static void DepleteHunger(float depletionValueInUnits)
         {
+            previousHungerPercentage = CurrentPercentageHunger;
             playerHunger -= depletionValueInUnits;
             playerHunger = Mathf.Clamp(playerHunger, 0, maxHungerUnits);
-            previousHungerPercentage = CurrentPercentageHunger;
             NotifyHungerStateChanged();
         }
 
