@@ -34,12 +34,13 @@ namespace MIVEREX.SceneSequence
         public string StateName => stateName;
 
         /// <summary>
-        /// The Id is built from the sequence id, the index, and the name, with the index repeated
-        /// when the name is blank. Examples: "Cave_2_Intro" and "Cave_3_3".
+        /// The Id is built from the sequence id, the index, and the name, with "UnnamedState" when
+        /// the name is blank, as the scene objects' dropdown lists it. Examples: "Cave_2_Intro" and
+        /// "Cave_3_UnnamedState".
         /// </summary>
         public virtual void Init(string sequenceName, int index)
         {
-            string stateIdentifier = string.IsNullOrWhiteSpace(stateName) ? index.ToString() : stateName;
+            string stateIdentifier = string.IsNullOrWhiteSpace(stateName) ? "UnnamedState" : stateName;
             uniqueId = $"{sequenceName}_{index}_{stateIdentifier}";
             Debug.Log($"[SEQUENCE] Initialized state with unique ID: {uniqueId}");
         }
