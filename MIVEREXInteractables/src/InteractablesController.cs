@@ -311,7 +311,8 @@ namespace MIVEREX.Interactables
 				}
 			}
 
-			// If no cell holds the target, interactable is null and this line throws.
+			// If no cell holds the target, the result is a failed one.
+			if (interactable == null) return default;
 			_interactionHandlers.TryGetValue(interactable.Type, out interactionHandler);
 			return interactionHandler.interactionStartHandler(interactionContext);
 		}
@@ -329,6 +330,7 @@ namespace MIVEREX.Interactables
 				}
 			}
 
+			if (interactable == null) return default;
 			_interactionHandlers.TryGetValue(interactable.Type, out interactionHandler);
 			var interactionResult = interactionHandler.interactionPerformHandler(interactionContext);
 
@@ -356,8 +358,7 @@ namespace MIVEREX.Interactables
 				}
 			}
 
-			// Unlike start and perform, ending on an object that is not registered returns
-			// quietly.
+			// Ending on an object that is not registered returns quietly.
 			if (!foundEntry)
 			{
 				return;
