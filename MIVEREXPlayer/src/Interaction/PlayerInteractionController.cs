@@ -182,6 +182,7 @@ namespace MIVEREX.Player.Interaction
                         _playerInteractionState.LatestInteractionResult = result;
                         _appliedEnergyDrain = result.energyCost;
                         _interactionOverTimeRoutine = StartRoutine(InteractionOverTime(obj.Transform, toolSettings.InteractionWindUpTime, toolSettings.InteractionWindDownTime));
+                        if (!_playerInteractionState.IsPerformingAnAction) _interactionOverTimeRoutine = null;
                         progressBarValue = result.interactionProgress01;
                         break;
                     case InteractionType.Instant:
