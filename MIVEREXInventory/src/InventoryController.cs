@@ -815,8 +815,8 @@ namespace MIVEREX.Inventory
         }
 
         /// <summary>
-        /// Equipment adds at most one however many slots match, and storage counts occupied slots
-        /// rather than units, so a stack of 20 counts as one.
+        /// Equipment adds at most one however many slots match, and storage counts units, so a
+        /// stack of 20 counts as 20.
         /// </summary>
         public static bool HasItem(ItemDefinition itemDefinition, int amount = 1)
         {
@@ -829,14 +829,15 @@ namespace MIVEREX.Inventory
             }
 
             itemCount += _mainStorageSlotStates
-                .Count(slot => slot.Item.HasValue 
-                               && slot.Item.Value.Definition == itemDefinition);
+                .Where(slot => slot.Item.HasValue 
+                               && slot.Item.Value.Definition == itemDefinition)
+                .Sum(slot => slot.ContainedItemCount);
             
             return itemCount >= amount;
         }
 
         /// <summary>
-        /// Storage counts units here, unlike HasItem; equipment still adds at most one.
+        /// Storage counts units here, as in HasItem; equipment still adds at most one.
         /// </summary>
         public static int GetTotalItemCount(ItemDefinition itemDefinition)
         {
