@@ -500,7 +500,16 @@ namespace WorldTests
             World.Boot(() => PlaceForageable(ForageableType.NocturnalFlower, new Vector3(0f, 0f, 1.5f), 63));
             Assert.Null(World.SelectNearest());
             World.PassGameTime(0.7f * 1200f + 5f);
-            Assert.NotNull(World.SelectNearest());
+            Transform flower = World.SelectNearest().Transform;
+            Assert.True(InteractablesController.StartInteractionWithObject(World.Context(flower)).succeded);
+
+            // Morning comes before the pick ends: the flower is no interactable any more, and the
+            // pick, or a new one, fails.
+            World.PassGameTime(360f);
+            Assert.Null(World.SelectNearest());
+            Assert.False(InteractablesController.PerformInteractionWithObject(World.Context(flower)).succeded);
+            Assert.False(InteractablesController.StartInteractionWithObject(World.Context(flower)).succeded);
+            Assert.Empty(World.LyingNear(flower.position));
         }
 
         [Fact]
@@ -661,6 +670,40 @@ namespace WorldTests
             Assert.All(RolledSlots(Pool(new[] { (3, 100) }, 2, (1, 100)), 3), count => Assert.Equal(2, count));
             World.Dispose();
             Assert.All(RolledSlots(Pool(new[] { (2, 100) }, 4, (0, 100)), 3), count => Assert.Equal(0, count));
+        }
+
+        [Fact]
+        public void ResettableContainersWithoutIdsEmptiedBeforeASaveLoadAgainRefilled()
+        {
+            LootableItemsPool pool = Pool(new[] { (1, 100) }, 10, (1, 100));
+            Action level = () =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    var crate = World.Place<LootableView>("Resettable" + i, new Vector3(i * 10f, 0f, 1.5f));
+                    World.SetField(crate, "type", LootableType.ResettableContainer);
+                    World.SetField(crate, "lootPool", pool);
+                }
+            };
+            World.Boot(level);
+            for (int i = 0; i < 2; i++)
+            {
+                World.Player.position = new Vector3(i * 10f, 1f, 0f);
+                InteractablesController.PerformInteractionWithObject(World.Context(World.SelectNearest().Transform));
+                MIVEREX.Input.ControlScheme.Default.UIActionTertiary.StandInPress();
+                World.Frames(90);
+                MIVEREX.Input.ControlScheme.Default.UIActionTertiary.StandInRelease();
+                World.Frames(2);
+                LootableViewController.ClosePopup();
+            }
+            Assert.Equal(2, World.CountInInventory("Stick"));
+
+            World.Restart();
+            World.Boot(level, World.SaveFolder);
+            LootableState state = null;
+            LootableController.OnInteractionPerformed.AddListener((t, s, items) => state = s);
+            InteractablesController.PerformInteractionWithObject(World.Context(World.SelectNearest().Transform));
+            Assert.Equal(1, state.ContainedItemCount);
         }
 
         private static InteriorEntrance PlaceDoor(string name, Vector3 position, int id, int leadsTo, bool inside, Vector3 arrival)
